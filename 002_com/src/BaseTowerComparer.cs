@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// Treats towers as equal when their towerType matches.
+/// </summary>
+public class BaseTowerComparer : IEqualityComparer<BaseTowerEntity>
+{
+	#region Public and Override Methods
+
+	public bool Equals(BaseTowerEntity b1, BaseTowerEntity b2)
+	{
+		if (b1.towerType == b2.towerType)
+		{
+			return true;
+		}
+		else
+		{
+			return false;
+		}
+	}
+
+	public int GetHashCode(BaseTowerEntity bt)
+	{
+		// All three fields must hold integer strings, or int.Parse throws.
+		int hCode = int.Parse(bt.towerType.ToString()) ^ int.Parse(bt.shooterType) ^ int.Parse(bt.entityType);
+		return hCode.GetHashCode();
+	}
+	#endregion
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Empty component.
+/// </summary>
+public class ConnectionController : UnityEngine.MonoBehaviour
+{
+}

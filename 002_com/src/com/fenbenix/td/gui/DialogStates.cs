@@ -1,0 +1,12 @@
+namespace com.fenbenix.td.gui
+{
+	public enum DialogStates
+	{
+		/// <summary>
+		/// Purchase dialog outcome; CanBuy is 0 and is the default.
+		/// </summary>
+		CanBuy,
+		NotEnoughMoney,
+		CardLocked,
+	}
+}
