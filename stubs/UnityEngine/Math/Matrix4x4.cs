@@ -70,6 +70,32 @@ namespace UnityEngine
             return m;
         }
 
+        public static Matrix4x4 Scale(Vector3 s)
+        {
+            var m = new Matrix4x4();
+            m.m00 = s.x; m.m11 = s.y; m.m22 = s.z; m.m33 = 1f;
+            return m;
+        }
+
+        public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
+        {
+            var m = identity;
+            m.m00 = 2f / (right - left); m.m03 = -(right + left) / (right - left);
+            m.m11 = 2f / (top - bottom); m.m13 = -(top + bottom) / (top - bottom);
+            m.m22 = -2f / (zFar - zNear); m.m23 = -(zFar + zNear) / (zFar - zNear);
+            return m;
+        }
+
+        public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
+        {
+            float f = 1f / (float)System.Math.Tan(fov * Mathf.Deg2Rad / 2f);
+            var m = new Matrix4x4();
+            m.m00 = f / aspect; m.m11 = f;
+            m.m22 = -(zFar + zNear) / (zFar - zNear); m.m23 = -2f * zFar * zNear / (zFar - zNear);
+            m.m32 = -1f;
+            return m;
+        }
+
         public Matrix4x4 transpose
         {
             get
