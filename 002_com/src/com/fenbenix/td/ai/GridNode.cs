@@ -8,7 +8,7 @@ namespace com.fenbenix.td.ai
 	/// <summary>
 	/// Экз класса описывает одну ячейку на игровом поле, поиск ближайшего пути до определенной точки
 	/// </summary>
-	public class GridNode<T> where T : com.fenbenix.td.utils.IWaypoint {
+	public class GridNode<T> where T : IWaypoint {
 	public T _fieldTile;
 		public float _f;
 		public float _g;
