@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using com.fenbenix.td.core;
 using com.fenbenix.td.affecting.abilities;
 using com.fenbenix.td.affecting.modifiers;
-using com.fenbenix.td.affecting.damage.evilpowers;
 using com.fenbenix.td.utils;
 using com.fenbenix.td.utils.pool;
 

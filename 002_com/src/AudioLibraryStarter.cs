@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using fenbenix.common;
 
 public class AudioLibraryStarter : MonoBehaviour
 {

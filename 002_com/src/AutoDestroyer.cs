@@ -1,10 +1,8 @@
 using UnityEngine;
 
 using com.fenbenix.td.core;
-using com.fenbenix.utils;
 using com.fenbenix.td.utils.pool;
 
-using com.fenbenix.td.logs;
 
 /// <summary>
 /// Releases a pooled object, or destroys the GameObject, after _delay seconds of Play time, and

@@ -1,9 +1,7 @@
-using com.fenbenix.altm.Serializable;
 using com.fenbenix.td.utils;
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using StrategyTD.CloudClient.Core.Model.EditableTypes.Common;
 
 /// <summary>
 /// Interceptor shooter whose bullets travel a quadratic Bezier arc that rises above the midpoint

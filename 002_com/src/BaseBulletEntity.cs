@@ -5,7 +5,6 @@ using com.fenbenix.td.firing;
 using System.Collections.Generic;
 using com.fenbenix.td.utils;
 using com.fenbenix.td.utils.pool;
-using com.fenbenix.td.utils.statistic;
 using com.fenbenix.td.affecting.abilities;
 
 /// <summary>

@@ -5,7 +5,6 @@ using com.fenbenix.td.affecting.modifiers;
 using com.fenbenix.td.core;
 using com.fenbenix.td.model;
 using com.fenbenix.td.utils;
-using com.fenbenix.td.utils.fx;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using com.fenbenix.altm.Serializable;
 using com.fenbenix.td.affecting.abilities;
 using com.fenbenix.td.firing;
 using com.fenbenix.td.core;
@@ -7,8 +6,6 @@ using com.fenbenix.td.utils;
 using UnityEngine;
 using com.fenbenix.td.affecting;
 using com.fenbenix.td.affecting.modifiers;
-using StrategyTD.CloudClient.Core.Model.EditableTypes.Common;
-using StrategyTD.CloudClient.Core.Model.EditableTypes.EditableData.Modifier;
 
 /// <summary>
 /// Base for spell shooters owned by a BaseMagicEntity; fires at a single target on a fire-rate

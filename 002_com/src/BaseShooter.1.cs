@@ -7,6 +7,7 @@ using com.fenbenix.td.entities.towers;
 using com.fenbenix.td.affecting.abilities;
 using com.fenbenix.td.firing;
 using Logger = com.fenbenix.td.utils.Logger;
+using FlagsHelper = com.fenbenix.td.utils.FlagsHelper;
 
 public abstract class BaseShooter : GameEntity, com.fenbenix.td.entities.enchants.IEnchantable
 {

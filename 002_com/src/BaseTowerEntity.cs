@@ -6,15 +6,11 @@ using JsonFx;
 
 using UnityEngine;
 using com.fenbenix.td.affecting.abilities;
-using com.fenbenix.td.affecting.compositor;
 using com.fenbenix.td.affecting.modifiers;
 using com.fenbenix.td.core;
 using com.fenbenix.td.model;
-using com.fenbenix.td.serialization;
 using com.fenbenix.td.utils;
 using com.fenbenix.td.utils.render;
-using com.fenbenix.td.utils.tasks;
-using com.fenbenix.td.utils.tasks.mobile;
 using Object = UnityEngine.Object;
 using com.fenbenix.td.gamecenter;
 

@@ -5,7 +5,6 @@ using com.fenbenix.td.ai;
 using com.fenbenix.td.core;
 using com.fenbenix.td.firing;
 using com.fenbenix.td.map;
-using com.fenbenix.td.skills;
 using com.fenbenix.td.utils;
 using com.fenbenix.td.utils.pool;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using com.fenbenix.utils;
 
 /// <summary>
 /// Plays a sequence of comic pages over one music track; tapping skips ahead, and a tap after the

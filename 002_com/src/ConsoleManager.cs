@@ -1,30 +1,13 @@
 using System;
 
 using UnityEngine;
-using com.torvatec.desktopclient;
 using com.fenbenix.td.core;
 using com.fenbenix.td.utils;
-using com.fenbenix.td.utils.collections;
-using com.fenbenix.td.dev_params;
 using com.fenbenix.utils;
-using com.fenbenix.td.logs;
 using com.fenbenix.td.logic;
-using com.fenbenix.td.trap;
 using com.fenbenix.td.affecting.modifiers;
-using com.fenbenix.utils.yaml;
-using LogManager = com.fenbenix.utils.LogManager;
-using com.fenbenix.td.model.awards;
-using com.torvatec.mfs;
-using com.fenbenix.td.cards;
 using com.fenbenix.td.model;
-using com.fenbenix.td.espresso.client;
-using com.fenbenix.td.flashback;
 
-using ICSharpCode.SharpZipLib.Zip;
-using ThirteenPixels.JsonFx.Json;
-using com.fenbenix.td.espresso.networking;
-using com.teltetia.core.client;
-using com.fenbenix.td.context;
 
 /// <summary>
 /// Developer console: the text typed into the input is run as an Order command by Enter.

@@ -1,17 +1,11 @@
 using System;
 using UnityEngine;
-using com.fenbenix.utils;
 using com.fenbenix.td.utils;
-using com.fenbenix.td.utils.collections;
 using com.fenbenix.td.core;
 using com.fenbenix.td.logic;
 using com.fenbenix.td.affecting;
 using com.fenbenix.td.model;
-using com.fenbenix.td.cards;
-using com.fenbenix.td.logs;
-using com.fenbenix.td.trap;
 using com.fenbenix.td.utils.pool;
-using com.torvatec.desktopclient;
 
 /// <summary>
 /// Wave-enemy icon notification. It lives under "CreepIconsContainer", slides up or down by

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using fenbenix.common;
 using com.fenbenix.td.transaction;
 using UnityEngine;
 

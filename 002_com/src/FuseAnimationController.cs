@@ -1,10 +1,8 @@
 using System;
 using com.fenbenix.td.core;
 using UnityEngine;
-using log4net;
 
 using com.fenbenix.td.model;
-using com.fenbenix.td.model.prototypes.techtree;
 
 /// <summary>
 /// Plays the fuse sequence frame by frame: each fodder card flies to the main card, then the level

@@ -4,12 +4,8 @@ using System.Linq;
 using com.fenbenix.td.core;
 using com.fenbenix.td.logic;
 using com.fenbenix.td.model;
-using com.fenbenix.td.model.prototypes.show;
-using com.fenbenix.td.model.prototypes.techtree;
-using com.fenbenix.td.model.prototypes.tile;
 using com.fenbenix.td.transaction;
 using com.fenbenix.td.utils.render;
-using log4net;
 using UnityEngine;
 
 /// <summary>

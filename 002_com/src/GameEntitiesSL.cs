@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using JsonFx.Json;
-using com.fenbenix.td.abilities;
 using com.fenbenix.td.affecting.abilities;
 using com.fenbenix.td.core;
 using com.fenbenix.td.prerequisits;

@@ -9,7 +9,6 @@ using com.fenbenix.td.affecting.abilities;
 using com.fenbenix.td.affecting.modifiers;
 using com.fenbenix.td.core;
 using com.fenbenix.td.entities;
-using com.fenbenix.td.sessions;
 using com.fenbenix.td.utils;
 using com.fenbenix.td.utils.pool;
 using JsonFx.Json;

@@ -1,6 +1,5 @@
 using System;
 using JsonFx.Json;
-using com.fenbenix.td.abilities;
 using com.fenbenix.td.affecting.abilities;
 using com.fenbenix.td.core;
 using com.fenbenix.td.prerequisits;

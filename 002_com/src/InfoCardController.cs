@@ -5,7 +5,6 @@ using System.Collections.Generic;
 
 using com.fenbenix.td.model;
 using com.fenbenix.td.core;
-using com.fenbenix.td.service;
 using com.fenbenix.td.transaction;
 
 public class InfoCardController : MonoBehaviour {

@@ -4,7 +4,6 @@ using System;
 using com.fenbenix.td.core;
 using com.fenbenix.td.transaction;
 using com.fenbenix.td.model;
-using NSteam;
 
 /// <summary>
 /// Fields for the invite-friends panel: paging buttons, invite button, status label and the item

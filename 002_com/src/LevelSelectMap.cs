@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using com.fenbenix.td.core;
-using com.fenbenix.td.engine.utils;
 using com.fenbenix.td.model;
 using com.fenbenix.td.utils;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using com.fenbenix.td.core;
-using com.fenbenix.td.config;
 using com.fenbenix.td.model;
 using UnityEngine;
 

@@ -1,15 +1,11 @@
 using System;
 using UnityEngine;
-using com.fenbenix.utils;
 using com.fenbenix.td.utils;
 using com.fenbenix.td.logic;
 using com.fenbenix.td.core;
 using com.fenbenix.td.model;
-using com.fenbenix.td.cards;
-using com.fenbenix.td.utils.collections;
 using com.fenbenix.td.affecting;
 using com.fenbenix.td.affecting.modifiers;
-using com.torvatec.desktopclient;
 
 /// <summary>
 /// Hint placed in world space at a scene object that carries a GameEntity.

@@ -4,10 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using com.fenbenix.td.core;
 using com.fenbenix.td.model;
-using com.fenbenix.td.utils.core;
-using com.fenbenix.td.core.storm;
-using com.fenbenix.td.core.storm.light;
-using com.fenbenix.td.core.storm.debug;
 using com.fenbenix.td.utils;
 
 /// <summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using com.fenbenix.td.model;
 using com.fenbenix.td.core;
-using com.fenbenix.utils;
 using Object = UnityEngine.Object;
 
 public class SessionDeckCardUIButton : Mediator

@@ -1,7 +1,6 @@
 using System;
 using com.fenbenix.td.core;
 using com.fenbenix.td.model;
-using com.fenbenix.td.serialization;
 using UnityEngine;
 
 /// <summary>

@@ -3,7 +3,6 @@ using UnityEngine;
 using com.fenbenix.td.core;
 using com.fenbenix.td.model;
 using com.fenbenix.td.affecting.modifiers;
-using fenbenix.common;
 
 public class SessionInfoPanelController : Mediator
 {

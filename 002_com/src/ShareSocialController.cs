@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using com.fenbenix.games.telegrafist.core;
 using UnityEngine;
 
 /// <summary>

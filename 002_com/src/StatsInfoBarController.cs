@@ -3,8 +3,6 @@ using com.fenbenix.td.logic;
 using com.fenbenix.td.model;
 using com.fenbenix.td.utils;
 using com.fenbenix.td.utils.render;
-using LitJson;
-using log4net;
 using UnityEngine;
 
 /// <summary>

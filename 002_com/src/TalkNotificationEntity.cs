@@ -2,14 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
-using com.fenbenix.utils;
 using com.fenbenix.td.utils;
 using com.fenbenix.td.logic;
 using com.fenbenix.td.core;
 using com.fenbenix.td.model;
-using com.fenbenix.td.cards;
-using com.fenbenix.td.utils.collections;
-using com.torvatec.desktopclient;
 
 /// <summary>
 /// Dialog or warning popup. It can own dependent hints, which gate its dismiss button and are

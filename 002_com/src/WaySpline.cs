@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
-using com.fenbenix.td.model.menus;
 
 /// <summary>
 /// Editor helper: the children, taken in name order, are the control points of a Catmull-Rom path

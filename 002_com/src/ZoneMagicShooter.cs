@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using com.fenbenix.altm.Serializable;
 using com.fenbenix.td.affecting;
 using com.fenbenix.td.affecting.abilities;
 using com.fenbenix.td.affecting.modifiers;
@@ -9,7 +8,6 @@ using com.fenbenix.td.firing;
 using UnityEngine;
 using System.Linq;
 using com.fenbenix.td.utils;
-using StrategyTD.CloudClient.Core.Model.EditableTypes.Common;
 
 /// <summary>
 /// Area spell: strikes one target on activation, then affects enemies inside a trigger capsule

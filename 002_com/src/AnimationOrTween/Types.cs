@@ -200,12 +200,6 @@ public enum UnlockScreen {
 	Shop = 2,
 };
 public delegate void ViewCreatedDelegate (UWKView view);
-[System.Serializable]
-public enum WorkerTypes {
-	Mock = 0,
-	HTTP = 1,
-	SignedHTTP = 2,
-};
 public enum typeElement{
 	EZGUI,
 	TEXT,
@@ -321,10 +315,6 @@ namespace com.fenbenix.objectmodel
 	public interface INotifyPropertiesChanged
 	{
 		event PropertiesChangedEventHandler PropertiesChanged;
-	}
-	public interface IUpdatable
-	{
-		void UpdateFrom(DifferenceTreeNode node);
 	}
 	public interface IValueEnumerable
 	{

@@ -1,5 +1,3 @@
-using com.fenbenix.altm.Serializable;
-using com.fenbenix.converter;
 using UnityEngine;
 
 namespace AssemblyCSharp{

@@ -2,7 +2,6 @@ using System;
 using System.Xml.Serialization;
 using com.fenbenix.td.core;
 using com.fenbenix.td.entities.enemies;
-using com.fenbenix.td.idgen;
 using com.fenbenix.td.map;
 using com.fenbenix.td.prerequisits;
 using com.fenbenix.td.transaction;

@@ -5,7 +5,6 @@ using com.fenbenix.td.core;
 using com.fenbenix.td.randomgroups;
 using System.Collections.Generic;
 using System.Linq;
-using com.fenbenix.td.achieveTemp;
 using com.fenbenix.td.talents;
 using com.fenbenix.td.achieve;
 

@@ -1,15 +1,10 @@
 using System;
-using com.fenbenix.td.component;
-using com.fenbenix.td.component.bundle;
 using com.fenbenix.td.core;
-using com.fenbenix.td.log;
 using com.fenbenix.td.model;
 using com.fenbenix.td.transaction;
-using com.fenbenix.td.core.utils;
 using com.fenbenix.td.utils;
 using UnityEngine;
 using com.fenbenix.td.logic;
-using com.fenbenix.td.unity.BaseBehaviour;
 
 namespace com.fenbenix.td.logic
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using com.fenbenix.td.affecting.modifiers;
-using com.fenbenix.td.affecting.spawners;
 using com.fenbenix.td.core;
 using com.fenbenix.td.utils;
 using com.fenbenix.td.utils.pool;

@@ -4,6 +4,7 @@ namespace com.fenbenix.td.affecting.abilities
     using com.fenbenix.td.affecting.modifiers;
     using com.fenbenix.td.core;
     using com.fenbenix.td.affecting.abilities;
+    using FlagsHelper=com.fenbenix.td.utils.FlagsHelper;
 
     /// <summary>
     /// <c>AbilityAntislower</c> class defines antislower by some criteria

@@ -6,7 +6,6 @@ namespace com.fenbenix.td.affecting.abilities
     using System.Collections.Generic;
     using com.fenbenix.td.utils;
     using System;
-    using com.fenbenix.td.balance;
 
     /// <summary>
     /// <c>AbilityAntistealth</c> class defines antistealth by some criteria

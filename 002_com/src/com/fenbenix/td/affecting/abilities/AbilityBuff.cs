@@ -4,7 +4,6 @@ namespace com.fenbenix.td.affecting.abilities
     using com.fenbenix.td.core;
     using com.fenbenix.td.affecting.modifiers;
     using com.fenbenix.td.affecting.abilities;
-    using balance;
 
     /// <summary>
     /// <c>AbilityBuff</c> class describes buff ability that

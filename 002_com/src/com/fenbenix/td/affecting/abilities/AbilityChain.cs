@@ -6,7 +6,6 @@ namespace com.fenbenix.td.affecting.abilities
     using System;
     using com.fenbenix.td.affecting.abilities;
     using System.Collections.Generic;
-    using balance;
 
 
     /// <summary>

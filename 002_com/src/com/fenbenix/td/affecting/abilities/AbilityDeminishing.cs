@@ -1,4 +1,3 @@
-using gameplay.abilityData;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -6,6 +5,7 @@ using com.fenbenix.td.affecting.modifiers;
 using com.fenbenix.td.core;
 using com.fenbenix.td.entities;
 using com.fenbenix.td.affecting;
+using FlagsHelper=com.fenbenix.td.utils.FlagsHelper;
 
 namespace com.fenbenix.td.affecting.abilities
 {

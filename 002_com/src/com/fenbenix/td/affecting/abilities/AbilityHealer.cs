@@ -7,7 +7,6 @@ using com.fenbenix.td.core;
 using com.fenbenix.td.affecting;
 using com.fenbenix.td.entities;
 using com.fenbenix.td.utils;
-using Debug = com.fenbenix.td.utils.Debug;
 
 
 namespace com.fenbenix.td.affecting.abilities

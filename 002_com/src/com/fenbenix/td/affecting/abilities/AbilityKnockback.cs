@@ -1,9 +1,9 @@
 using UnityEngine;
-using gameplay.abilityData;
 using com.fenbenix.td.affecting.modifiers;
 using com.fenbenix.td.core;
 using com.fenbenix.td.entities;
 using com.fenbenix.td.affecting;
+using FlagsHelper=com.fenbenix.td.utils.FlagsHelper;
 
 namespace com.fenbenix.td.affecting.abilities
 {

@@ -3,6 +3,7 @@ using System;
 using com.fenbenix.td.core;
 using Object = System.Object;
 using UnityEngine;
+using FlagsHelper = com.fenbenix.td.utils.FlagsHelper;
 
 
 /// <summary>

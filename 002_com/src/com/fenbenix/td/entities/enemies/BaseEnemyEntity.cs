@@ -7,6 +7,7 @@ using com.fenbenix.td.entities.enemies;
 using com.fenbenix.td.affecting.modifiers;
 using com.fenbenix.td.affecting.abilities;
 using com.fenbenix.td.utils.render;
+using FlagsHelper = com.fenbenix.td.utils.FlagsHelper;
 
 /// <summary>
 /// Pooled creep entity. Activate and Deactivate are called on every reuse, so all per-life state

@@ -5,7 +5,6 @@ using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
 using com.fenbenix.td.ai;
-using com.fenbenix.td.ai.components;
 using com.fenbenix.td.core;
 using com.fenbenix.td.entities.towers;
 using com.fenbenix.td.map;
