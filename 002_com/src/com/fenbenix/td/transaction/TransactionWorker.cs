@@ -8,7 +8,6 @@ using UnityEngine;
 
 namespace com.fenbenix.td.transaction
 {
-    public enum FormatTypes { Plain, Json, Xml }
 
     public abstract class TransactionWorker
     {
