@@ -10,6 +10,7 @@ using JsonFx.Json;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Serialization;
+using JsonIgnoreAttribute = JsonFx.Json.JsonIgnoreAttribute;
 
 namespace com.fenbenix.td.utils.xml
 {
