@@ -12,6 +12,7 @@ namespace UnityEngine
 		public static void SetGlobalFloat(string propertyName, float value) { }
 		public static void SetGlobalColor(string propertyName, Color value) { }
 		public int renderQueue { get; set; } = 2000;
+		public bool isSupported { get { return true; } }
 	}
 
 	public class Texture : Object

@@ -55,6 +55,7 @@ namespace UnityEngine
 
 		public Transform root { get { Transform t = this; while (t.parentValue != null) t = t.parentValue; return t; } }
 		public int childCount { get { return Children().Count(); } }
+		public int GetChildCount() { return childCount; }
 		public Transform GetChild(int index) { return Children().ElementAt(index); }
 		public IEnumerator GetEnumerator() { return Children().ToList().GetEnumerator(); }
 		public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.parentValue) if (t == p) return true; return false; }

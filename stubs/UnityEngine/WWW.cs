@@ -69,6 +69,8 @@ namespace UnityEngine
 		public byte[] bytes { get { return isDone ? request.Result : new byte[0]; } }
 		public string text { get { return Encoding.UTF8.GetString(bytes); } }
 		public Texture2D texture { get { return new Texture2D(2, 2); } }
+		public Dictionary<string, string> responseHeaders { get; private set; } = new Dictionary<string, string>();
+		public void LoadImageIntoTexture(Texture2D tex) { if (tex != null) tex.LoadImage(bytes); }
 		public void Dispose() { }
 		public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
 		public static string UnEscapeURL(string s) { return Uri.UnescapeDataString(s); }
