@@ -1,5 +1,6 @@
 using System;
 using System.Xml.Serialization;
+using com.fenbenix.objectmodel;
 using com.fenbenix.td.core;
 using com.fenbenix.td.entities.enemies;
 using com.fenbenix.td.map;

@@ -97,7 +97,7 @@ namespace com.fenbenix.td.utils.xml
 
 		public static object XmlStr2Obj(string str, Type type)
 		{
-			using (var reader = new StringReader(XMLMapLoader.GetTextWithoutBOM(str)))
+			using (var reader = new StringReader(str.TrimStart('\uFEFF')))
 			{
 				return GetSerializer(type).Deserialize(reader);
 			}

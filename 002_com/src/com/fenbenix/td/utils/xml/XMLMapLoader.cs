@@ -1,3 +1,5 @@
+using UnityEngine;
+
 namespace com.fenbenix.td.utils.xml
 {
 	/// <summary>
@@ -6,11 +8,11 @@ namespace com.fenbenix.td.utils.xml
 	public static class XMLMapLoader
 	{
 		/// <summary>
-		/// The text without the byte order mark that some editors put before the XML declaration.
+		/// The asset's text without the byte order mark that some editors put before the XML declaration.
 		/// </summary>
-		public static string GetTextWithoutBOM(string text)
+		public static string GetTextWithoutBOM(TextAsset asset)
 		{
-			return string.IsNullOrEmpty(text) ? text : text.TrimStart('\uFEFF', '\u200B');
+			return asset.text.TrimStart('\uFEFF');
 		}
 	}
 }

@@ -1,0 +1,42 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// Every test starts on an empty engine, with PlayerPrefs in a folder of its own.
+	/// </summary>
+	public abstract class EngineFixture : IDisposable
+	{
+		protected readonly string PrefsFolder = Path.Combine(Path.GetTempPath(), "td-tests-" + Guid.NewGuid().ToString("N"));
+
+		protected EngineFixture()
+		{
+			Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS_DIR", PrefsFolder);
+			Engine.Reset();
+		}
+
+		/// <summary>
+		/// Adds a component to a new object with its fields set before Awake, as a scene gives them.
+		/// </summary>
+		protected static T SceneObject<T>(string name, Action<T> fields = null) where T : Component
+		{
+			var go = new GameObject(name);
+			go.SetActive(false);
+			T component = go.AddComponent<T>();
+			fields?.Invoke(component);
+			go.SetActive(true);
+			return component;
+		}
+
+		public void Dispose()
+		{
+			Engine.Reset();
+			if (Directory.Exists(PrefsFolder)) Directory.Delete(PrefsFolder, true);
+		}
+	}
+}
