@@ -1,6 +1,167 @@
+using System;
+using System.Collections;
+using com.fenbenix.td.core;
+using com.fenbenix.td.resource;
+using com.fenbenix.td.transaction;
+using UnityEngine;
+
 /// <summary>
-/// Empty component.
+/// The start: creates the objects the first scene holds, with the values that scene gives them,
+/// then boots: login, static resources, localization, the empty profile, the saved profile, the menu.
+/// It stays loaded and, on each loaded level, creates the objects that level's code needs.
 /// </summary>
 public class ConnectionController : UnityEngine.MonoBehaviour
 {
+	/// <summary>
+	/// The settings object whose name makes TransactionManager offline.
+	/// </summary>
+	public const string OFFLINE_SETTINGS = "Offline";
+
+	/// <summary>
+	/// Where the preferences file and the static data lie under Resources.
+	/// </summary>
+	public const string XML_PATH = "TextResources/XML/";
+
+	/// <summary>
+	/// The static data the first scene's ResourceManager loads, each name a file under XML_PATH.
+	/// </summary>
+	public static readonly string[][] RESOURCES =
+	{
+		new[] { "levels", "Levels" }, new[] { "talents", "Talents" }, new[] { "achieves", "Achieves" },
+		new[] { "cards", "Cards" }, new[] { "shop", "Shop" }, new[] { "random", "Random" },
+		new[] { "random_groups", "RandomGroups" }, new[] { "randomlevels", "RandomLevels" },
+		new[] { "hints", "Hints" }, new[] { "tutorial", "Tutorial" }, new[] { "story", "EncyclopediaStorySL" },
+		new[] { "credits", "Credits" }, new[] { "damagetypes", "DamageTypes" },
+		new[] { "creeps", "GameEntity" }, new[] { "primes", "GameEntity" }, new[] { "mapObjects", "GameEntity" },
+		new[] { "magic", "GameEntity" }, new[] { "magic_shooters", "GameEntity" }, new[] { "enchants", "GameEntity" },
+		new[] { "towers", "GameEntity" }, new[] { "shooters", "GameEntity" },
+	};
+
+	/// <summary>
+	/// True once the menu is entered with the profile loaded.
+	/// </summary>
+	public bool IsBooted { get; private set; }
+
+	/// <summary>
+	/// The error that stopped the boot, if one did.
+	/// </summary>
+	public Exception BootError { get; private set; }
+
+	void Awake()
+	{
+		DontDestroyOnLoad(gameObject);
+
+		Create<GlobalPreferences>("GlobalPreferences", p =>
+		{
+			p.preferencesFile = (TextAsset)Resources.Load(XML_PATH + "preferences", typeof(TextAsset));
+			p.doNotDestroy = true;
+		});
+
+		var settingsObject = new GameObject(OFFLINE_SETTINGS);
+		DontDestroyOnLoad(settingsObject);
+		var settings = settingsObject.AddComponent<TransactionManagerSettings>();
+		settings.workers = new[] { new WorkerSettings { name = "Mock", type = WorkerTypes.Mock, address = "", requestFormat = FormatTypes.Object } };
+		settings.route = new RouteSettings[0];
+		settings.defaultWorker = "Mock";
+
+		Create<MockServer>("MockServer", null);
+		Create<TransactionManager>("TransactionManager", t => { t.settings = settings; t.doNotDestroy = true; });
+		Create<LocalizationExt>("Localization", null);
+		Create<ResourceManager>("ResourceManager", r =>
+		{
+			r.doNotDestroy = true;
+			r.defaultAvatarMaterial = new Material(Shader.Find("Diffuse"));
+			r.resourceSettings = Array.ConvertAll(RESOURCES, s => new ResourceSetting
+			{
+				resourceName = s[0],
+				resourceType = (ResourceTypes)Enum.Parse(typeof(ResourceTypes), s[1]),
+			});
+		});
+		Create<ProfileManager>("ProfileManager", p => p.doNotDestroy = true);
+		Create<StatisticsManager>("StatisticsManager", null);
+		Create<LevelManager>("LevelManager", l => l.doNotDestroy = true);
+		Create<SyncManager>("SyncManager", s => { s.doNotDestroy = true; s.enabled = false; });
+		Create<UILoadScreen>("UILoadScreen", u =>
+		{
+			u.doNotDestroy = true;
+			u.loadBG = new GameObject("LoadBG");
+			u.loadBar = new GameObject("LoadBar");
+			u.loadBG.transform.parent = u.transform;
+			u.loadBar.transform.parent = u.transform;
+			u.loadPanelController = u.loadBar.AddComponent<LoaderPanelController>();
+		});
+	}
+
+	/// <summary>
+	/// Adds a component on a new kept object with its fields set before Awake, as a scene does.
+	/// </summary>
+	private static T Create<T>(string name, Action<T> fields) where T : Component
+	{
+		var go = new GameObject(name);
+		DontDestroyOnLoad(go);
+		go.SetActive(false);
+		T component = go.AddComponent<T>();
+		if (fields != null)
+		{
+			fields(component);
+		}
+		go.SetActive(true);
+		return component;
+	}
+
+	IEnumerator Start()
+	{
+		ProfileManager.Instance.TransactionError += t => BootError = BootError ?? t.Error;
+		UILoadScreen.Instance.StartLoadScreen();
+		UILoadScreen.Instance.StartLoadScreen(0f, 0.1f, Localization.instance.Get("#DOWNLOADING"), 10, true, false);
+
+		ITransaction step = ProfileManager.Instance.DoLogin(LoginTypes.Editor, SystemInfo.deviceUniqueIdentifier, string.Empty);
+		yield return StartCoroutine(Wait(step));
+
+		string language = Localization.instance.startingLanguage;
+		step = ProfileManager.Instance.LoadLocalization(language);
+		yield return StartCoroutine(Wait(step));
+		if (BootError == null)
+		{
+			((LocalizationExt)Localization.instance).SetAltLocalization(language, (LocalizationSL)step.GetResult());
+		}
+
+		bool loaded = false;
+		ResourceManager.Instance.LoadingProgressChanged += (name, from, to) =>
+			UILoadScreen.Instance.StartLoadScreen(from, to, name, 1, false, false);
+		ResourceManager.Instance.LoadCompleted += (sender, e) => loaded = true;
+		ResourceManager.Instance.StartLoad();
+		while (!loaded && BootError == null)
+		{
+			yield return null;
+		}
+
+		ProfileManager.Instance.SetupEmptyProfile();
+		step = ProfileManager.Instance.LoadProfile();
+		yield return StartCoroutine(Wait(step));
+		if (BootError != null)
+		{
+			yield break;
+		}
+
+		StatisticsManager.Instance.InitLevelManager(LevelManager.Instance);
+		LevelManager.Instance.MenuLoaded += (sender, e) => IsBooted = true;
+		LevelManager.Instance.BackToMenu();
+	}
+
+	/// <summary>
+	/// Waits for a transaction; its error stops the boot.
+	/// </summary>
+	private IEnumerator Wait(ITransaction transaction)
+	{
+		while (!transaction.IsDone)
+		{
+			yield return null;
+		}
+		if (transaction.Error != null)
+		{
+			BootError = transaction.Error;
+			Debug.LogError("The start stopped: " + transaction.Error.Message);
+		}
+	}
 }

@@ -1,0 +1,32 @@
+// The example that does Unity's part and no more: creates the start object, runs frames, and hands typed lines to the game.
+using System;
+using System.Collections.Concurrent;
+using System.Threading;
+using UnityEngine;
+
+static class Program
+{
+	static int Main(string[] args)
+	{
+		var lines = new BlockingCollection<string>();
+		new Thread(() => { string line; while ((line = Console.ReadLine()) != null) lines.Add(line); lines.CompleteAdding(); }) { IsBackground = true }.Start();
+
+		ConnectionController start = new GameObject("ConnectionController").AddComponent<ConnectionController>();
+		while (!start.IsBooted && start.BootError == null) Engine.Frame();
+		if (start.BootError != null) return 1;
+		Debug.Log("Booted: level \"" + Application.loadedLevelName + "\", player " + ProfileManager.Instance.Profile.Name + ", level " + ProfileManager.Instance.Profile.Level);
+
+		while (!Application.quitRequested)
+		{
+			Engine.Frame();
+			if (!lines.TryTake(out string line, lines.Count > 0 ? 0 : 10))
+			{
+				if (lines.IsCompleted) break;
+				continue;
+			}
+			if (line.Trim() == "quit") break;
+			Debug.Log("> " + line);
+		}
+		return 0;
+	}
+}
