@@ -287,6 +287,12 @@ public class GameEntitySFXSL
 
 	public GameEntitySFXSL() {}
 
+	public GameEntitySFXSL(string _source, bool _timeScale)
+	{
+		source = _source;
+		timeScale = _timeScale;
+	}
+
 	public GameEntitySFXSL(string _source, bool _timeScale, int _sessionLimit, float _relativeVolume)
 	{
 		source = _source;

@@ -248,7 +248,7 @@ public class LevelManager : BaseMediator
       // Menu music does not start when the menu will reopen on the level select panel.
       if (AudioManager.Instance != null && Instance.SavePanelState != "LevelSelectPanel")
       {
-        AudioManager.Instance.StartMusic(MusicList.MENU_MUSIC);
+        AudioManager.Instance.StartMusic(MusicList.MENU_MUSIC, null);
       }
       _asyncLoader = Application.LoadLevelAsync("MenuScene");
 

@@ -307,7 +307,7 @@ public class LootMiniGameManager : MonoBehaviour {
                     SecretCardPatchPrefabController patchPrefabController =
                         (Instantiate(SecretCardPatchPrefab) as GameObject).GetComponent<SecretCardPatchPrefabController>();
 
-                    if (_currentLoot.Type == LootTypes.Magazine) {
+                    if (_currentLoot.Type == LootTypes.LootGame) {
                         patchPrefabController.Enabled = false;
                     } else {
                         patchPrefabController.Enabled = true;
@@ -401,7 +401,7 @@ public class LootMiniGameManager : MonoBehaviour {
         /// </summary>
         private void ButtonClickedWithTaleAllCheck()
         {
-            if (_currentLoot.Type == LootTypes.Magazine && _currentState == LootStates.BeforeMix && !_cardsAnimation.Playing)
+            if (_currentLoot.Type == LootTypes.LootGame && _currentState == LootStates.BeforeMix && !_cardsAnimation.Playing)
             {
                 GUIUtils.LockUICamera(true);
                 _button.IsEnabled = false;
@@ -415,7 +415,7 @@ public class LootMiniGameManager : MonoBehaviour {
             }
             // && binds tighter than ||, so this reads as (magazine past Bought1) or (booster past
             // Opened).
-            if (_currentState >= LootStates.Bought1 && _currentLoot.Type == LootTypes.Magazine || (_currentState >= LootStates.Opened && _currentLoot.Type == LootTypes.Booster)) {
+            if (_currentState >= LootStates.Bought1 && _currentLoot.Type == LootTypes.LootGame || (_currentState >= LootStates.Opened && _currentLoot.Type == LootTypes.Booster)) {
                 if (!LootIsNull())
                 {
                     ProfileManager.Instance.LootComplete(_daily, _preorder);
@@ -464,7 +464,7 @@ public class LootMiniGameManager : MonoBehaviour {
 
             // A magazine that has not been mixed yet starts the mix. The camera stays locked and
             // the button disabled until AnimationStops runs.
-            if (_currentLoot.Type == LootTypes.Magazine && _currentState == LootStates.BeforeMix && !_cardsAnimation.Playing) {
+            if (_currentLoot.Type == LootTypes.LootGame && _currentState == LootStates.BeforeMix && !_cardsAnimation.Playing) {
                 GUIUtils.LockUICamera(true);
                 _button.IsEnabled = false;
                 animationGlow.SetActiveRecursively(false);
@@ -479,7 +479,7 @@ public class LootMiniGameManager : MonoBehaviour {
             // Completing a magazine loot requires at least one paid step, and happens only while
             // the profile still holds this loot. ClearLoot runs after LootComplete so the same
             // loot is not completed twice.
-            if (_currentState >= LootStates.Bought1 && _currentLoot.Type == LootTypes.Magazine && !LootIsNull()) {
+            if (_currentState >= LootStates.Bought1 && _currentLoot.Type == LootTypes.LootGame && !LootIsNull()) {
                     ProfileManager.Instance.LootComplete(_daily, _preorder);
                     ClearLoot();
             }
@@ -489,7 +489,7 @@ public class LootMiniGameManager : MonoBehaviour {
             // Leaving the screen: after a victory the reward panel is shown if cards are buffered,
             // otherwise play ends and returns to the menu. Outside a victory the reward panel is
             // shown or the panel goes back.
-            if (_currentState >= LootStates.Bought1 && _currentLoot.Type == LootTypes.Magazine || (_currentState >= LootStates.Opened && _currentLoot.Type == LootTypes.Booster)) {
+            if (_currentState >= LootStates.Bought1 && _currentLoot.Type == LootTypes.LootGame || (_currentState >= LootStates.Opened && _currentLoot.Type == LootTypes.Booster)) {
                 if(SessionReward!=null)
                 {
                     if (ProfileManager.Instance.Profile.BufferCollection.Count > 0 )
@@ -637,7 +637,7 @@ public class LootMiniGameManager : MonoBehaviour {
             {
                 for (int i = 0; i < _gridList.Count; i++)
                 {
-                    if (_currentLoot.Type == LootTypes.Magazine)
+                    if (_currentLoot.Type == LootTypes.LootGame)
                     {
                         _gridList[i].infoButton.isVisible = false;
                     }
@@ -738,7 +738,7 @@ public class LootMiniGameManager : MonoBehaviour {
                 tweenAlphaButton.enabled = true;
                 // For a magazine, the free pick moves the state from Opened straight on to
                 // Bought1. That enables the continue button and makes later picks paid.
-                if (_currentLoot.Type == LootTypes.Magazine && _currentLoot.State == LootStates.Opened) {
+                if (_currentLoot.Type == LootTypes.LootGame && _currentLoot.State == LootStates.Opened) {
                     _currentLoot.State++;
                     if (_currentLoot.State >= LootStates.Bought1) {
                         _button.IsEnabled = true;
@@ -765,7 +765,7 @@ public class LootMiniGameManager : MonoBehaviour {
             if (_currentState < LootStates.Remaining && _openedCardsCount < _lootCards.Count) {
                 ShowPrice(true);
             }
-            if (_currentLoot.State >= LootStates.Remaining && _currentLoot.Type == LootTypes.Magazine) {
+            if (_currentLoot.State >= LootStates.Remaining && _currentLoot.Type == LootTypes.LootGame) {
                 ShowPrice(false);
                 foreach (var card in _patchList) {
                     if (card != null) {
@@ -790,7 +790,7 @@ public class LootMiniGameManager : MonoBehaviour {
             }
 
             //здесь у нас гарантируется, что все миньоны в Profile проапдейчены свежей инфой
-            ActionResult result = sender.GetResult() as ReturnActionResult;
+            ServerActionResult result = sender.GetResult() as ReturnActionResult;
             // The transaction's return value is used as the key of the taken card in the buffer
             // collection.
             var card = ProfileManager.Instance.Profile.BufferCollection[(result as ReturnActionResult).Return];
@@ -801,7 +801,7 @@ public class LootMiniGameManager : MonoBehaviour {
         }
 
         private void ShowPrice(bool flag) {
-            if (_currentLoot.Type == LootTypes.Magazine) {
+            if (_currentLoot.Type == LootTypes.LootGame) {
                 foreach (var card in _patchList) {
                     if (card != null) {
                         card.IsBlocked = flag;
@@ -930,14 +930,14 @@ public class LootMiniGameManager : MonoBehaviour {
             /// cards.
             /// </summary>
             private void CollectCard(object sender, EventArgs e) {
-                if (_currentLoot.Cards.Count == 0 || (_currentLoot.Cards.Count == 2 && _currentLoot.Type==LootTypes.Magazine)) {
+                if (_currentLoot.Cards.Count == 0 || (_currentLoot.Cards.Count == 2 && _currentLoot.Type==LootTypes.LootGame)) {
                     ButtonClickedWithTaleAllCheck();
                 }
                 UpdateCardCount();
             }
 
             private void TraidResult(object sender, ResultEventArgs e) {
-                if (_currentLoot.Cards.Count == 0 || (_currentLoot.Cards.Count == 2 && _currentLoot.Type == LootTypes.Magazine)) {
+                if (_currentLoot.Cards.Count == 0 || (_currentLoot.Cards.Count == 2 && _currentLoot.Type == LootTypes.LootGame)) {
                     ButtonClickedWithTaleAllCheck();
                 }
                 UpdateCardCount();

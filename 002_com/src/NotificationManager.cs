@@ -993,7 +993,7 @@ public class NotificationManager : GameEntity
                 }
 
                 // Audio is ended only when a cutscene object was actually created.
-                AudioManager.Instance.EndAudio(true, false);
+                AudioManager.Instance.EndAudio(true, false, false, false);
             }
         }
 

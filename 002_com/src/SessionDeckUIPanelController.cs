@@ -341,7 +341,7 @@ public class SessionDeckUIPanelController : Mediator {
 								// into a positive price.
 								cardItemButton.price = Mathf.Abs(gameEntity.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Gold).modValue);
 							}
-							if ((int)GameEntityTypes.Magic == (int)gameEntity.entityType && gameEntity.modifierComponent.currentModifier.HasModifierField(ModifierFieldTypes.Cooldown)) {
+							if (GameEntityTypes.Magic == gameEntity.entityType && gameEntity.modifierComponent.currentModifier.HasModifierField(ModifierFieldTypes.Cooldown)) {
 								cardItemButton.cooldown = gameEntity.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Cooldown).modValue;
 								// originalCooldown keeps the full value as the card's own cooldown
 								// changes later.

@@ -11,7 +11,11 @@ namespace com.fenbenix.td.core
 		Opened = 3,
 		Bought1 = 4,
 		Bought2 = 5,
-		Bought3 = 6
+		Bought3 = 6,
+		/// <summary>
+		/// Every pick that can be bought has been used.
+		/// </summary>
+		Remaining = 7
 
 	}
 }
