@@ -19,7 +19,7 @@ public class TalkSL : NotificationSL {
   public String     characterIcon;
 
   /// <summary>
-  /// Card keys blocked while the dialog is queued and set back to normal when this talk ends.
+  /// Card keys kept blocked from the start of play until this talk ends.
   /// </summary>
   [XmlArray("unblock_cards"), XmlArrayItem(typeof(String), ElementName = "card")]
   public String[]   unblock_cards;
