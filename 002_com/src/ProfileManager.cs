@@ -358,7 +358,7 @@ public class ProfileManager : BaseMediator
 
     public void EncyclopediaOpenCard(Card card)
     {
-        if (card.Params.Category == CardCategories.Creature || card.Params.Category == CardCategories.Magic ||
+        if (card.Params.Category == CardCategories.Creeps || card.Params.Category == CardCategories.Magic ||
             card.Params.Category == CardCategories.Enchant)
         {
             // A request is sent only when SetCardIsOpen reports a change, so a card already open

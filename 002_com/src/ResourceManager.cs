@@ -412,7 +412,7 @@ public class ResourceManager : BaseMediator
         {
             shooter = entity = null;
             shop = ShopCards.GetByKey( card.key );
-            if ( card.category == CardCategories.Towers )
+            if ( card.category == CardCategories.Tower )
             {
                 entity = Towers.GetEntityWithName( card.key.ToString() );
                 if ( entity != null && !string.IsNullOrEmpty( entity.type ) )

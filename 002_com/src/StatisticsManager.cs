@@ -394,7 +394,7 @@ public class StatisticsManager
 				// A solo Level01 win or loss with resultParam 0 adds a second row through a
 				// recursive call on a plain entry. Those cases never cast, so the plain type is
 				// enough.
-				if( ssLogEntry.levelKey == "Level01" && ssLogEntry.mode == GameModes.Solo ) {
+				if( ssLogEntry.levelKey == "Level01" && ssLogEntry.mode == GameModes.Normal ) {
 					if( ssLogEntry.result == GameStates.Win && ssLogEntry.resultParam == 0 ) {
 						klp.AddRange( MakeKontagentLog( new StatLogEntry { entryType = StatLogEntryTypes.CompleteFirstMission } ) );
 					} else if( ssLogEntry.result == GameStates.Lose && ssLogEntry.resultParam == 0 ) {

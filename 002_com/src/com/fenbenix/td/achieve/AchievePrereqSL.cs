@@ -37,7 +37,7 @@ namespace com.fenbenix.td.achieve
 		public bool Check(AchievePrereqCheck inc)
 		{
 			if (category != inc.Category) return false;
-			if (type == AchievePrereqTypes.Eq)
+			if (type == AchievePrereqTypes.Equals)
 			{
 				foreach (string v in inc.Values)
 				{

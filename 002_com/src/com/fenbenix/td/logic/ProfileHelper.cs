@@ -304,7 +304,7 @@ namespace com.fenbenix.td.logic
 				// Locked talents become New once the new level reaches their minimum level.
 				foreach (var talent in profile.Talents.Values)
 				{
-					if (talent.Status == Talent.States.НotAvailable && talent.TalentSL.minPlayerLevel <= level)
+					if (talent.Status == Talent.States.NotAvailable && talent.TalentSL.minPlayerLevel <= level)
 					{
 						talent.Status = Talent.States.New;
 						addNewTalents = true;

@@ -10,6 +10,13 @@ namespace com.fenbenix.td.model {
 	/// below clears it on "EvolLevel" or "Power".
 	/// </summary>
 	public class Card : DynamicObservableObject<Card>, ICloneable, IComparable<Card> {
+		/// <summary>
+		/// Values of Status: New until the collection screen has shown the card, then 1 (seen).
+		/// </summary>
+		public static class States {
+			public const int New = 0;
+		}
+
 		private string                _id = string.Empty;
 		private Cards                 _key = Cards.None;
 		private SecureInt32           _evolLevel = SecureInt32.Zero;
@@ -146,7 +153,7 @@ namespace com.fenbenix.td.model {
 		public static Card Create(Cards key) {
 			var resource = ResourceManager.Instance.CardResources[key];
 			// Only tower cards with a rarity start at evolution level 1. All others keep 0.
-			if (resource.CardSL.category == CardCategory.Tower && resource.CardSL.rarity != Rarities.None)
+			if (resource.CardSL.category == CardCategories.Tower && resource.CardSL.rarity != CardRarity.None)
 				return new Card {Key = key, EvolLevel = 1};
 			return new Card {Key = key};
 		}

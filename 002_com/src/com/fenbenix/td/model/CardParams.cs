@@ -109,7 +109,7 @@ namespace com.fenbenix.td.model
 			{
 				if (_fusePower < 0.0f)
 				{
-					if (Rarity != CardRarity.Common)
+					if (Rarity != CardRarity.Normal)
 					{
 						if (TargetCard.EvolLevel > 0)
 						{
@@ -137,7 +137,7 @@ namespace com.fenbenix.td.model
 			get
 			{
 				if (_canBeFused == null)
-					_canBeFused = (Category == CardCategories.Tower || Category == CardCategories.Magic) && Rarity != CardRarity.Common && TargetCard.FuseLevel < CardResource.RaritySetting.levelLimit;
+					_canBeFused = (Category == CardCategories.Tower || Category == CardCategories.Magic) && Rarity != CardRarity.Normal && TargetCard.FuseLevel < CardResource.RaritySetting.levelLimit;
 				return _canBeFused.Value;
 			}
 		}
@@ -146,7 +146,7 @@ namespace com.fenbenix.td.model
 		{
 			get
 			{
-				return (Category == CardCategories.Tower || Category == CardCategories.Magic) && Rarity != CardRarity.Common && TargetCard.FuseLevel >= CardResource.RaritySetting.levelLimit;
+				return (Category == CardCategories.Tower || Category == CardCategories.Magic) && Rarity != CardRarity.Normal && TargetCard.FuseLevel >= CardResource.RaritySetting.levelLimit;
 			}
 		}
 
@@ -304,7 +304,7 @@ namespace com.fenbenix.td.model
 				if (_sellPriceInShop < 0)
 				{
 					//цена карты
-					if (Rarity != CardRarity.Common)
+					if (Rarity != CardRarity.Normal)
 					{
 						float price = CardResource.RaritySetting.basePrice;
 
@@ -1028,7 +1028,7 @@ namespace com.fenbenix.td.model
 
 		public string GetFuseLevelString(bool full)
 		{
-			if (Rarity != CardRarity.Common)
+			if (Rarity != CardRarity.Normal)
 			{
 				if (Category == CardCategories.Magic || Category == CardCategories.Tower)
 				{
@@ -1090,7 +1090,7 @@ namespace com.fenbenix.td.model
 		/// </summary>
 		public float GetCapacityByFuseLevel(int fLevel)
 		{
-			if (Rarity != CardRarity.Common)
+			if (Rarity != CardRarity.Normal)
 				return CardResource.RaritySetting.capacity * EvolutionSetting.capacityMod * ((fLevel - 1) * CardResource.RaritySetting.capacityFuseLevelMod + 1.0f);
 			else
 				return 1.0f;

@@ -6,6 +6,31 @@ using com.fenbenix.td.level;
 
 namespace com.fenbenix.td.model {
 	public class LevelStatistic : DynamicObservableObject<LevelStatistic> {
+		/// <summary>
+		/// Values of Status. Locked (0) levels are hidden and not saved; a level opened for play is
+		/// New until the level select panel is entered, then Seen; a Seen level with a win becomes
+		/// Cleared on the next entry. LevelStatuses, LevelStatus and LevelState name the same values.
+		/// </summary>
+		public static class Statuses {
+			public const int Locked = 0;
+			public const int New = 1;
+			public const int Seen = 2;
+			public const int Cleared = 3;
+		}
+
+		/// <summary>
+		/// Status a freshly generated grind level gets: it is shown as new.
+		/// </summary>
+		public const int LEVEL_STATUS_COMPLETE = Statuses.New;
+
+		/// <summary>
+		/// Statuses of a generated grind level as its map point sees them.
+		/// </summary>
+		public enum CompletedStatus : byte {
+			NEW = Statuses.New,
+			BROWSED = Statuses.Seen
+		}
+
 		private string _levelKey = String.Empty;
 		private GameModes _mode;
 		/// <summary>

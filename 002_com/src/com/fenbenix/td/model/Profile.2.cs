@@ -15,6 +15,17 @@ namespace com.fenbenix.td.model
 	/// </summary>
 	public class Talent : DynamicObservableObject<Talent>
     {
+		/// <summary>
+		/// Values of Status: not available below the talent's minimum player level, New once it
+		/// becomes available, Seen after the talents panel was entered.
+		/// </summary>
+		public static class States
+		{
+			public const int NotAvailable = 0;
+			public const int New = 1;
+			public const int Seen = 2;
+		}
+
 		private string _key = string.Empty;
 		[UpdateProperty]
         public string Key
@@ -203,7 +214,7 @@ namespace com.fenbenix.td.model
                     // the result is an empty string, which is cached like any other value.
                     foreach (var prereq in AchieveSL.prereqs)
                     {
-                        if (prereq.category == AchievePrereqCategories.Session && prereq.type == AchievePrereqTypes.LevelEquals)
+                        if (prereq.category == AchievePrereqCategories.Level && prereq.type == AchievePrereqTypes.Equals)
                         {
                             _levelEqualsPrerequisite = prereq.val;
                             break;

@@ -292,7 +292,7 @@ namespace com.fenbenix.td.model
         {
 			// When the last copy is permanent, one other copy of the same key must remain after
 			// the sale.
-			return targetCard.Params.Rarity >= Rarities.Common && (targetCard.Params.CardSL.lastIsPermanent ? CurrentCollection.Values.Any(c => c.Key == targetCard.Key && c != targetCard) : true);
+			return targetCard.Params.Rarity >= CardRarity.Normal && (targetCard.Params.CardSL.lastIsPermanent ? CurrentCollection.Values.Any(c => c.Key == targetCard.Key && c != targetCard) : true);
         }
 
 		public bool EnoughtMoneyToBuy(Card target)
@@ -607,7 +607,7 @@ namespace com.fenbenix.td.model
             else
             {
 				// Only returns a level that is no longer locked; null at the end of the story.
-				return StoryLevels.Values.FirstOrDefault(ls => ls.LevelSL.index == current.LevelSL.index + 1 && ls.Status > LevelStatistic.States.Locked);
+				return StoryLevels.Values.FirstOrDefault(ls => ls.LevelSL.index == current.LevelSL.index + 1 && ls.Status > LevelStatistic.Statuses.Locked);
             }
         }
 
@@ -636,7 +636,7 @@ namespace com.fenbenix.td.model
             }
             else
             {
-				return StoryLevels.Values.FirstOrDefault(ls => ls.LevelSL.index == current.LevelSL.index - 1 && ls.Status > LevelStatistic.States.Locked);
+				return StoryLevels.Values.FirstOrDefault(ls => ls.LevelSL.index == current.LevelSL.index - 1 && ls.Status > LevelStatistic.Statuses.Locked);
             }
         }
 
