@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using com.fenbenix.td.core;
 using com.fenbenix.td.transaction;
 using com.fenbenix.td.model;
 using UnityEngine;

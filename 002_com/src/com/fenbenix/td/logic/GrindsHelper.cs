@@ -95,7 +95,7 @@ namespace com.fenbenix.td.logic
         {
             var grinds = profile.Grinds;
             
-            uint satellites = ls.LevelSL.satellites;
+            int satellites = ls.LevelSL.satellites;
 
             bool changed = false;
 

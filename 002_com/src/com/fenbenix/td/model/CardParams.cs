@@ -683,7 +683,7 @@ namespace com.fenbenix.td.model
 				// modifier stays untouched. Each talent both enlarges and adds.
 				ent_mod = GetModifier (ent_mod.DeepCopy ());
 				
-				ModifierSL[] shooter_tal = BaseTalent.Instance.GetAllModificationTalentByEntityByName(EntityType);
+				ModifierSL[] shooter_tal = BaseTalent.Instance.GetAllModificationTalentByEntityByName(EntityType, CardResource.ShooterSL.name);
 				if (shooter_tal != null && shooter_tal.Length > 0) {
 					for(int i = 0; i < shooter_tal.Length; i++)
 					{
@@ -774,7 +774,7 @@ namespace com.fenbenix.td.model
 
 				ent_mod = GetModifier(ent_mod.DeepCopy());
 
-				ModifierSL[] shooter_tal = BaseTalent.Instance.GetAllModificationTalentByEntityByName(EntityType);
+				ModifierSL[] shooter_tal = BaseTalent.Instance.GetAllModificationTalentByEntityByName(EntityType, CardResource.ShooterSL.name);
 				if (shooter_tal != null && shooter_tal.Length > 0)
 				{
 					for (int i = 0; i < shooter_tal.Length; i++)
