@@ -4,6 +4,7 @@ using System.Xml.Serialization;
 using com.fenbenix.td.affecting.abilities;
 using com.fenbenix.td.affecting.modifiers;
 using com.fenbenix.td.prerequisits;
+using com.fenbenix.td.core;
 
 [Serializable]
 public class UpgradesSL {
