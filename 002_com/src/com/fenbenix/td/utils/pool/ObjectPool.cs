@@ -64,6 +64,15 @@ namespace com.fenbenix.td.utils.pool
 			}
 		}
 
+		/// <summary>Adds one object as a free one (an object made outside the pool).</summary>
+		public void AddFree(T obj)
+		{
+			if (null == obj || IsDead(obj) || _free.Contains(obj) || _busy.Contains(obj))
+				return;
+
+			_free.AddLast(obj);
+		}
+
 		public T GetFreeObject()
 		{
 			return GetFreeObject(null, null, false);
