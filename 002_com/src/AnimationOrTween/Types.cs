@@ -151,6 +151,7 @@ public enum StateEnum {
 	FreeBlank = 10,
 	Cooldown = 11,
 	Info = 12,
+	Explore = 13,
 };
 /// <summary>
 /// Values 0 to 11 match StateEnum member for member, so casting between the two enums is only
