@@ -50,6 +50,11 @@ public class MessageBoxManager : MonoBehaviour
         }
     }
 
+    public int Show(string caption, string message, string leftText, string centerText)
+    {
+        return Show(caption, message, leftText, centerText, null, null, false);
+    }
+
     public int Show(string caption, string message, string leftText, string centerText, string rightText)
     {
         return Show(caption, message, leftText, centerText, rightText, null, false);
@@ -63,17 +68,20 @@ public class MessageBoxManager : MonoBehaviour
 
     /// <summary>
     /// Shows a message box and returns its id (for SetRedButtonMSBox). The callback gets the name
-    /// of the clicked button. A modal box ignores clicks on the tint around it.
+    /// of the clicked button. With showCenterInfoLabel the message text is centred in the box;
+    /// otherwise it keeps the prefab's alignment.
     /// </summary>
     public int Show(string caption, string message, string leftText, string centerText, string rightText,
-        EventHandler<ResultEventArgs> returnResult, bool isModal)
+        EventHandler<ResultEventArgs> returnResult, bool showCenterInfoLabel)
     {
         MessageBoxController box = CreateBox<MessageBoxController>(messageBoxPrefab);
         if (box == null) {
             return -1;
         }
         SetTexts(box, caption, message, leftText, centerText, rightText);
-        box.IsModal = isModal;
+        if (showCenterInfoLabel) {
+            box.messageLabel.pivot = UIWidget.Pivot.Center;
+        }
         return Register(box, returnResult);
     }
 

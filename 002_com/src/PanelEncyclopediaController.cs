@@ -88,7 +88,7 @@ public class PanelEncyclopediaController : MonoBehaviour {
 
         //заполняем карточки
         cardGrid.sorted = false;// Не сортит
-        CreateGrid(cardGrid, ResourceManager.Instance.CardResources.Values.Where(cr => cr.CardSL.category == CardCategories.Unit && cr.CardSL.inEncyclopedia).Select(cr => cr.EntitySL).ToArray(), false, true, true);
+        CreateGrid(cardGrid, ResourceManager.Instance.CardResources.Values.Where(cr => cr.CardSL.category == CardCategories.Tower && cr.CardSL.inEncyclopedia).Select(cr => cr.EntitySL).ToArray(), false, true, true);
         CreateGrid(cardGrid, ResourceManager.Instance.CardResources.Values.Where(cr => cr.CardSL.category == CardCategories.Enchant && cr.CardSL.inEncyclopedia).Select(cr => cr.EntitySL).ToArray(), false, false, true);
         CreateGrid(cardGrid, ResourceManager.Instance.CardResources.Values.Where(cr => cr.CardSL.category == CardCategories.Magic && cr.CardSL.inEncyclopedia).Select(cr => cr.EntitySL).ToArray(), false, false, true);
         

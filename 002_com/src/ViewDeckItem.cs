@@ -172,9 +172,9 @@ public class ViewDeckItem : MonoBehaviour {
 			if (cci.Params.Category == com.fenbenix.td.core.CardCategories.Magic) {
 				price.icon.spriteName = "hourglassVerySmall";
 				price.label.text = cci.Params.CooldownString;
-			} else if (cci.Params.Category == com.fenbenix.td.core.CardCategories.Unit) {
+			} else if (cci.Params.Category == com.fenbenix.td.core.CardCategories.Tower) {
 				price.icon.spriteName = "primeVerySmall";
-				price.label.text = cci.Params.PrimeCostsString();
+				price.label.text = cci.Params.PrimeCostsString(0);
 			}
 			price.icon.MakePixelPerfect();
 			switch (cardItem.Params.Rarity) {
