@@ -6,6 +6,7 @@ using com.fenbenix.td.core;
 using com.fenbenix.td.model;
 using com.fenbenix.td.utils;
 using UnityEngine;
+using com.fenbenix.td.map;
 
 /// <summary>
 /// A spell placed on an entity or a field tile. On activation it plays its spawn effect, applies

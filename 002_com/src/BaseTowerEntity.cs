@@ -13,6 +13,7 @@ using com.fenbenix.td.utils;
 using com.fenbenix.td.utils.render;
 using Object = UnityEngine.Object;
 using com.fenbenix.td.gamecenter;
+using com.fenbenix.td.map;
 
 #endregion
 

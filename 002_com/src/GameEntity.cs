@@ -12,6 +12,7 @@ using com.fenbenix.td.entities;
 using com.fenbenix.td.utils;
 using com.fenbenix.td.utils.pool;
 using JsonFx.Json;
+using com.fenbenix.td.map;
 
 [RequireComponent(typeof(ParticleSystemComponent))]
 [RequireComponent(typeof(ModifierComponent))]

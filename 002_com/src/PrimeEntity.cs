@@ -4,6 +4,7 @@ using com.fenbenix.td.core;
 using com.fenbenix.td.affecting.modifiers;
 using com.fenbenix.td.entities.enemies;
 using com.fenbenix.td.utils;
+using com.fenbenix.td.map;
 
 /// <summary>
 /// Collectible prize that sits on a tile, is carried by an enemy, and walks back to the prime tile

@@ -1,6 +1,7 @@
 using com.fenbenix.td.core;
 using com.fenbenix.td.model;
 using UnityEngine;
+using com.fenbenix.td.map;
 
 /// <summary>
 /// Value type: copies taken from an array or collection hold their own flag, so setting entity on a

@@ -6,6 +6,7 @@ using com.fenbenix.td.core;
 using com.fenbenix.td.utils;
 using com.fenbenix.td.utils.pool;
 using UnityEngine;
+using com.fenbenix.td.map;
 
 namespace com.fenbenix.td.affecting.abilities
 {

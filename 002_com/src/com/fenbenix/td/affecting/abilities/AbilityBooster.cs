@@ -7,6 +7,7 @@ namespace com.fenbenix.td.affecting.abilities
     using com.fenbenix.td.affecting.abilities;
     using com.fenbenix.td.gui;
     using System;
+    using com.fenbenix.td.map;
 
     /// <summary>
     /// <c>AbilityBooster</c> class describes booster ability that

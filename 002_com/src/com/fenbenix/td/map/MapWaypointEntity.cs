@@ -1,0 +1,43 @@
+using com.fenbenix.td.ai;
+using com.fenbenix.td.core;
+using com.fenbenix.td.entities;
+
+namespace com.fenbenix.td.map
+{
+	/// <summary>
+	/// A map tile as a way point of the creeps' route graph: its tile type, the index of the path
+	/// it belongs to, and the entity (a tower) that occupies it.
+	/// </summary>
+	public class MapWaypointEntity : GameEntity, IWaypoint
+	{
+		public TileTypes _tileType = TileTypes.Unknown;
+		public int _pathIndex;
+
+		private bool _occupied;
+		private IGameEntity _occupiedBy;
+
+		public TileTypes tileType
+		{
+			get { return _tileType; }
+			set { _tileType = value; }
+		}
+
+		public int pathIndex
+		{
+			get { return _pathIndex; }
+			set { _pathIndex = value; }
+		}
+
+		public bool occupied
+		{
+			get { return _occupied; }
+			set { _occupied = value; }
+		}
+
+		public IGameEntity occupiedBy
+		{
+			get { return _occupiedBy; }
+			set { _occupiedBy = value; }
+		}
+	}
+}
