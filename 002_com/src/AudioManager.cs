@@ -182,7 +182,7 @@ public class AudioManager : Mediator
             towerSounds == true &&
             _voiceGroups.Count > 0 &&
             Time.time * 1000 - _lastVoiceCall * 1000> _nextVoiceTimeout &&
-            GameManager.Instance.currentPlayState == PlayState.PLAY &&
+            GameManager.Instance.currentPlayState == GamePlayStates.None &&
             GameManager.Instance.currentGameState != GameStates.Pause &&
             GameManager.Instance.currentGameState != GameStates.GameOver &&
             GameManager.Instance.currentGameState != GameStates.Win &&

@@ -673,11 +673,11 @@ public class BaseTowerEntity : GameEntity
 	}
 	private void GamePlayStateHasChanged(object state, EventArgs e)
 	{
-		if ((GamePlayStates)state == GamePlayStates.Dialog && _towerIcon != null)
+		if ((GamePlayStates)state == GamePlayStates.TalkNotification && _towerIcon != null)
 		{
 			_towerIcon.enabled = false;
 		}
-		if ((GamePlayStates)state == GamePlayStates.Play && _towerIcon != null && _upgradeLevel > -1)
+		if ((GamePlayStates)state == GamePlayStates.None && _towerIcon != null && _upgradeLevel > -1)
 		{
 			_towerIcon.enabled = true;
 		}

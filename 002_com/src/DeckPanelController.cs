@@ -212,7 +212,7 @@ public class DeckPanelController : Mediator
     /// </summary>
     private void GameStateHasChanged(object state, System.EventArgs e)
     {
-        if((GamePlayStates)state == GamePlayStates.TowerBuilt)
+        if((GamePlayStates)state == GamePlayStates.BuiltTower)
         {
             foreach(var controller in _decksList)
             {

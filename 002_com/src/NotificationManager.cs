@@ -494,7 +494,7 @@ public class NotificationManager : GameEntity
             PrecacheNotifications(20);
         }
 
-        if ((GameStates)state == GameStates.PreInitializeGameSession)
+        if ((GameStates)state == GameStates.Initializing)
         {
             _dialogs = MapManager.Instance.map.dialogs;
             // Starts at float.MaxValue. If the dialogs contain no timer, _nextDialogTime stays at
@@ -556,8 +556,8 @@ public class NotificationManager : GameEntity
         }
 
         //очищаем все если начался новый бой, перешли в сцену или выбрали уровень
-        if ((GameStates)state == GameStates.StartGameSession || (GameStates)state == GameStates.ExitGameSession ||
-            (GameStates)state == GameStates.LevelSelect)
+        if ((GameStates)state == GameStates.Start || (GameStates)state == GameStates.Exit ||
+            (GameStates)state == GameStates.SelectingLevel)
         {
             // StartGameSession, ExitGameSession and LevelSelect all drop every queued and visible
             // notification and reset the timers and fire counts.
@@ -565,7 +565,7 @@ public class NotificationManager : GameEntity
         }
 
         //очищаем преждевременно
-        if ((GameStates)state == GameStates.LevelSelect)
+        if ((GameStates)state == GameStates.SelectingLevel)
         {
             // The deck controller is only found in Awake, so after LevelSelect no cards are
             // blocked or unblocked until the next Awake.
@@ -602,7 +602,7 @@ public class NotificationManager : GameEntity
         }
 
         //возвращаем уничтоженное назад и убиваем видюху, если пользователь прорвал сцену в смерть
-        if ((GameStates)state == GameStates.ExitGameSession)
+        if ((GameStates)state == GameStates.Exit)
         {
             if (null != _currentCutsceneObject)
             {
@@ -684,34 +684,34 @@ public class NotificationManager : GameEntity
         }
 
         //проверяем, не наступили ли новые "триггерные" диалоги
-        if ((GamePlayStates)state == GamePlayStates.TowerPlaced || (GamePlayStates)state == GamePlayStates.TowerAlter ||
-            (GamePlayStates)state == GamePlayStates.TowerSold || (GamePlayStates)state == GamePlayStates.TowerApplyMagic ||
-            (GamePlayStates)state == GamePlayStates.TowerApplyEnchant || (GamePlayStates)state == GamePlayStates.TowerUpgradeStarted)
+        if ((GamePlayStates)state == GamePlayStates.BuiltTower || (GamePlayStates)state == GamePlayStates.AlterTower ||
+            (GamePlayStates)state == GamePlayStates.SellTower || (GamePlayStates)state == GamePlayStates.ApplyMagic ||
+            (GamePlayStates)state == GamePlayStates.ApplyEnchant || (GamePlayStates)state == GamePlayStates.UpgradeTower)
         {
             // MAX stands for no trigger. Each tower play state listed above maps to exactly one
             // trigger type.
             DialogTriggerTypes triggerType = DialogTriggerTypes.MAX;
-            if ((GamePlayStates)state == GamePlayStates.TowerSold)
+            if ((GamePlayStates)state == GamePlayStates.SellTower)
             {
                 triggerType = DialogTriggerTypes.Tower_sell;
             }
-            else if ((GamePlayStates)state == GamePlayStates.TowerApplyMagic)
+            else if ((GamePlayStates)state == GamePlayStates.ApplyMagic)
             {
                 triggerType = DialogTriggerTypes.Apply_magic;
             }
-            else if ((GamePlayStates)state == GamePlayStates.TowerApplyEnchant)
+            else if ((GamePlayStates)state == GamePlayStates.ApplyEnchant)
             {
                 triggerType = DialogTriggerTypes.Apply_enchant;
             }
-            else if ((GamePlayStates)state == GamePlayStates.TowerUpgradeStarted)
+            else if ((GamePlayStates)state == GamePlayStates.UpgradeTower)
             {
                 triggerType = DialogTriggerTypes.Tower_upgrade;
             }
-            else if ((GamePlayStates)state == GamePlayStates.TowerAlter)
+            else if ((GamePlayStates)state == GamePlayStates.AlterTower)
             {
                 triggerType = DialogTriggerTypes.Tower_alter;
             }
-            else if ((GamePlayStates)state == GamePlayStates.TowerPlaced)
+            else if ((GamePlayStates)state == GamePlayStates.BuiltTower)
             {
                 triggerType = DialogTriggerTypes.Tower_built;
             }

@@ -58,7 +58,7 @@ public class PortalEnemyEntity : BaseEnemyEntity
 	{
 		// Totems are collected on Init from the whole enemy pool; only Totems whose OnDie event
 		// text is DEMON_TOTEM_DIE qualify.
-		if((GameStates)state == GameStates.Init)
+		if((GameStates)state == GameStates.Initialized)
 		{
 			foreach(BaseEnemyEntity enemy in WavesManager.Instance.EnemyPool.AllObjects)
 			{

@@ -356,7 +356,7 @@ public class SessionDeckUIPanelController : Mediator {
 					} // if
 				} // foreach
 			} // if
-		} else if (GameStates.Run == (GameStates)state) {
+		} else if (GameStates.Resume == (GameStates)state) {
 			// Cards are restored only when the run resumes after a talk notification.
 			if (e is GamePlayStateEventArgs && GamePlayStates.TalkNotification == (e as GamePlayStateEventArgs).prevState) {
 				foreach (var card in _deckCards) {
@@ -368,7 +368,7 @@ public class SessionDeckUIPanelController : Mediator {
 		} else if (GameStates.Loaded == (GameStates)state) {
 			float money = GameManager.Instance.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Gold).modValue;
 			UpdateAvailableCards(money, false);
-		} else if (GameStates.TryReset == (GameStates)state) {
+		} else if (GameStates.Reset == (GameStates)state) {
 			foreach (var cardItemButton in _deckCards) {
 				if (cardItemButton.currentState != StateEnum.Locked && cardItemButton.currentState != StateEnum.Blocked && cardItemButton.currentState != StateEnum.Cooldown && cardItemButton.currentState != StateEnum.Blank && cardItemButton.currentState != StateEnum.FreeBlank && cardItemButton.currentState != StateEnum.Disabled) {
 					cardItemButton.SetState(StateEnum.Disabled);
@@ -386,7 +386,7 @@ public class SessionDeckUIPanelController : Mediator {
 	} // CameraFocusHasChanged
 
 	private void GamePlayStateHasChanged(object state, EventArgs e) {
-		if (GamePlayStates.TowerPlace == (GamePlayStates)state || GamePlayStates.TowerUpgrade == (GamePlayStates)state || GamePlayStates.MagicCast == (GamePlayStates)state) {
+		if (GamePlayStates.BuildingTower == (GamePlayStates)state || GamePlayStates.UpgradeTower == (GamePlayStates)state || GamePlayStates.ApplyingMagic == (GamePlayStates)state) {
 			foreach (var card in _deckCards) {
 				if (card.currentState == StateEnum.Selected) {
 					card.SetState(StateEnum.Deselected);
@@ -403,13 +403,13 @@ public class SessionDeckUIPanelController : Mediator {
 					// other spell with a cooldown gets the shared "globalMagicCooldown" instead.
 					if (((EntitySelectedEventArgs)e).selectedType == card.cardItem.Key && card.cooldown > 0 && isRecharge) {
 						card.SetState (StateEnum.Cooldown);
-					} else if(GamePlayStates.MagicCast == (GamePlayStates)state && CardCategories.Magic == card.cardCategory && card.currentState != StateEnum.Cooldown && card.cooldown > 0 && isRecharge) {
+					} else if(GamePlayStates.ApplyingMagic == (GamePlayStates)state && CardCategories.Magic == card.cardCategory && card.currentState != StateEnum.Cooldown && card.cooldown > 0 && isRecharge) {
 						card.cooldown = GlobalPreferences.Instance.GetValue("globalMagicCooldown").ToFloat();
 						card.SetState (StateEnum.Cooldown);
 					}// if
 				} // if else
 			} // foreach
-		} else if (GamePlayStates.MagicPlace == (GamePlayStates)state) {
+		} else if (GamePlayStates.ApplyMagic == (GamePlayStates)state) {
 			foreach (var card in _deckCards) {
 				if (card.currentState != StateEnum.Locked && card.currentState != StateEnum.Blocked && card.currentState != StateEnum.Cooldown && card.currentState != StateEnum.Blank && card.currentState != StateEnum.FreeBlank && card.currentState != StateEnum.Disabled) {
 					card.SetState(StateEnum.Normal);

@@ -114,7 +114,7 @@ public class SessionHUDController : Mediator {
 			} // if
 			
 		} // if
-		if (GameStates.TryReset == (GameStates)state) {
+		if (GameStates.Reset == (GameStates)state) {
 			AudioManager.Instance.EndAudio(true, true, false, false);
 		} // if
 		if (GameStates.SessionSuccess == (GameStates)state) {
@@ -135,7 +135,7 @@ public class SessionHUDController : Mediator {
 			_panelManager.StartSetCurrentPanel(6);
 
 		} // if
-		if (GameStates.TryReset == (GameStates)state && null != _towerMenu && null != _towerMenu.alteringTower) {
+		if (GameStates.Reset == (GameStates)state && null != _towerMenu && null != _towerMenu.alteringTower) {
 			_towerMenu.alteringTower.ShowArea( false );
 			_towerMenu.alteringTower = null;
 			_towerMenu.info.transform.position = new Vector3(0, Screen.height * 2, _towerMenu.startPosition.z);
@@ -180,7 +180,7 @@ public class SessionHUDController : Mediator {
 			} // if 
 		} // if
 		// InPlay
-		else if (GamePlayStates.StageNotification == (GamePlayStates)state || GamePlayStates.MagicPlace == (GamePlayStates)state || GamePlayStates.StageSelection == (GamePlayStates)state || GamePlayStates.Shop == (GamePlayStates)state) {
+		else if (GamePlayStates.StageNotification == (GamePlayStates)state || GamePlayStates.ApplyMagic == (GamePlayStates)state || GamePlayStates.StageSelection == (GamePlayStates)state || GamePlayStates.Shop == (GamePlayStates)state) {
 
 			if ( null != _towerMenu && null != _towerMenu.alteringTower ) {
 					_towerMenu.alteringTower.ShowArea( false );

@@ -187,11 +187,11 @@ public class SessionInfoPanelController : Mediator
 	{
 		// A pause sets a flag so the next Playing or PlacingTowers state resumes the counters
 		// instead of zeroing them.
-		if((int)newState == (int)GameStates.Paused)
+		if((int)newState == (int)GameStates.Pause)
 			_resetsPause = true;
 
-		if ((int)newState == (int)GameStates.Playing ||
-		    (int)newState == (int)GameStates.PlacingTowers)
+		if ((int)newState == (int)GameStates.Play ||
+		    (int)newState == (int)GameStates.Start)
 		{
 			// Entering play without a preceding pause resets both counters and pulses to zero.
 			if(!_resetsPause)

@@ -249,7 +249,7 @@ public class SessionTowerMenuUIPanelController : Mediator
         // The sender carries the new state as a boxed int, so it is unboxed to int first and then
         // cast to the enum.
         var playState = (GamePlayStates)(int)state;
-        if (playState == GamePlayStates.Upgrade
+        if (playState == GamePlayStates.UpgradeTower
             || playState == GamePlayStates.SellTower) {
             transform.position = startPosition;
         }

@@ -153,7 +153,7 @@ public class TalkNotificationEntity : NotificationEntity
 		{
 			// Only active hints with no game-state or play-state dismiss trigger go with this
 			// talk. The others wait for their own trigger.
-			if( hintEntity.setting.dismissOnGameState == GameStates.Nothing && hintEntity.setting.dismissOnPlayState == GamePlayStates.None && hintEntity.isActive )
+			if( hintEntity.setting.dismissOnGameState == GameStates.None && hintEntity.setting.dismissOnPlayState == GamePlayStates.None && hintEntity.isActive )
 			{
 				hintEntity.Dismiss();
 			}

@@ -535,6 +535,8 @@ namespace com.fenbenix.td.core
 		[System.Xml.Serialization.XmlEnumAttribute("Death")] Death = 2,
 		[System.Xml.Serialization.XmlEnumAttribute("Timer")] Timer = 3,
 		[System.Xml.Serialization.XmlEnumAttribute("Hit")] Hit = 4,
+		[System.Xml.Serialization.XmlEnumAttribute("Immediate")] Immediate = 5,
+		[System.Xml.Serialization.XmlEnumAttribute("None")] None = 6,
 	}
 	/// <summary>
 	/// The underlying type is long because the flag values go past the int range: RangeAccelerator
@@ -593,7 +595,9 @@ namespace com.fenbenix.td.core
 		Fall = 4,
 		Death = 5,
 		Idle = 6,
-		MAX = 7,
+		Attack1 = 7,
+		Action1 = 8,
+		MAX = 9,
 	}
 	public enum BulletTypes
 	{

@@ -65,6 +65,13 @@ namespace com.fenbenix.td.core
 		/// AlterTower is declared last, so its integer follows every other state and adding states
 		/// before it changes its value.
 		/// </summary>
-		AlterTower
+		AlterTower,
+
+		SwitchToTowerMenu,
+		StageNotification,
+		StageSelection,
+		Shop,
+		MiniGame,
+		FDAchievementCompleted
 	}
 }

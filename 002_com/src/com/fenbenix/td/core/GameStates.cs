@@ -50,6 +50,21 @@ namespace com.fenbenix.td.core
 		/// <summary>
 		/// Для совместимости со старым движком
 		/// </summary>
-		Exit
+		Exit,
+
+		Login,
+		Continue,
+		FirstPause,
+		SettingsClosed,
+		Dialog,
+		BossFightStart,
+		BossFightEnd,
+		EndLevel,
+		SessionSuccess,
+		SessionFailed,
+
+		DEFAULT,
+		LEAVED,
+		DIED
 	}
 }
