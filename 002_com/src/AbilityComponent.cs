@@ -391,7 +391,7 @@ public class AbilityComponent : GameEntityComponent, IGameEntityComponent
 		                            {
 		                                if( ability.CompareTo( currAffectAbility ) > 0 )
 		                                {
-		                                    currAffectAbility.PingDown();
+		                                    currAffectAbility.PingDown(false);
 		                                    // Called by hand so the other component's listeners
 		                                    // learn of the ping down.
 		                                    currAffectAbility.parentComponent
@@ -405,7 +405,7 @@ public class AbilityComponent : GameEntityComponent, IGameEntityComponent
 		                        }
 		                    }
 
-							ability.PingUp();
+							ability.PingUp(false);
 						}
 						else
 							ability.Start();

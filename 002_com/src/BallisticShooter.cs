@@ -113,7 +113,7 @@ public class BallisticShooter : InterceptorShooter
 			)
 		)
 		{
-			GetTarget();
+			GetTarget(null, null);
 		}
 
 		#region ROTATION

@@ -274,12 +274,12 @@ public abstract class BaseBulletEntity : GameEntity, IMediatable, IShootable, IR
 
         if (null != _modifierComponent && null != modifier)
 		{
-		    _modifierComponent.ApplyModifier(modifier);
+		    _modifierComponent.ApplyModifier(modifier, true);
 		}
 		
 		if(null != _abilityComponent && (abilities.Count > 0))
 		{
-		    _abilityComponent.AddAbilities(abilities);
+		    _abilityComponent.AddAbilities(abilities, true);
 		}
 
         _targetPoint = (pTargetPoint == Vector3.zero) ? target.info.transform.position : pTargetPoint;
@@ -375,12 +375,12 @@ public abstract class BaseBulletEntity : GameEntity, IMediatable, IShootable, IR
             // the shooter is already in place at that point.
             if (null != _modifierComponent && null != modifier)
             {
-                _modifierComponent.ApplyModifier(modifier);
+                _modifierComponent.ApplyModifier(modifier, true);
             }
 
             if (null != _abilityComponent && (abilities.Count > 0))
             {
-                _abilityComponent.AddAbilities(abilities);
+                _abilityComponent.AddAbilities(abilities, true);
             }
 
             _targetPoint = (pTargetPoint == Vector3.zero) ? targets[0].info.transform.position : pTargetPoint;

@@ -47,7 +47,7 @@ public class BaseEnchantEntity : GameEntity, IReusable {
     if (_geEntitySL != null && _geEntitySL.setting != null) {
       if (null != modifierComponent &&
           _geEntitySL.setting.modifier != null) {
-        modifierComponent.ApplyModifier(new Modifier(_geEntitySL.setting.modifier.fields));
+        modifierComponent.ApplyModifier(new Modifier(_geEntitySL.setting.modifier.fields), true);
       }
 
       // Cooldown is read only when present; otherwise it stays at its previous value or zero, and
@@ -75,7 +75,7 @@ public class BaseEnchantEntity : GameEntity, IReusable {
       // The flag makes the tween play once per application.
       if (null != _enchantIconSprite && !_blinking) {
         _blinking = true;
-        if (null != _blinkTween) _blinkTween.Play();
+        if (null != _blinkTween) _blinkTween.Play(true);
       }
     }
     

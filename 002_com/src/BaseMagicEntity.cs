@@ -128,7 +128,7 @@ public class BaseMagicEntity : GameEntity, IReusable
 
             //apply base stats
 			if (null != modifierComponent && _geEntitySL.setting != null && _geEntitySL.setting.modifier != null)
-	            modifierComponent.ApplyModifier(new Modifier(_geEntitySL.setting.modifier.CloneFields()));
+	            modifierComponent.ApplyModifier(new Modifier(_geEntitySL.setting.modifier.CloneFields()), true);
 
 	        // applying modifiers to magic due to talent bonuses
 	        ModifierSL modifierSl = new ModifierSL();
@@ -147,7 +147,7 @@ public class BaseMagicEntity : GameEntity, IReusable
             modifierComponent.currentModifier.SaveToDefault();
 
 			if (_geEntitySL != null && _geEntitySL.setting != null && _geEntitySL.setting.abilities != null)
-	            abilityComponent.AddAbilities(_geEntitySL.setting.abilities);
+	            abilityComponent.AddAbilities(_geEntitySL.setting.abilities, true);
 		
 			// This dereferences _geEntitySL inside its own null check, so it only runs when the
 			// entity settings were found.

@@ -704,7 +704,7 @@ public abstract class BaseShooter : GameEntity, com.fenbenix.td.entities.enchant
 			Affect affect = GameManager.Instance.affectsPool.GetFreeObject();
 			if (null != affect)
 			{
-				affect.InitializeAffect(modifierComponent.Clone(), abilityComponent.Clone(entityType, false), AffectTypes.Positive);
+				affect.InitializeAffect(modifierComponent.Clone(), abilityComponent.Clone(entityType, false), 1);
 				affect.Activate();
 				affect.ApplyToEntityBy(target, this);
 			}

@@ -17,7 +17,7 @@ using com.fenbenix.td.map;
 
 #endregion
 
-public class BaseTowerEntity : GameEntity
+public class BaseTowerEntity : GameEntity, com.fenbenix.td.entities.enchants.IEnchantable
 {
 	#region restore status after load from file
 

@@ -224,7 +224,7 @@ public class MoveByPathComponent : MoveComponent
                                 lifeModifier.modValue = -((BaseEnemyEntity) Owner).CapturedPrimeCount;
                             }
                         }
-                        GameManager.Instance.modifierComponent.ApplyModifier(tempModifier);
+                        GameManager.Instance.modifierComponent.ApplyModifier(tempModifier, false);
                     }
                 }
                 else
@@ -246,10 +246,10 @@ public class MoveByPathComponent : MoveComponent
                                     ModifierFieldTypes.Lives].modValue;
                         }
 
-                        GameManager.Instance.modifierComponent.ApplyModifier(tempModifier);
+                        GameManager.Instance.modifierComponent.ApplyModifier(tempModifier, false);
                     }
                     else
-                        GameManager.Instance.modifierComponent.ApplyModifier(modComponent.currentModifier);
+                        GameManager.Instance.modifierComponent.ApplyModifier(modComponent.currentModifier, false);
                 }
 
                 // The kill list is joined and movement halted only while the player still has
@@ -273,7 +273,7 @@ public class MoveByPathComponent : MoveComponent
                 }
                 if (Owner is PrimeEntity && !((PrimeEntity) Owner).IsOwned)
                 {
-                    modComponent.ApplyModifier(Owner.modifierComponent.currentModifier);
+                    modComponent.ApplyModifier(Owner.modifierComponent.currentModifier, false);
                 }
 
                 if (Owner is BaseEnemyEntity && ((BaseEnemyEntity) Owner).isAbleToCapturePrime)
@@ -290,7 +290,7 @@ public class MoveByPathComponent : MoveComponent
                         Owner.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Prime).modValue =
                             -nodeValue;
                     }
-                    modComponent.ApplyModifier(Owner.modifierComponent.currentModifier);
+                    modComponent.ApplyModifier(Owner.modifierComponent.currentModifier, false);
                     // After the tile is emptied, an enemy not yet at the last checkpoint reroutes
                     // straight to the final checkpoint from here, keeping its current position
                     // through the reset.

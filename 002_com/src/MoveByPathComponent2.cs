@@ -175,13 +175,13 @@ public class MoveByPathComponent2 : MoveComponent
                             {
                                 tempMod.modType = ModifierFieldTypes.Lives;
                             }
-                            GameManager.Instance.modifierComponent.ApplyModifier(tempModifier);
+                            GameManager.Instance.modifierComponent.ApplyModifier(tempModifier, false);
 
                         }
                     }
                     else
                     {
-                        GameManager.Instance.modifierComponent.ApplyModifier(modifierComponentToApply.currentModifier); 
+                        GameManager.Instance.modifierComponent.ApplyModifier(modifierComponentToApply.currentModifier, false); 
                     }
 
 
@@ -201,12 +201,12 @@ public class MoveByPathComponent2 : MoveComponent
                     }
                     if (Owner is PrimeEntity && !((PrimeEntity)Owner).IsOwned)
                     {
-                        modifierComponentToApply.ApplyModifier(Owner.modifierComponent.currentModifier);
+                        modifierComponentToApply.ApplyModifier(Owner.modifierComponent.currentModifier, false);
                     }
                     // An enemy not already carrying a prime hands its prime modifier to the tile.
                     if (Owner is BaseEnemyEntity && !((BaseEnemyEntity)Owner).isCarryingPrime)
                     {
-                        modifierComponentToApply.ApplyModifier(Owner.modifierComponent.currentModifier);
+                        modifierComponentToApply.ApplyModifier(Owner.modifierComponent.currentModifier, false);
                     }
                 }
             }

@@ -125,7 +125,7 @@ public class TalentDeckController : MonoBehaviour
         {
             icon.disabledIcon = _activeTalent.TalentSL.icon;
             icon.enabledIcon = _activeTalent.TalentSL.icon;
-            icon.transform.parent.GetComponent<UITweenContainer>().Play();
+            icon.transform.parent.GetComponent<UITweenContainer>().Play(true);
             UpdateDeck();
         }
     }
@@ -391,7 +391,7 @@ public class TalentDeckController : MonoBehaviour
         
         // Level is set locally before UpdateDeck so the panel switches to Bought straight away.
         _activeTalent.Level = 1;
-        icon.transform.parent.GetComponent<UITweenContainer>().Play();
+        icon.transform.parent.GetComponent<UITweenContainer>().Play(true);
         AudioManager.Instance.PlayGUISound("Booster");
         icon.Talent = _activeTalent;
         FreePointsChanged(_activeTalent, EventArgs.Empty);
@@ -439,6 +439,6 @@ public class TalentDeckController : MonoBehaviour
         icon.transform.parent.GetComponent<UITweenContainer>().vector3Tweens[1].to.x = icon.transform.parent.transform.localPosition.x + icon.bg.transform.localScale.x * 0.14999998f;
         icon.transform.parent.GetComponent<UITweenContainer>().vector3Tweens[1].to.y = icon.transform.parent.transform.localPosition.y - icon.bg.transform.localScale.y * 0.14999998f;
         icon.transform.parent.GetComponent<UITweenContainer>().vector3Tweens[1].to.z = icon.transform.parent.transform.localPosition.z;
-        icon.transform.parent.GetComponent<UITweenContainer>().Play();
+        icon.transform.parent.GetComponent<UITweenContainer>().Play(true);
     }
 }

@@ -173,7 +173,7 @@ namespace com.fenbenix.td.affecting.abilities
         {
             // The collider is rebuilt only for a PrepareForward state that carries an upgrade of
             // this tower, using the upgraded tower's radius.
-            if (GamePlayState.PrepareForward == (GamePlayState)state)
+            if (GamePlayStates.UpgradeTower == (GamePlayStates)state)
             {
                 UpgradeTowerEventArgs args = e as UpgradeTowerEventArgs;
                 if (null != args && null != args.UpgradedTower && _parentTower == args.UpgradedTower)

@@ -144,7 +144,7 @@ namespace com.fenbenix.td.affecting.abilities
                         _beamTickCounter++;
                     }
 
-                    PingUp();
+                    PingUp(false);
                 }
 
                 return true;

@@ -114,7 +114,7 @@ namespace com.fenbenix.td.affecting.abilities
 
         private void GamePlayStateHasChanged(object state, System.EventArgs e)
         {
-            if (GamePlayState.PrepareForward == (GamePlayState)state)
+            if (GamePlayStates.UpgradeTower == (GamePlayStates)state)
             {
                 UpgradeTowerEventArgs args = e as UpgradeTowerEventArgs;
                 if (null != args && null != args.UpgradedTower && null != args.UpgradedTower)

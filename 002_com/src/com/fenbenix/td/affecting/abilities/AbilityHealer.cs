@@ -69,7 +69,7 @@ namespace com.fenbenix.td.affecting.abilities
                 {
                     // The trigger collider reports enemies through OnTriggerEnter and
                     // OnTriggerExit below.
-                    parentComponent.parentAffect.InitColliderWithRadiusAndDelegate(settings.radius, (ITriggerDelegate)this, RigidbodyType.Kinematic);
+                    parentComponent.parentAffect.InitColliderWithRadiusAndDelegate(settings.radius, (ITriggerDelegate)this, 1);
                 }
             }
 

@@ -246,7 +246,7 @@ namespace com.fenbenix.td.affecting.abilities
                     }
                     // A fresh copy of the modifier per target keeps one target's changes out of
                     // another's.
-                    newAffect.InitializeAffect(_splashModifier.DeepCopy(), newAbilities);
+                    newAffect.InitializeAffect(_splashModifier.DeepCopy(), newAbilities, 1);
                     newAffect.Activate();
                     newAffect.ApplyToEntityBy(target, parentComponent.Owner);
                 }

@@ -96,7 +96,7 @@ namespace com.fenbenix.td.affecting.abilities
                     modF.modValue = 1.5f;
                     _splashModifier.AddField(modF);
 
-                    newAffect.InitializeAffect(_splashModifier, newAbilities);
+                    newAffect.InitializeAffect(_splashModifier, newAbilities, 1);
                     newAffect.Activate();
                     newAffect.ApplyToEntityBy(_enemyToAffect, parentComponent.parentAffect.Source);
                     // Deactivated only once an affect was obtained, so an empty pool leaves the

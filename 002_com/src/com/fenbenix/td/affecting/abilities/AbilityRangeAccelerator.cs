@@ -169,7 +169,7 @@ namespace com.fenbenix.td.affecting.abilities
                     List<IAbility> newAbilities = new List<IAbility>();
                     newAbilities.Add(acc);
                     // Empty modifier: the effect comes only from the Accelerator ability.
-                    newAffect.InitializeAffect(new Modifier(), newAbilities);
+                    newAffect.InitializeAffect(new Modifier(), newAbilities, 1);
                     newAffect.Activate();
                     newAffect.ApplyToEntityBy(ge, parentComponent.Owner);
             }

@@ -92,7 +92,7 @@ namespace com.fenbenix.td.affecting.abilities
                         acc.WaitForPingUp = true;
                         List<IAbility> newAbilities = new List<IAbility>();
                         newAbilities.Add(acc);
-                        newAffect.InitializeAffect(new Modifier(), newAbilities);                      
+                        newAffect.InitializeAffect(new Modifier(), newAbilities, 1);                      
                         newAffect.Activate();
                         newAffect.ApplyToEntityBy(ge, parentComponent.Owner);
                     }
@@ -138,7 +138,7 @@ namespace com.fenbenix.td.affecting.abilities
                         acc.WaitForPingUp = true;
                         List<IAbility> newAbilities = new List<IAbility>();
                         newAbilities.Add(acc);
-                        newAffect.InitializeAffect(new Modifier(), newAbilities);
+                        newAffect.InitializeAffect(new Modifier(), newAbilities, 1);
                         newAffect.Activate();
 
                         newAffect.ApplyToEntityBy(ge, parentComponent.Owner);

@@ -456,7 +456,7 @@ public class BaseEnemyEntity : GameEntity, com.fenbenix.td.core.IMediatable, com
 			Affect affect = GameManager.Instance.affectsPool.GetFreeObject();
 			if(null != affect)
 			{
-				affect.InitializeAffect(new Modifier(), _geEntitySL.setting.GetCloneAbilities());
+				affect.InitializeAffect(new Modifier(), _geEntitySL.setting.GetCloneAbilities(), 1);
 				affect.info.transform.position = info.transform.position;
 				affect.Activate();
 				affect.ApplyToEntityBy(this,this);
