@@ -1,4 +1,5 @@
 using com.fenbenix.td.utils;
+using com.fenbenix.td.core;
 using UnityEngine;
 using System.Collections.Generic;
 using System;

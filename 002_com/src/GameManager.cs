@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using com.fenbenix.td.affecting.abilities;
 using com.fenbenix.td.affecting.modifiers;
@@ -79,6 +80,9 @@ public class GameManager : GameEntity
 			gameObject.AddComponent<ModifierComponent>();
 
 		base.Awake();
+
+		_modifierComponent.onModifierApplied += ModifierHasChanged;
+		_modifierComponent.onModifierUnapplied += ModifierHasChanged;
 
 		if (GlobalPreferences.Instance != null)
 			gameOverDelay = GlobalPreferences.Instance.GetValue(PreferenceNames.GAME_OVER_DELAY, gameOverDelay.ToString(System.Globalization.CultureInfo.InvariantCulture)).ToFloat();
@@ -268,6 +272,20 @@ public class GameManager : GameEntity
 		field.isApplyToDefault = false;
 		field.valueType.type = ModifierValueTypes.isRealValue;
 		return field;
+	}
+
+	/// <summary>
+	/// Each Gold / Lives change of the player goes out through onModFieldValueChanged with the
+	/// field's new value.
+	/// </summary>
+	private void ModifierHasChanged(Modifier changed)
+	{
+		Modifier current = _modifierComponent.currentModifier;
+		foreach (ModifierFieldTypes type in new List<ModifierFieldTypes>(changed.fields.Keys))
+		{
+			if (current.HasModifierField(type))
+				OnModFieldChanged(new ModifierFieldChangeEventArgs(current.GetFieldByType(type)));
+		}
 	}
 
 	/// <summary>
