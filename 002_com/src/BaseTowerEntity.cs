@@ -13,10 +13,11 @@ using com.fenbenix.td.utils;
 using com.fenbenix.td.utils.render;
 using Object = UnityEngine.Object;
 using com.fenbenix.td.gamecenter;
+using com.fenbenix.td.map;
 
 #endregion
 
-public class BaseTowerEntity : GameEntity
+public class BaseTowerEntity : GameEntity, com.fenbenix.td.entities.enchants.IEnchantable
 {
 	#region restore status after load from file
 
@@ -672,11 +673,11 @@ public class BaseTowerEntity : GameEntity
 	}
 	private void GamePlayStateHasChanged(object state, EventArgs e)
 	{
-		if ((GamePlayStates)state == GamePlayStates.Dialog && _towerIcon != null)
+		if ((GamePlayStates)state == GamePlayStates.TalkNotification && _towerIcon != null)
 		{
 			_towerIcon.enabled = false;
 		}
-		if ((GamePlayStates)state == GamePlayStates.Play && _towerIcon != null && _upgradeLevel > -1)
+		if ((GamePlayStates)state == GamePlayStates.None && _towerIcon != null && _upgradeLevel > -1)
 		{
 			_towerIcon.enabled = true;
 		}

@@ -7,6 +7,7 @@ namespace com.fenbenix.td.affecting.abilities
     using com.fenbenix.td.affecting.abilities;
     using com.fenbenix.td.gui;
     using System;
+    using com.fenbenix.td.map;
 
     /// <summary>
     /// <c>AbilityBooster</c> class describes booster ability that
@@ -113,7 +114,7 @@ namespace com.fenbenix.td.affecting.abilities
 
         private void GamePlayStateHasChanged(object state, System.EventArgs e)
         {
-            if (GamePlayState.PrepareForward == (GamePlayState)state)
+            if (GamePlayStates.UpgradeTower == (GamePlayStates)state)
             {
                 UpgradeTowerEventArgs args = e as UpgradeTowerEventArgs;
                 if (null != args && null != args.UpgradedTower && null != args.UpgradedTower)
