@@ -33,7 +33,7 @@ public class BaseEnchantEntity : GameEntity, IReusable {
 
     _entityType        = GameEntityTypes.Enchant;
     _enchantsContainer = GameObject.Find("_Enchants").transform;
-    _enchantIconSprite = info.transform.SearchForGameObject("EnchantIconSprite").GetComponent<UISprite>();
+    _enchantIconSprite = SearchForGameObject(info.transform, "EnchantIconSprite").GetComponent<UISprite>();
     
     _blinkTween = GetComponent<UITweenContainer>();
   }

@@ -91,7 +91,7 @@ public class BaseTalent
     /// </summary>
     private void ApplayTalents(Profile profile)
     {
-        foreach (var pair in profile.Talents)
+        foreach (KeyValuePair<string, Talent> pair in profile.Talents)
         {
             if (lastTalentLevels[pair.Key] != pair.Value.Level)
             {

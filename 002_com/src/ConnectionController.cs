@@ -78,7 +78,6 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 			});
 		});
 		Create<ProfileManager>("ProfileManager", p => p.doNotDestroy = true);
-		Create<StatisticsManager>("StatisticsManager", null);
 		Create<LevelManager>("LevelManager", l => l.doNotDestroy = true);
 		Create<SyncManager>("SyncManager", s => { s.doNotDestroy = true; s.enabled = false; });
 		Create<UILoadScreen>("UILoadScreen", u =>

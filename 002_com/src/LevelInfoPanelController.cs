@@ -298,7 +298,7 @@ public class LevelInfoPanelController : MonoBehaviour
 					cardCount = ResourceManager.Instance.RandomGroups.GetGroup(levelInfo.LevelStatistic.LevelSL.reward.rewardDrop.rg).collectedCount;
 				else if (levelInfo.LevelStatistic.LevelSL.reward.rewardCards!=null)
 					cardCount = levelInfo.LevelStatistic.LevelSL.reward.rewardCards.Count(key => ResourceManager.Instance.CardResources[key].CardSL.isCollect);
-				else if (levelInfo.LevelStatistic.LevelSL.mode!=GameModes.Story)
+				else if (levelInfo.LevelStatistic.LevelSL.mode!=GameModes.Normal)
 					cardCount = 3;
 				else
 					cardCount = 0;
