@@ -83,12 +83,22 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		Create<UILoadScreen>("UILoadScreen", u =>
 		{
 			u.doNotDestroy = true;
-			u.loadBG = new GameObject("LoadBG");
-			u.loadBar = new GameObject("LoadBar");
-			u.loadBG.transform.parent = u.transform;
-			u.loadBar.transform.parent = u.transform;
+			u.loadBG = Child(u.gameObject, "LoadBG");
+			u.loadBar = Child(u.gameObject, "LoadBar");
+			// The loader finds its progress bar by name, with its label, and its tool tip among its children.
+			GameObject progressBar = Child(u.loadBar, "LoaderPB");
+			progressBar.AddComponent<UISlider>();
+			Child(progressBar, "Label").AddComponent<UILabel>();
+			Child(u.loadBar, "ToolTip").AddComponent<UILabel>();
 			u.loadPanelController = u.loadBar.AddComponent<LoaderPanelController>();
 		});
+	}
+
+	private static GameObject Child(GameObject parent, string name)
+	{
+		var go = new GameObject(name);
+		go.transform.parent = parent.transform;
+		return go;
 	}
 
 	/// <summary>
