@@ -154,6 +154,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		}
 
 		StatisticsManager.Instance.InitLevelManager(LevelManager.Instance);
+		SyncManager.Instance.enabled = true;
 		LevelManager.Instance.MenuLoaded += (sender, e) => IsBooted = true;
 		LevelManager.Instance.BackToMenu();
 	}
