@@ -57,6 +57,11 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 			p.doNotDestroy = true;
 		});
 
+		var cameraObject = new GameObject("Main Camera");
+		cameraObject.tag = "MainCamera";
+		cameraObject.AddComponent<Camera>();
+		DontDestroyOnLoad(cameraObject);
+
 		var settingsObject = new GameObject(OFFLINE_SETTINGS);
 		DontDestroyOnLoad(settingsObject);
 		var settings = settingsObject.AddComponent<TransactionManagerSettings>();
@@ -79,6 +84,11 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		});
 		Create<ProfileManager>("ProfileManager", p => p.doNotDestroy = true);
 		Create<LevelManager>("LevelManager", l => l.doNotDestroy = true);
+		Create<Library>(Constants.LIBRARY_NAME, l =>
+		{
+			l.doNotDestroy = true;
+			l.voiceNTowerIdle = l.voiceNTowerCombat = l.voiceNTowerIdleEnglish = l.voiceNTowerCombatEnglish = new LibrarySound[0];
+		});
 		Create<SyncManager>("SyncManager", s => { s.doNotDestroy = true; s.enabled = false; });
 		Create<UILoadScreen>("UILoadScreen", u =>
 		{

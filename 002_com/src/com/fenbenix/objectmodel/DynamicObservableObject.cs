@@ -74,7 +74,7 @@ namespace com.fenbenix.objectmodel
 		{
 			// The cast throws if a stored value has a different type than TResult, for example an
 			// int read as a long.
-			return (TResult)Get(propertyName, defaultResult);
+			return (TResult)Get(propertyName, (object)defaultResult);
 		}
 
 		public virtual object Get(string propertyName, object defaultResult)
