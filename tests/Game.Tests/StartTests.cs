@@ -40,6 +40,19 @@ namespace Game.Tests
 			Boot();
 			Assert.Equal("Second", ProfileManager.Instance.Profile.Name);
 		}
+
+		[Fact]
+		public void AProcessorsErrorAnswerReachesTheCallerAsAServerActionException()
+		{
+			Boot();
+			int silver = ProfileManager.Instance.Profile.Silver;
+
+			ITransaction bought = ProfileManager.Instance.BuyTalent(new com.fenbenix.td.model.Talent { Key = "no_such_talent" });
+
+			Assert.True(bought.IsDone);
+			Assert.Equal(401, Assert.IsType<ServerActionException>(bought.Error).Id);
+			Assert.Equal(silver, ProfileManager.Instance.Profile.Silver);
+		}
 	}
 
 	public class MockServerTests : EngineFixture
@@ -55,7 +68,7 @@ namespace Game.Tests
 		{
 			Server();
 
-			ITransaction login = ProfileManager.Instance.OfflineLogin();
+			ITransaction login = ProfileManager.Instance.GetFriends();
 
 			Assert.True(login.IsDone);
 			Assert.IsType<ServerActionException>(login.Error);
