@@ -239,6 +239,30 @@ namespace UnityEngine
 			throw new ArgumentException("AddComponent: class '" + name + "' not found");
 		}
 
+		// ---- serialized fields ----
+		/// Unity's serializer leaves no serialized field of a script null: strings become "", arrays and
+		/// lists empty, [Serializable] classes new instances (to a depth of 7); so does the stand-in.
+		internal static void InitSerializedFields(object target, int depth = 0)
+		{
+			if (depth > 7 || target.GetType().Assembly == typeof(Engine).Assembly) return;
+			for (Type t = target.GetType(); t != null && !EngineBase(t) && t != typeof(object); t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) || f.GetValue(target) != null) continue;
+					Type ft = f.FieldType;
+					object value = null;
+					if (ft == typeof(string)) value = "";
+					else if (ft.IsArray && ft.GetArrayRank() == 1) value = Array.CreateInstance(ft.GetElementType(), 0);
+					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(ft);
+					else if (ft.IsClass && !ft.IsAbstract && ft.IsSerializable && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
+					{
+						value = Activator.CreateInstance(ft);
+						InitSerializedFields(value, depth + 1);
+					}
+					if (value != null) f.SetValue(target, value);
+				}
+		}
+
 		// ---- Instantiate's copy ----
 		static bool EngineBase(Type t) { return t == typeof(Object) || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour); }
 

@@ -76,6 +76,7 @@ namespace UnityEngine
 		{
 			Component c = (Component)Activator.CreateInstance(componentType, true);
 			c.owner = this;
+			Engine.InitSerializedFields(c);
 			components.Add(c);
 			foreach (RequireComponent r in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 				foreach (Type t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
