@@ -1,4 +1,4 @@
-// The example that does Unity's part and no more: creates the start object, runs frames, and hands typed lines to the game.
+// The example that does Unity's part and no more: creates the start object, runs frames, and hands typed lines to the game's console.
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
@@ -14,8 +14,9 @@ static class Program
 		ConnectionController start = new GameObject("ConnectionController").AddComponent<ConnectionController>();
 		while (!start.IsBooted && start.BootError == null) Engine.Frame();
 		if (start.BootError != null) return 1;
-		Debug.Log("Booted: level \"" + Application.loadedLevelName + "\", player " + ProfileManager.Instance.Profile.Name + ", level " + ProfileManager.Instance.Profile.Level);
+		Debug.Log("Booted: level \"" + Application.loadedLevelName + "\", player " + ProfileManager.Instance.Profile.Name + ", level " + ProfileManager.Instance.Profile.Level + ", silver " + ProfileManager.Instance.Profile.Silver);
 
+		ConsoleManager console = CreateConsole();
 		while (!Application.quitRequested)
 		{
 			Engine.Frame();
@@ -25,8 +26,47 @@ static class Program
 				continue;
 			}
 			if (line.Trim() == "quit") break;
-			Debug.Log("> " + line);
+			Type(console, line.Trim());
 		}
 		return 0;
+	}
+
+	/// <summary>
+	/// The cheat console as the scene holds it: the object named "Console", its input, the popup of
+	/// commands, the button that sends Enter, the close image.
+	/// </summary>
+	static ConsoleManager CreateConsole()
+	{
+		var go = new GameObject("Console");
+		UnityEngine.Object.DontDestroyOnLoad(go);
+		go.SetActive(false);
+		ConsoleManager console = go.AddComponent<ConsoleManager>();
+		Child(go, "Input").AddComponent<UIInput>();
+		console.popupList = Child(go, "Cheats").AddComponent<UIPopupList>();
+		console.doButton = Child(go, "DoButton").AddComponent<UIButtonMessage>();
+		console.doButton.target = go;
+		console.doButton.functionName = "Enter";
+		console.closeImage = Child(go, "CloseImage").AddComponent<UISprite>();
+		go.SetActive(true);
+		Engine.Frame();
+		return console;
+	}
+
+	static GameObject Child(GameObject parent, string name)
+	{
+		var go = new GameObject(name);
+		go.transform.parent = parent.transform;
+		return go;
+	}
+
+	/// <summary>
+	/// Opens the console if it is closed, types the line into its input and presses its button.
+	/// </summary>
+	static void Type(ConsoleManager console, string line)
+	{
+		if (!console.isActive) console.Show();
+		console.GetComponentInChildren<UIInput>().text = line;
+		UICamera.Click(console.doButton.gameObject);
+		Debug.Log("> " + line);
 	}
 }
