@@ -70,8 +70,8 @@ namespace com.fenbenix.td.logic
 
         /// <summary>
         /// The Main key is the only presence check; once it exists, every other part is read and
-        /// added as a child even when its key is missing, so a missing part turns into a null
-        /// deserialization result.
+        /// added as a child, and a part whose key is missing (a null deserialization result) is
+        /// dropped, so it keeps the empty profile's default.
         /// </summary>
         public bool TryLoad(out DifferenceTreeNode diff)
         {
@@ -101,6 +101,7 @@ namespace com.fenbenix.td.logic
                 diff.Children.Add(tutorial);
                 var grinds = SerializeUtility.JsonStr2Obj<DifferenceTreeNode>( GetEncryptString( _userKey + ProfileParts.GrindStatistics ) );
                 diff.Children.Add(grinds);
+                diff.Children.RemoveAll(child => child == null);
 
                 // LevelSL is stored apart from the grind statistics, under the user key plus the
                 // mode name, and must be grafted back after the Grinds node has been loaded.
@@ -118,7 +119,7 @@ namespace com.fenbenix.td.logic
         {
             // Only finds a mode whose statistics were saved; Closed grinds are skipped on save, so
             // they get no LevelSL node here.
-            var parentNode = grindsNode.GetParentNodeForChild("Mode", mode.ToString());
+            var parentNode = grindsNode != null ? grindsNode.GetParentNodeForChild("Mode", mode.ToString()) : null;
             if (parentNode != null)
             {
                 parentNode.Children.Add(
