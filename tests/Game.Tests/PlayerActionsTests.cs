@@ -249,5 +249,52 @@ namespace Game.Tests
 			Assert.Equal(cards, Profile.CurrentCollection.Count);
 			Assert.True(Profile.IsComletedTutorial("IsSessionHintShowed"));
 		}
+	
+		/// <summary>
+		/// Types each character into the name dialog as key presses, then lets it check the name.
+		/// </summary>
+		static void Type(LoginDialogController dialog, string text)
+		{
+			foreach (char ch in text)
+			{
+				GUI.SendOnGUI(ch == '\b' ? Event.Key(KeyCode.Backspace) : Event.Key(KeyCode.None, ch));
+			}
+			Engine.Frames(3);
+		}
+
+		[Fact]
+		public void TheNameDialogKeepsTheNameWithinThePreferencesLengthAndCharactersAndSavesIt()
+		{
+			StartTests.Boot();
+			LoginDialogController dialog = SceneObject<LoginDialogController>("LoginDialog", d =>
+			{
+				d.acceptButton = new GameObject("Accept").AddComponent<UIButtonController>();
+				d.lightbulbSprite = d.gameObject.AddComponent<UISprite>();
+				d.hintLabel = new GameObject("Hint").AddComponent<UILabel>();
+				d.inputLabel = new GameObject("Input").AddComponent<UILabel>();
+				d.requestDelay = 0f;
+			});
+			bool confirmed = false;
+			dialog.Confirm += (sender, e) => confirmed = true;
+			Engine.Frames(1);
+
+			Type(dialog, "  A!b");
+			Assert.Equal("Ab|", dialog.inputLabel.text);
+			Assert.Equal("The name is too short.", dialog.hintLabel.text);
+			Assert.False(dialog.acceptButton.IsVisible);
+
+			Type(dialog, "__жc-Ёжик 2345678901234");
+			Assert.Equal("Ab_c- 2345678901|", dialog.inputLabel.text);
+			Assert.Equal("Accepted", dialog.hintLabel.text);
+			Assert.True(dialog.acceptButton.IsVisible);
+
+			dialog.acceptButton.gameObject.SendMessage("OnClick");
+			Engine.Frames(1);
+			Assert.True(confirmed);
+			Assert.Equal("Ab_c- 2345678901", Profile.Name);
+
+			Restart();
+			Assert.Equal("Ab_c- 2345678901", Profile.Name);
+		}
 	}
 }
