@@ -253,7 +253,7 @@ namespace Game.Tests
 		/// <summary>
 		/// Types each character into the name dialog as key presses, then lets it check the name.
 		/// </summary>
-		static void Type(LoginDialogController dialog, string text)
+		static void Type(string text)
 		{
 			foreach (char ch in text)
 			{
@@ -278,12 +278,12 @@ namespace Game.Tests
 			dialog.Confirm += (sender, e) => confirmed = true;
 			Engine.Frames(1);
 
-			Type(dialog, "  A!b");
+			Type("  A!b");
 			Assert.Equal("Ab|", dialog.inputLabel.text);
 			Assert.Equal("The name is too short.", dialog.hintLabel.text);
 			Assert.False(dialog.acceptButton.IsVisible);
 
-			Type(dialog, "__жc-Ёжик 2345678901234");
+			Type("__жc-Ёжик 2345678901234");
 			Assert.Equal("Ab_c- 2345678901|", dialog.inputLabel.text);
 			Assert.Equal("Accepted", dialog.hintLabel.text);
 			Assert.True(dialog.acceptButton.IsVisible);
