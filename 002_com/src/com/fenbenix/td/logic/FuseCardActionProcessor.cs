@@ -98,7 +98,8 @@ namespace com.fenbenix.td.logic
                     ProfileManager.Instance.Profile.CurrentCollection.Remove(targetCard.Id);
                     ProfileManager.Instance.Profile.BufferCollection.Add(newLevelCard.Id, newLevelCard);
 						
-                    // Nothing is saved here; savedParts is built up but never passed to storage.
+                    ProfileStorage.Instance.SaveCurrentProfile(savedParts);
+
                     returnActionResult.Return = newLevelCard.Id;
                 }
                 catch (Exception ex)
