@@ -4,6 +4,7 @@ using com.fenbenix.td.core;
 using com.fenbenix.td.logic;
 using com.fenbenix.td.model;
 using com.fenbenix.td.transaction;
+using com.fenbenix.td.utils.xml;
 using UnityEngine;
 using Xunit;
 
@@ -219,17 +220,11 @@ namespace Game.Tests
 			first.CardId = "c3";
 			third.CardId = "c1";
 
-			Assert.Null(ErrorOf(ProfileManager.Instance.ChangedDeck(CardCategories.Tower, first, third)));
+			Done(ProfileManager.Instance.ChangedDeck(CardCategories.Tower, first, third));
 
 			Restart();
 			Assert.Equal(new[] { "c3", "c2", "c1" }, P.TowerDeck.Order.Select(s => s.CardId));
 			Assert.Equal(new[] { "c4", "c5" }, P.MagicDeck.Order.Select(s => s.CardId));
-		}
-
-		static System.Exception ErrorOf(ITransaction transaction)
-		{
-			Assert.True(transaction.IsDone);
-			return transaction.Error;
 		}
 
 		[Fact]
@@ -245,6 +240,131 @@ namespace Game.Tests
 			Assert.Equal(4, P.Gold);
 			Assert.Equal(1, P.Talents["start_money"].Level);
 			Assert.Equal(2, P.Talents["start_money"].Status);
+		}
+
+		[Fact]
+		public void MoneyChecksFollowTheShopCardsCurrencyAndUnknownCardsAnswerErrors()
+		{
+			StartTests.Boot();
+			Card stone = P.GeneralShop["Stone_tower"];
+			Card frost = Give(P.PersonalShop, Cards.Frost_tower);
+			Assert.Equal(Currency.Silver, stone.Params.CurrencyInShop);
+			Assert.Equal(Currency.Gold, frost.Params.CurrencyInShop);
+			Assert.True(P.EnoughtMoneyToBuy(stone) && P.EnoughtMoneyToBuy(frost));
+			P.Silver = 149;
+			P.Gold = 4;
+			Assert.False(P.EnoughtMoneyToBuy(stone) || P.EnoughtMoneyToBuy(frost));
+			// A Normal card sells for nothing.
+			Assert.Equal(0, P.CurrentCollection["c1"].Params.SellPriceInShop);
+
+			Card unknown = ProfileHelper.CreateCard(Cards.Frost_tower);
+			Assert.Equal(401, ErrorId(ProfileManager.Instance.BuyCard(P.CurrentCollection["c3"])));
+			Assert.Equal(201, ErrorId(ProfileManager.Instance.SellCard(unknown)));
+			Assert.Equal(301, ErrorId(ProfileManager.Instance.TakeCard(unknown)));
+			Assert.Equal(666, ErrorId(ProfileManager.Instance.FuseCard(unknown, new[] { P.CurrentCollection["c3"] })));
+			Assert.Equal(666, ErrorId(ProfileManager.Instance.EvolutionCard(P.CurrentCollection["c1"], unknown)));
+			Assert.Equal(149, P.Silver);
+			Assert.Equal(4, P.Gold);
+			Assert.Equal(5, P.CurrentCollection.Count);
+			Assert.Empty(P.BufferCollection);
+		}
+
+		[Fact]
+		public void FuseStopsAtTheRarityLevelLimitAndKeepsTheSourcesLeftOver()
+		{
+			StartTests.Boot();
+			Card target = P.CurrentCollection["c3"];
+			target.FuseLevel = 9.9f;
+			Card first = Give(P.CurrentCollection, Cards.Frost_tower);
+			Card second = Give(P.CurrentCollection, Cards.Frost_tower);
+			Assert.True(target.Params.CanBeFused);
+			Assert.False(P.CurrentCollection["c1"].Params.CanBeFused);
+			Assert.Equal(10f, ForgeHelper.GetFuseForecastCard(target, new List<Card> { first, second }).FuseLevel);
+
+			string id = Done(ProfileManager.Instance.FuseCard(target, new[] { first, second }));
+
+			Card fused = P.BufferCollection[id];
+			Assert.Equal(10f, fused.FuseLevel);
+			Assert.True(fused.Params.IsMaxFuse && !fused.Params.CanBeFused);
+			// One source used at level 9: 10 * 2 * (8 * 0.5 + 1).
+			Assert.Equal(200, P.Silver);
+			Assert.False(P.CurrentCollection.ContainsKey(first.Id));
+			Assert.True(P.CurrentCollection.ContainsKey(second.Id));
+		}
+
+		[Fact]
+		public void EvolutionOfTwoSecondLevelsStopsAtTheThirdWithTheBonus()
+		{
+			StartTests.Boot();
+			Card first = Give(P.CurrentCollection, Cards.Shoot_tower);
+			Card second = Give(P.CurrentCollection, Cards.Shoot_tower);
+			first.EvolLevel = second.EvolLevel = 2;
+			first.FuseLevel = 3;
+			Card forecast = ForgeHelper.GetEvolForecastCard(first, second);
+			Assert.False(P.CanEvolution(P.CurrentCollection["c2"]));
+			Assert.False(P.CanEvolution(P.CurrentCollection["c4"]));
+
+			string id = Done(ProfileManager.Instance.EvolutionCard(first, second));
+
+			Card evolved = P.BufferCollection[id];
+			Assert.Equal(3, evolved.EvolLevel);
+			Assert.Equal(1f, evolved.EvolBonus);
+			Assert.Equal(3f, evolved.FuseLevel);
+			Assert.Equal((forecast.EvolLevel, forecast.EvolBonus, forecast.FuseLevel), (evolved.EvolLevel, evolved.EvolBonus, evolved.FuseLevel));
+			Assert.True(evolved.Params.IsMaxEvol && !evolved.Params.CanBeEvol);
+			// The third level's evolution price is 0.
+			Assert.Equal(300, P.Silver);
+		}
+
+		[Fact]
+		public void ABoughtTowerTakesTheFirstFreeSlotOnlyWhenNoCopyIsInTheDeck()
+		{
+			StartTests.Boot();
+			P.TowerDeck[0].CardId = string.Empty;
+
+			string stone = Done(ProfileManager.Instance.BuyCard(P.GeneralShop["Stone_tower"]));
+			Assert.Equal(string.Empty, P.TowerDeck[0].CardId);
+
+			string shoot = Done(ProfileManager.Instance.BuyCard(Give(P.PersonalShop, Cards.Shoot_tower)));
+			Assert.Equal(shoot, P.TowerDeck[0].CardId);
+			Assert.Equal(new[] { shoot, "c2", "c3" }, P.TowerDeck.Order.Select(s => s.CardId));
+			Assert.NotEqual(stone, P.TowerDeck[1].CardId);
+			Restart();
+			Assert.Equal(shoot, P.TowerDeck[0].CardId);
+		}
+
+		[Fact]
+		public void TheCardLimitTalentRaisesTheLimitOfTheCollection()
+		{
+			StartTests.Boot();
+			Assert.Equal(40, P.CardLimit);
+			Assert.Equal(35, P.GetCardCollectionSpace());
+			Assert.Equal(Talent.States.NotAvailable, P.Talents["tower_price"].Status);
+
+			Done(ProfileManager.Instance.BuyTalent(P.Talents["cards_limit"]));
+
+			Assert.Equal(50, P.CardLimit);
+			Assert.Equal(45, P.GetCardCollectionSpace());
+			Assert.Equal(200, P.Silver);
+			Assert.Equal(5, P.Gold);
+			Restart();
+			Assert.Equal(50, P.CardLimit);
+		}
+
+		[Fact]
+		public void FuseAndEvolutionRequestsSentAsJsonAreReadAsTheirActions()
+		{
+			StartTests.Boot();
+			Card frost = Give(P.CurrentCollection, Cards.Frost_tower);
+			Card shoot = Give(P.CurrentCollection, Cards.Shoot_tower);
+			var answers = new List<ReturnActionResult>();
+			MockServer.Instance.Done += (id, response, error) => answers.Add((ReturnActionResult)response);
+
+			MockServer.Instance.StartProcessing("1", ServerActionTypes.FuseCard, SerializeUtility.Obj2JsonStr(new FuseAction("c3", new[] { frost.Id })));
+			MockServer.Instance.StartProcessing("2", ServerActionTypes.EvolCard, SerializeUtility.Obj2JsonStr(new EvolutionAction("c1", shoot.Id)));
+
+			Assert.Equal(2f, P.BufferCollection[answers[0].Return].FuseLevel);
+			Assert.Equal(2, P.BufferCollection[answers[1].Return].EvolLevel);
 		}
 	}
 }

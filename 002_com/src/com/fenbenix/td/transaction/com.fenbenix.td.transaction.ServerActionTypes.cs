@@ -95,11 +95,11 @@ namespace com.fenbenix.td.transaction
 		/// Card purchases, sales and fusions change the profile on the server, so AvailableAttempts
 		/// is false and a resend cannot apply the same change twice.
 		/// </summary>
-		[TransactionInfoAttribute(typeof(ParamAction), typeof(ReturnActionResult),
+		[TransactionInfoAttribute(typeof(FuseAction), typeof(ReturnActionResult),
 			typeof(com.fenbenix.td.logic.FuseCardActionProcessor), AvailableAttempts=false, IsCritical=true)]
 		FuseCard,
 
-		[TransactionInfoAttribute(typeof(ParamAction), typeof(ReturnActionResult),
+		[TransactionInfoAttribute(typeof(EvolutionAction), typeof(ReturnActionResult),
 			typeof(com.fenbenix.td.logic.EvolCardActionProcessor), AvailableAttempts=false, IsCritical=true)]
 		EvolCard,
 
