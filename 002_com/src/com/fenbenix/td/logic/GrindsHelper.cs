@@ -144,9 +144,7 @@ namespace com.fenbenix.td.logic
                     Mode = GameModes.RandomHard,
                     Status = LevelStatistic.LEVEL_STATUS_COMPLETE
                 };
-                // The hard grind is generated with the RandomEasy settings while it is stored
-                // under RandomHard.
-                ls_hard.LevelSL = GenerateGrindLevelSL(ls.LevelKey, GameModes.RandomEasy, all_maps);
+                ls_hard.LevelSL = GenerateGrindLevelSL(ls.LevelKey, GameModes.RandomHard, all_maps);
                 index = (index + 1 > GrindsHelper.INDEX_COUNT) ? 1 : (index + 1);
                 ls_hard.LevelSL.index = index;
                 grinds.Add(GameModes.RandomHard, ls_hard);

@@ -292,8 +292,8 @@ namespace com.fenbenix.td.logic
         
 
         /// <summary>
-        /// The last three deletes use the ProfileParts names, whereas SaveProfile stores LevelSL
-        /// under the GameModes names.
+        /// The grinds' LevelSL are deleted under the GameModes names that SaveProfile stores them
+        /// under.
         /// </summary>
         public void Clear()
         {
@@ -308,9 +308,9 @@ namespace com.fenbenix.td.logic
             PlayerPrefs.DeleteKey(_userKey + ProfileParts.Achieves);
             PlayerPrefs.DeleteKey(_userKey + ProfileParts.TutorialSteps);
             PlayerPrefs.DeleteKey(_userKey + ProfileParts.GrindStatistics);
-            PlayerPrefs.DeleteKey(_userKey + ProfileParts.GrindLevelSLEasy);        
-            PlayerPrefs.DeleteKey(_userKey + ProfileParts.GrindLevelSLMedium);
-            PlayerPrefs.DeleteKey( _userKey + ProfileParts.GrindLevelSLHard );
+            PlayerPrefs.DeleteKey(_userKey + GameModes.RandomEasy);
+            PlayerPrefs.DeleteKey(_userKey + GameModes.RandomMedium);
+            PlayerPrefs.DeleteKey(_userKey + GameModes.RandomHard);
         }
 
         /// <summary>

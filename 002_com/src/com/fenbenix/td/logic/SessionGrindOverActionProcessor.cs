@@ -9,8 +9,8 @@ using com.fenbenix.td.logic;
 namespace com.fenbenix.td.logic
 {
   /// <summary>
-  /// Handles the end of a random-mode (grind) level: records the result and, only on a win, pays
-  /// silver and experience, rolls new loot, regenerates the grind and saves.
+  /// Handles the end of a random-mode (grind) level: records the result and saves it, and on a win
+  /// pays silver and experience, rolls new loot and regenerates the grind.
   /// </summary>
   public class SessionGrindOverActionProcessor : IActionProcessor
   {
@@ -38,8 +38,7 @@ namespace com.fenbenix.td.logic
           ProfileManager.Instance.Profile.LastLevel = sa.LevelKey;
           ProfileManager.Instance.Profile.LastMode = sa.Mode;
 
-          // A loss only counts in Loses and, since nothing is saved on this path, the change is
-          // never written to storage here.
+          ls.GamesCount++;
           if ( sa.Result == GameStates.Lose )
           {
             ls.Loses++;
@@ -49,6 +48,8 @@ namespace com.fenbenix.td.logic
 
           if ( sa.Result == GameStates.Win )
           {
+            ls.Wins++;
+
             // Only the three random modes add a difficulty part to the save set; any other mode
             // saves just Main and GrindStatistics.
             switch ( sa.Mode )
@@ -108,13 +109,14 @@ namespace com.fenbenix.td.logic
             AchieveHelper ah = new AchieveHelper( ProfileManager.Instance.Profile );
             // Grind wins pass zero new stars to the achievement check.
             ah.CheckAchieves( sa, 0, ref parts );
+          }
 
-            ProfileStorage.Instance.SaveCurrentProfile( parts );
+          // The profile is saved after wins and losses alike, but synced only after a win.
+          ProfileStorage.Instance.SaveCurrentProfile( parts );
 
-            if ( SyncManager.Instance != null && SyncManager.Instance.CanSync )
-            {
-              ProfileManager.Instance.SyncProfile();
-            }
+          if ( sa.Result == GameStates.Win && SyncManager.Instance != null && SyncManager.Instance.CanSync )
+          {
+            ProfileManager.Instance.SyncProfile();
           }
         }
         catch ( Exception e )
