@@ -55,12 +55,8 @@ namespace com.fenbenix.td.logic
             // Gold grows only by the stars beyond the level's previous best, e.g. best 1 then 3
             // stars gives 2 gold; replaying at or below the best gives none.
             int stars = CalcStars( sa.Life );
-            int deltaStars = 0;
             if ( stars > ls.Stars )
             {
-              // deltaStars holds the new total, not the gain, and stays zero unless the best
-              // improved.
-              deltaStars = stars;
               ProfileManager.Instance.Profile.Gold += ( stars - ls.Stars );
               ls.Stars = stars;
             }
@@ -179,7 +175,7 @@ namespace com.fenbenix.td.logic
 
             //Achieves
             AchieveHelper ah = new AchieveHelper( ProfileManager.Instance.Profile );
-            ah.CheckAchieves( sa, deltaStars, ref parts );
+            ah.CheckAchieves( sa, stars, ref parts );
           }
 
           // The profile is saved after wins and losses alike, but synced only after a win.
