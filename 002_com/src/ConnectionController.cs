@@ -18,6 +18,23 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 	public const string OFFLINE_SETTINGS = "Offline";
 
 	/// <summary>
+	/// The settings object that routes every action to the server worker.
+	/// </summary>
+	public const string ONLINE_SETTINGS = "Online";
+
+	/// <summary>
+	/// The settings the next start builds: OFFLINE_SETTINGS (every action to the Mock worker, the
+	/// offline sync actions to the server worker) or ONLINE_SETTINGS (every action to the server worker).
+	/// </summary>
+	public static string Settings = OFFLINE_SETTINGS;
+
+	/// <summary>
+	/// The worker that reaches the game's server; its address is a preferences key ("serverAddress")
+	/// or the address itself.
+	/// </summary>
+	public static WorkerSettings ServerWorker = new WorkerSettings { name = "Server", type = WorkerTypes.Mock, address = "serverAddress", requestFormat = FormatTypes.Json };
+
+	/// <summary>
 	/// Where the preferences file and the static data lie under Resources.
 	/// </summary>
 	public const string XML_PATH = "TextResources/XML/";
@@ -62,12 +79,13 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		cameraObject.AddComponent<Camera>();
 		DontDestroyOnLoad(cameraObject);
 
-		var settingsObject = new GameObject(OFFLINE_SETTINGS);
+		var settingsObject = new GameObject(Settings);
 		DontDestroyOnLoad(settingsObject);
 		var settings = settingsObject.AddComponent<TransactionManagerSettings>();
-		settings.workers = new[] { new WorkerSettings { name = "Mock", type = WorkerTypes.Mock, address = "", requestFormat = FormatTypes.Object } };
-		settings.route = new RouteSettings[0];
-		settings.defaultWorker = "Mock";
+		settings.workers = new[] { new WorkerSettings { name = "Mock", type = WorkerTypes.Mock, address = "", requestFormat = FormatTypes.Object }, ServerWorker };
+		settings.route = Array.ConvertAll(new[] { ServerActionTypes.OfflineLogin, ServerActionTypes.OfflineGetProfile, ServerActionTypes.OfflinePing, ServerActionTypes.Sync },
+			type => new RouteSettings { actionType = type, workerName = ServerWorker.name });
+		settings.defaultWorker = Settings == OFFLINE_SETTINGS ? "Mock" : ServerWorker.name;
 
 		Create<MockServer>("MockServer", null);
 		Create<TransactionManager>("TransactionManager", t => { t.settings = settings; t.doNotDestroy = true; });
@@ -164,7 +182,11 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		}
 
 		StatisticsManager.Instance.InitLevelManager(LevelManager.Instance);
-		SyncManager.Instance.enabled = true;
+		// Online, the SyncManager removed itself.
+		if (SyncManager.Instance != null)
+		{
+			SyncManager.Instance.enabled = true;
+		}
 		LevelManager.Instance.MenuLoaded += (sender, e) => IsBooted = true;
 		LevelManager.Instance.BackToMenu();
 	}

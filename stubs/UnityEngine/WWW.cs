@@ -62,11 +62,13 @@ namespace UnityEngine
 		}
 
 		public string url { get; private set; }
-		public bool isDone { get { return request.IsCompleted; } }
-		public float progress { get { return isDone ? 1f : 0f; } }
-		public float uploadProgress { get { return isDone ? 1f : 0f; } }
-		public string error { get { return isDone ? failure : null; } }
-		public byte[] bytes { get { return isDone ? request.Result : new byte[0]; } }
+		// A pending request lets up to a frame's worth of real time pass, so the simulated clock that
+		// times requests out keeps pace with the network.
+		public bool isDone { get { return request.IsCompleted || request.Wait(TimeSpan.FromSeconds(Engine.FrameStep)); } }
+		public float progress { get { return request.IsCompleted ? 1f : 0f; } }
+		public float uploadProgress { get { return request.IsCompleted ? 1f : 0f; } }
+		public string error { get { return request.IsCompleted ? failure : null; } }
+		public byte[] bytes { get { return request.IsCompleted ? request.Result : new byte[0]; } }
 		public string text { get { return Encoding.UTF8.GetString(bytes); } }
 		public Texture2D texture { get { return new Texture2D(2, 2); } }
 		public Dictionary<string, string> responseHeaders { get; private set; } = new Dictionary<string, string>();
