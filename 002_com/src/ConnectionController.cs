@@ -104,6 +104,120 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		});
 	}
 
+	void OnLevelWasLoaded(int level)
+	{
+		switch (Application.loadedLevelName)
+		{
+			case "MenuScene":
+				CreateMenuScene();
+				break;
+		}
+	}
+
+	/// <summary>
+	/// The menu scene's managers: the tutorial, the dialogs (with placeholder prefabs for the
+	/// message, trade and settings boxes, as the prefabs are absent art), the wait message and the
+	/// audio, which then stays loaded.
+	/// </summary>
+	private void CreateMenuScene()
+	{
+		if (AudioManager.Instance == null)
+		{
+			SceneObject<AudioManager>("AudioManager", a =>
+			{
+				a.doNotDestroy = true;
+				a.gameThemeList = new GameMusicLib[0];
+				// The sound emitters' prefab is absent art: a placeholder emitter, kept as the template.
+				var templates = Child(a.gameObject, "Prefabs");
+				templates.SetActive(false);
+				GameObject sound = Child(templates, "SoundObject");
+				sound.AddComponent<AudioSource>();
+				sound.AddComponent<BaseSoundMediator>();
+				Library.instance.othersPrefabs["SoundObject"] = sound;
+			});
+		}
+		SceneObject<TutorialManager>("TutorialManager", null);
+		SceneObject<WaitMessageManager>("WaitMessageManager", null);
+		var prefabs = new GameObject("Prefabs");
+		prefabs.SetActive(false);
+		SceneObject<MessageBoxManager>("MessageBoxManager", m =>
+		{
+			prefabs.transform.parent = m.transform;
+			m.messageBoxPrefab = MessageBoxPrefab<MessageBoxController>(prefabs, "MessageBox");
+			m.tradeDialogPrefab = MessageBoxPrefab<TradeDialogController>(prefabs, "TradeDialog");
+			m.settingsPrefab = SettingsPrefab(prefabs);
+		});
+	}
+
+	/// <summary>
+	/// Adds a component on a new object of the loaded scene (dropped with it) with its fields set
+	/// before Awake.
+	/// </summary>
+	private static T SceneObject<T>(string name, Action<T> fields) where T : Component
+	{
+		var go = new GameObject(name);
+		go.SetActive(false);
+		T component = go.AddComponent<T>();
+		if (fields != null)
+		{
+			fields(component);
+		}
+		go.SetActive(true);
+		return component;
+	}
+
+	/// <summary>
+	/// A message box template under the inactive holder (so it never wakes): the labels, sprites
+	/// and panel it lays out, and its tint and three buttons named as the results they give.
+	/// </summary>
+	private static GameObject MessageBoxPrefab<T>(GameObject holder, string name) where T : MessageBoxController
+	{
+		GameObject box = Child(holder, name);
+		T controller = box.AddComponent<T>();
+		controller.captionLabel = Child(box, "Caption").AddComponent<UILabel>();
+		controller.messageLabel = Child(box, "Message").AddComponent<UILabel>();
+		controller.captionBg = Child(box, "CaptionBg").AddComponent<UISlicedSprite>();
+		controller.panelBg = Child(box, "PanelBg").AddComponent<UISlicedSprite>();
+		controller.buttonPanel = Child(box, "Buttons").AddComponent<UIPanel>();
+		controller.tint = Button(box, "Tint");
+		controller.buttonLeft = Button(controller.buttonPanel.gameObject, "ButtonLeft");
+		controller.buttonCenter = Button(controller.buttonPanel.gameObject, "ButtonCenter");
+		controller.buttonRight = Button(controller.buttonPanel.gameObject, "ButtonRight");
+		return box;
+	}
+
+	private static UIButtonController Button(GameObject parent, string name)
+	{
+		GameObject button = Child(parent, name);
+		Child(button, "Background").AddComponent<UISlicedSprite>();
+		Child(button, "Label").AddComponent<UILabel>();
+		return button.AddComponent<UIButtonController>();
+	}
+
+	/// <summary>
+	/// The settings dialog template: the children its code finds by name, each slider and button
+	/// sending its message to the dialog.
+	/// </summary>
+	private static GameObject SettingsPrefab(GameObject holder)
+	{
+		GameObject dialog = Child(holder, "Settings");
+		dialog.AddComponent<SettingsMessageBoxController>();
+		foreach (string name in new[] { "Bg", "CreditsButton", "ResetButton", "ExitButton", "RestartButton", "ContinueButton", "CloseBtn", "MusicIco", "VolumeIco", "VoiceIco" })
+		{
+			UIButtonMessage message = Child(dialog, name).AddComponent<UIButtonMessage>();
+			message.target = dialog;
+			message.functionName = name == "CloseBtn" ? "Close" : "ButtonClickHandler";
+		}
+		foreach (string name in new[] { "Music", "Volume", "Voice" })
+		{
+			Child(dialog, "Line" + name).AddComponent<UISprite>().enabled = false;
+			UISlider slider = Child(dialog, "Slider" + name).AddComponent<UISlider>();
+			slider.eventReceiver = dialog;
+			slider.functionName = "On" + name + "SliderChange";
+		}
+		return dialog;
+	}
+
 	private static GameObject Child(GameObject parent, string name)
 	{
 		var go = new GameObject(name);

@@ -680,7 +680,6 @@ public class SettingsMessageBoxController : Mediator
 
     public void Close(GameObject go)
     {
-        MessageBoxManager.Instance.OnCloseEvent(this, EventArgs.Empty);
         Close(String.Empty);
     }
 
