@@ -176,7 +176,7 @@ namespace Game.Tests
 			var results = new List<string>();
 
 			int id = boxes.Show("Exit", "Leave?", "Cancel", null, "Yes", (s, e) => results.Add(e.ClikedButton));
-			MessageBoxController box = boxes.GetComponentsInChildren<MessageBoxController>().Single(b => b.gameObject.activeInHierarchy);
+			MessageBoxController box = OpenBox();
 			boxes.SetRedButtonMSBox(id, false, false, true);
 			Engine.Frame();
 			Assert.Equal("Leave?", box.messageLabel.text);
@@ -191,8 +191,45 @@ namespace Game.Tests
 
 			// With one button the tint gives that button's result.
 			boxes.Show("Info", "Done", null, "OK", null, (s, e) => results.Add(e.ClikedButton));
-			Click(boxes.GetComponentsInChildren<MessageBoxController>().Single(b => b.gameObject.activeInHierarchy).tint);
+			Click(OpenBox().tint);
 			Assert.Equal(new[] { "ButtonRight", "ButtonCenter" }, results);
+		}
+
+		[Fact]
+		public void TheTradeDialogOffersToBuyWhatThePlayerCanPayAndTheBuyReachesTheProfile()
+		{
+			StartTests.Boot();
+			com.fenbenix.td.model.Profile profile = ProfileManager.Instance.Profile;
+			com.fenbenix.td.model.Card stone = profile.GeneralShop["Stone_tower"];
+			int silver = profile.Silver, price = stone.Params.PriceInShop;
+			Assert.Equal(Currency.Silver, stone.Params.CurrencyInShop);
+			var results = new List<string>();
+			System.EventHandler<ResultEventArgs> buy = (s, e) =>
+			{
+				results.Add("buy " + e.ClikedButton);
+				if (e.ClikedButton == "ButtonRight")
+				{
+					Assert.Null(ProfileManager.Instance.BuyCard((com.fenbenix.td.model.Card)e.Content).Error);
+				}
+			};
+			System.EventHandler<ResultEventArgs> notEnough = (s, e) => results.Add("not enough " + e.ClikedButton);
+
+			MessageBoxManager.Instance.ShowTradeDialog(stone, buy, null, notEnough);
+			Click(OpenBox().buttonRight);
+			Engine.Frame();
+			Assert.Equal(silver - price, profile.Silver);
+
+			profile.Silver = price - 1;
+			MessageBoxManager.Instance.ShowTradeDialog(stone, buy, null, notEnough);
+			MessageBoxController box = OpenBox();
+			Assert.Equal(Localization.instance.Get("#NOT_ENOUGHT_SILVER"), box.messageLabel.text);
+			Click(box.buttonRight);
+			Assert.Equal(new[] { "buy ButtonRight", "not enough ButtonRight" }, results);
+		}
+
+		static MessageBoxController OpenBox()
+		{
+			return MessageBoxManager.Instance.GetComponentsInChildren<MessageBoxController>().Single(b => b.gameObject.activeInHierarchy);
 		}
 
 		[Fact]
