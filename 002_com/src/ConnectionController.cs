@@ -1,6 +1,11 @@
 using System;
 using System.Collections;
+using com.fenbenix.td.affecting.modifiers;
 using com.fenbenix.td.core;
+using com.fenbenix.td.level;
+using com.fenbenix.td.map;
+using com.fenbenix.td.model;
+using com.fenbenix.td.utils.xml;
 using com.fenbenix.td.resource;
 using com.fenbenix.td.transaction;
 using UnityEngine;
@@ -116,8 +121,17 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 	/// </summary>
 	private static T Create<T>(string name, Action<T> fields) where T : Component
 	{
+		T component = SceneObject<T>(name, fields);
+		DontDestroyOnLoad(component.gameObject);
+		return component;
+	}
+
+	/// <summary>
+	/// Adds a component on a new object of the loaded scene with its fields set before Awake.
+	/// </summary>
+	private static T SceneObject<T>(string name, Action<T> fields) where T : Component
+	{
 		var go = new GameObject(name);
-		DontDestroyOnLoad(go);
 		go.SetActive(false);
 		T component = go.AddComponent<T>();
 		if (fields != null)
@@ -126,6 +140,84 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		}
 		go.SetActive(true);
 		return component;
+	}
+
+	/// <summary>
+	/// Scenes are not written: the objects the code needs from the scene just loaded are made here.
+	/// </summary>
+	void OnLevelWasLoaded(int level)
+	{
+		LevelStatistic current = LevelManager.Instance != null ? LevelManager.Instance.CurrentLevel : null;
+		if (Application.loadedLevelName == "HUDScene")
+		{
+			CreateHUDScene();
+		}
+		else if (current != null && Application.loadedLevelName == current.LevelSL.sceneName)
+		{
+			CreateLevelScene(current.LevelSL);
+		}
+	}
+
+	/// <summary>
+	/// The session's managers that the HUD scene holds.
+	/// </summary>
+	private static void CreateHUDScene()
+	{
+		SceneObject<GlobalEventManager>("GlobalEventManager", null);
+		SceneObject<GameManager>("GameManager", null);
+	}
+
+	/// <summary>
+	/// A level scene: its camera, the map's tiles where the map data puts them (the finish tile
+	/// takes lives), the map and waves managers, and the creeps' prefabs as blank placeholders.
+	/// </summary>
+	private static void CreateLevelScene(LevelSL levelSL)
+	{
+		Camera camera = SceneObject<Camera>("GameCamera", null);
+		camera.gameObject.AddComponent<CameraManager>();
+		Map<MapWaypointEntity> map = XMLMapLoader.LoadMapFile(levelSL.mapFile, true, true, levelSL.grindMap);
+		foreach (TileSL tile in map != null ? map.tiles : new TileSL[0])
+		{
+			GameObject go = new GameObject(tile.name);
+			go.SetActive(false);
+			go.transform.position = tile.pos.GetPosition();
+			go.AddComponent<BoxCollider>();
+			ModifierComponent modifiers = go.AddComponent<ModifierComponent>();
+			MapWaypointEntity waypoint = tile.tileType == TileTypes.Build ? go.AddComponent<FieldTileEntity>() : go.AddComponent<MapWaypointEntity>();
+			waypoint.tileType = tile.tileType;
+			go.SetActive(true);
+			if (tile.tileType == TileTypes.Finish)
+			{
+				var lives = new ModifierField { modType = ModifierFieldTypes.Lives, modValue = -1, isApplyToDefault = false };
+				lives.valueType.type = ModifierValueTypes.isRealValue;
+				modifiers.ApplyModifier(new Modifier(new[] { lives }), true);
+			}
+		}
+		SceneObject<MapManager>("MapManager", null);
+		SceneObject<WavesManager>("WavesManager", null);
+		foreach (GameEntitySL creep in ResourceManager.Instance.Creeps.gameEntities)
+		{
+			Resources.Placeholders["Prefabs/Entities/Creeps/" + creep.name] = CreepPrefab;
+		}
+	}
+
+	/// <summary>
+	/// A blank creep prefab: a collider, the modifier, ability and path-walking components and the
+	/// creep entity, with the children Model and PrimePoint that the creep looks up.
+	/// </summary>
+	private static UnityEngine.Object CreepPrefab()
+	{
+		var go = new GameObject("Creep");
+		go.SetActive(false);
+		Child(go, "Model");
+		Child(go, "PrimePoint");
+		go.AddComponent<CapsuleCollider>();
+		go.AddComponent<ModifierComponent>();
+		go.AddComponent<AbilityComponent>();
+		// The creep turns toward each next tile as it walks.
+		go.AddComponent<MoveByPathComponent>().rotationSmoothness = 10f;
+		go.AddComponent<BaseEnemyEntity>();
+		return go;
 	}
 
 	IEnumerator Start()

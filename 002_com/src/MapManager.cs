@@ -71,17 +71,16 @@ public class MapManager : BaseMediator
 
 		_towerPool = new ReusableObjectPool<BaseTowerEntity>(new DefaultCreator<BaseTowerEntity>(arg => CreateTower((Cards)arg)), null);
 		_magicPool = new ReusableObjectPool<BaseMagicEntity>(new DefaultCreator<BaseMagicEntity>(arg => CreateMagic((Cards)arg)), null);
-	}
 
-	public override void Start()
-	{
-		base.Start();
+		// GameManager comes with the HUD scene, loaded before the level's: the map is read at
+		// Initializing before the level scene's other managers (NotificationManager) read it.
 		if (GameManager.Exists)
 		{
 			GameManager.Instance.onStateChanged += GameStateHasChanged;
 			GameManager.Instance.onPlayStateChanged += GamePlayStateHasChanged;
 		}
 	}
+
 
 	public void OnDestroy()
 	{

@@ -134,14 +134,10 @@ public class WavesManager : BaseMediator
 		base.Awake();
 		s_Instance = this;
 		_enemyPool = new ReusableObjectPool<BaseEnemyEntity>(new DefaultCreator<BaseEnemyEntity>(arg => CreateEnemy(arg as string)), null);
-	}
-
-	public override void Start()
-	{
-		base.Start();
 		if (GameManager.Exists)
 			GameManager.Instance.onStateChanged += GameStateHasChanged;
 	}
+
 
 	public void OnDestroy()
 	{
@@ -415,6 +411,9 @@ public class WavesManager : BaseMediator
 		if (enemy.moveComponent is MoveByPathComponent)
 			initPath(enemy);
 		enemy.Activate();
+		// Activate resets the mover; the spawned creep sets off along its path.
+		if (null != enemy.moveComponent)
+			enemy.moveComponent.isAbleToMove = true;
 		return enemy;
 	}
 

@@ -45,6 +45,8 @@ namespace UnityEngine
 			if (Placeholders.TryGetValue(path, out Func<Object> make))
 			{
 				Object o = make();
+				// A prefab is an asset, not a scene object: built inactive (no Awake), it leaves the scene and stands active, so its copies wake.
+				if (o is GameObject prefab) { foreach (Transform t in prefab.transform.Subtree()) GameObject.all.Remove(t.gameObject); prefab.activeSelfValue = true; }
 				return systemTypeInstance.IsInstanceOfType(o) ? o : null;
 			}
 			if (!systemTypeInstance.IsAssignableFrom(typeof(TextAsset)) || Root == null) return null;
