@@ -271,6 +271,8 @@ public class GameManager : GameEntity
 		field.modValue = value;
 		field.isApplyToDefault = false;
 		field.valueType.type = ModifierValueTypes.isRealValue;
+		// From 0 up without a bound: saving the start values as defaults would otherwise cap them.
+		field.maxValue = float.MaxValue;
 		return field;
 	}
 
