@@ -127,16 +127,6 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		});
 	}
 
-	void OnLevelWasLoaded(int level)
-	{
-		switch (Application.loadedLevelName)
-		{
-			case "MenuScene":
-				CreateMenuScene();
-				break;
-		}
-	}
-
 	/// <summary>
 	/// The menu scene's managers: the tutorial, the dialogs (with placeholder prefabs for the
 	/// message, trade and settings boxes, as the prefabs are absent art), the wait message and the
@@ -170,23 +160,6 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 			m.tradeDialogPrefab = MessageBoxPrefab<TradeDialogController>(prefabs, "TradeDialog");
 			m.settingsPrefab = SettingsPrefab(prefabs);
 		});
-	}
-
-	/// <summary>
-	/// Adds a component on a new object of the loaded scene (dropped with it) with its fields set
-	/// before Awake.
-	/// </summary>
-	private static T SceneObject<T>(string name, Action<T> fields) where T : Component
-	{
-		var go = new GameObject(name);
-		go.SetActive(false);
-		T component = go.AddComponent<T>();
-		if (fields != null)
-		{
-			fields(component);
-		}
-		go.SetActive(true);
-		return component;
 	}
 
 	/// <summary>
@@ -280,7 +253,11 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 	void OnLevelWasLoaded(int level)
 	{
 		LevelStatistic current = LevelManager.Instance != null ? LevelManager.Instance.CurrentLevel : null;
-		if (Application.loadedLevelName == "HUDScene")
+		if (Application.loadedLevelName == "MenuScene")
+		{
+			CreateMenuScene();
+		}
+		else if (Application.loadedLevelName == "HUDScene")
 		{
 			CreateHUDScene();
 		}
