@@ -180,9 +180,9 @@ public class ConsoleManager : BaseMediator
 					
 					ProfileHelper.AddExp( 28000 , ProfileManager.Instance.Profile , ref profileParts );
 					
-					// standardset never parses an argument, so cardIndex is 0 here and this sets
-					// false.
-					ProfileManager.Instance.Profile.openAllPanels = ( cardIndex == 0 ) ? false : true; 
+					ProfileManager.Instance.Profile.openAllPanels = true; 
+					
+					ProfileStorage.Instance.SaveCurrentProfile( profileParts );
 				}
 			}
 			break;
@@ -271,6 +271,8 @@ public class ConsoleManager : BaseMediator
 					ProfileParts profileParts = ProfileParts.Main;
 				
 					ProfileHelper.AddExp( cardIndex , ProfileManager.Instance.Profile , ref profileParts );
+					
+					ProfileStorage.Instance.SaveCurrentProfile( profileParts );
 				}
 			}
 			break;
@@ -410,6 +412,8 @@ public class ConsoleManager : BaseMediator
 						Logger.LogWarning(ex.Message);
 					}
 				}
+				
+				ProfileStorage.Instance.SaveCurrentProfile( profileParts );
 			}
 			break;
 			
@@ -435,10 +439,12 @@ public class ConsoleManager : BaseMediator
 			{
 				ProfileParts profileParts = ProfileParts.PersonalShop;
 				
-				// The personal shop is replaced by a single card under a fixed key, then saved.
+				// The personal shop is replaced by a single card under its id, then saved.
 				ProfileManager.Instance.Profile.PersonalShop.Clear();
 				
-				ProfileManager.Instance.Profile.PersonalShop.Add( "dsd", ProfileHelper.CreateCard( Cards.L_Air_tower ) );
+				Card offer = ProfileHelper.CreateCard( Cards.L_Air_tower );
+				
+				ProfileManager.Instance.Profile.PersonalShop.Add( offer.Id, offer );
 				
 				ProfileStorage.Instance.SaveCurrentProfile( profileParts );
 			}
