@@ -139,7 +139,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 			SceneObject<AudioManager>("AudioManager", a =>
 			{
 				a.doNotDestroy = true;
-				a.gameThemeList = new GameMusicLib[0];
+				a.gameThemeList = MusicThemes();
 				// The sound emitters' prefab is absent art: a placeholder emitter, kept as the template.
 				var templates = Child(a.gameObject, "Prefabs");
 				templates.SetActive(false);
@@ -160,6 +160,22 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 			m.tradeDialogPrefab = MessageBoxPrefab<TradeDialogController>(prefabs, "TradeDialog");
 			m.settingsPrefab = SettingsPrefab(prefabs);
 		});
+	}
+
+	/// <summary>
+	/// The music settings: a theme and an ambient clip (placeholders, as sounds are absent art) for
+	/// the main menu, the level selection, the credits and each level, keyed as StartMusic looks them up.
+	/// </summary>
+	private static GameMusicLib[] MusicThemes()
+	{
+		var keys = new System.Collections.Generic.List<string> { "Main_menu", "LevelSelect_menu", "Credits_menu" };
+		keys.AddRange(System.Linq.Enumerable.Select(ResourceManager.Instance.Levels.levels, l => l.key));
+		return keys.ConvertAll(key => new GameMusicLib
+		{
+			levelKey = key,
+			musicTheme = new AudioClip { name = key + "_music" },
+			ambient = new AudioClip { name = key + "_ambient" },
+		}).ToArray();
 	}
 
 	/// <summary>

@@ -173,6 +173,9 @@ public class GameManager : GameEntity
 				SetState(GameStates.Ready, EventArgs.Empty);
 				break;
 			case GameStates.Start:
+				// The level's music and ambient, which AudioManager keys by the level's key.
+				if (null != AudioManager.Instance && null != LevelManager.Instance && null != LevelManager.Instance.CurrentLevel)
+					AudioManager.Instance.StartMusic(MusicList.GAME_MUSIC, LevelManager.Instance.CurrentLevel.LevelSL.key);
 				SetState(GameStates.Play, EventArgs.Empty);
 				break;
 			case GameStates.Reset:
