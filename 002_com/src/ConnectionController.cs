@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Linq;
 using com.fenbenix.td.affecting.modifiers;
 using com.fenbenix.td.core;
 using com.fenbenix.td.level;
@@ -308,6 +309,82 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		{
 			Resources.Placeholders["Prefabs/Entities/Creeps/" + creep.name] = CreepPrefab;
 		}
+		CreateTowerPlaceholders();
+	}
+
+	/// <summary>
+	/// What the towers, bullets and upgrades find in a level scene: the holders they look up by
+	/// name, and their prefabs (absent art) as blank placeholders, registered for every tower and
+	/// every bullet type its shooter and upgrades name.
+	/// </summary>
+	private static void CreateTowerPlaceholders()
+	{
+		foreach (string holder in new[] { "TowerIconsContainer", "_Bullets", "_Upgrades", "_Enchants" })
+		{
+			new GameObject(holder);
+		}
+		foreach (GameEntitySL tower in ResourceManager.Instance.Towers.gameEntities)
+		{
+			Resources.Placeholders["Prefabs/Entities/Towers/" + tower.name] = TowerPrefab;
+		}
+		foreach (GameEntitySL shooter in ResourceManager.Instance.TowerShooters.gameEntities)
+		{
+			foreach (SettingSL setting in new[] { shooter.setting }.Concat(shooter.upgrades ?? new SettingSL[0]))
+			{
+				if (setting != null && !string.IsNullOrEmpty(setting.bulletType))
+				{
+					Resources.Placeholders["Prefabs/Entities/Bullets/" + setting.bulletType.ToLower()] = BulletPrefab;
+				}
+			}
+		}
+		Resources.Placeholders["Prefabs/Entities/Others/upgradeEntity"] = UpgradePrefab;
+		Resources.Placeholders["Prefabs/FX/placeholder_fx"] = () => new GameObject("placeholder_fx");
+	}
+
+	/// <summary>
+	/// A blank tower: the trigger capsule that FireRange sizes (the shooter finds it up its parents
+	/// and takes its triggers through a ProxyBehaivour), the tower entity with its modifier and
+	/// ability components, and its "Shooter" child, a bullet shooter.
+	/// </summary>
+	private static UnityEngine.Object TowerPrefab()
+	{
+		var go = new GameObject("Tower");
+		go.SetActive(false);
+		go.AddComponent<CapsuleCollider>().isTrigger = true;
+		go.AddComponent<ModifierComponent>();
+		go.AddComponent<AbilityComponent>();
+		go.AddComponent<BaseTowerEntity>();
+		GameObject shooter = Child(go, "Shooter");
+		shooter.AddComponent<ModifierComponent>();
+		shooter.AddComponent<AbilityComponent>();
+		shooter.AddComponent<BulletShooter>();
+		return go;
+	}
+
+	/// <summary>
+	/// A blank bullet that hits at once: its modifier and ability components and the entity.
+	/// </summary>
+	private static UnityEngine.Object BulletPrefab()
+	{
+		var go = new GameObject("Bullet");
+		go.SetActive(false);
+		go.AddComponent<ModifierComponent>();
+		go.AddComponent<AbilityComponent>();
+		go.AddComponent<OneHitBulletEntity>();
+		return go;
+	}
+
+	/// <summary>
+	/// A blank tower upgrade: its modifier and ability components and the entity.
+	/// </summary>
+	private static UnityEngine.Object UpgradePrefab()
+	{
+		var go = new GameObject("Upgrade");
+		go.SetActive(false);
+		go.AddComponent<ModifierComponent>();
+		go.AddComponent<AbilityComponent>();
+		go.AddComponent<BaseUpgradeEntity>();
+		return go;
 	}
 
 	/// <summary>
@@ -325,8 +402,28 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		go.AddComponent<AbilityComponent>();
 		// The creep turns toward each next tile as it walks.
 		go.AddComponent<MoveByPathComponent>().rotationSmoothness = 10f;
+		DeathAnimation(go);
 		go.AddComponent<BaseEnemyEntity>();
 		return go;
+	}
+
+	/// <summary>
+	/// The creep plays a short "death" clip when it dies and leaves the field when the clip ends,
+	/// as the art's death animation makes it. Instantiate does not copy an Animation's clips, so
+	/// each copy gets its clip on waking, before the creep's own Awake reads its animations.
+	/// </summary>
+	private static void DeathAnimation(GameObject creep)
+	{
+		creep.AddComponent<Animation>();
+		creep.AddComponent<DeathClip>();
+	}
+
+	private class DeathClip : MonoBehaviour
+	{
+		void Awake()
+		{
+			GetComponent<Animation>().AddClip(new AnimationClip { length = 0.5f, wrapMode = WrapMode.Once }, AnimationNames.Death);
+		}
 	}
 
 	IEnumerator Start()

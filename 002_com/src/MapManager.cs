@@ -136,6 +136,34 @@ public class MapManager : BaseMediator
 		return count;
 	}
 
+	/// <summary>
+	/// Builds the card's tower on the tile, as the deck's drop on a build tile does (the command
+	/// that does it is not in the first commit): a tower of the card from the pool, placed by
+	/// SpawnAtTile, its price (the tower's Gold, a negative value) taken from the player's, and
+	/// BuiltTower raised. Null when the tile is taken or the tower was not placed.
+	/// </summary>
+	public BaseTowerEntity PlaceTower(Card card, FieldTileEntity tile)
+	{
+		if (null == card || null == tile || tile.occupied)
+			return null;
+
+		BaseTowerEntity tower = _towerPool.GetFreeObject(t => t.towerType == card.Key, card.Key);
+		if (null == tower)
+			return null;
+		tower.CardItem = card;
+		if (null == tower.SpawnAtTile(tile, false))
+		{
+			_towerPool.ReleaseObject(tower);
+			return null;
+		}
+
+		GameManager.Instance.modifierComponent.ApplyModifier(tower.modifierComponent.currentModifier.DeepCopy(), false);
+		if (null != GameManager.Instance.SessionState)
+			GameManager.Instance.SessionState.BuildTower(card.Key.ToString());
+		GameManager.Instance.SetPlayState(GamePlayStates.BuiltTower, new EntitySelectedEventArgs(card.Key, tower));
+		return tower;
+	}
+
 	private void GameStateHasChanged(object state, EventArgs e)
 	{
 		if ((GameStates)state == GameStates.Initializing)

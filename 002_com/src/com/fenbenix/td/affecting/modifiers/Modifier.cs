@@ -699,13 +699,15 @@ namespace com.fenbenix.td.affecting.modifiers
                             }
                             else
                             {
-                                if (value >= f.minValue && value <= f.maxValue)
+                                // An out-of-range result is written clamped to the range; it
+                                // counts as applied only if the clamp still changed the value
+                                // (a lethal hit past 0 health), not if the field was already at
+                                // its bound (no healing past full health).
+                                if ((value >= f.minValue && value <= f.maxValue) || Mathf.Clamp(value, f.minValue, f.maxValue) != f.modValue)
                                     canBeApplied = true;
                                 else
                                     canBeApplied = false;
 
-                                // An out-of-range result is still written, clamped to the range,
-                                // even though canBeApplied turns false.
                                 f.modValue = Mathf.Clamp(value, f.minValue, f.maxValue);
                             }
                         }

@@ -1,0 +1,96 @@
+using System;
+using System.Linq;
+using com.fenbenix.td.affecting.modifiers;
+using com.fenbenix.td.core;
+using com.fenbenix.td.entities.enemies;
+using com.fenbenix.td.map;
+using com.fenbenix.td.model;
+using com.fenbenix.td.statistics;
+using com.fenbenix.td.transaction;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class TowerSessionTests : EngineFixture
+	{
+		static float Gold
+		{
+			get { return GameManager.Instance.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Gold).modValue; }
+		}
+
+		static Card DeckCard(Cards key)
+		{
+			return ProfileManager.Instance.Profile.GetCardsInDeck(CardCategories.Tower).Concat(ProfileManager.Instance.Profile.GetCardsInDeck(CardCategories.Magic)).First(c => c != null && c.Key == key);
+		}
+
+		static FieldTileEntity Tile(string name)
+		{
+			return GameObject.Find(name).GetComponent<FieldTileEntity>();
+		}
+
+		[Fact]
+		public void ATowerFromTheDeckIsBuiltOnABuildTileForItsPrice()
+		{
+			LevelSessionTests.LoadL1();
+			float gold = Gold;
+			BaseTowerEntity tower = MapManager.Instance.PlaceTower(DeckCard(Cards.Shoot_tower), Tile("t_2_0"));
+			Assert.NotNull(tower);
+			Assert.Equal(gold - 30, Gold);
+		}
+	
+		[Fact]
+		public void APlacedTowerShootsACreepInRangeAndTheKillGivesItsGold()
+		{
+			LevelSessionTests.LoadL1();
+			BaseTowerEntity tower = MapManager.Instance.PlaceTower(DeckCard(Cards.Shoot_tower), Tile("t_2_0"));
+			GameManager.Instance.SetState(GameStates.Start);
+			WavesManager.Instance.CallNextWave();
+			float gold = Gold;
+			Assert.True(Engine.RunUntil(() => tower.shooter.currentEnemyToShoot != null, 400), "no creep came in range");
+			BaseEnemyEntity creep = tower.shooter.currentEnemyToShoot;
+			Assert.True(Engine.RunUntil(() => !creep.isAlive, 400), "the creep was not killed");
+			Assert.Equal(gold + 2, Gold); // n_small_creep's Gold
+			// The creep leaves the field when its death clip ends; the kill is counted.
+			Assert.True(Engine.RunUntil(() => !creep.isActive || creep.isAlive, 40));
+			Assert.Equal(1, GameManager.Instance.SessionState.CreateSessionAction().Creeps.Single().Kills);
+		}
+	
+		[Fact]
+		public void TowersThatKillEveryWaveWinTheLevelAndSessionOverPutsTheRewardInTheProfile()
+		{
+			LevelStatistic level = LevelSessionTests.LoadL1();
+			foreach (string tile in new[] { "t_1_0", "t_2_0", "t_3_0" })
+			{
+				Assert.NotNull(MapManager.Instance.PlaceTower(DeckCard(Cards.Shoot_tower), Tile(tile)));
+			}
+			GameManager.Instance.SetState(GameStates.Start);
+			Assert.True(Engine.RunUntil(() => GameManager.Instance.currentGameState == GameStates.Win, 3000), "the level was not won");
+			Assert.Equal(level.LevelSL.health, GameManager.Instance.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Lives).modValue);
+			Assert.Equal(100 - 3 * 30 + 13 * 2 + 3 * 4, Gold); // three towers bought; 13 small and 3 base creeps killed
+
+			// As the HUD does on Win: the session's action goes to SessionOver.
+			SessionAction action = GameManager.Instance.SessionState.CreateSessionAction();
+			Assert.Equal(GameStates.Win, action.Result);
+			Assert.Equal(16, action.Creeps.Sum(k => k.Kills));
+			Assert.Equal(3, action.Towers.First(t => t.CardKey == Cards.Shoot_tower).Builds);
+			Profile profile = ProfileManager.Instance.Profile;
+			int silver = profile.Silver;
+			ITransaction over = ProfileManager.Instance.SessionOver(action);
+			Assert.Null(over.Error);
+			SessionReward reward = ((SessionActionResult)over.GetResult()).Return;
+			Assert.Equal(2, reward.Stars); // 10 lives left; 20 give 3
+			Assert.Equal(2, level.Stars);
+			Assert.True(reward.TotalSilver > 0);
+			Assert.True(profile.Silver >= silver + reward.TotalSilver); // the level's silver, and what achievements give
+			silver = profile.Silver;
+			Assert.Equal(1, level.Wins);
+			Assert.Equal(LevelStatuses.Passed, level.Status);
+
+			Engine.Reset();
+			StartTests.Boot();
+			Assert.Equal(1, ProfileManager.Instance.Profile.GetLevelStatistic("L1", GameModes.Normal).Wins);
+			Assert.Equal(silver, ProfileManager.Instance.Profile.Silver);
+		}
+	}
+}
