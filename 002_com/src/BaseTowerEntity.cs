@@ -586,9 +586,9 @@ public class BaseTowerEntity : GameEntity, com.fenbenix.td.entities.enchants.IEn
 		if (null != _modifierComponent && null != _modifierComponent.currentModifier)
 		{
 			float playerGold = GameManager.Instance.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Gold).modValue;
-			// The tower's own Gold field is its price, compared with the player's Gold; without a
-			// modifier the tower counts as affordable.
-			return playerGold >= _modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Gold).modValue;
+			// The tower's own Gold field is its price (a negative value, as the deck reads it with
+			// Abs), compared with the player's Gold; without a modifier the tower counts as affordable.
+			return playerGold >= Mathf.Abs(_modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Gold).modValue);
 		}
 		return true;
 	}

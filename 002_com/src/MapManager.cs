@@ -179,8 +179,13 @@ public class MapManager : BaseMediator
 
 		if ((GamePlayStates)state == GamePlayStates.BuiltTower && !_placedTowers.Contains(tower))
 			_placedTowers.Add(tower);
-		else if ((GamePlayStates)state == GamePlayStates.SellTower)
-			_placedTowers.Remove(tower);
+		else if ((GamePlayStates)state == GamePlayStates.SellTower && _placedTowers.Remove(tower))
+		{
+			// The tower menu's sale: the tower leaves its tile and refunds its sale price.
+			tower.RemoveTower(false);
+			if (null != GameManager.Instance.SessionState)
+				GameManager.Instance.SessionState.SellTower(tower.towerType.ToString());
+		}
 	}
 
 	/// <summary>

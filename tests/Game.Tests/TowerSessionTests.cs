@@ -30,13 +30,30 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ATowerFromTheDeckIsBuiltOnABuildTileForItsPrice()
+		public void ATowerFromTheDeckIsBuiltOnAFreeBuildTileForItsPriceAndSoldForHalf()
 		{
 			LevelSessionTests.LoadL1();
 			float gold = Gold;
 			BaseTowerEntity tower = MapManager.Instance.PlaceTower(DeckCard(Cards.Shoot_tower), Tile("t_2_0"));
 			Assert.NotNull(tower);
 			Assert.Equal(gold - 30, Gold);
+			Assert.Same(tower, Tile("t_2_0").occupiedBy);
+			Assert.Contains(tower, MapManager.Instance.placedTowers);
+			Assert.Null(MapManager.Instance.PlaceTower(DeckCard(Cards.Shoot_tower), Tile("t_2_0"))); // the tile is taken
+
+			// The tower menu's sale refunds the price less "salePercent" (50) and frees the tile.
+			GameManager.Instance.SetPlayState(GamePlayStates.SellTower, new EntitySelectedEventArgs(tower));
+			Assert.Equal(gold - 15, Gold);
+			Assert.False(Tile("t_2_0").occupied);
+			Assert.False(tower.isActive);
+			Assert.Equal(1, GameManager.Instance.SessionState.CreateSessionAction().Towers.First(t => t.CardKey == Cards.Shoot_tower).Sales);
+
+			// Not enough gold: 85 buys two more, the third is not built.
+			Assert.NotNull(MapManager.Instance.PlaceTower(DeckCard(Cards.Shoot_tower), Tile("t_3_0")));
+			Assert.NotNull(MapManager.Instance.PlaceTower(DeckCard(Cards.Shoot_tower), Tile("t_4_0")));
+			Assert.Null(MapManager.Instance.PlaceTower(DeckCard(Cards.Shoot_tower), Tile("t_5_0")));
+			Assert.Equal(25, Gold);
+			Assert.False(Tile("t_5_0").occupied);
 		}
 	
 		[Fact]
