@@ -290,6 +290,115 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 	{
 		SceneObject<GlobalEventManager>("GlobalEventManager", null);
 		SceneObject<GameManager>("GameManager", null);
+		CreateHUD();
+	}
+
+	/// <summary>
+	/// The HUD: SessionHUDController over a UIPanelManager whose panels stand at the indices it
+	/// switches to (0 in play, 1 defeat, 2 victory, 5 loot, 6 failed; "PANEL_Empty" and
+	/// "PANEL_InPlay" by name), the start panel first with its Start button. The panels sleep until
+	/// shown, so the waves panel wakes once the level scene's WavesManager is there; each part holds
+	/// the widgets its controller finds by name (placeholders: the HUD's art is absent).
+	/// </summary>
+	private static void CreateHUD()
+	{
+		var hud = new GameObject("HUD");
+		hud.SetActive(false);
+		UIPanelManager manager = hud.AddComponent<UIPanelManager>();
+		Child(hud, "TowerUpgradePanel");
+		string[] names = { "PANEL_InPlay", "PANEL_Defeat", "PANEL_Victory", "PANEL_Start", "PANEL_Empty", "PANEL_Loot", "PANEL_Failed" };
+		manager.panels = Array.ConvertAll(names, name =>
+		{
+			GameObject panel = Child(hud, name);
+			panel.SetActive(false);
+			UIPanelController controller = panel.AddComponent<UIPanelController>();
+			controller.deactivateOnDismiss = true;
+			// The panels slide in and out (a frame here) and the HUD relies on it: a switch asked
+			// while one slides is dropped, as the play state None that follows Lose. The start
+			// panel leaves at once, so the in-play one wakes before the waves start.
+			if (name != "PANEL_Start")
+			{
+				controller.tweenContainer = panel.AddComponent<UITweenContainer>();
+				controller.tweenContainer.alfaTweens = new[] { new UITweenContainer.TargetTweenColorAlfa { target = panel, duration = 0.1f } };
+			}
+			return controller;
+		});
+		manager.initPanelIndex = Array.IndexOf(names, "PANEL_Start");
+		Message(Child(manager.panels[manager.initPanelIndex].gameObject, "StartButton"), hud, "StartGameButtonHandler");
+
+		// The counters and controls stay on (the counters hear the session's first gold and lives);
+		// the waves panel wakes with the in-play panel.
+		InfoPanel(Child(hud, "InfoPanel"));
+		ControlsPanel(Child(hud, "ControlsPanel"));
+		WavesPanel(Child(manager.panels[0].gameObject, "WavesPanel"));
+
+		GameObject defeat = manager.panels[1].gameObject;
+		defeat.AddComponent<SessionDefeatPanelController>().toolTipLabel = Child(defeat, "ToolTip").AddComponent<UILabel>();
+		Message(Child(defeat, "ReplayButton"), defeat, "OnReplayClick");
+		Message(Child(defeat, "ContinueButton"), defeat, "OnContinueClick");
+
+		hud.AddComponent<SessionHUDController>();
+		hud.SetActive(true);
+	}
+
+	/// <summary>
+	/// A button that sends its click to the target's method.
+	/// </summary>
+	private static void Message(GameObject button, GameObject target, string functionName)
+	{
+		button.AddComponent<BoxCollider>();
+		UIButtonMessage message = button.AddComponent<UIButtonMessage>();
+		message.target = target;
+		message.functionName = functionName;
+	}
+
+	/// <summary>
+	/// The gold and lives counters with their glows.
+	/// </summary>
+	private static void InfoPanel(GameObject panel)
+	{
+		Child(panel, "PrimesLabel").AddComponent<UILabel>();
+		Child(panel, "LivesLabel").AddComponent<UILabel>();
+		Child(panel, "PrimeFX").AddComponent<UISprite>();
+		Child(panel, "LiveFX").AddComponent<UISprite>();
+		panel.AddComponent<SessionInfoPanelController>();
+	}
+
+	/// <summary>
+	/// The waves caption, stage time and hint, and the call-next-wave button with its image and
+	/// its bonus popup.
+	/// </summary>
+	private static void WavesPanel(GameObject panel)
+	{
+		GameObject button = Child(panel, "CallWaveButton");
+		button.AddComponent<BoxCollider>();
+		UISprite image = Child(button, "Image").AddComponent<UISprite>();
+		button.AddComponent<UIImageButton>().target = image;
+		GameObject bonus = Child(panel, "CallWaveBonus");
+		bonus.AddComponent<IconTextFieldController>().label = Child(bonus, "Label").AddComponent<UILabel>();
+		bonus.AddComponent<UITweenContainer>();
+		SessionWavesInfoPanelController waves = panel.AddComponent<SessionWavesInfoPanelController>();
+		waves.callWaveButton = button.AddComponent<UIButtonWithImageController>();
+		waves.callWaveButton.image = image;
+		waves.hintLabel = Child(panel, "HintLabel").AddComponent<UILabel>();
+		waves.stageTimeLabel = Child(panel, "StageTimeLabel").AddComponent<UILabel>();
+		waves.wavesLabel = Child(panel, "WavesLabel").AddComponent<UILabel>();
+	}
+
+	/// <summary>
+	/// The settings, level info, speed and pause check boxes; the pause button blinks by a tween.
+	/// </summary>
+	private static void ControlsPanel(GameObject panel)
+	{
+		foreach (string name in new[] { "SettingsButton", "InfoButton", "SpeedButton", "PauseButton" })
+		{
+			GameObject button = Child(panel, name);
+			button.AddComponent<BoxCollider>();
+			Child(button, "Background").AddComponent<UISprite>();
+			button.AddComponent<UIImageCheckbox>().isChecked = false;
+		}
+		Child(panel.transform.FindChild("PauseButton").gameObject, "Blink").AddComponent<TweenAlpha>().enabled = false;
+		panel.AddComponent<SessionControlsPanelController>();
 	}
 
 	/// <summary>

@@ -193,14 +193,12 @@ public class SessionInfoPanelController : Mediator
 		if ((int)newState == (int)GameStates.Play ||
 		    (int)newState == (int)GameStates.Start)
 		{
-			// Entering play without a preceding pause resets both counters and pulses to zero.
+			// Entering play without a preceding pause resets both counters and pulses to zero;
+			// they count up to the session's gold and lives.
 			if(!_resetsPause)
 			{
 				_oldValueLive = 0f;
 				_oldValueGold = 0f;
-				
-				_newValueLive = 0;
-				_newValueGold = 0;
 				
 				_scaleFactorGold = 1f;
 				_scaleFactorLive = 1f;
