@@ -81,26 +81,28 @@ namespace Game.Tests
 			{
 				Assert.NotNull(MapManager.Instance.PlaceTower(DeckCard(Cards.Shoot_tower), Tile(tile)));
 			}
+			int silver = ProfileManager.Instance.Profile.Silver;
+			ITransaction over = null;
+			ProfileManager.Instance.TransactionDone += t => { if (t.Action.Type == ServerActionTypes.SessionOver) over = t; };
 			GameManager.Instance.SetState(GameStates.Start);
 			Assert.True(Engine.RunUntil(() => GameManager.Instance.currentGameState == GameStates.Win, 3000), "the level was not won");
 			Assert.Equal(level.LevelSL.health, GameManager.Instance.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Lives).modValue);
 			Assert.Equal(100 - 3 * 30 + 13 * 2 + 3 * 4, Gold); // three towers bought; 13 small and 3 base creeps killed
 
-			// As the HUD does on Win: the session's action goes to SessionOver.
-			SessionAction action = GameManager.Instance.SessionState.CreateSessionAction();
+			// On Win the HUD builds the session's action and sends it to SessionOver.
+			Assert.Null(GameManager.Instance.SessionState);
+			Assert.True(Engine.RunUntil(() => over != null, 10));
+			Assert.Null(over.Error);
+			SessionAction action = (SessionAction)over.Action;
 			Assert.Equal(GameStates.Win, action.Result);
 			Assert.Equal(16, action.Creeps.Sum(k => k.Kills));
 			Assert.Equal(3, action.Towers.First(t => t.CardKey == Cards.Shoot_tower).Builds);
-			Profile profile = ProfileManager.Instance.Profile;
-			int silver = profile.Silver;
-			ITransaction over = ProfileManager.Instance.SessionOver(action);
-			Assert.Null(over.Error);
 			SessionReward reward = ((SessionActionResult)over.GetResult()).Return;
 			Assert.Equal(2, reward.Stars); // 10 lives left; 20 give 3
 			Assert.Equal(2, level.Stars);
 			Assert.True(reward.TotalSilver > 0);
-			Assert.True(profile.Silver >= silver + reward.TotalSilver); // the level's silver, and what achievements give
-			silver = profile.Silver;
+			Assert.True(ProfileManager.Instance.Profile.Silver >= silver + reward.TotalSilver); // the level's silver, and what achievements give
+			silver = ProfileManager.Instance.Profile.Silver;
 			Assert.Equal(1, level.Wins);
 			Assert.Equal(LevelStatuses.Passed, level.Status);
 
