@@ -430,6 +430,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		}
 		SceneObject<MapManager>("MapManager", null);
 		SceneObject<WavesManager>("WavesManager", null);
+		CreateNotifications();
 		foreach (GameEntitySL creep in ResourceManager.Instance.Creeps.gameEntities)
 		{
 			Resources.Placeholders["Prefabs/Entities/Creeps/" + creep.name] = CreepPrefab;
@@ -549,6 +550,54 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		{
 			GetComponent<Animation>().AddClip(new AnimationClip { length = 0.5f, wrapMode = WrapMode.Once }, AnimationNames.Death);
 		}
+	}
+
+	/// <summary>
+	/// The level's notifications: the containers and anchors its notices find by name, the
+	/// notification prefabs (absent art) as placeholders, and the manager, which hears the waves
+	/// and the session and fills its pool as it wakes.
+	/// </summary>
+	private static void CreateNotifications()
+	{
+		foreach (string holder in new[] { "UINotifications", "GameSceneNotifications", "_Notifications", "WarningsAnchor", "CreepIconsContainer" })
+		{
+			new GameObject(holder);
+		}
+		foreach (string name in new[] { "standardNotification", "bonusNotification" })
+		{
+			Resources.Placeholders["Prefabs/GUI/Notifications/" + name] = () => NotificationPrefab<NotificationEntity>(name);
+		}
+		foreach (string name in new[] { "textNotification", "dialogNotificationWithOkButton", "warningNotification" })
+		{
+			Resources.Placeholders["Prefabs/GUI/Notifications/" + name] = () => NotificationPrefab<TalkNotificationEntity>(name);
+		}
+		Resources.Placeholders["Prefabs/GUI/Notifications/creepNotification"] = () => NotificationPrefab<CreepNotificationEntity>("creepNotification");
+		SceneObject<NotificationManager>("NotificationManager", null);
+	}
+
+	/// <summary>
+	/// A blank notice: its text and icon; a talk also its speaker's name and icon and the button
+	/// that dismisses it; a creep notice its circle and back.
+	/// </summary>
+	private static GameObject NotificationPrefab<T>(string name) where T : NotificationEntity
+	{
+		var go = new GameObject(name);
+		go.SetActive(false);
+		Child(go, "Text").AddComponent<UILabel>();
+		Child(go, "Icon").AddComponent<UISprite>();
+		if (typeof(T) == typeof(TalkNotificationEntity))
+		{
+			Child(go, "CharacterName").AddComponent<UILabel>();
+			Child(go, "CharacterIcon").AddComponent<UISprite>();
+			Message(Child(go, "DismissButton"), go, "Dismiss");
+		}
+		if (typeof(T) == typeof(CreepNotificationEntity))
+		{
+			Child(go, "Circle").AddComponent<UISprite>();
+			Child(go, "Back").AddComponent<UISprite>();
+		}
+		go.AddComponent<T>();
+		return go;
 	}
 
 	IEnumerator Start()

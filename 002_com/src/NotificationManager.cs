@@ -100,6 +100,8 @@ public class NotificationManager : GameEntity
         WavesManager.Instance.onStageChanged += StageHasChanged;
         GameManager.Instance.onStateChanged += GameStateHasChanged;
         GameManager.Instance.onPlayStateChanged += GamePlayStateHasChanged;
+        // The manager lives in the level scene, made after the login: it fills its pool as it wakes.
+        PrecacheNotifications(20);
     }
 
     private void OnDestroy()
@@ -127,8 +129,6 @@ public class NotificationManager : GameEntity
     {
         if (setting != null && null != owner && setting.IsValid)
         {
-            // The pool is created on the Login state, so these calls need that state to have
-            // happened first.
             NotificationEntity notification = _notificationsPool.GetFreeObject(n =>
             {
                 return n.notificationType == setting.prefab;
@@ -489,13 +489,10 @@ public class NotificationManager : GameEntity
 
     private void GameStateHasChanged(object state, EventArgs e)
     {
-        if ((GameStates)state == GameStates.Login)
-        {
-            PrecacheNotifications(20);
-        }
-
         if ((GameStates)state == GameStates.Initializing)
         {
+            // A new battle (a load or a replay) starts clean, before its dialogs are read.
+            Clear();
             _dialogs = MapManager.Instance.map.dialogs;
             // Starts at float.MaxValue. If the dialogs contain no timer, _nextDialogTime stays at
             // MaxValue, which Update treats as a time that is never reached, instead of the -1
@@ -556,11 +553,10 @@ public class NotificationManager : GameEntity
         }
 
         //очищаем все если начался новый бой, перешли в сцену или выбрали уровень
-        if ((GameStates)state == GameStates.Start || (GameStates)state == GameStates.Exit ||
-            (GameStates)state == GameStates.SelectingLevel)
+        if ((GameStates)state == GameStates.Exit || (GameStates)state == GameStates.SelectingLevel)
         {
-            // StartGameSession, ExitGameSession and LevelSelect all drop every queued and visible
-            // notification and reset the timers and fire counts.
+            // Exit and SelectingLevel drop every queued and visible notification and reset the
+            // timers and fire counts.
             Clear();
         }
 
