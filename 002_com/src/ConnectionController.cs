@@ -159,7 +159,9 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 			m.messageBoxPrefab = MessageBoxPrefab<MessageBoxController>(prefabs, "MessageBox");
 			m.tradeDialogPrefab = MessageBoxPrefab<TradeDialogController>(prefabs, "TradeDialog");
 			m.settingsPrefab = SettingsPrefab(prefabs);
+			m.loginDialogPrefab = LoginDialogPrefab(prefabs);
 		});
+		CreateScreenResolutionManager();
 	}
 
 	/// <summary>
@@ -211,7 +213,80 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 			slider.eventReceiver = dialog;
 			slider.functionName = "On" + name + "SliderChange";
 		}
+		SettingsControls(dialog);
 		return dialog;
+	}
+
+	/// <summary>
+	/// The rest of the settings dialog: its panel, the profile button, a collider on each button
+	/// and slider thumb (the dialog turns them off while a question is asked over it), the
+	/// full-screen checkbox with its label, and the resolution list with the checkbox opening it.
+	/// </summary>
+	private static void SettingsControls(GameObject dialog)
+	{
+		dialog.AddComponent<UIPanel>();
+		UIButtonMessage profile = Child(dialog, "ProfileButton").AddComponent<UIButtonMessage>();
+		profile.target = dialog;
+		profile.functionName = "ButtonClickHandler";
+		foreach (Transform child in dialog.transform)
+		{
+			if (child.GetComponent<UIButtonMessage>() != null)
+			{
+				child.gameObject.AddComponent<BoxCollider>();
+			}
+		}
+		foreach (UISlider slider in dialog.GetComponentsInChildren<UISlider>(true))
+		{
+			slider.thumb = Child(slider.gameObject, "Thumb").transform;
+			slider.thumb.gameObject.AddComponent<BoxCollider>();
+		}
+		GameObject fullscreen = SettingsCheckbox(dialog, "FullscreenButton", "ToggleFullscreen");
+		Child(fullscreen, "FullscreenButtonLabel").AddComponent<UILabel>();
+		GameObject resolution = SettingsCheckbox(dialog, "ResolutionButton", "OnToggleResolutionButton");
+		resolution.AddComponent<UIPanel>();
+		GameObject list = Child(dialog, "ResolutionPopup");
+		Child(list, "Label").AddComponent<UILabel>();
+		UIPopupListExt popup = list.AddComponent<UIPopupListExt>();
+		popup.textLabel = list.GetComponentInChildren<UILabel>();
+		popup.eventReceiver = dialog;
+		popup.functionName = "ResolutionSelectChange";
+	}
+
+	private static GameObject SettingsCheckbox(GameObject dialog, string name, string functionName)
+	{
+		GameObject button = Child(dialog, name);
+		Child(button, "Background").AddComponent<UISprite>();
+		button.AddComponent<BoxCollider>();
+		button.AddComponent<UIImageCheckbox>();
+		UIButtonMessage message = button.AddComponent<UIButtonMessage>();
+		message.target = dialog;
+		message.functionName = functionName;
+		return button;
+	}
+
+	/// <summary>
+	/// The nickname dialog template: its accept button, the light bulb and the hint and input labels.
+	/// </summary>
+	private static GameObject LoginDialogPrefab(GameObject holder)
+	{
+		GameObject dialog = Child(holder, "LoginDialog");
+		LoginDialogController login = dialog.AddComponent<LoginDialogController>();
+		login.acceptButton = Button(dialog, "AcceptButton");
+		login.lightbulbSprite = Child(dialog, "Lightbulb").AddComponent<UISprite>();
+		login.hintLabel = Child(dialog, "Hint").AddComponent<UILabel>();
+		login.inputLabel = Child(dialog, "Input").AddComponent<UILabel>();
+		return dialog;
+	}
+
+	/// <summary>
+	/// The screen-size manager the option menus use, kept loaded once made.
+	/// </summary>
+	private static void CreateScreenResolutionManager()
+	{
+		if (ScreenResolutionManager.Instance == null)
+		{
+			Create<ScreenResolutionManager>("ScreenResolutionManager", null);
+		}
 	}
 
 	private static GameObject Child(GameObject parent, string name)
