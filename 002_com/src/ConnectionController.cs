@@ -162,6 +162,8 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 			m.loginDialogPrefab = LoginDialogPrefab(prefabs);
 		});
 		CreateScreenResolutionManager();
+		CreateHintManager();
+		GUISoundPlaceholders();
 	}
 
 	/// <summary>
@@ -276,6 +278,33 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		login.hintLabel = Child(dialog, "Hint").AddComponent<UILabel>();
 		login.inputLabel = Child(dialog, "Input").AddComponent<UILabel>();
 		return dialog;
+	}
+
+	/// <summary>
+	/// The sounds the menu's screens play on clicks, buys and cards are absent art: a short silent
+	/// clip stands for each.
+	/// </summary>
+	private static void GUISoundPlaceholders()
+	{
+		foreach (string name in new[] { "Booster", "BuySFX", "Click_Arrow", "DialogWindow", "EvolutionSFX", "FlashCard", "MarkedObject", "MixCards", "OpenCard", "PrognosisNotice", "SellSFX", "SetOfCard", "fuse", "fuseEnd" })
+		{
+			string clipName = name;
+			Resources.Placeholders["Sounds/SFX/" + name] = () => new AudioClip { name = clipName, length = 0.1f };
+		}
+	}
+
+	/// <summary>
+	/// The menu's hint and unlock notices, over a hidden tint that blocks clicks while shown.
+	/// </summary>
+	private static void CreateHintManager()
+	{
+		SceneObject<HintManager>("HintManager", h =>
+		{
+			GameObject tint = Child(h.gameObject, "Tint");
+			tint.AddComponent<BoxCollider>();
+			tint.AddComponent<UITweenContainer>();
+			h.tint = tint.AddComponent<UISprite>();
+		});
 	}
 
 	/// <summary>
