@@ -47,8 +47,8 @@ namespace Game.Tests
 		/// <summary>
 		/// A screen as its prefab gives it: the component on a new object (under parent), the
 		/// fields set by the caller, and every other public field of an object or widget type
-		/// (Unity's and NGUI's components, the game's buttons and checkboxes, tween containers)
-		/// filled with a child named as the field, all before Awake. Fields of the game's screen
+		/// (Unity's and NGUI's components, the game's buttons and checkboxes with theirs, tween
+		/// containers) filled with a child named as the field, all before Awake. Fields of the game's screen
 		/// types are left to the caller.
 		/// </summary>
 		static T Build<T>(string name, Transform parent, Action<T> fields) where T : Component
@@ -80,7 +80,13 @@ namespace Game.Tests
 				{
 					var child = new GameObject(field.Name);
 					child.transform.parent = component.transform;
-					field.SetValue(component, type == typeof(GameObject) ? (object)child : child.AddComponent(type));
+					Component added = type == typeof(GameObject) ? null : child.AddComponent(type);
+					field.SetValue(component, added == null ? (object)child : added);
+					// A button or checkbox gets its own sprites and labels too.
+					if (added is UIControl)
+					{
+						Fill(added);
+					}
 				}
 			}
 		}
@@ -331,6 +337,58 @@ namespace Game.Tests
 			Click(Open<TradeDialogController>().buttonRight);
 			Engine.Frame();
 			Assert.Equal(silver - price, profile.Silver);
+			Assert.Empty(_errors);
+		}
+
+		[Fact]
+		public void TheLevelInfosPlayLoadsTheShownLevelWithATowerInTheDeck()
+		{
+			Boot();
+			GameObject slot = Template("DeckSlot");
+			slot.AddComponent<UISprite>().atlas = slot.AddComponent<UIAtlas>();
+			ViewDeckItem item = slot.AddComponent<ViewDeckItem>();
+			item.mainSprite = slot.AddComponent<AtlasArraySprite>();
+			item.mainSprite._atlasArray = new UIAtlas[0];
+			item.price = Build<IconTextFieldController>("Price", slot.transform, null);
+			Fill(item);
+			DeckPanelViewController deck = Build<DeckPanelViewController>("Deck", null, d =>
+			{
+				d.gameObject.AddComponent<EqualizationStruct>();
+				d.ViewCardItemPref = slot;
+			});
+			GameObject wave = Template("WaveIcon");
+			Fill(wave.AddComponent<WaveIconController>());
+			LevelInfoController info = Build<LevelInfoController>("LevelInfo", null, i =>
+			{
+				i.enemies = Build<IconEnemiesController>("Enemies", i.transform, e => e.waveIconPrefab = wave);
+				// The reward rows move aside for the drop icon.
+				i.expLabel = Build<UILabel>("ExpLabel", Build<PositionMover>("ExpRow", i.transform, null).transform, null);
+				i.moneyLabel = Build<UILabel>("MoneyLabel", Build<PositionMover>("MoneyRow", i.transform, null).transform, null);
+				// So is the first featured achievement when a second one is shown.
+				var achieve = new GameObject("achieve1");
+				achieve.transform.parent = i.transform;
+				achieve.AddComponent<PositionMover>();
+				i.achieve1 = achieve.AddComponent<UIButtonWithImageController>();
+				Fill(i.achieve1);
+			});
+			InfoCardController card = Build<InfoCardController>("InfoCard", null, null);
+			UIPanelManager menu = Menu(Panel("LevelSelectPanel"), Panel("LevelInfoPanel", go =>
+			{
+				LevelInfoPanelController panel = go.AddComponent<LevelInfoPanelController>();
+				panel.panel = go.GetComponent<UIPanelController>();
+				panel.levelInfo = info;
+				panel.deckPanel = deck;
+				panel.infoCardController = card;
+			}));
+			bool loaded = false;
+			LevelManager.Instance.LevelLoaded += (s, e) => loaded = true;
+
+			Go(menu, "LevelInfoPanel");
+			Assert.Equal(ProfileManager.Instance.Profile.GetLastLevel(), info.LevelStatistic);
+			Assert.False(deck.IsTypeFree(CardCategories.Tower));
+			Click(info.play);
+			Assert.True(Engine.RunUntil(() => loaded, 500));
+			Assert.Equal(info.LevelStatistic.LevelSL.sceneName, Application.loadedLevelName);
 			Assert.Empty(_errors);
 		}
 	}
