@@ -1,0 +1,395 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using com.fenbenix.td.core;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class MenuScreensTests : EngineFixture, IDisposable
+	{
+		/// <summary>
+		/// Every error and exception logged while the test runs (handlers called by messages log
+		/// their exceptions instead of throwing).
+		/// </summary>
+		readonly List<string> _errors = new List<string>();
+
+		public MenuScreensTests()
+		{
+			Debug.Logged += Logged;
+			// A static kept by the game across scenes; a fresh engine starts with no dialog shown.
+			SettingsMessageBoxController.IsShowed = false;
+		}
+
+		void Logged(string text, LogType type)
+		{
+			if (type == LogType.Error || type == LogType.Exception)
+			{
+				_errors.Add(text);
+			}
+		}
+
+		void IDisposable.Dispose()
+		{
+			Debug.Logged -= Logged;
+			Screen.SetResolution(1024, 768, false);
+			Dispose();
+		}
+
+		static void Click(Component control)
+		{
+			control.gameObject.SendMessage("OnClick");
+		}
+
+
+		/// <summary>
+		/// A screen as its prefab gives it: the component on a new object (under parent), the
+		/// fields set by the caller, and every other public field of an object or widget type
+		/// (Unity's and NGUI's components, the game's buttons and checkboxes with theirs, tween
+		/// containers) filled with a child named as the field, all before Awake. Fields of the game's screen
+		/// types are left to the caller.
+		/// </summary>
+		static T Build<T>(string name, Transform parent, Action<T> fields) where T : Component
+		{
+			var go = new GameObject(name);
+			go.SetActive(false);
+			if (parent != null)
+			{
+				go.transform.parent = parent;
+			}
+			T component = go.AddComponent<T>();
+			fields?.Invoke(component);
+			Fill(component);
+			go.SetActive(true);
+			return component;
+		}
+
+		static void Fill(Component component)
+		{
+			foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+			{
+				Type type = field.FieldType;
+				if (field.GetValue(component) as UnityEngine.Object != null || type.IsAbstract || type == typeof(Transform))
+				{
+					continue;
+				}
+				bool widget = type.Assembly == typeof(UISprite).Assembly || typeof(UIControl).IsAssignableFrom(type) || type == typeof(UITweenContainer);
+				if (type == typeof(GameObject) || widget && typeof(Component).IsAssignableFrom(type))
+				{
+					var child = new GameObject(field.Name);
+					child.transform.parent = component.transform;
+					Component added = type == typeof(GameObject) ? null : child.AddComponent(type);
+					field.SetValue(component, added == null ? (object)child : added);
+					// A button or checkbox gets its own sprites and labels too.
+					if (added is UIControl)
+					{
+						Fill(added);
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// The menu's panel manager over the given panels, each with a short tween.
+		/// </summary>
+		static UIPanelManager Menu(params UIPanelController[] panels)
+		{
+			var go = new GameObject("01_MainMenu");
+			go.SetActive(false);
+			var manager = go.AddComponent<UIPanelManager>();
+			foreach (UIPanelController panel in panels)
+			{
+				panel.transform.parent = go.transform;
+			}
+			manager.panels = panels;
+			go.SetActive(true);
+			Assert.True(Engine.RunUntil(() => manager.CurrentPanel != null && !manager.Changing, 50));
+			return manager;
+		}
+
+		static UIPanelController Panel(string name, Action<GameObject> content = null)
+		{
+			var go = new GameObject(name);
+			go.SetActive(false);
+			var tweens = go.AddComponent<UITweenContainer>();
+			tweens.vector3Tweens = new[] { new UITweenContainer.TargetTweenVector3 { target = go, duration = 0.1f, type = UITweenContainer.TweenVector3Types.Position, to = Vector3.one } };
+			var panel = go.AddComponent<UIPanelController>();
+			panel.tweenContainer = tweens;
+			content?.Invoke(go);
+			go.SetActive(true);
+			return panel;
+		}
+
+		static void Go(UIPanelManager manager, string panel)
+		{
+			manager.StartSetCurrentPanel(panel);
+			Assert.True(Engine.RunUntil(() => !manager.Changing && manager.CurrentPanel.name == panel, 100));
+		}
+
+		static GameObject Template(string name)
+		{
+			var holder = new GameObject(name + "Holder");
+			holder.SetActive(false);
+			var go = new GameObject(name);
+			go.transform.parent = holder.transform;
+			return go;
+		}
+
+		/// <summary>
+		/// The start, until the menu's load screen has run to its end and hidden (panels tell they
+		/// are activated only then).
+		/// </summary>
+		static void Boot()
+		{
+			StartTests.Boot();
+			Assert.True(Engine.RunUntil(() => UILoadScreen.Instance.IsHiden, 200));
+		}
+
+		static T Open<T>() where T : Component
+		{
+			return MessageBoxManager.Instance.GetComponentsInChildren<T>().Single(b => b.gameObject.activeInHierarchy);
+		}
+
+		static MessageBoxController OpenBox()
+		{
+			return MessageBoxManager.Instance.GetComponentsInChildren<MessageBoxController>().Single(b => b.gameObject.activeInHierarchy && !(b is TradeDialogController));
+		}
+
+		static SettingsMessageBoxController ShowSettings(GlobalModes mode)
+		{
+			MessageBoxManager.Instance.ShowSettings(mode);
+			Engine.Frame();
+			return Open<SettingsMessageBoxController>();
+		}
+
+		static Transform Find(Component dialog, string name)
+		{
+			return dialog.transform.FindChild(name);
+		}
+
+		[Fact]
+		public void TheSettingsResolutionChangeIsAskedFirstAndTheFullscreenButtonSwitchesTheScreen()
+		{
+			StartTests.Boot();
+			SettingsMessageBoxController settings = ShowSettings(GlobalModes.Menu);
+			UIPopupListExt popup = Find(settings, "ResolutionPopup").GetComponent<UIPopupListExt>();
+			Assert.Equal(ScreenResolutionManager.SupportedResolutions.Keys, popup.items);
+			Assert.Equal("1024x768", popup.selection);
+
+			// The list is opened by its button; a choice asks first, and Cancel keeps the size.
+			Click(Find(settings, "ResolutionButton"));
+			Assert.True(popup.isOpen);
+			popup.selection = "1280x720";
+			Assert.False(popup.isOpen);
+			Assert.Equal(Localization.instance.Get("#RESOLUTION_CHANGE_MESSAGE"), OpenBox().messageLabel.text);
+			Click(OpenBox().buttonLeft);
+			Engine.Frame();
+			Assert.Equal(1024, Screen.width);
+			Assert.Equal("1024x768", popup.selection);
+
+			Click(Find(settings, "ResolutionButton"));
+			popup.selection = "1280x720";
+			Click(OpenBox().buttonRight);
+			Engine.Frame();
+			Assert.Equal("1280x720", ScreenResolutionManager.Instance.CurrentResolutionKey);
+			Assert.Equal("1280x720", popup.selection);
+
+			Click(Find(settings, "FullscreenButton"));
+			Engine.Frame();
+			Assert.True(Screen.fullScreen);
+			Assert.True(Find(settings, "FullscreenButton").GetComponent<UIImageCheckbox>().isChecked);
+			Assert.Equal(Localization.instance.Get("#TURN_TO_WINDOWED"), Find(settings, "FullscreenButton/FullscreenButtonLabel").GetComponent<UILabel>().text);
+			Assert.Equal(1280, Screen.width);
+			Click(Find(settings, "CloseBtn"));
+			Assert.False(SettingsMessageBoxController.IsShowed);
+			Assert.Empty(_errors);
+		}
+
+		[Fact]
+		public void TheSettingsResetAsksThenResetsTheProfileAndReloadsTheMenu()
+		{
+			StartTests.Boot();
+			ProfileManager.Instance.SetPlayerName("Changed");
+			SettingsMessageBoxController settings = ShowSettings(GlobalModes.Menu);
+			bool menuLoaded = false;
+			LevelManager.Instance.MenuLoaded += (s, e) => menuLoaded = true;
+
+			// Cancel shows the settings again.
+			Click(Find(settings, "ResetButton"));
+			Assert.False(settings.GetComponent<UIPanel>().enabled);
+			Assert.False(Find(settings, "CloseBtn").collider.enabled);
+			Click(OpenBox().buttonLeft);
+			Engine.Frame();
+			Assert.True(settings.GetComponent<UIPanel>().enabled && SettingsMessageBoxController.IsShowed);
+
+			Click(Find(settings, "ResetButton"));
+			Click(OpenBox().buttonRight);
+			Assert.True(Engine.RunUntil(() => menuLoaded, 500));
+			Assert.False(settings);
+			Assert.False(SettingsMessageBoxController.IsShowed);
+			Assert.NotEqual("Changed", ProfileManager.Instance.Profile.Name);
+			Assert.Empty(_errors);
+		}
+
+		[Fact]
+		public void TheSettingsProfileButtonAsksAndClosesAndTheExitAsksWithARedExitGameButtonThatQuits()
+		{
+			StartTests.Boot();
+			SettingsMessageBoxController settings = ShowSettings(GlobalModes.Menu);
+			Click(Find(settings, "ProfileButton"));
+			Click(OpenBox().buttonRight);
+			Engine.Frame();
+			Assert.False(settings);
+
+			settings = ShowSettings(GlobalModes.Session);
+			Assert.False(Find(settings, "ResetButton").gameObject.activeSelf);
+			Click(Find(settings, "ExitButton"));
+			MessageBoxController box = OpenBox();
+			Assert.Equal(MessageBoxManager.Instance.redButtonColor, box.buttonCenter.background.color);
+			Click(box.buttonCenter);
+			Assert.True(Application.quitRequested);
+			Application.CancelQuit();
+			Assert.Empty(_errors);
+		}
+
+		[Fact]
+		public void TheLoginDialogShownByTheDialogsManagerConfirmsTheAcceptedNameAndCloses()
+		{
+			StartTests.Boot();
+			int confirmed = 0;
+			MessageBoxManager.Instance.ShowLoginDialog((s, e) => confirmed++);
+			Engine.Frame();
+			LoginDialogController dialog = Open<LoginDialogController>();
+			foreach (char ch in "Hero")
+			{
+				GUI.SendOnGUI(Event.Key(KeyCode.None, ch));
+			}
+			Assert.True(Engine.RunUntil(() => dialog.acceptButton.IsVisible, 200));
+
+			Click(dialog.acceptButton);
+			Engine.Frame();
+			Assert.Equal(1, confirmed);
+			Assert.False(dialog);
+			Assert.Equal("Hero", ProfileManager.Instance.Profile.Name);
+			Assert.Empty(_errors);
+		}
+		/// <summary>
+		/// A card of a list as the shop and the collection show it: the card controller with its
+		/// sprites and labels, and the drag detector.
+		/// </summary>
+		static GameObject CardTemplate(string name)
+		{
+			GameObject card = Template(name);
+			var face = new GameObject("Card");
+			face.transform.parent = card.transform;
+			// The atlases are art: an empty one, so every sprite name is simply kept.
+			face.AddComponent<UISprite>().atlas = face.AddComponent<UIAtlas>();
+			MediumCardController controller = card.AddComponent<MediumCardController>();
+			controller.cardSprite = face.AddComponent<AtlasArraySprite>();
+			controller.cardSprite._atlasArray = new UIAtlas[0];
+			Fill(controller);
+			card.AddComponent<DragDirect>();
+			return card;
+		}
+
+		static UIListHelper List(string name, GameObject itemPrefab)
+		{
+			var go = new GameObject(name);
+			go.SetActive(false);
+			new GameObject("Grid").transform.parent = go.transform;
+			go.transform.FindChild("Grid").gameObject.AddComponent<UIGrid>();
+			go.AddComponent<UIPanel>();
+			UIListHelper list = go.AddComponent<UIListHelper>();
+			list.itemPrefab = itemPrefab;
+			ListSlide slide = go.AddComponent<ListSlide>();
+			slide.listHelper = list;
+			Fill(slide);
+			go.SetActive(true);
+			return list;
+		}
+
+		[Fact]
+		public void TheShopListsTheShopCardsAndAClickedCardIsBoughtThroughTheTradeDialog()
+		{
+			Boot();
+			UIPanelManager tabs = Menu(Panel("Money"), Panel("Boosters"));
+			UIListHelper boosters = List("Boosters", CardTemplate("ShopCard"));
+			InfoCardController info = Build<InfoCardController>("InfoCard", null, null);
+			UIPanelManager menu = Menu(Panel("PlayMenuPanel"), Panel("ShopPanel", go =>
+			{
+				ShopPanelController shop = go.AddComponent<ShopPanelController>();
+				shop.boosters = boosters;
+				shop.infoCardController = info;
+				shop.shopTabControl = Build<UITabControl>("Tabs", null, t => { t.panelManager = tabs; t.tabs = new UITabControl.TabLink[0]; });
+			}));
+			com.fenbenix.td.model.Profile profile = ProfileManager.Instance.Profile;
+
+			Go(menu, "ShopPanel");
+			Assert.Equal("Boosters", tabs.CurrentPanel.name);
+			Assert.False(profile.Get("NewShop", true));
+			MediumCardController stone = boosters.Items.Select(i => i.GetComponent<MediumCardController>()).Single(c => c.Card.Id == "Stone_tower");
+			Assert.Equal(profile.GetShopCards(CardCategories.Tower, CardCategories.Magic, CardCategories.Enchant, CardCategories.Booster, CardCategories.Chest).Length, boosters.Items.Count);
+			int silver = profile.Silver, price = stone.Card.Params.PriceInShop;
+
+			Click(stone);
+			Click(Open<TradeDialogController>().buttonRight);
+			Engine.Frame();
+			Assert.Equal(silver - price, profile.Silver);
+			Assert.Empty(_errors);
+		}
+
+		[Fact]
+		public void TheLevelInfosPlayLoadsTheShownLevelWithATowerInTheDeck()
+		{
+			Boot();
+			GameObject slot = Template("DeckSlot");
+			slot.AddComponent<UISprite>().atlas = slot.AddComponent<UIAtlas>();
+			ViewDeckItem item = slot.AddComponent<ViewDeckItem>();
+			item.mainSprite = slot.AddComponent<AtlasArraySprite>();
+			item.mainSprite._atlasArray = new UIAtlas[0];
+			item.price = Build<IconTextFieldController>("Price", slot.transform, null);
+			Fill(item);
+			DeckPanelViewController deck = Build<DeckPanelViewController>("Deck", null, d =>
+			{
+				d.gameObject.AddComponent<EqualizationStruct>();
+				d.ViewCardItemPref = slot;
+			});
+			GameObject wave = Template("WaveIcon");
+			Fill(wave.AddComponent<WaveIconController>());
+			LevelInfoController info = Build<LevelInfoController>("LevelInfo", null, i =>
+			{
+				i.enemies = Build<IconEnemiesController>("Enemies", i.transform, e => e.waveIconPrefab = wave);
+				// The reward rows move aside for the drop icon.
+				i.expLabel = Build<UILabel>("ExpLabel", Build<PositionMover>("ExpRow", i.transform, null).transform, null);
+				i.moneyLabel = Build<UILabel>("MoneyLabel", Build<PositionMover>("MoneyRow", i.transform, null).transform, null);
+				// So is the first featured achievement when a second one is shown.
+				var achieve = new GameObject("achieve1");
+				achieve.transform.parent = i.transform;
+				achieve.AddComponent<PositionMover>();
+				i.achieve1 = achieve.AddComponent<UIButtonWithImageController>();
+				Fill(i.achieve1);
+			});
+			InfoCardController card = Build<InfoCardController>("InfoCard", null, null);
+			UIPanelManager menu = Menu(Panel("LevelSelectPanel"), Panel("LevelInfoPanel", go =>
+			{
+				LevelInfoPanelController panel = go.AddComponent<LevelInfoPanelController>();
+				panel.panel = go.GetComponent<UIPanelController>();
+				panel.levelInfo = info;
+				panel.deckPanel = deck;
+				panel.infoCardController = card;
+			}));
+			bool loaded = false;
+			LevelManager.Instance.LevelLoaded += (s, e) => loaded = true;
+
+			Go(menu, "LevelInfoPanel");
+			Assert.Equal(ProfileManager.Instance.Profile.GetLastLevel(), info.LevelStatistic);
+			Assert.False(deck.IsTypeFree(CardCategories.Tower));
+			Click(info.play);
+			Assert.True(Engine.RunUntil(() => loaded, 500));
+			Assert.Equal(info.LevelStatistic.LevelSL.sceneName, Application.loadedLevelName);
+			Assert.Empty(_errors);
+		}
+	}
+}
