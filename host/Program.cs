@@ -16,7 +16,7 @@ static class Program
 		if (start.BootError != null) return 1;
 		Debug.Log("Booted: level \"" + Application.loadedLevelName + "\", player " + ProfileManager.Instance.Profile.Name + ", level " + ProfileManager.Instance.Profile.Level + ", silver " + ProfileManager.Instance.Profile.Silver);
 
-		ConsoleManager console = CreateConsole();
+		ConsoleManager console = HostConsole.Create();
 		while (!Application.quitRequested)
 		{
 			Engine.Frame();
@@ -26,47 +26,9 @@ static class Program
 				continue;
 			}
 			if (line.Trim() == "quit") break;
-			Type(console, line.Trim());
+			HostConsole.Type(console, line.Trim());
+			Debug.Log("> " + line.Trim());
 		}
 		return 0;
-	}
-
-	/// <summary>
-	/// The cheat console as the scene holds it: the object named "Console", its input, the popup of
-	/// commands, the button that sends Enter, the close image.
-	/// </summary>
-	static ConsoleManager CreateConsole()
-	{
-		var go = new GameObject("Console");
-		UnityEngine.Object.DontDestroyOnLoad(go);
-		go.SetActive(false);
-		ConsoleManager console = go.AddComponent<ConsoleManager>();
-		Child(go, "Input").AddComponent<UIInput>();
-		console.popupList = Child(go, "Cheats").AddComponent<UIPopupList>();
-		console.doButton = Child(go, "DoButton").AddComponent<UIButtonMessage>();
-		console.doButton.target = go;
-		console.doButton.functionName = "Enter";
-		console.closeImage = Child(go, "CloseImage").AddComponent<UISprite>();
-		go.SetActive(true);
-		Engine.Frame();
-		return console;
-	}
-
-	static GameObject Child(GameObject parent, string name)
-	{
-		var go = new GameObject(name);
-		go.transform.parent = parent.transform;
-		return go;
-	}
-
-	/// <summary>
-	/// Opens the console if it is closed, types the line into its input and presses its button.
-	/// </summary>
-	static void Type(ConsoleManager console, string line)
-	{
-		if (!console.isActive) console.Show();
-		console.GetComponentInChildren<UIInput>().text = line;
-		UICamera.Click(console.doButton.gameObject);
-		Debug.Log("> " + line);
 	}
 }

@@ -1,0 +1,43 @@
+// The host's side of the cheat console: the console object as the scene holds it, and typing a line into it.
+using UnityEngine;
+
+public static class HostConsole
+{
+	/// <summary>
+	/// The cheat console as the scene holds it: the object named "Console", its input, the popup of
+	/// commands, the button that sends Enter, the close image.
+	/// </summary>
+	public static ConsoleManager Create()
+	{
+		var go = new GameObject("Console");
+		Object.DontDestroyOnLoad(go);
+		go.SetActive(false);
+		ConsoleManager console = go.AddComponent<ConsoleManager>();
+		Child(go, "Input").AddComponent<UIInput>();
+		console.popupList = Child(go, "Cheats").AddComponent<UIPopupList>();
+		console.doButton = Child(go, "DoButton").AddComponent<UIButtonMessage>();
+		console.doButton.target = go;
+		console.doButton.functionName = "Enter";
+		console.closeImage = Child(go, "CloseImage").AddComponent<UISprite>();
+		go.SetActive(true);
+		Engine.Frame();
+		return console;
+	}
+
+	static GameObject Child(GameObject parent, string name)
+	{
+		var go = new GameObject(name);
+		go.transform.parent = parent.transform;
+		return go;
+	}
+
+	/// <summary>
+	/// Opens the console if it is closed, types the line into its input and presses its button.
+	/// </summary>
+	public static void Type(ConsoleManager console, string line)
+	{
+		if (!console.isActive) console.Show();
+		console.GetComponentInChildren<UIInput>().text = line;
+		UICamera.Click(console.doButton.gameObject);
+	}
+}
