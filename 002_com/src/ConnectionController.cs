@@ -464,6 +464,21 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		}
 		Resources.Placeholders["Prefabs/Entities/Others/upgradeEntity"] = UpgradePrefab;
 		Resources.Placeholders["Prefabs/FX/placeholder_fx"] = () => new GameObject("placeholder_fx");
+		foreach (string fx in new[] { "upgrade_apply_fx", "enchant_apply_fx" })
+		{
+			Resources.Placeholders["Prefabs/FX/" + fx] = SessionFXPrefab;
+		}
+	}
+
+	/// <summary>
+	/// A blank session effect (upgrade, enchant): the entity the session's FX pool hands out.
+	/// </summary>
+	private static UnityEngine.Object SessionFXPrefab()
+	{
+		var go = new GameObject("FX");
+		go.SetActive(false);
+		go.AddComponent<GameEntity>();
+		return go;
 	}
 
 	/// <summary>
