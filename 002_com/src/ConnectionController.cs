@@ -435,6 +435,34 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 			Resources.Placeholders["Prefabs/Entities/Creeps/" + creep.name] = CreepPrefab;
 		}
 		CreateTowerPlaceholders();
+		CreateMagicPlaceholders();
+	}
+
+	/// <summary>
+	/// Every spell's prefab as a blank placeholder: a magic entity whose "Shooter" child fires one
+	/// "magic_bullet" at the spell's target (its abilities, e.g. MagicSplash, act where it hits).
+	/// </summary>
+	private static void CreateMagicPlaceholders()
+	{
+		foreach (GameEntitySL magic in ResourceManager.Instance.Magic.gameEntities)
+		{
+			Resources.Placeholders["Prefabs/Entities/Magics/" + magic.name] = MagicPrefab;
+		}
+		Resources.Placeholders["Prefabs/Entities/Bullets/magic_bullet"] = BulletPrefab;
+	}
+
+	private static UnityEngine.Object MagicPrefab()
+	{
+		var go = new GameObject("Magic");
+		go.SetActive(false);
+		go.AddComponent<ModifierComponent>();
+		go.AddComponent<AbilityComponent>();
+		go.AddComponent<BaseMagicEntity>();
+		GameObject shooter = Child(go, "Shooter");
+		shooter.AddComponent<ModifierComponent>();
+		shooter.AddComponent<AbilityComponent>();
+		shooter.AddComponent<BaseMagicBulletShooter>().bulletType = "magic_bullet";
+		return go;
 	}
 
 	/// <summary>

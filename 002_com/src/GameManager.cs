@@ -64,7 +64,8 @@ public class GameManager : GameEntity
 	}
 
 	/// <summary>
-	/// The argument of GetFreeObject is the AbilitySettingsSL of the ability to create.
+	/// The argument of GetFreeObject is the AbilitySettingsSL of the ability to create, or an
+	/// object[] holding it (the constructor's arguments, as AbilityComponent passes them).
 	/// </summary>
 	public ReusableObjectPool<Ability> AbilityPool
 	{
@@ -88,7 +89,7 @@ public class GameManager : GameEntity
 			gameOverDelay = GlobalPreferences.Instance.GetValue(PreferenceNames.GAME_OVER_DELAY, gameOverDelay.ToString(System.Globalization.CultureInfo.InvariantCulture)).ToFloat();
 
 		_affectsPool = new ReusableObjectPool<Affect>(new DefaultCreator<Affect>(arg => CreateAffect()), null);
-		_abilityPool = new ReusableObjectPool<Ability>(new DefaultCreator<Ability>(arg => Ability.CreateAbility((AbilitySettingsSL)arg)), null);
+		_abilityPool = new ReusableObjectPool<Ability>(new DefaultCreator<Ability>(arg => Ability.CreateAbility((AbilitySettingsSL)(arg is object[] ? ((object[])arg)[0] : arg))), null);
 	}
 
 	public void OnDestroy()

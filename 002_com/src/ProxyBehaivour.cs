@@ -34,7 +34,9 @@ public class ProxyBehaivour : MonoBehaviour
 
 	private void Forward(string methodName, Collider collider)
 	{
-		if (!enabled || null == delagateMediator)
+		// Unity sends trigger messages to disabled behaviours too; Affect keeps its proxy disabled
+		// and only sets the delegate (InitColliderWithRadiusAndDelegate).
+		if (null == delagateMediator)
 			return;
 
 		MethodInfo method = delagateMediator.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,

@@ -52,5 +52,54 @@ namespace Game.Tests
 			Assert.False(tower.UpgradeTower());
 			Assert.Equal(gold - 20, Gold);
 		}
+
+		static float Health(GameEntity entity)
+		{
+			return Field(entity, ModifierFieldTypes.Health);
+		}
+
+		static BaseEnemyEntity[] RunUntilCreeps(int count)
+		{
+			GameManager.Instance.SetState(GameStates.Start);
+			WavesManager.Instance.CallNextWave();
+			Func<BaseEnemyEntity[]> creeps = () => WavesManager.Instance.EnemyPool.BusyObjects.Where(c => c.isActive && c.isAlive).ToArray();
+			Assert.True(Engine.RunUntil(() => creeps().Length >= count, 400), "the creeps did not come");
+			return creeps();
+		}
+
+		[Fact]
+		public void AnAOESpellCastAtACreepHitsItAndTheCreepsInItsSplashOnce()
+		{
+			LevelSessionTests.LoadL1();
+			WavesManager.Instance.DifficultyCoef = 3; // the spell's 5 does not kill
+			BaseEnemyEntity[] creeps = RunUntilCreeps(2);
+			float[] health = creeps.Select(Health).ToArray();
+			BaseMagicEntity magic = MapManager.Instance.MagicPool.GetFreeObject(m => m.magicType == Cards.AOE_magic, Cards.AOE_magic);
+			Assert.Equal(15, Field(magic, ModifierFieldTypes.Cooldown));
+			Assert.Same(magic, magic.ApplyAtGameEntity(creeps[0]));
+			Engine.RunUntil(() => false, 30); // the hit, the splash; the shooter ends after 1 s
+
+			// The bullet hits the target; MagicSplash's sphere (radius 100) then hits every creep in
+			// it once, the target too.
+			Assert.Equal(health[0] - 10, Health(creeps[0]));
+			for (int i = 1; i < creeps.Length; i++)
+			{
+				float distance = Vector3.Distance(creeps[i].info.transform.position, creeps[0].info.transform.position);
+				if (distance < 100 || distance > 150)
+				{
+					Assert.Equal(distance < 100 ? health[i] - 5 : health[i], Health(creeps[i]));
+				}
+			}
+			Assert.False(magic.shooter.isActive); // one shot (ShootCount), then the spell ends
+		}
+
+		[Fact]
+		public void TheConsolesKillAllKillsEveryCreepOnTheField()
+		{
+			LevelSessionTests.LoadL1();
+			BaseEnemyEntity[] creeps = RunUntilCreeps(2);
+			WavesManager.Instance.AffectAllWithMagic(Cards.Kill_All_magic);
+			Assert.True(Engine.RunUntil(() => creeps.All(c => !c.isAlive), 30), "not every creep was killed");
+		}
 	}
 }
