@@ -176,7 +176,8 @@ public class BaseEnchantEntity : GameEntity, IReusable {
         // Cloned fields so the target never shares field objects with the settings.
         Modifier mod = new Modifier(_geEntitySL.setting.modifier.CloneFields());
         mod.parentComponent = targetGameEntity.modifierComponent;
-        
+        // A stat's saved default bounds it; the enchant widens the bound first, as a rune does.
+        targetGameEntity.modifierComponent.EnlargeModifier(mod);
         targetGameEntity.modifierComponent.ApplyModifier(mod, false);
       }
 

@@ -101,5 +101,41 @@ namespace Game.Tests
 			WavesManager.Instance.AffectAllWithMagic(Cards.Kill_All_magic);
 			Assert.True(Engine.RunUntil(() => creeps.All(c => !c.isAlive), 30), "not every creep was killed");
 		}
+
+		/// <summary>
+		/// An enchant as the deck's drop would make it (no code of the first commit builds one):
+		/// its modifier and ability components, the "EnchantIconSprite" child and the entity.
+		/// </summary>
+		static BaseEnchantEntity Enchant(Cards key)
+		{
+			var go = new GameObject("Enchant");
+			go.SetActive(false);
+			go.AddComponent<ModifierComponent>();
+			go.AddComponent<AbilityComponent>();
+			new GameObject("EnchantIconSprite").AddComponent<UISprite>().transform.parent = go.transform;
+			BaseEnchantEntity enchant = go.AddComponent<BaseEnchantEntity>();
+			go.SetActive(true);
+			enchant.enchantType = key;
+			enchant.WarmUp();
+			return enchant;
+		}
+
+		[Fact]
+		public void ADamageEnchantRaisesTheShootersDamageUntilItsCooldownEnds()
+		{
+			LevelSessionTests.LoadL1();
+			BaseTowerEntity tower = Place(Cards.Shoot_tower, "t_2_0");
+			GameManager.Instance.SetState(GameStates.Start);
+			BaseEnchantEntity enchant = Enchant(Cards.Damage_enchant);
+			Assert.True(enchant.ApplyEnchant(tower.shooter));
+			Assert.Same(enchant, tower.shooter.appliedEnchant);
+			Assert.Equal(-4 * 1.2f, Health(tower.shooter), 3);
+			Assert.False(Enchant(Cards.Damage_enchant).ApplyEnchant(tower.shooter)); // the same enchant again
+
+			Engine.RunUntil(() => false, 150); // 7.5 s of its 10
+			Assert.Same(enchant, tower.shooter.appliedEnchant);
+			Assert.True(Engine.RunUntil(() => tower.shooter.appliedEnchant == null, 100), "the enchant did not end");
+			Assert.Equal(-4, Health(tower.shooter), 3);
+		}
 	}
 }
