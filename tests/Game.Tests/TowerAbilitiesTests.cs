@@ -137,5 +137,25 @@ namespace Game.Tests
 			Assert.True(Engine.RunUntil(() => tower.shooter.appliedEnchant == null, 100), "the enchant did not end");
 			Assert.Equal(-4, Health(tower.shooter), 3);
 		}
+
+		[Fact]
+		public void ATalentBoughtInTheProfileLowersTheTowerPriceInTheNextSession()
+		{
+			StartTests.Boot();
+			Profile profile = ProfileManager.Instance.Profile;
+			profile.Level = 3; // tower_price asks for level 3 and start_money bought
+			foreach (string key in new[] { "start_money", "tower_price" })
+			{
+				var buy = ProfileManager.Instance.BuyTalent(profile.Talents[key]);
+				Assert.Null(buy.Error);
+			}
+			Assert.Equal(1, profile.Talents["tower_price"].Level);
+
+			Engine.Reset();
+			LevelSessionTests.LoadL1();
+			float gold = Gold;
+			Assert.NotNull(Place(Cards.Shoot_tower, "t_2_0"));
+			Assert.Equal(gold - 27, Gold); // 30 less 10%
+		}
 	}
 }
