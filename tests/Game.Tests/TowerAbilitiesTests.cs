@@ -157,5 +157,49 @@ namespace Game.Tests
 			Assert.NotNull(Place(Cards.Shoot_tower, "t_2_0"));
 			Assert.Equal(gold - 27, Gold); // 30 less 10%
 		}
+
+		[Fact]
+		public void AFrostTowersHitSlowsTheCreepOnceForTheSlowdownsDuration()
+		{
+			LevelSessionTests.LoadL1();
+			WavesManager.Instance.DifficultyCoef = 10; // the creep outlives the slowdown
+			BaseTowerEntity tower = Place(Cards.Frost_tower, "t_2_0");
+			GameManager.Instance.SetState(GameStates.Start);
+			WavesManager.Instance.CallNextWave();
+			Assert.True(Engine.RunUntil(() => tower.shooter.currentEnemyToShoot != null, 400), "no creep came in range");
+			BaseEnemyEntity creep = tower.shooter.currentEnemyToShoot;
+			float speed = Field(creep, ModifierFieldTypes.Speed), health = Health(creep);
+			Assert.True(Engine.RunUntil(() => Field(creep, ModifierFieldTypes.Speed) < speed, 60), "the creep was not slowed");
+			Assert.Equal(speed * 0.6f, Field(creep, ModifierFieldTypes.Speed), 3); // 40% of its base speed off, once
+			Engine.RunUntil(() => false, 45); // two more hits replace the slowdown, they don't add to it
+			Assert.True(Health(creep) <= health - 3);
+			Assert.Equal(speed * 0.6f, Field(creep, ModifierFieldTypes.Speed), 3);
+
+			// With the tower sold no hit renews it: the creep's speed comes back after 2 s.
+			GameManager.Instance.SetPlayState(GamePlayStates.SellTower, new EntitySelectedEventArgs(tower));
+			Assert.True(Engine.RunUntil(() => Field(creep, ModifierFieldTypes.Speed) == speed, 60), "the slowdown did not end");
+		}
+
+		[Fact]
+		public void AStoneTowersHitSplashesHalfItsDamageOnTheCreepsAroundTheTarget()
+		{
+			LevelSessionTests.LoadL1();
+			WavesManager.Instance.DifficultyCoef = 10;
+			BaseTowerEntity tower = Place(Cards.Stone_tower, "t_2_0");
+			BaseEnemyEntity[] creeps = RunUntilCreeps(3);
+			// The first hit; the splash sphere (radius 100) on the target reports the creeps in it.
+			Assert.True(Engine.RunUntil(() => creeps.Any(c => Health(c) < 40), 200), "no hit");
+			BaseEnemyEntity target = tower.shooter.currentEnemyToShoot;
+			Assert.Equal(40 - 3, Health(target)); // the hit; the splash spares the target
+			Assert.Contains(creeps, c => c != target && Vector3.Distance(c.info.transform.position, target.info.transform.position) < 100);
+			foreach (BaseEnemyEntity creep in creeps.Where(c => c != target))
+			{
+				float distance = Vector3.Distance(creep.info.transform.position, target.info.transform.position);
+				if (distance < 100)
+					Assert.True(Health(creep) < 40, "a creep near the target took no splash");
+				else if (distance > 150)
+					Assert.Equal(40, Health(creep));
+			}
+		}
 	}
 }

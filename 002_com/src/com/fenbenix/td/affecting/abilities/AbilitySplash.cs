@@ -123,10 +123,9 @@ public class AbilitySplash : Ability, ITriggerDelegate
 					field.isApplyToDefault=false;
 					field.valueType.type=ModifierValueTypes.isRealValue;
 					field.modType=ModifierFieldTypes.Health;
-					// Negative so health drops. Example: base health change -100 with
-					// healthPercent 30 gives -(-100 * 30) * 0.01 = 30; sign depends on the base
-					// value.
-					field.modValue= -(modifier.fields[ModifierFieldTypes.Health].defaultValue* settings.healthPercent)*0.01f;
+					// A share of the hit, so health drops. Example: base health change -100 with
+					// healthPercent 30 gives -100 * 30 * 0.01 = -30.
+					field.modValue= (modifier.fields[ModifierFieldTypes.Health].defaultValue* settings.healthPercent)*0.01f;
 					field.defaultValue = field.modValue;
 					field.applyType=ModifierApplyTypes.Additive;
 					splashModifier.AddField(field);
