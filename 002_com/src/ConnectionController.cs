@@ -540,6 +540,34 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 			Resources.Placeholders["Prefabs/Entities/Creeps/" + creep.name] = CreepPrefab;
 		}
 		CreateTowerPlaceholders();
+		CreateMagicPlaceholders();
+	}
+
+	/// <summary>
+	/// Every spell's prefab as a blank placeholder: a magic entity whose "Shooter" child fires one
+	/// "magic_bullet" at the spell's target (its abilities, e.g. MagicSplash, act where it hits).
+	/// </summary>
+	private static void CreateMagicPlaceholders()
+	{
+		foreach (GameEntitySL magic in ResourceManager.Instance.Magic.gameEntities)
+		{
+			Resources.Placeholders["Prefabs/Entities/Magics/" + magic.name] = MagicPrefab;
+		}
+		Resources.Placeholders["Prefabs/Entities/Bullets/magic_bullet"] = BulletPrefab;
+	}
+
+	private static UnityEngine.Object MagicPrefab()
+	{
+		var go = new GameObject("Magic");
+		go.SetActive(false);
+		go.AddComponent<ModifierComponent>();
+		go.AddComponent<AbilityComponent>();
+		go.AddComponent<BaseMagicEntity>();
+		GameObject shooter = Child(go, "Shooter");
+		shooter.AddComponent<ModifierComponent>();
+		shooter.AddComponent<AbilityComponent>();
+		shooter.AddComponent<BaseMagicBulletShooter>().bulletType = "magic_bullet";
+		return go;
 	}
 
 	/// <summary>
@@ -569,6 +597,21 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		}
 		Resources.Placeholders["Prefabs/Entities/Others/upgradeEntity"] = UpgradePrefab;
 		Resources.Placeholders["Prefabs/FX/placeholder_fx"] = () => new GameObject("placeholder_fx");
+		foreach (string fx in new[] { "upgrade_apply_fx", "enchant_apply_fx" })
+		{
+			Resources.Placeholders["Prefabs/FX/" + fx] = SessionFXPrefab;
+		}
+	}
+
+	/// <summary>
+	/// A blank session effect (upgrade, enchant): the entity the session's FX pool hands out.
+	/// </summary>
+	private static UnityEngine.Object SessionFXPrefab()
+	{
+		var go = new GameObject("FX");
+		go.SetActive(false);
+		go.AddComponent<GameEntity>();
+		return go;
 	}
 
 	/// <summary>
