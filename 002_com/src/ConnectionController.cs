@@ -416,7 +416,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		{
 			GameObject panel = Child(hud, name);
 			panel.SetActive(false);
-			UIPanelController controller = panel.AddComponent<UIPanelController>();
+			UIPanelController controller = name == "PANEL_Victory" ? panel.AddComponent<EndGamePanelController>() : panel.AddComponent<UIPanelController>();
 			controller.deactivateOnDismiss = true;
 			// The panels slide in and out (a frame here) and the HUD relies on it: a switch asked
 			// while one slides is dropped, as the play state None that follows Lose. The start
@@ -441,9 +441,66 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		defeat.AddComponent<SessionDefeatPanelController>().toolTipLabel = Child(defeat, "ToolTip").AddComponent<UILabel>();
 		Message(Child(defeat, "ReplayButton"), defeat, "OnReplayClick");
 		Message(Child(defeat, "ContinueButton"), defeat, "OnContinueClick");
+		VictoryPanel((EndGamePanelController)manager.panels[2]);
 
 		hud.AddComponent<SessionHUDController>();
 		hud.SetActive(true);
+	}
+
+	/// <summary>
+	/// The victory panel: lives into stars on a bar, the gold, silver, experience and score
+	/// counters, the level's two achievements, the friends' scores, and the Next and Replay buttons.
+	/// </summary>
+	private static void VictoryPanel(EndGamePanelController end)
+	{
+		GameObject panel = end.gameObject;
+		Func<string, UILabel> label = name => Child(panel, name).AddComponent<UILabel>();
+		Func<string, UISprite> sprite = name => Child(panel, name).AddComponent<UISprite>();
+		end.hint = Child(panel, "Hint");
+		end.hintTitle = Child(end.hint, "Title").AddComponent<UILabel>();
+		end.hintDescription = Child(end.hint, "Description").AddComponent<UILabel>();
+		end.achieve1 = AchieveButton(panel, "Achieve1");
+		end.achieve2 = AchieveButton(panel, "Achieve2");
+		end.primeLabel = label("PrimeLabel");
+		end.healthLabel = label("HealthLabel");
+		end.coinsLabel = label("CoinsLabel");
+		end.expLabel = label("ExpLabel");
+		end.scoreLabel = label("ScoreLabel");
+		end.newHighScoreLabel = label("NewHighScoreLabel");
+		end.lvlupLabel = label("LvlupLabel");
+		end.friendVersusLabel = label("FriendVersusLabel");
+		end.pbar = Child(panel, "ProgressBar").AddComponent<UISlider>();
+		end.star1 = sprite("Star1");
+		end.star2 = sprite("Star2");
+		end.star3 = sprite("Star3");
+		end.star1FX = end.star1.gameObject.AddComponent<UIFXComponent>();
+		end.star2FX = end.star2.gameObject.AddComponent<UIFXComponent>();
+		end.star3FX = end.star3.gameObject.AddComponent<UIFXComponent>();
+		foreach (string friend in new[] { "Friend1", "Friend2", "FriendSingle" })
+		{
+			GameObject card = Child(panel, friend + "Sprite");
+			typeof(EndGamePanelController).GetField(friend.ToLower()[0] + friend.Substring(1) + "Sprite").SetValue(end, card);
+			foreach (string part in new[] { "Texture", "ScoreLabel", "PlaceLabel", "NameLabel", "MineSprite" })
+			{
+				var field = typeof(EndGamePanelController).GetField(friend.ToLower()[0] + friend.Substring(1) + part);
+				field.SetValue(end, Child(card, part).AddComponent(field.FieldType));
+			}
+		}
+		Message(Child(panel, "NextButton"), panel, "OnNextButton");
+		Message(Child(panel, "ReplayButton"), panel, "OnReplayButton");
+	}
+
+	/// <summary>
+	/// An achievement's button: its icon and background.
+	/// </summary>
+	private static UIButtonWithImageController AchieveButton(GameObject panel, string name)
+	{
+		GameObject button = Child(panel, name);
+		UISprite background = Child(button, "Background").AddComponent<UISprite>();
+		UIButtonWithImageController controller = button.AddComponent<UIButtonWithImageController>();
+		controller.background = background;
+		controller.image = Child(button, "Image").AddComponent<UISprite>();
+		return controller;
 	}
 
 	/// <summary>

@@ -83,7 +83,7 @@ public class SessionHUDController : Mediator {
 				// event will not close the session twice.
 				GameManager.Instance.SessionState = null;
 				
-				ProfileManager.Instance.SessionOver( action );
+				ProfileManager.Instance.SessionOver( action ).Done += SessionWinTransaction_Done;
 			} // if
 			if ( null != _panelManager ) {
 				_panelManager.StartSetCurrentPanel(0);
