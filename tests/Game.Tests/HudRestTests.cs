@@ -57,5 +57,31 @@ namespace Game.Tests
 			Assert.Contains("INFO: run: goto score", log.stringToLog);
 			Assert.Contains("WARNING: Command not supported", log.stringToLog);
 		}
+
+		[Fact]
+		public void ATutorialBlockStartsOnceOnItsTriggerAndEachStepWaitsForItsOwn()
+		{
+			StartTests.Boot();
+			TutorialManager tutorial = TutorialManager.Instance;
+			Assert.False(tutorial.OnTrigger(TutorialTrigger.ChangePanel, "ShopPanel")); // another value
+			Assert.True(tutorial.OnTrigger(TutorialTrigger.ChangePanel, "TalentsPanel"));
+			Engine.Frame();
+			Assert.True(tutorial.isShown);
+			Assert.Equal(new[] { 0f, 100f, 300f, 200f }, new[] { tutorial.x, tutorial.y, tutorial.sizeX, tutorial.sizeY });
+			Assert.True(ProfileManager.Instance.Profile.IsComletedTutorial("TalentsTutorial")); // saved as done when it starts
+
+			Assert.False(tutorial.OnTrigger(TutorialTrigger.PressButton, "BackButton")); // not this step's trigger
+			Assert.True(tutorial.OnTrigger(TutorialTrigger.SelectTalent, "Talent_1"));
+			Engine.Frame();
+			Assert.Equal(-400f, tutorial.x);
+			Assert.True(tutorial.OnTrigger(TutorialTrigger.PressButton, "BackButton"));
+			Engine.Frame();
+			Assert.False(tutorial.isShown);
+			Assert.Null(tutorial.CurrentAction);
+
+			Engine.Reset();
+			StartTests.Boot();
+			Assert.False(TutorialManager.Instance.OnTrigger(TutorialTrigger.ChangePanel, "TalentsPanel"));
+		}
 	}
 }
