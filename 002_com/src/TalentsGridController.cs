@@ -64,10 +64,9 @@ public class TalentsGridController : MonoBehaviour
        foreach ( com.fenbenix.td.model.Talent talent in ProfileManager.Instance.Profile.Talents.Values)
 		{
 			GameObject icon              = Instantiate(talentIconPrefab) as GameObject;
-            // A numeric uniqueName is zero-padded so name order matches numeric order, e.g. "7"
-            // becomes "007"; a word name (the data's "start_money") is kept as it is.
-            int number;
-            string iconName              = int.TryParse(talent.TalentSL.uniqueName, out number) ? string.Format("{0:000}", number) : talent.TalentSL.uniqueName;
+            // uniqueName must parse as an integer or int.Parse throws. Zero-padding makes name
+            // order match numeric order, e.g. "7" becomes "007".
+            string iconName              = string.Format("{0:000}", int.Parse(talent.TalentSL.uniqueName));
             icon.name                    = iconName;
             iconController               = icon.GetComponentInChildren<TalentItemController>();
             iconController.transform.parent.transform.parent = grid.transform;

@@ -232,14 +232,14 @@ namespace Game.Tests
 		{
 			StartTests.Boot();
 
-			Done(ProfileManager.Instance.BuyTalent(P.Talents["start_money"]));
+			Done(ProfileManager.Instance.BuyTalent(P.Talents["1"]));
 
 			Assert.Equal(4, P.Gold);
-			Assert.Equal(1, P.Talents["start_money"].Level);
+			Assert.Equal(1, P.Talents["1"].Level);
 			Restart();
 			Assert.Equal(4, P.Gold);
-			Assert.Equal(1, P.Talents["start_money"].Level);
-			Assert.Equal(2, P.Talents["start_money"].Status);
+			Assert.Equal(1, P.Talents["1"].Level);
+			Assert.Equal(2, P.Talents["1"].Status);
 		}
 
 		[Fact]
@@ -339,9 +339,9 @@ namespace Game.Tests
 			StartTests.Boot();
 			Assert.Equal(40, P.CardLimit);
 			Assert.Equal(35, P.GetCardCollectionSpace());
-			Assert.Equal(Talent.States.NotAvailable, P.Talents["tower_price"].Status);
+			Assert.Equal(Talent.States.NotAvailable, P.Talents["2"].Status);
 
-			Done(ProfileManager.Instance.BuyTalent(P.Talents["cards_limit"]));
+			Done(ProfileManager.Instance.BuyTalent(P.Talents["3"]));
 
 			Assert.Equal(50, P.CardLimit);
 			Assert.Equal(45, P.GetCardCollectionSpace());

@@ -85,22 +85,22 @@ namespace Game.Tests
 			Engine.Frame();
 			Engine.Frame();
 			int gold = Profile.Gold;
-			Talent talent = Profile.Talents["start_money"];
+			Talent talent = Profile.Talents["1"];
 			Assert.Equal(0, talent.Level);
 
 			Assert.Equal(Profile.Talents.Count, grid._talentIconsList.Count);
-			grid.SetActiveTalent("start_money");
+			grid.SetActiveTalent("1");
 			Assert.Same(talent, deck.ActiveTalent);
 			Click(deck.plusButton);
 			Click(OpenBox().buttonRight);
 			Engine.Frame();
-			Assert.Equal(1, Profile.Talents["start_money"].Level);
+			Assert.Equal(1, Profile.Talents["1"].Level);
 			Assert.Equal(gold - talent.TalentSL.price, Profile.Gold);
 			Assert.Empty(_errors);
 
 			Engine.Reset();
 			StartTests.Boot();
-			Assert.Equal(1, Profile.Talents["start_money"].Level);
+			Assert.Equal(1, Profile.Talents["1"].Level);
 			Assert.Equal(gold - talent.TalentSL.price, Profile.Gold);
 		}
 	}

@@ -143,13 +143,13 @@ namespace Game.Tests
 		{
 			StartTests.Boot();
 			Profile profile = ProfileManager.Instance.Profile;
-			profile.Level = 3; // tower_price asks for level 3 and start_money bought
-			foreach (string key in new[] { "start_money", "tower_price" })
+			profile.Level = 3; // talent 2 (tower price) asks for level 3 and talent 1 bought
+			foreach (string key in new[] { "1", "2" })
 			{
 				var buy = ProfileManager.Instance.BuyTalent(profile.Talents[key]);
 				Assert.Null(buy.Error);
 			}
-			Assert.Equal(1, profile.Talents["tower_price"].Level);
+			Assert.Equal(1, profile.Talents["2"].Level);
 
 			Engine.Reset();
 			LevelSessionTests.LoadL1();
