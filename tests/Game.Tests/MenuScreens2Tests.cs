@@ -44,7 +44,7 @@ namespace Game.Tests
 			control.gameObject.SendMessage("OnClick");
 		}
 
-		static void Boot()
+		internal static void Boot()
 		{
 			StartTests.Boot();
 			Assert.True(Engine.RunUntil(() => UILoadScreen.Instance.IsHiden, 200));
@@ -54,7 +54,7 @@ namespace Game.Tests
 		/// The component on a new object, the caller's fields set, then every public object or
 		/// widget field filled with a child named as the field, all before Awake.
 		/// </summary>
-		static T Build<T>(string name, Transform parent, Action<T> fields) where T : Component
+		internal static T Build<T>(string name, Transform parent, Action<T> fields) where T : Component
 		{
 			var go = new GameObject(name);
 			go.SetActive(false);
@@ -69,7 +69,7 @@ namespace Game.Tests
 			return component;
 		}
 
-		static void Fill(Component component)
+		internal static void Fill(Component component)
 		{
 			foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
 			{
@@ -93,7 +93,7 @@ namespace Game.Tests
 			}
 		}
 
-		static GameObject Template(string name)
+		internal static GameObject Template(string name)
 		{
 			var holder = new GameObject(name + "Holder");
 			holder.SetActive(false);
@@ -105,7 +105,7 @@ namespace Game.Tests
 		/// <summary>
 		/// A medium card: the controller with its sprites and labels under the given object.
 		/// </summary>
-		static MediumCardController Card(GameObject card)
+		internal static MediumCardController Card(GameObject card)
 		{
 			var face = new GameObject("Card");
 			face.transform.parent = card.transform;
@@ -117,7 +117,7 @@ namespace Game.Tests
 			return controller;
 		}
 
-		static AtlasArraySprite Sprite(string name, Transform parent)
+		internal static AtlasArraySprite Sprite(string name, Transform parent)
 		{
 			var go = new GameObject(name);
 			go.transform.parent = parent;
@@ -139,7 +139,7 @@ namespace Game.Tests
 			});
 		}
 
-		static UIPanelManager Menu(params UIPanelController[] panels)
+		internal static UIPanelManager Menu(params UIPanelController[] panels)
 		{
 			var go = new GameObject("01_MainMenu");
 			go.SetActive(false);
@@ -154,7 +154,7 @@ namespace Game.Tests
 			return manager;
 		}
 
-		static UIPanelController Panel(string name, Action<GameObject> content = null)
+		internal static UIPanelController Panel(string name, Action<GameObject> content = null)
 		{
 			var go = new GameObject(name);
 			go.SetActive(false);
@@ -167,7 +167,7 @@ namespace Game.Tests
 			return panel;
 		}
 
-		static void Go(UIPanelManager manager, string panel)
+		internal static void Go(UIPanelManager manager, string panel)
 		{
 			manager.StartSetCurrentPanel(panel);
 			Assert.True(Engine.RunUntil(() => !manager.Changing && manager.CurrentPanel.name == panel, 100));

@@ -1,0 +1,179 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using com.fenbenix.td.core;
+using com.fenbenix.td.model;
+using UnityEngine;
+using Xunit;
+using M = Game.Tests.MenuScreens2Tests;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The collection (deck editing), leaderboard and achievements screens, each built as its
+	/// prefab would give it, after the real start.
+	/// </summary>
+	public class CollectionScreensTests : EngineFixture, IDisposable
+	{
+		readonly List<string> _errors = new List<string>();
+
+		public CollectionScreensTests()
+		{
+			Debug.Logged += Logged;
+		}
+
+		void Logged(string text, LogType type)
+		{
+			if (type == LogType.Error || type == LogType.Exception)
+			{
+				_errors.Add(text);
+			}
+		}
+
+		void IDisposable.Dispose()
+		{
+			Debug.Logged -= Logged;
+			Dispose();
+		}
+
+		static Profile Profile { get { return ProfileManager.Instance.Profile; } }
+
+		static ShareSocialController Share(Transform parent)
+		{
+			return M.Build<ShareSocialController>("Share", parent, null);
+		}
+
+		[Fact]
+		public void ChoosingACardForAFilledDeckSlotSwapsTheSlotsAndTheNextStartReadsTheDeck()
+		{
+			M.Boot();
+			// A deck slot: its art and price field under the root.
+			GameObject slot = M.Template("ViewDeckItem");
+			var item = slot.AddComponent<ViewDeckItem>();
+			item.mainSprite = M.Sprite("Main", slot.transform);
+			item.price = M.Build<IconTextFieldController>("Price", slot.transform, null);
+			M.Fill(item);
+			var deck = M.Build<DeckPanelViewController>("Deck", null, d =>
+			{
+				d.ViewCardItemPref = slot;
+				d.gameObject.AddComponent<EqualizationStruct>();
+			});
+			var collection = M.Build<PanelCollectionController>("CollectionPanel", null, c =>
+			{
+				c.deckView = deck;
+				c.dragCard = M.Build<DragCardController>("DragCard", c.transform, d => d.viewDeckItemPrefab = slot);
+				c.listTower = M.Build<UIListHelper>("Towers", c.transform, null);
+				c.listMagic = M.Build<UIListHelper>("Magic", c.transform, null);
+			});
+			Engine.Frame();
+			ViewDeckItem first = deck.GetViewDeckByIndex(0);
+			Assert.Equal("c1", first.cardItem.Id);
+
+			var selected = new GameObject("Selected");
+			selected.SetActive(false);
+			collection.selectedCard = M.Card(selected);
+			selected.SetActive(true);
+			collection.selectedCard.Card = Profile.CurrentCollection["c3"];
+			collection.CardDeckInfoCall(first);
+
+			Assert.Equal("c3", Profile.TowerDeck[0].CardId);
+			Assert.Equal("c1", Profile.TowerDeck[2].CardId);
+			Assert.Equal("c3", first.cardItem.Id);
+			Assert.True(_errors.Count == 0, string.Join("\n----\n", _errors));
+
+			Engine.Reset();
+			StartTests.Boot();
+			Assert.Equal("c3", Profile.TowerDeck[0].CardId);
+			Assert.Equal("c1", Profile.TowerDeck[2].CardId);
+			Assert.Equal("c2", Profile.TowerDeck[1].CardId);
+		}
+
+		[Fact]
+		public void TheLeaderboardOpensWithThePlayersOwnRowInBothTabs()
+		{
+			M.Boot();
+			GameObject row = M.Template("Row");
+			var rowController = row.AddComponent<ScoreFriendsRowController>();
+			foreach (string label in new[] { "PlaceLabel", "NameLabel", "ScoreLabel" })
+			{
+				M.Build<UILabel>(label, row.transform, null);
+			}
+			foreach (string bg in new[] { "Bg1", "Bg2", "Bg3" })
+			{
+				M.Build<UISlicedSprite>(bg, row.transform, null);
+			}
+			M.Build<UISprite>("CrownSprite", row.transform, null);
+			rowController.shareSocialButtonController = Share(row.transform);
+			M.Fill(rowController);
+			ScoreController score = null;
+			UIPanelManager menu = M.Menu(M.Panel("PlayMenuPanel"), M.Panel("ScorePanel", go =>
+			{
+				score = go.AddComponent<ScoreController>();
+				score.uiPanelController = go.GetComponent<UIPanelController>();
+				score.FriendsRowPrefab = row;
+				M.Fill(score);
+			}));
+
+			M.Go(menu, "ScorePanel");
+			Engine.Frame();
+			foreach (UIGrid grid in new[] { score.FriendsGridPanel, score.WorldGridPanel })
+			{
+				ScoreFriendsRowController mine = grid.GetComponentsInChildren<ScoreFriendsRowController>(true).Single();
+				Assert.Equal(Profile.Score.ToString("#,##0"), mine.transform.FindChild("ScoreLabel").GetComponent<UILabel>().text);
+				Assert.Equal("tFieldLight", mine.transform.FindChild("Bg1").GetComponent<UISlicedSprite>().spriteName);
+			}
+			Assert.EndsWith("1", score.WorldPlaceLabel.text);
+			Assert.True(_errors.Count == 0, string.Join("\n----\n", _errors));
+		}
+
+		[Fact]
+		public void TheAchievementsScreenListsEveryAchievementOfTheProfile()
+		{
+			M.Boot();
+			GameObject achieve = M.Template("Achieve");
+			var achieveItem = achieve.AddComponent<AchieveItemController>();
+			achieveItem.shareSocialButtonController = Share(achieve.transform);
+			M.Fill(achieveItem);
+			GameObject dot = M.Template("Dot");
+			M.Fill(dot.AddComponent<AchieveCirclePageController>());
+			AchievesPanelController screen = null;
+			UIPanelManager menu = M.Menu(M.Panel("PlayMenuPanel"), M.Panel("AchievesPanel", go =>
+			{
+				// The arrows play their tweens from the screen's Awake, so they wake first.
+				Func<string, UIButtonController> arrow = name => M.Build<UIButtonController>(name, go.transform, b => b.gameObject.AddComponent<UITweenContainer>());
+				UIButtonController left = arrow("LeftButton"), right = arrow("RightButton");
+				screen = M.Build<AchievesPanelController>("Achieves", go.transform, a =>
+				{
+					M.Build<SliderPercentageController>("Slider", a.transform, null);
+					var lists = new GameObject("Lists");
+					lists.transform.parent = a.transform;
+					a.allGridPanel = M.Build<UIGrid>("All", lists.transform, g => g.gameObject.AddComponent<TweenPosition>());
+					a.levelsGridPanel = M.Build<UIGrid>("Levels", lists.transform, g =>
+					{
+						g.gameObject.AddComponent<TweenPosition>();
+						g.gameObject.AddComponent<UITweenContainer>().vector3Tweens = new[] { new UITweenContainer.TargetTweenVector3 { target = g.gameObject } };
+					});
+					a.uiPanelController = go.GetComponent<UIPanelController>();
+					a.AchieveItemPrefab = achieve;
+					a.AchieveCirclePagePrefab = dot;
+					a.leftBtn = left;
+					a.rightBtn = right;
+					M.Fill(a);
+					foreach (UIImageCheckbox box in new[] { a.switchAll, a.switchLevels })
+					{
+						box.gameObject.AddComponent<UIImageCheckboxSettings>().target = M.Build<UISprite>("Icon", box.transform, null);
+					}
+				});
+			}));
+
+			M.Go(menu, "AchievesPanel");
+			Assert.True(_errors.Count == 0, string.Join("\n----\n", _errors));
+			int listed = screen.allGridPanel.GetComponentsInChildren<AchieveItemController>(true).Length
+				+ screen.levelsGridPanel.GetComponentsInChildren<AchieveItemController>(true).Count(i => i.title != null);
+			Assert.Equal(Profile.Achieves.Count, listed);
+			string[] titles = screen.allGridPanel.GetComponentsInChildren<AchieveItemController>(true).Select(i => i.title.text).ToArray();
+			Assert.Contains(Profile.Achieves.Values.First(a => string.IsNullOrEmpty(a.Params.LevelEqualsPrerequisite)).Params.Title, titles.Select(t => t.Split(" [")[0]));
+			Assert.True(_errors.Count == 0, string.Join("\n----\n", _errors));
+		}
+	}
+}
