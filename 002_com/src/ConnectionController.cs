@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using com.fenbenix.td.affecting.modifiers;
 using com.fenbenix.td.core;
@@ -521,6 +522,10 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 			go.SetActive(false);
 			go.transform.position = tile.pos.GetPosition();
 			go.AddComponent<BoxCollider>();
+			// The tile's mesh: its bounds are a tile (70 map units) wide, as the aiming shooters read them.
+			GameObject mesh = Child(go, "Mesh");
+			mesh.transform.localScale = new Vector3(70f, 1f, 70f);
+			mesh.AddComponent<MeshRenderer>();
 			ModifierComponent modifiers = go.AddComponent<ModifierComponent>();
 			MapWaypointEntity waypoint = tile.tileType == TileTypes.Build ? go.AddComponent<FieldTileEntity>() : go.AddComponent<MapWaypointEntity>();
 			waypoint.tileType = tile.tileType;
@@ -553,7 +558,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		{
 			Resources.Placeholders["Prefabs/Entities/Magics/" + magic.name] = MagicPrefab;
 		}
-		Resources.Placeholders["Prefabs/Entities/Bullets/magic_bullet"] = BulletPrefab;
+		Resources.Placeholders["Prefabs/Entities/Bullets/magic_bullet"] = () => BulletPrefab("magic_bullet");
 	}
 
 	private static UnityEngine.Object MagicPrefab()
@@ -583,7 +588,8 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		}
 		foreach (GameEntitySL tower in ResourceManager.Instance.Towers.gameEntities)
 		{
-			Resources.Placeholders["Prefabs/Entities/Towers/" + tower.name] = TowerPrefab;
+			string name = tower.name;
+			Resources.Placeholders["Prefabs/Entities/Towers/" + name] = () => TowerPrefab(name);
 		}
 		foreach (GameEntitySL shooter in ResourceManager.Instance.TowerShooters.gameEntities)
 		{
@@ -591,7 +597,8 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 			{
 				if (setting != null && !string.IsNullOrEmpty(setting.bulletType))
 				{
-					Resources.Placeholders["Prefabs/Entities/Bullets/" + setting.bulletType.ToLower()] = BulletPrefab;
+					string bullet = setting.bulletType.ToLower();
+					Resources.Placeholders["Prefabs/Entities/Bullets/" + bullet] = () => BulletPrefab(bullet);
 				}
 			}
 		}
@@ -617,9 +624,10 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 	/// <summary>
 	/// A blank tower: the trigger capsule that FireRange sizes (the shooter finds it up its parents
 	/// and takes its triggers through a ProxyBehaivour), the tower entity with its modifier and
-	/// ability components, and its "Shooter" child, a bullet shooter.
+	/// ability components, and its "Shooter" child, the tower's shooter kind (a bullet shooter
+	/// unless TowerShooterKinds names another).
 	/// </summary>
-	private static UnityEngine.Object TowerPrefab()
+	private static UnityEngine.Object TowerPrefab(string name)
 	{
 		var go = new GameObject("Tower");
 		go.SetActive(false);
@@ -630,20 +638,43 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		GameObject shooter = Child(go, "Shooter");
 		shooter.AddComponent<ModifierComponent>();
 		shooter.AddComponent<AbilityComponent>();
-		shooter.AddComponent<BulletShooter>();
+		Type kind;
+		shooter.AddComponent(TowerShooterKinds.TryGetValue(name, out kind) ? kind : typeof(BulletShooter));
+		if (kind == typeof(ConeShooter))
+			Child(go, BoneNames.Bone_RotY); // the cone is aimed from its turning bone
 		return go;
 	}
 
 	/// <summary>
-	/// A blank bullet that hits at once: its modifier and ability components and the entity.
+	/// The shooter kind of each tower's prefab that is not a plain bullet shooter.
 	/// </summary>
-	private static UnityEngine.Object BulletPrefab()
+	private static readonly Dictionary<string, Type> TowerShooterKinds = new Dictionary<string, Type>
+	{
+		{ "Cone_tower", typeof(ConeShooter) }, { "Air_tower", typeof(InterceptorShooter) },
+		{ "Fire_tower", typeof(BallisticShooter) }, { "Ray_tower", typeof(LinearShooter) }, { "Flare_tower", typeof(ZoneShooter) },
+	};
+
+	/// <summary>
+	/// The bullets of the aiming shooters (interceptor, ballistic, linear), that fly to their point.
+	/// </summary>
+	private static readonly string[] FlyingBullets = { "air_bullet", "fire_bullet", "ray_bullet" };
+
+	/// <summary>
+	/// A blank bullet that hits at once, or flies (FlyingBullets; ray_bullet, the linear shooter's,
+	/// flies on through more creeps): its modifier and ability components and the entity.
+	/// </summary>
+	private static UnityEngine.Object BulletPrefab(string name)
 	{
 		var go = new GameObject("Bullet");
 		go.SetActive(false);
 		go.AddComponent<ModifierComponent>();
 		go.AddComponent<AbilityComponent>();
-		go.AddComponent<OneHitBulletEntity>();
+		BaseBulletEntity entity = name == "ray_bullet" ? (BaseBulletEntity)go.AddComponent<MultiHitBulletEntity>() : go.AddComponent<OneHitBulletEntity>();
+		if (FlyingBullets.Contains(name))
+		{
+			entity.defaultBulletSpeed = 2f; // the whole flight in half a second
+			entity.defaultDistanceToHit = 10f;
+		}
 		return go;
 	}
 
