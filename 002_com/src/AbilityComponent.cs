@@ -405,7 +405,7 @@ public class AbilityComponent : GameEntityComponent, IGameEntityComponent
 		                        }
 		                    }
 
-							ability.PingUp(false);
+							ability.PingUp(true);
 						}
 						else
 							ability.Start();

@@ -95,7 +95,7 @@ namespace Game.Tests
 			Assert.Equal(speed * 0.5f, Speed(creep), 3);
 			Assert.True(Engine.RunUntil(() => Speed(creep) == speed, 600), "the slowdown did not end when the creep left");
 			Assert.True(creep.isAlive);
-			Assert.False(tower.shooter.enemiesToShoot.Contains(creep));
+			Assert.DoesNotContain(creep, tower.shooter.enemiesToShoot);
 		}
 	}
 }

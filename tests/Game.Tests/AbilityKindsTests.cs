@@ -1,0 +1,52 @@
+using System;
+using System.Linq;
+using com.fenbenix.td.affecting.modifiers;
+using com.fenbenix.td.core;
+using com.fenbenix.td.entities.enemies;
+using com.fenbenix.td.map;
+using com.fenbenix.td.model;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class AbilityKindsTests : EngineFixture
+	{
+		static float Field(GameEntity entity, ModifierFieldTypes type)
+		{
+			return entity.modifierComponent.currentModifier.GetFieldByType(type).modValue;
+		}
+
+		/// <summary>The tower placed in L1 and the first creep it aims at.</summary>
+		static BaseEnemyEntity FirstTarget(Cards key)
+		{
+			LevelSessionTests.LoadL1();
+			WavesManager.Instance.DifficultyCoef = 10; // the creeps outlive the hits
+			BaseTowerEntity tower = MapManager.Instance.PlaceTower(new Card { Key = key, EvolLevel = 1 }, GameObject.Find("t_2_0").GetComponent<FieldTileEntity>());
+			GameManager.Instance.SetState(GameStates.Start);
+			WavesManager.Instance.CallNextWave();
+			Assert.True(Engine.RunUntil(() => tower.shooter.currentEnemyToShoot != null, 400), "no creep came in range");
+			return tower.shooter.currentEnemyToShoot;
+		}
+
+		[Fact]
+		public void AStunOnAttackStopsTheHitCreepForItsDuration()
+		{
+			BaseEnemyEntity creep = FirstTarget(Cards.Stun_tower);
+			float speed = Field(creep, ModifierFieldTypes.Speed);
+			Assert.True(Engine.RunUntil(() => Field(creep, ModifierFieldTypes.Speed) == 0, 60), "the creep was not stunned");
+			Assert.True(Engine.RunUntil(() => Field(creep, ModifierFieldTypes.Speed) == speed, 40), "the stun did not end after 1 s");
+		}
+
+		[Fact]
+		public void ADotDamagesTheCreepOnEachTickAfterTheHit()
+		{
+			BaseEnemyEntity creep = FirstTarget(Cards.Poison_tower);
+			float health = Field(creep, ModifierFieldTypes.Health);
+			Assert.True(Engine.RunUntil(() => Field(creep, ModifierFieldTypes.Health) < health, 60), "no hit");
+			float hit = Field(creep, ModifierFieldTypes.Health);
+			Engine.RunUntil(() => false, 45); // 2.25 s: the 4 ticks of 0.5 s, before the next hit (2 s after) lands
+			Assert.Equal(hit - 4, Field(creep, ModifierFieldTypes.Health));
+		}
+	}
+}
