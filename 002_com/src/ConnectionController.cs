@@ -604,7 +604,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		}
 		Resources.Placeholders["Prefabs/Entities/Others/upgradeEntity"] = UpgradePrefab;
 		Resources.Placeholders["Prefabs/FX/placeholder_fx"] = () => new GameObject("placeholder_fx");
-		foreach (string fx in new[] { "upgrade_apply_fx", "enchant_apply_fx" })
+		foreach (string fx in new[] { "upgrade_apply_fx", "enchant_apply_fx", "chain_fx" })
 		{
 			Resources.Placeholders["Prefabs/FX/" + fx] = SessionFXPrefab;
 		}
