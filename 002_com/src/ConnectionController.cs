@@ -661,7 +661,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 
 	/// <summary>
 	/// A blank bullet that hits at once, or flies (FlyingBullets; ray_bullet, the linear shooter's,
-	/// flies on through more creeps): its modifier and ability components and the entity.
+	/// flies on past its first hit): its modifier and ability components and the entity.
 	/// </summary>
 	private static UnityEngine.Object BulletPrefab(string name)
 	{

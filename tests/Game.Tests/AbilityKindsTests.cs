@@ -58,7 +58,6 @@ namespace Game.Tests
 			// The ability puts -1 in place of the speed; the creep's speed reads 0 (its lower bound) meanwhile.
 			Assert.Equal(0, Field(creep, ModifierFieldTypes.Speed));
 			Assert.True(Engine.RunUntil(() => Field(creep, ModifierFieldTypes.Speed) == speed, 20), "the knockback did not end after 0.5 s");
-			Assert.True(Engine.RunUntil(() => Field(creep, ModifierFieldTypes.Speed) == speed, 20), "the knockback did not end after 0.5 s");
 		}
 
 		[Fact]
@@ -75,8 +74,7 @@ namespace Game.Tests
 			BaseEnemyEntity target = tower.shooter.currentEnemyToShoot;
 			Assert.Equal(40 - 2, Field(target, ModifierFieldTypes.Health));
 			Engine.RunUntil(() => false, 10); // 0.5 s, before the next shot
-			string trace = string.Join(" ", creeps().Select(c => Field(c, ModifierFieldTypes.Health) + "@" + Vector3.Distance(c.info.transform.position, target.info.transform.position)));
-			Assert.True(creeps().Any(c => c != target && Field(c, ModifierFieldTypes.Health) == 40 - 1), trace); // half the hit's 2
+			Assert.Contains(creeps(), c => c != target && Field(c, ModifierFieldTypes.Health) == 40 - 1); // half the hit's 2
 		}
 	}
 }
