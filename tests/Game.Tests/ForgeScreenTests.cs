@@ -12,29 +12,8 @@ namespace Game.Tests
 	/// <summary>
 	/// The forge's fuse sub-panel, built as its prefab gives it, reached by its clicks.
 	/// </summary>
-	public class ForgeScreenTests : EngineFixture, IDisposable
+	public class ForgeScreenTests : EngineFixture
 	{
-		readonly List<string> _errors = new List<string>();
-
-		public ForgeScreenTests()
-		{
-			Debug.Logged += Logged;
-		}
-
-		void Logged(string text, LogType type)
-		{
-			if (type == LogType.Error || type == LogType.Exception)
-			{
-				_errors.Add(text);
-			}
-		}
-
-		void IDisposable.Dispose()
-		{
-			Debug.Logged -= Logged;
-			Dispose();
-		}
-
 		static Profile Profile { get { return ProfileManager.Instance.Profile; } }
 
 		/// <summary>
