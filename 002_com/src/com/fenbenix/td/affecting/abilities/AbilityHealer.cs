@@ -119,7 +119,7 @@ namespace com.fenbenix.td.affecting.abilities
                                 continue;
                             }
                             //вот тут нужно обрабатывать визуал
-                            if (!string.IsNullOrEmpty(settings.fx.name))
+                            if (settings.fx != null && !string.IsNullOrEmpty(settings.fx.name))
                             {
                                 GameEntity effectVisual = Library.instance.GetSessionFXObjectByName(settings.fx.name.ToLower());
 
