@@ -18,11 +18,12 @@ namespace Game.Tests
 		}
 
 		/// <summary>L1 with its first wave made of the given creep (in memory only) and the first creep that comes.</summary>
-		static BaseEnemyEntity FirstCreep(string enemyType)
+		static BaseEnemyEntity FirstCreep(params string[] enemyTypes)
 		{
 			StartTests.Boot();
 			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("L1", GameModes.Normal);
-			level.LevelSL.waves.OrderedWaves[0].enemyType = enemyType;
+			for (int i = 0; i < enemyTypes.Length; i++)
+				level.LevelSL.waves.OrderedWaves[i].enemyType = enemyTypes[i];
 			LevelManager.Instance.goToSession = true;
 			LevelManager.Instance.LoadLevel(level);
 			Assert.True(Engine.RunUntil(() => GameManager.Exists && GameManager.Instance.currentGameState == GameStates.Ready, 200), "the level did not load");
@@ -31,6 +32,11 @@ namespace Game.Tests
 			Func<BaseEnemyEntity> first = () => WavesManager.Instance.EnemyPool.BusyObjects.FirstOrDefault(c => c.isActive && c.isAlive);
 			Assert.True(Engine.RunUntil(() => first() != null, 200), "no creep came");
 			return first();
+		}
+
+		static float Gold
+		{
+			get { return GameManager.Instance.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Gold).modValue; }
 		}
 
 		static void Hit(BaseEnemyEntity creep, float health)
@@ -74,6 +80,24 @@ namespace Game.Tests
 			Assert.True(Engine.RunUntil(() => Field(creep, ModifierFieldTypes.Health) == 10, 45), "no second heal"); // 9, then 11 held at 10
 			Engine.RunUntil(() => false, 25);
 			Assert.Equal(10, Field(creep, ModifierFieldTypes.Health));
+		}
+	
+		[Fact]
+		public void AKillGivesThePrimeBonusOfTheTalentOnlyWhenTheCreepsGoldHasANotification()
+		{
+			BaseEnemyEntity creep = FirstCreep("n_large_creep", "n_large_creep_mod1");
+			ProfileManager.Instance.Profile.Talents["4"].Level = 1; // IncreaseKillBonusMoney: 50 % of the kill's gold
+			float gold = Gold;
+			Hit(creep, -100);
+			Assert.False(creep.isAlive);
+			Assert.Equal(gold + 6 + 3, Gold); // the gold field has a notification
+
+			WavesManager.Instance.CallNextWave();
+			Assert.True(Engine.RunUntil(() => WavesManager.Instance.EnemyPool.BusyObjects.Any(c => c.isActive && c.isAlive && c.entitySL.name == "n_large_creep_mod1"), 200), "no creep of the second wave");
+			creep = WavesManager.Instance.EnemyPool.BusyObjects.First(c => c.isActive && c.isAlive && c.entitySL.name == "n_large_creep_mod1");
+			gold = Gold;
+			Hit(creep, -100);
+			Assert.Equal(gold + 6, Gold); // no notification: no bonus
 		}
 	}
 }
