@@ -13,29 +13,8 @@ namespace Game.Tests
 	/// The collection (deck editing), leaderboard and achievements screens, each built as its
 	/// prefab would give it, after the real start.
 	/// </summary>
-	public class CollectionScreensTests : EngineFixture, IDisposable
+	public class CollectionScreensTests : EngineFixture
 	{
-		readonly List<string> _errors = new List<string>();
-
-		public CollectionScreensTests()
-		{
-			Debug.Logged += Logged;
-		}
-
-		void Logged(string text, LogType type)
-		{
-			if (type == LogType.Error || type == LogType.Exception)
-			{
-				_errors.Add(text);
-			}
-		}
-
-		void IDisposable.Dispose()
-		{
-			Debug.Logged -= Logged;
-			Dispose();
-		}
-
 		static Profile Profile { get { return ProfileManager.Instance.Profile; } }
 
 		static ShareSocialController Share(Transform parent)
@@ -79,7 +58,7 @@ namespace Game.Tests
 			Assert.Equal("c3", Profile.TowerDeck[0].CardId);
 			Assert.Equal("c1", Profile.TowerDeck[2].CardId);
 			Assert.Equal("c3", first.cardItem.Id);
-			Assert.True(_errors.Count == 0, string.Join("\n----\n", _errors));
+			Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
 
 			Engine.Reset();
 			StartTests.Boot();
@@ -123,7 +102,7 @@ namespace Game.Tests
 				Assert.Equal("tFieldLight", mine.transform.FindChild("Bg1").GetComponent<UISlicedSprite>().spriteName);
 			}
 			Assert.EndsWith("1", score.WorldPlaceLabel.text);
-			Assert.True(_errors.Count == 0, string.Join("\n----\n", _errors));
+			Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
 		}
 
 		[Fact]
@@ -167,13 +146,13 @@ namespace Game.Tests
 			}));
 
 			M.Go(menu, "AchievesPanel");
-			Assert.True(_errors.Count == 0, string.Join("\n----\n", _errors));
+			Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
 			int listed = screen.allGridPanel.GetComponentsInChildren<AchieveItemController>(true).Length
 				+ screen.levelsGridPanel.GetComponentsInChildren<AchieveItemController>(true).Count(i => i.title != null);
 			Assert.Equal(Profile.Achieves.Count, listed);
 			string[] titles = screen.allGridPanel.GetComponentsInChildren<AchieveItemController>(true).Select(i => i.title.text).ToArray();
 			Assert.Contains(Profile.Achieves.Values.First(a => string.IsNullOrEmpty(a.Params.LevelEqualsPrerequisite)).Params.Title, titles.Select(t => t.Split(" [")[0]));
-			Assert.True(_errors.Count == 0, string.Join("\n----\n", _errors));
+			Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
 		}
 	}
 }

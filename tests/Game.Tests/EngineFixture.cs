@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -14,10 +15,22 @@ namespace Game.Tests
 	{
 		protected readonly string PrefsFolder = Path.Combine(Path.GetTempPath(), "td-tests-" + Guid.NewGuid().ToString("N"));
 
+		/// <summary>
+		/// Every error and exception logged while the test runs (handlers called by messages log
+		/// their exceptions instead of throwing).
+		/// </summary>
+		protected readonly List<string> Errors = new List<string>();
+
 		protected EngineFixture()
 		{
 			Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS_DIR", PrefsFolder);
 			Engine.Reset();
+			Debug.Logged += Logged;
+		}
+
+		void Logged(string text, LogType type)
+		{
+			if (type == LogType.Error || type == LogType.Exception) Errors.Add(text);
 		}
 
 		/// <summary>
@@ -35,6 +48,7 @@ namespace Game.Tests
 
 		public void Dispose()
 		{
+			Debug.Logged -= Logged;
 			Engine.Reset();
 			if (Directory.Exists(PrefsFolder)) Directory.Delete(PrefsFolder, true);
 		}

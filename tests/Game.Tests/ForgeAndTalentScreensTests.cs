@@ -11,29 +11,8 @@ namespace Game.Tests
 	/// <summary>
 	/// The talents screen and the forge, built as their prefabs give them, reached by their clicks.
 	/// </summary>
-	public class ForgeAndTalentScreensTests : EngineFixture, IDisposable
+	public class ForgeAndTalentScreensTests : EngineFixture
 	{
-		readonly List<string> _errors = new List<string>();
-
-		public ForgeAndTalentScreensTests()
-		{
-			Debug.Logged += Logged;
-		}
-
-		void Logged(string text, LogType type)
-		{
-			if (type == LogType.Error || type == LogType.Exception)
-			{
-				_errors.Add(text);
-			}
-		}
-
-		void IDisposable.Dispose()
-		{
-			Debug.Logged -= Logged;
-			Dispose();
-		}
-
 		static Profile Profile { get { return ProfileManager.Instance.Profile; } }
 
 		/// <summary>
@@ -96,7 +75,7 @@ namespace Game.Tests
 			Engine.Frame();
 			Assert.Equal(1, Profile.Talents["1"].Level);
 			Assert.Equal(gold - talent.TalentSL.price, Profile.Gold);
-			Assert.Empty(_errors);
+			Assert.Empty(Errors);
 
 			Engine.Reset();
 			StartTests.Boot();

@@ -14,29 +14,8 @@ namespace Game.Tests
 	/// The menu screens that change the profile through the ProfileManager: each built as its
 	/// prefab would give it, reached by the click its code expects.
 	/// </summary>
-	public class MenuScreens2Tests : EngineFixture, IDisposable
+	public class MenuScreens2Tests : EngineFixture
 	{
-		readonly List<string> _errors = new List<string>();
-
-		public MenuScreens2Tests()
-		{
-			Debug.Logged += Logged;
-		}
-
-		void Logged(string text, LogType type)
-		{
-			if (type == LogType.Error || type == LogType.Exception)
-			{
-				_errors.Add(text);
-			}
-		}
-
-		void IDisposable.Dispose()
-		{
-			Debug.Logged -= Logged;
-			Dispose();
-		}
-
 		static Profile Profile { get { return ProfileManager.Instance.Profile; } }
 
 		internal static void Click(Component control)
@@ -223,13 +202,13 @@ namespace Game.Tests
 			// The taken card is a copy with an id of its own.
 			string taken = Profile.BufferCollection.Keys.Except(buffer).Single();
 			Assert.Null(Profile.Daily);
-			Assert.Empty(_errors);
+			Assert.Empty(Errors);
 
 			Engine.Reset();
 			StartTests.Boot();
 			Assert.True(Profile.BufferCollection.ContainsKey(taken));
 			Assert.Null(Profile.Daily);
-			Assert.Empty(_errors);
+			Assert.Empty(Errors);
 		}
 	}
 }

@@ -10,30 +10,14 @@ namespace Game.Tests
 {
 	public class MenuScreensTests : EngineFixture, IDisposable
 	{
-		/// <summary>
-		/// Every error and exception logged while the test runs (handlers called by messages log
-		/// their exceptions instead of throwing).
-		/// </summary>
-		readonly List<string> _errors = new List<string>();
-
 		public MenuScreensTests()
 		{
-			Debug.Logged += Logged;
 			// A static kept by the game across scenes; a fresh engine starts with no dialog shown.
 			SettingsMessageBoxController.IsShowed = false;
 		}
 
-		void Logged(string text, LogType type)
-		{
-			if (type == LogType.Error || type == LogType.Exception)
-			{
-				_errors.Add(text);
-			}
-		}
-
 		void IDisposable.Dispose()
 		{
-			Debug.Logged -= Logged;
 			Screen.SetResolution(1024, 768, false);
 			Dispose();
 		}
@@ -204,7 +188,7 @@ namespace Game.Tests
 			Assert.Equal(1280, Screen.width);
 			Click(Find(settings, "CloseBtn"));
 			Assert.False(SettingsMessageBoxController.IsShowed);
-			Assert.Empty(_errors);
+			Assert.Empty(Errors);
 		}
 
 		[Fact]
@@ -230,7 +214,7 @@ namespace Game.Tests
 			Assert.False(settings);
 			Assert.False(SettingsMessageBoxController.IsShowed);
 			Assert.NotEqual("Changed", ProfileManager.Instance.Profile.Name);
-			Assert.Empty(_errors);
+			Assert.Empty(Errors);
 		}
 
 		[Fact]
@@ -251,7 +235,7 @@ namespace Game.Tests
 			Click(box.buttonCenter);
 			Assert.True(Application.quitRequested);
 			Application.CancelQuit();
-			Assert.Empty(_errors);
+			Assert.Empty(Errors);
 		}
 
 		[Fact]
@@ -273,7 +257,7 @@ namespace Game.Tests
 			Assert.Equal(1, confirmed);
 			Assert.False(dialog);
 			Assert.Equal("Hero", ProfileManager.Instance.Profile.Name);
-			Assert.Empty(_errors);
+			Assert.Empty(Errors);
 		}
 		/// <summary>
 		/// A card of a list as the shop and the collection show it: the card controller with its
@@ -337,7 +321,7 @@ namespace Game.Tests
 			Click(Open<TradeDialogController>().buttonRight);
 			Engine.Frame();
 			Assert.Equal(silver - price, profile.Silver);
-			Assert.Empty(_errors);
+			Assert.Empty(Errors);
 		}
 
 		[Fact]
@@ -389,7 +373,7 @@ namespace Game.Tests
 			Click(info.play);
 			Assert.True(Engine.RunUntil(() => loaded, 500));
 			Assert.Equal(info.LevelStatistic.LevelSL.sceneName, Application.loadedLevelName);
-			Assert.Empty(_errors);
+			Assert.Empty(Errors);
 		}
 	}
 }
