@@ -387,6 +387,59 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		{
 			CreateLevelScene(current.LevelSL);
 		}
+		CreateComicsScene(Application.loadedLevelName);
+	}
+
+	/// <summary>
+	/// A comics scene is one the game names as a comic: a level's intro or closing comic
+	/// (LevelSL.introComicsName / comicsName), an encyclopedia comic (ComicsData.sceneName) or the
+	/// first play's "ComicsIntro" (PlayMenuController). It holds the ComicsBook (so named, as
+	/// LabelViewSizeList finds it) with its music (a placeholder clip) and its camera
+	/// "MainCameraPrefab", which the music follows and which scales the book and its full-screen
+	/// button to the screen; the button's tap skips (StopAnimation). Its pages are placeholders, as
+	/// the comics art is absent: two pages of two blank frames, each frame a sprite that its tween
+	/// container fades in, lasting a second (no voice). At its end the book shows its end panel,
+	/// with the Replay and Next buttons.
+	/// </summary>
+	private static void CreateComicsScene(string sceneName)
+	{
+		ComicsData[] comics = ResourceManager.Instance.EncyclopediaStory.comics ?? new ComicsData[0];
+		if (sceneName != "ComicsIntro" && !comics.Any(c => c.sceneName == sceneName)
+			&& !ResourceManager.Instance.Levels.levels.Any(l => l.introComicsName == sceneName || l.comicsName == sceneName))
+		{
+			return;
+		}
+		var camera = new GameObject("MainCameraPrefab");
+		camera.SetActive(false);
+		camera.AddComponent<Camera>();
+		GameObject bookObject = Child(camera, "ComicsBook");
+		ComicsBook book = bookObject.AddComponent<ComicsBook>();
+		book.musicBackground = new AudioClip { name = sceneName + "_music" };
+		GameObject screenButton = Child(bookObject, "ScreenButton");
+		Message(screenButton, bookObject, "StopAnimation");
+		LabelViewSizeList sizes = camera.AddComponent<LabelViewSizeList>();
+		sizes.targetScale = bookObject.transform;
+		sizes.screenBtn = screenButton.transform;
+		for (int page = 1; page <= 2; page++)
+		{
+			ComicsListController list = Child(bookObject, "List" + page).AddComponent<ComicsListController>();
+			for (int frame = 1; frame <= 2; frame++)
+			{
+				GameObject image = Child(list.gameObject, "Frame" + frame);
+				image.AddComponent<UISprite>();
+				UITweenContainer tweens = image.AddComponent<UITweenContainer>();
+				tweens.colorTweens = new[] { new UITweenContainer.TargetTweenColor { target = image, from = Color.clear, to = Color.white, duration = 0.5f } };
+				list.frameList.Add(new ComicsFrameAnimation { frameTweenContainer = tweens, delay = 1f });
+			}
+			book.lists.Add(list);
+		}
+		GameObject end = Child(bookObject, "EndPanel");
+		end.AddComponent<UISprite>();
+		book.tweenContainer = end.AddComponent<UITweenContainer>();
+		book.tweenContainer.alfaTweens = new[] { new UITweenContainer.TargetTweenColorAlfa { target = end, from = 0, to = 100, duration = 0.2f } };
+		Message(Child(end, "ReplayButton"), bookObject, "Replay");
+		Message(Child(end, "NextButton"), bookObject, "LoadNext");
+		camera.SetActive(true);
 	}
 
 	/// <summary>
