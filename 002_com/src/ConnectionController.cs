@@ -166,6 +166,42 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		CreateScreenResolutionManager();
 		CreateHintManager();
 		GUISoundPlaceholders();
+		CreateCreditsPanel();
+	}
+
+	/// <summary>
+	/// The main menu's panel manager "01_MainMenu", which the settings dialog's Credits button
+	/// finds by name to switch to "CreditsPanel" with "PlayMenuPanel" to go back to: the play menu
+	/// (a blank panel, shown first) and the credits, asleep until shown. The credits scroll their
+	/// container of sections, each from the section template (its title label, and the name label
+	/// template it adds a copy of for each member); their back button sends its click to the
+	/// manager's Back. The templates lie under an inactive holder, so they never wake.
+	/// </summary>
+	private static void CreateCreditsPanel()
+	{
+		var templates = new GameObject("CreditsPrefabs");
+		templates.SetActive(false);
+		GameObject section = Child(templates, "CreditsSection");
+		CreditSectionController sectionController = section.AddComponent<CreditSectionController>();
+		sectionController.sectionLabel = Child(section, "Title").AddComponent<UILabel>();
+		sectionController.NameLabelPrefab = Child(templates, "NameLabel");
+		sectionController.NameLabelPrefab.AddComponent<UILabel>();
+
+		var menu = new GameObject("01_MainMenu");
+		menu.SetActive(false);
+		UIPanelManager manager = menu.AddComponent<UIPanelManager>();
+		UIPanelController play = Child(menu, "PlayMenuPanel").AddComponent<UIPanelController>();
+		GameObject credits = Child(menu, "CreditsPanel");
+		UIPanelController creditsPanel = credits.AddComponent<UIPanelController>();
+		creditsPanel.deactivateOnDismiss = true;
+		CreditsViewController view = credits.AddComponent<CreditsViewController>();
+		view.panelController = creditsPanel;
+		view.SectionPrefab = section;
+		view.container = Child(credits, "Container").AddComponent<UIPanel>();
+		view.backButton = Child(credits, "BackButton");
+		Message(view.backButton, menu, "Back");
+		manager.panels = new[] { play, creditsPanel };
+		menu.SetActive(true);
 	}
 
 	/// <summary>

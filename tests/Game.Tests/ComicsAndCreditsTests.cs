@@ -109,5 +109,62 @@ namespace Game.Tests
 			Assert.True(Engine.RunUntil(() => Shown(book.lists[1]) && book.tweenContainer.Playing, 200), "the comics did not play to its end again");
 			Assert.Empty(Errors);
 		}
+
+		static AudioSource Music()
+		{
+			return Object.FindObjectsOfType<BaseSoundMediator>().Where(m => m.AudioTypeValue == AudioType.MUSIC && m.Source.isPlaying).Select(m => m.Source).SingleOrDefault();
+		}
+
+		/// <summary>
+		/// From the menu, the settings dialog's Credits button; returns the main menu's panels once
+		/// the credits are shown.
+		/// </summary>
+		static UIPanelManager OpenCredits()
+		{
+			MenuScreens2Tests.Boot();
+			MessageBoxManager.Instance.ShowSettings(GlobalModes.Menu);
+			Engine.Frame();
+			SettingsMessageBoxController settings = MessageBoxManager.Instance.GetComponentInChildren<SettingsMessageBoxController>();
+			Click(settings.transform.FindChild("CreditsButton"));
+			UIPanelManager menu = GameObject.Find("01_MainMenu").GetComponent<UIPanelManager>();
+			Assert.True(Engine.RunUntil(() => !menu.Changing && menu.CurrentPanel.name == "CreditsPanel", 50), "the credits were not shown");
+			return menu;
+		}
+
+		[Fact]
+		public void TheSettingsCreditsButtonLaysOutTheCreditsSectionsAndTheirBackButtonReturnsToThePlayMenu()
+		{
+			UIPanelManager menu = OpenCredits();
+			Engine.Frame();
+			CreditsViewController credits = menu.CurrentPanel.GetComponent<CreditsViewController>();
+
+			CreditSectionController[] sections = credits.container.GetComponentsInChildren<CreditSectionController>();
+			Assert.Equal(new[] { "Team", "Thanks to" }, sections.Select(c => c.sectionLabel.text));
+			Assert.Equal(new[] { -110f, -220f }, sections.Select(c => c.transform.localPosition.y));
+			Assert.Equal(new[] { "The developers" }, sections[0].GetComponentsInChildren<UILabel>().Skip(1).Select(l => l.text));
+			Assert.Equal(new[] { "Our players", "Our testers" }, sections[1].GetComponentsInChildren<UILabel>().Skip(1).Select(l => l.text));
+			Assert.Equal(new[] { -50f, -80f }, sections[1].GetComponentsInChildren<UILabel>().Skip(1).Select(l => l.transform.localPosition.y));
+			Assert.Equal("Credits_menu_music", Music().clip.name);
+
+			Click(credits.backButton.transform);
+			Assert.True(Engine.RunUntil(() => !menu.Changing && menu.CurrentPanel.name == "PlayMenuPanel", 50), "the back button did not return");
+			Assert.False(credits.gameObject.activeSelf);
+			Assert.Equal("Main_menu_music", Music().clip.name);
+			Assert.Empty(Errors);
+		}
+
+		[Fact]
+		public void TheCreditsGoBackByThemselvesOnceTheirLastSectionHasScrolledPast()
+		{
+			UIPanelManager menu = OpenCredits();
+			CreditsViewController credits = menu.CurrentPanel.GetComponent<CreditsViewController>();
+			Engine.Frames(10);
+			Assert.Equal("CreditsPanel", menu.CurrentPanel.name);
+			Assert.True(credits.container.transform.localPosition.y > -Screen.height);
+
+			Assert.True(Engine.RunUntil(() => menu.CurrentPanel.name == "PlayMenuPanel", 3000), "the credits did not end");
+			Assert.True(credits.tweenDy < 0); // set back, so that no second click follows
+			Assert.Empty(Errors);
+		}
 	}
 }
