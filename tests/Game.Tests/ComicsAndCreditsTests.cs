@@ -58,6 +58,22 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ALevelTriedBeforeLoadsWithoutItsIntroComics()
+		{
+			StartTests.Boot();
+			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("L2", GameModes.Normal);
+			level.Loses = 1;
+			bool loaded = false;
+			LevelManager.Instance.LevelLoaded += (s, e) => loaded = true;
+			var scenes = new System.Collections.Generic.HashSet<string>();
+
+			LevelManager.Instance.LoadLevel(level);
+			Assert.True(Engine.RunUntil(() => { scenes.Add(Application.loadedLevelName); return loaded; }, 500), "the level did not load");
+			Assert.DoesNotContain(level.LevelSL.introComicsName, scenes);
+			Assert.Equal(level.LevelSL.sceneName, Application.loadedLevelName);
+		}
+
+		[Fact]
 		public void TheFirstPlaysComicsSkippedPageByPageReturnsToTheMenu()
 		{
 			MenuScreens2Tests.Boot();
