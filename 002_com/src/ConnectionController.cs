@@ -166,6 +166,42 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		CreateScreenResolutionManager();
 		CreateHintManager();
 		GUISoundPlaceholders();
+		CreateCreditsPanel();
+	}
+
+	/// <summary>
+	/// The main menu's panel manager "01_MainMenu", which the settings dialog's Credits button
+	/// finds by name to switch to "CreditsPanel" with "PlayMenuPanel" to go back to: the play menu
+	/// (a blank panel, shown first) and the credits, asleep until shown. The credits scroll their
+	/// container of sections, each from the section template (its title label, and the name label
+	/// template it adds a copy of for each member); their back button sends its click to the
+	/// manager's Back. The templates lie under an inactive holder, so they never wake.
+	/// </summary>
+	private static void CreateCreditsPanel()
+	{
+		var templates = new GameObject("CreditsPrefabs");
+		templates.SetActive(false);
+		GameObject section = Child(templates, "CreditsSection");
+		CreditSectionController sectionController = section.AddComponent<CreditSectionController>();
+		sectionController.sectionLabel = Child(section, "Title").AddComponent<UILabel>();
+		sectionController.NameLabelPrefab = Child(templates, "NameLabel");
+		sectionController.NameLabelPrefab.AddComponent<UILabel>();
+
+		var menu = new GameObject("01_MainMenu");
+		menu.SetActive(false);
+		UIPanelManager manager = menu.AddComponent<UIPanelManager>();
+		UIPanelController play = Child(menu, "PlayMenuPanel").AddComponent<UIPanelController>();
+		GameObject credits = Child(menu, "CreditsPanel");
+		UIPanelController creditsPanel = credits.AddComponent<UIPanelController>();
+		creditsPanel.deactivateOnDismiss = true;
+		CreditsViewController view = credits.AddComponent<CreditsViewController>();
+		view.panelController = creditsPanel;
+		view.SectionPrefab = section;
+		view.container = Child(credits, "Container").AddComponent<UIPanel>();
+		view.backButton = Child(credits, "BackButton");
+		Message(view.backButton, menu, "Back");
+		manager.panels = new[] { play, creditsPanel };
+		menu.SetActive(true);
 	}
 
 	/// <summary>
@@ -387,6 +423,59 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		{
 			CreateLevelScene(current.LevelSL);
 		}
+		CreateComicsScene(Application.loadedLevelName);
+	}
+
+	/// <summary>
+	/// A comics scene is one the game names as a comic: a level's intro or closing comic
+	/// (LevelSL.introComicsName / comicsName), an encyclopedia comic (ComicsData.sceneName) or the
+	/// first play's "ComicsIntro" (PlayMenuController). It holds the ComicsBook (so named, as
+	/// LabelViewSizeList finds it) with its music (a placeholder clip) and its camera
+	/// "MainCameraPrefab", which the music follows and which scales the book and its full-screen
+	/// button to the screen; the button's tap skips (StopAnimation). Its pages are placeholders, as
+	/// the comics art is absent: two pages of two blank frames, each frame a sprite that its tween
+	/// container fades in, lasting a second (no voice). At its end the book shows its end panel,
+	/// with the Replay and Next buttons.
+	/// </summary>
+	private static void CreateComicsScene(string sceneName)
+	{
+		ComicsData[] comics = ResourceManager.Instance.EncyclopediaStory.comics ?? new ComicsData[0];
+		if (sceneName != "ComicsIntro" && !comics.Any(c => c.sceneName == sceneName)
+			&& !ResourceManager.Instance.Levels.levels.Any(l => l.introComicsName == sceneName || l.comicsName == sceneName))
+		{
+			return;
+		}
+		var camera = new GameObject("MainCameraPrefab");
+		camera.SetActive(false);
+		camera.AddComponent<Camera>();
+		GameObject bookObject = Child(camera, "ComicsBook");
+		ComicsBook book = bookObject.AddComponent<ComicsBook>();
+		book.musicBackground = new AudioClip { name = sceneName + "_music" };
+		GameObject screenButton = Child(bookObject, "ScreenButton");
+		Message(screenButton, bookObject, "StopAnimation");
+		LabelViewSizeList sizes = camera.AddComponent<LabelViewSizeList>();
+		sizes.targetScale = bookObject.transform;
+		sizes.screenBtn = screenButton.transform;
+		for (int page = 1; page <= 2; page++)
+		{
+			ComicsListController list = Child(bookObject, "List" + page).AddComponent<ComicsListController>();
+			for (int frame = 1; frame <= 2; frame++)
+			{
+				GameObject image = Child(list.gameObject, "Frame" + frame);
+				image.AddComponent<UISprite>();
+				UITweenContainer tweens = image.AddComponent<UITweenContainer>();
+				tweens.colorTweens = new[] { new UITweenContainer.TargetTweenColor { target = image, from = Color.clear, to = Color.white, duration = 0.5f } };
+				list.frameList.Add(new ComicsFrameAnimation { frameTweenContainer = tweens, delay = 1f });
+			}
+			book.lists.Add(list);
+		}
+		GameObject end = Child(bookObject, "EndPanel");
+		end.AddComponent<UISprite>();
+		book.tweenContainer = end.AddComponent<UITweenContainer>();
+		book.tweenContainer.alfaTweens = new[] { new UITweenContainer.TargetTweenColorAlfa { target = end, from = 0, to = 100, duration = 0.2f } };
+		Message(Child(end, "ReplayButton"), bookObject, "Replay");
+		Message(Child(end, "NextButton"), bookObject, "LoadNext");
+		camera.SetActive(true);
 	}
 
 	/// <summary>
