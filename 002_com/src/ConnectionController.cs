@@ -596,6 +596,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		}
 		SceneObject<MapManager>("MapManager", null);
 		SceneObject<WavesManager>("WavesManager", null);
+		CreateDeckBar();
 		CreateNotifications();
 		foreach (GameEntitySL creep in ResourceManager.Instance.Creeps.gameEntities)
 		{
@@ -603,6 +604,108 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		}
 		CreateTowerPlaceholders();
 		CreateMagicPlaceholders();
+		CreateEnchantPlaceholders();
+	}
+
+	/// <summary>
+	/// The HUD's deck bar (the "DeckPanel" the notifications find by name): a DeckPanelController
+	/// over its two bars, towers and spells (with the enchants), each with its background, its
+	/// "Cards" grid and the card prefab; and its info card. It wakes once the level's waves and
+	/// camera, which the bars hear, are there, before the session loads, so it reads its prices.
+	/// </summary>
+	private static void CreateDeckBar()
+	{
+		GameObject panel = Child(Child(GameObject.Find("HUD"), "DeckAnchor"), "DeckPanel");
+		panel.SetActive(false);
+		Resources.Placeholders["Prefabs/GUI/Session/DeckCard"] = DeckCardPrefab;
+		Resources.Placeholders["Prefabs/GUI/Session/PriceIncrese"] = PriceIncresePrefab;
+		var card = (GameObject)Resources.Load("Prefabs/GUI/Session/DeckCard");
+		foreach (CardCategories category in new[] { CardCategories.Tower, CardCategories.Magic })
+		{
+			GameObject deck = Child(panel, category + "Deck");
+			deck.AddComponent<BoxCollider>();
+			Child(deck, "Background").AddComponent<BoxCollider>();
+			Child(deck, "Cards").AddComponent<UIGrid>().cellWidth = 57f;
+			SessionDeckUIPanelController bar = deck.AddComponent<SessionDeckUIPanelController>();
+			bar.cardsCategory = category;
+			bar.deckCardPrefab = card;
+		}
+		GameObject info = Child(panel, "InfoCard");
+		InfoCardController infoCard = info.AddComponent<InfoCardController>();
+		infoCard.paramsPanel = Child(info, "Params");
+		DeckPanelController controller = panel.AddComponent<DeckPanelController>();
+		controller.deckCardPrefab = card;
+		controller.infoCardController = infoCard;
+		panel.SetActive(true);
+	}
+
+	/// <summary>
+	/// A blank deck card: its collider, the check box it is selected by (the check sprite with its
+	/// tween; a radio button that may be unchecked by hand), the hotkey's input, the widgets the
+	/// card finds by name (icon, splash, locks, price with its icon, cooldown bar, blink, border,
+	/// evolution blob, info button) and the price hint's prefab.
+	/// </summary>
+	private static UnityEngine.Object DeckCardPrefab()
+	{
+		var go = new GameObject("DeckCard");
+		go.SetActive(false);
+		go.AddComponent<BoxCollider>();
+		UISprite check = Child(go, "Check").AddComponent<UISprite>();
+		check.gameObject.AddComponent<TweenScale>().enabled = false;
+		UICheckbox checkbox = go.AddComponent<UICheckbox>();
+		checkbox.checkSprite = check;
+		checkbox.startsChecked = false;
+		checkbox.optionCanBeNone = true;
+		foreach (string name in new[] { "CardSprite", "LockSprite", "LockUnlocked", "Blink", "Border", "EvolBlob" })
+		{
+			Child(go, name).AddComponent<UISprite>();
+		}
+		GameObject splash = Child(go, "Splash");
+		splash.AddComponent<UISprite>();
+		splash.AddComponent<UITweenContainer>().alfaTweens = new[] { new UITweenContainer.TargetTweenColorAlfa { target = splash, duration = 0.1f } };
+		GameObject price = Child(go, "Price");
+		IconTextFieldController priceField = price.AddComponent<IconTextFieldController>();
+		priceField.label = Child(price, "Label").AddComponent<UILabel>();
+		priceField.icon = Child(price, "Icon").AddComponent<UISprite>();
+		Child(go, "CooldownBar").AddComponent<UIFilledSprite>();
+		GameObject infoButton = Child(go, "InfoButton");
+		infoButton.AddComponent<UISprite>();
+		infoButton.AddComponent<BoxCollider>();
+		go.AddComponent<InputController>();
+		go.AddComponent<SessionDeckCardUIButton>().PriceIncresePref = (GameObject)Resources.Load("Prefabs/GUI/Session/PriceIncrese");
+		return go;
+	}
+
+	/// <summary>
+	/// The blank hint over a card whose price goes up or down: its label.
+	/// </summary>
+	private static UnityEngine.Object PriceIncresePrefab()
+	{
+		var go = new GameObject("PriceIncrese");
+		go.SetActive(false);
+		go.AddComponent<PriceIncreseController>().PriceLabel = Child(go, "PriceLabel").AddComponent<UILabel>();
+		return go;
+	}
+
+	/// <summary>
+	/// Every enchant's prefab as a blank placeholder: its modifier and ability components, the
+	/// "EnchantIconSprite" child and the entity.
+	/// </summary>
+	private static void CreateEnchantPlaceholders()
+	{
+		foreach (GameEntitySL enchant in ResourceManager.Instance.Enchants.gameEntities)
+		{
+			Resources.Placeholders["Prefabs/Entities/Enchants/" + enchant.name] = () =>
+			{
+				var go = new GameObject("Enchant");
+				go.SetActive(false);
+				go.AddComponent<ModifierComponent>();
+				go.AddComponent<AbilityComponent>();
+				Child(go, "EnchantIconSprite").AddComponent<UISprite>();
+				go.AddComponent<BaseEnchantEntity>();
+				return go;
+			};
+		}
 	}
 
 	/// <summary>

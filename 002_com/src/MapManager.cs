@@ -27,6 +27,8 @@ public class MapManager : BaseMediator
 	private List<BaseTowerEntity> _placedTowers = new List<BaseTowerEntity>();
 	private ReusableObjectPool<BaseTowerEntity> _towerPool;
 	private ReusableObjectPool<BaseMagicEntity> _magicPool;
+	private ReusableObjectPool<BaseEnchantEntity> _enchantPool;
+	private Card _selectedCard;
 
 	public static MapManager Instance
 	{
@@ -71,6 +73,7 @@ public class MapManager : BaseMediator
 
 		_towerPool = new ReusableObjectPool<BaseTowerEntity>(new DefaultCreator<BaseTowerEntity>(arg => CreateTower((Cards)arg)), null);
 		_magicPool = new ReusableObjectPool<BaseMagicEntity>(new DefaultCreator<BaseMagicEntity>(arg => CreateMagic((Cards)arg)), null);
+		_enchantPool = new ReusableObjectPool<BaseEnchantEntity>(new DefaultCreator<BaseEnchantEntity>(arg => CreateEnchant((Cards)arg)), null);
 
 		// GameManager comes with the HUD scene, loaded before the level's: the map is read at
 		// Initializing before the level scene's other managers (NotificationManager) read it.
@@ -121,6 +124,20 @@ public class MapManager : BaseMediator
 		return magic;
 	}
 
+	private BaseEnchantEntity CreateEnchant(Cards type)
+	{
+		GameObject prefab = ResourceManager.Instance.LoadUnityResource("Prefabs/Entities/Enchants/" + type, typeof(GameObject)) as GameObject;
+		if (null == prefab)
+			return null;
+
+		BaseEnchantEntity enchant = ((GameObject)Instantiate(prefab)).GetComponent<BaseEnchantEntity>();
+		if (null == enchant)
+			return null;
+		enchant.enchantType = type;
+		enchant.WarmUp();
+		return enchant;
+	}
+
 	/// <summary>
 	/// How many towers of this card stand on the field; from "upkeep1Count" and "upkeep2Count" on
 	/// the card costs more.
@@ -164,6 +181,58 @@ public class MapManager : BaseMediator
 		return tower;
 	}
 
+	/// <summary>
+	/// Uses the deck's chosen card on the tile or creep the player clicks or drops it on (the
+	/// command that does it is not in the first commit), by the play state the choice set:
+	/// BuildingTower builds the tower on a build tile (PlaceTower); ApplyingMagic casts the spell
+	/// at the target, takes its price and raises ApplyMagic; ApplyingEnchant puts the enchant on
+	/// the shooter of the tower standing on the tile, takes its price and raises ApplyEnchant.
+	/// Null when nothing was used.
+	/// </summary>
+	public GameEntity UseSelectedCard(GameEntity target)
+	{
+		Card card = _selectedCard;
+		if (null == card || null == target)
+			return null;
+
+		GamePlayStates state = GameManager.Instance.currentPlayState;
+		if (state == GamePlayStates.BuildingTower)
+			return PlaceTower(card, target as FieldTileEntity);
+
+		if (state == GamePlayStates.ApplyingMagic)
+		{
+			BaseMagicEntity magic = _magicPool.GetFreeObject(m => m.magicType == card.Key, card.Key);
+			if (null == magic || !TakePrice(magic))
+				return null;
+			magic.CardItem = card;
+			magic.ApplyAtGameEntity(target);
+			GameManager.Instance.SetPlayState(GamePlayStates.ApplyMagic, new EntitySelectedEventArgs(card.Key, magic));
+			return magic;
+		}
+
+		BaseTowerEntity tower = target is MapWaypointEntity ? ((MapWaypointEntity)target).occupiedBy as BaseTowerEntity : null;
+		if (state == GamePlayStates.ApplyingEnchant && null != tower)
+		{
+			BaseEnchantEntity enchant = _enchantPool.GetFreeObject(en => en.enchantType == card.Key, card.Key);
+			if (null == enchant || !enchant.ApplyEnchant(tower.shooter))
+				return null;
+			TakePrice(enchant);
+			tower.PlaceEnchant(enchant);
+			GameManager.Instance.SetPlayState(GamePlayStates.ApplyEnchant, new EntitySelectedEventArgs(card.Key, tower));
+			return enchant;
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// The entity's price (its Gold, a negative value) taken from the player's; false when the
+	/// player's gold does not cover it.
+	/// </summary>
+	private static bool TakePrice(GameEntity entity)
+	{
+		return GameManager.Instance.modifierComponent.ApplyModifier(entity.modifierComponent.currentModifier.DeepCopyExcludeAllExceptOne(ModifierFieldTypes.Gold), false);
+	}
+
 	private void GameStateHasChanged(object state, EventArgs e)
 	{
 		if ((GameStates)state == GameStates.Initializing)
@@ -173,6 +242,13 @@ public class MapManager : BaseMediator
 	private void GamePlayStateHasChanged(object state, EventArgs e)
 	{
 		EntitySelectedEventArgs args = e as EntitySelectedEventArgs;
+		// The deck's choice (the card in the event) waits for a tile until the play state goes
+		// back to None.
+		if ((GamePlayStates)state == GamePlayStates.BuildingTower || (GamePlayStates)state == GamePlayStates.ApplyingMagic || (GamePlayStates)state == GamePlayStates.ApplyingEnchant)
+			_selectedCard = null != args ? args.selectedItem : null;
+		else if ((GamePlayStates)state == GamePlayStates.None)
+			_selectedCard = null;
+
 		BaseTowerEntity tower = null != args ? args.selectedEntity as BaseTowerEntity : null;
 		if (null == tower)
 			return;

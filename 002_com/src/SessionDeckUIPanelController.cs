@@ -386,7 +386,10 @@ public class SessionDeckUIPanelController : Mediator {
 	} // CameraFocusHasChanged
 
 	private void GamePlayStateHasChanged(object state, EventArgs e) {
-		if (GamePlayStates.BuildingTower == (GamePlayStates)state || GamePlayStates.UpgradeTower == (GamePlayStates)state || GamePlayStates.ApplyingMagic == (GamePlayStates)state) {
+		// The states of a card used (tower built, upgrade, spell cast, enchant put on), with its
+		// type; the choosing states (BuildingTower, ApplyingMagic) are raised by the card's own
+		// Select, so deselecting on them dropped every choice at once.
+		if (GamePlayStates.BuiltTower == (GamePlayStates)state || GamePlayStates.UpgradeTower == (GamePlayStates)state || GamePlayStates.ApplyMagic == (GamePlayStates)state || GamePlayStates.ApplyEnchant == (GamePlayStates)state) {
 			foreach (var card in _deckCards) {
 				if (card.currentState == StateEnum.Selected) {
 					card.SetState(StateEnum.Deselected);
@@ -403,13 +406,13 @@ public class SessionDeckUIPanelController : Mediator {
 					// other spell with a cooldown gets the shared "globalMagicCooldown" instead.
 					if (((EntitySelectedEventArgs)e).selectedType == card.cardItem.Key && card.cooldown > 0 && isRecharge) {
 						card.SetState (StateEnum.Cooldown);
-					} else if(GamePlayStates.ApplyingMagic == (GamePlayStates)state && CardCategories.Magic == card.cardCategory && card.currentState != StateEnum.Cooldown && card.cooldown > 0 && isRecharge) {
+					} else if(GamePlayStates.ApplyMagic == (GamePlayStates)state && CardCategories.Magic == card.cardCategory && card.currentState != StateEnum.Cooldown && card.cooldown > 0 && isRecharge) {
 						card.cooldown = GlobalPreferences.Instance.GetValue("globalMagicCooldown").ToFloat();
 						card.SetState (StateEnum.Cooldown);
 					}// if
 				} // if else
 			} // foreach
-		} else if (GamePlayStates.ApplyMagic == (GamePlayStates)state) {
+		} else if (GamePlayStates.ApplyingMagic == (GamePlayStates)state) {
 			foreach (var card in _deckCards) {
 				if (card.currentState != StateEnum.Locked && card.currentState != StateEnum.Blocked && card.currentState != StateEnum.Cooldown && card.currentState != StateEnum.Blank && card.currentState != StateEnum.FreeBlank && card.currentState != StateEnum.Disabled) {
 					card.SetState(StateEnum.Normal);

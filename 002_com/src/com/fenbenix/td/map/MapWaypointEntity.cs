@@ -39,5 +39,23 @@ namespace com.fenbenix.td.map
 			get { return _occupiedBy; }
 			set { _occupiedBy = value; }
 		}
+
+		/// <summary>
+		/// NGUI's click on the tile: the deck's chosen card is used here.
+		/// </summary>
+		void OnClick()
+		{
+			if (null != MapManager.Instance)
+				MapManager.Instance.UseSelectedCard(this);
+		}
+
+		/// <summary>
+		/// NGUI's drop of a dragged deck card on the tile: the card, chosen as its drag began, is
+		/// used here.
+		/// </summary>
+		void OnDrop(UnityEngine.GameObject dragged)
+		{
+			OnClick();
+		}
 	}
 }

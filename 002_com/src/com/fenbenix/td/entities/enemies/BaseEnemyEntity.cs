@@ -206,6 +206,15 @@ public class BaseEnemyEntity : GameEntity, com.fenbenix.td.core.IMediatable, com
 		set { _healthBarComponent = value; }
 	}
 	
+	/// <summary>
+	/// NGUI's click on the creep: the deck's chosen spell is cast at it.
+	/// </summary>
+	void OnClick()
+	{
+		if (null != MapManager.Instance)
+			MapManager.Instance.UseSelectedCard(this);
+	}
+
 	public bool isAlive
 	{
 		get { return !_isDead; }

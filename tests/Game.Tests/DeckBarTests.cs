@@ -1,0 +1,149 @@
+using System;
+using System.Linq;
+using com.fenbenix.td.affecting.modifiers;
+using com.fenbenix.td.core;
+using com.fenbenix.td.entities.enemies;
+using com.fenbenix.td.logic;
+using com.fenbenix.td.map;
+using com.fenbenix.td.model;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class DeckBarTests : EngineFixture
+	{
+		static SessionDeckUIPanelController Bar(CardCategories category)
+		{
+			return GameObject.Find("DeckPanel").GetComponent<DeckPanelController>().DeckList.First(b => b.cardsCategory == category);
+		}
+
+		static SessionDeckCardUIButton Card(Cards key)
+		{
+			return Bar(CardCategories.Tower).DeckCards.Concat(Bar(CardCategories.Magic).DeckCards).First(c => c.cardItem.Key == key);
+		}
+
+		static float Gold
+		{
+			get { return GameManager.Instance.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Gold).modValue; }
+		}
+
+		static void AddGold(float gold)
+		{
+			var field = new ModifierField { modType = ModifierFieldTypes.Gold, modValue = gold, isApplyToDefault = false };
+			field.valueType.type = ModifierValueTypes.isRealValue;
+			GameManager.Instance.modifierComponent.ApplyModifier(new Modifier(new[] { field }), false);
+		}
+
+		static MapWaypointEntity Tile(string name)
+		{
+			return GameObject.Find(name).GetComponent<MapWaypointEntity>();
+		}
+
+		/// <summary>
+		/// L1 started, once the bar takes input (after its activation delay).
+		/// </summary>
+		static void Play()
+		{
+			GameManager.Instance.SetState(GameStates.Start);
+			Assert.True(Engine.RunUntil(() => Bar(CardCategories.Tower).Interactive && Bar(CardCategories.Magic).Interactive, 40), "the bar took no input");
+		}
+
+		/// <summary>
+		/// The first wave called and run until its creeps walk.
+		/// </summary>
+		static BaseEnemyEntity[] Creeps()
+		{
+			WavesManager.Instance.DifficultyCoef = 3; // the spell's 5 does not kill
+			WavesManager.Instance.CallNextWave();
+			Func<BaseEnemyEntity[]> walking = () => WavesManager.Instance.EnemyPool.BusyObjects.Where(c => c.isActive && c.isAlive).ToArray();
+			Assert.True(Engine.RunUntil(() => walking().Length >= 2, 400), "the creeps did not come");
+			return walking();
+		}
+
+		static float Health(GameEntity entity)
+		{
+			return entity.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Health).modValue;
+		}
+
+		[Fact]
+		public void TheBarShowsTheDecksCardsWithTheirEntitiesPricesAndDisablesTheTowersTheGoldDoesNotCover()
+		{
+			LevelSessionTests.LoadL1();
+			Assert.Equal(new[] { Cards.Shoot_tower, Cards.Stone_tower, Cards.Frost_tower }, Bar(CardCategories.Tower).DeckCards.Select(c => c.cardItem.Key));
+			Assert.Equal(new[] { Cards.AOE_magic, Cards.Damage_enchant }, Bar(CardCategories.Magic).DeckCards.Select(c => c.cardItem.Key));
+			Assert.Equal(new[] { 30f, 45f, 40f }, Bar(CardCategories.Tower).DeckCards.Select(c => c.price)); // the towers' Gold
+			Assert.Equal(15, Card(Cards.AOE_magic).cooldown); // the spell's Cooldown
+
+			AddGold(42 - Gold);
+			Assert.Equal(new[] { StateEnum.Normal, StateEnum.Disabled, StateEnum.Normal }, Bar(CardCategories.Tower).DeckCards.Select(c => c.currentState));
+			Assert.Empty(Errors);
+		}
+
+		[Fact]
+		public void ATowerCardDraggedOntoABuildTileBuildsItsTowerThereForItsPrice()
+		{
+			LevelSessionTests.LoadL1();
+			Play();
+			float gold = Gold;
+			MapWaypointEntity tile = Tile("t_2_0");
+
+			UICamera.Drag(Card(Cards.Shoot_tower).gameObject, new Vector2(0, 60), tile.gameObject);
+
+			BaseTowerEntity tower = Assert.IsType<BaseTowerEntity>(tile.occupiedBy);
+			Assert.Equal(Cards.Shoot_tower, tower.towerType);
+			Assert.Contains(tower, MapManager.Instance.placedTowers);
+			Assert.Equal(gold - 30, Gold);
+			Assert.Equal(StateEnum.Deselected, Card(Cards.Shoot_tower).currentState);
+			Assert.Equal(GamePlayStates.None, GameManager.Instance.currentPlayState);
+			Assert.Empty(Errors);
+		}
+
+		[Fact]
+		public void ASpellCardClickedThenCastAtACreepHitsItAndCoolsDown()
+		{
+			LevelSessionTests.LoadL1();
+			Play();
+			BaseEnemyEntity[] creeps = Creeps();
+			float health = Health(creeps[0]);
+			float gold = Gold;
+
+			UICamera.Click(Card(Cards.AOE_magic).gameObject);
+			Assert.Equal(GamePlayStates.ApplyingMagic, GameManager.Instance.currentPlayState);
+			UICamera.Click(creeps[0].gameObject);
+
+			Assert.Equal(GamePlayStates.ApplyMagic, GameManager.Instance.currentPlayState);
+			Assert.Equal(gold - 20, Gold);
+			Assert.Equal(StateEnum.Cooldown, Card(Cards.AOE_magic).currentState);
+			Assert.True(Engine.RunUntil(() => Health(creeps[0]) == health - 10, 30), "the spell and its splash did not hit the creep");
+			Assert.True(Engine.RunUntil(() => Card(Cards.AOE_magic).currentState == StateEnum.Normal, 15 * 20 + 5), "the spell did not cool down");
+			Assert.Empty(Errors);
+		}
+
+		[Fact]
+		public void AnEnchantCardClickedThenOnATowerEnchantsItsShooterUntilItsCooldownEnds()
+		{
+			LevelSessionTests.LoadL1();
+			Play();
+			MapWaypointEntity tile = Tile("t_2_0");
+			UICamera.Click(Card(Cards.Shoot_tower).gameObject);
+			UICamera.Click(tile.gameObject);
+			BaseTowerEntity tower = (BaseTowerEntity)tile.occupiedBy;
+			float gold = Gold;
+
+			UICamera.Click(Card(Cards.Damage_enchant).gameObject);
+			Assert.Equal(GamePlayStates.ApplyingEnchant, GameManager.Instance.currentPlayState);
+			UICamera.Click(tile.gameObject);
+
+			BaseEnchantEntity enchant = tower.shooter.appliedEnchant;
+			Assert.NotNull(enchant);
+			Assert.Equal(Cards.Damage_enchant, enchant.enchantType);
+			Assert.Equal(-4 * 1.2f, tower.shooter.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Health).modValue, 3);
+			Assert.Equal(gold - 15, Gold);
+			Assert.Equal(StateEnum.Cooldown, Card(Cards.Damage_enchant).currentState);
+			Assert.True(Engine.RunUntil(() => tower.shooter.appliedEnchant == null, 10 * 20 + 5), "the enchant did not end");
+			Assert.Equal(-4, tower.shooter.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Health).modValue, 3);
+			Assert.Empty(Errors);
+		}
+	}
+}
