@@ -145,5 +145,63 @@ namespace Game.Tests
 			Assert.Equal(-4, tower.shooter.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Health).modValue, 3);
 			Assert.Empty(Errors);
 		}
+
+		[Fact]
+		public void ACastSpellCoolsDownForItsOwnCooldownTheOtherSpellsForTheGlobalOneAndACoolingCardTakesNoClick()
+		{
+			// A second spell in the profile's spell deck, then L1 loaded as LoadL1 does.
+			StartTests.Boot();
+			Profile profile = ProfileManager.Instance.Profile;
+			Card spark = ProfileHelper.CreateCard(Cards.Small_AOE_magic);
+			profile.CurrentCollection.Add(spark.Id, spark);
+			profile.MagicDeck.Add(2, new DeckSlot(profile.CurrentCollection) { Index = 2, CardId = spark.Id });
+			LevelManager.Instance.goToSession = true;
+			LevelManager.Instance.LoadLevel(profile.GetLevelStatistic("L1", GameModes.Normal));
+			Assert.True(Engine.RunUntil(() => GameManager.Exists && GameManager.Instance.currentGameState == GameStates.Ready, 200), "the level did not load");
+			Play();
+			BaseEnemyEntity[] creeps = Creeps();
+
+			UICamera.Click(Card(Cards.AOE_magic).gameObject);
+			UICamera.Click(creeps[0].gameObject);
+			Assert.Equal(StateEnum.Cooldown, Card(Cards.AOE_magic).currentState);
+			Assert.Equal(15, Card(Cards.AOE_magic).cooldown);
+			Assert.Equal(StateEnum.Cooldown, Card(Cards.Small_AOE_magic).currentState);
+			Assert.Equal(1, Card(Cards.Small_AOE_magic).cooldown); // "globalMagicCooldown"
+			Assert.Equal(StateEnum.Normal, Card(Cards.Damage_enchant).currentState); // an enchant is no spell
+
+			UICamera.Click(Card(Cards.AOE_magic).gameObject);
+			Assert.Equal(GamePlayStates.ApplyMagic, GameManager.Instance.currentPlayState); // not chosen again
+			Assert.True(Engine.RunUntil(() => Card(Cards.Small_AOE_magic).currentState == StateEnum.Normal, 25), "the global cooldown did not end");
+			Assert.Equal(10, Card(Cards.Small_AOE_magic).cooldown); // its own again
+			Assert.Equal(StateEnum.Cooldown, Card(Cards.AOE_magic).currentState);
+			Assert.True(Engine.RunUntil(() => Card(Cards.AOE_magic).currentState == StateEnum.Normal, 15 * 20), "the spell did not cool down");
+			UICamera.Click(Card(Cards.AOE_magic).gameObject);
+			Assert.Equal(GamePlayStates.ApplyingMagic, GameManager.Instance.currentPlayState);
+			Assert.Empty(Errors);
+		}
+
+		[Fact]
+		public void ATowerCardTheGoldDoesNotCoverIsDisabledTakesNoClickAndComesBackWithASplashWhenTheGoldDoes()
+		{
+			LevelSessionTests.LoadL1();
+			Play();
+			UITweenContainer splash = Card(Cards.Frost_tower).transform.Find("Splash").GetComponent<UITweenContainer>();
+			int splashes = 0;
+			splash.AllTweensFinished += (sender, e) => splashes++;
+
+			AddGold(35 - Gold);
+			Assert.Equal(new[] { StateEnum.Normal, StateEnum.Disabled, StateEnum.Disabled }, Bar(CardCategories.Tower).DeckCards.Select(c => c.currentState));
+			UICamera.Click(Card(Cards.Frost_tower).gameObject);
+			Assert.Equal(StateEnum.Disabled, Card(Cards.Frost_tower).currentState);
+			Assert.Equal(GamePlayStates.None, GameManager.Instance.currentPlayState);
+
+			AddGold(5); // 40: the frost tower's price
+			Assert.Equal(new[] { StateEnum.Normal, StateEnum.Disabled, StateEnum.Normal }, Bar(CardCategories.Tower).DeckCards.Select(c => c.currentState));
+			Engine.RunUntil(() => false, 5);
+			Assert.Equal(1, splashes);
+			UICamera.Click(Card(Cards.Frost_tower).gameObject);
+			Assert.Equal(GamePlayStates.BuildingTower, GameManager.Instance.currentPlayState);
+			Assert.Empty(Errors);
+		}
 	}
 }
