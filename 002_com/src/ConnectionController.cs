@@ -411,7 +411,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		var hud = new GameObject("HUD");
 		hud.SetActive(false);
 		UIPanelManager manager = hud.AddComponent<UIPanelManager>();
-		Child(hud, "TowerUpgradePanel");
+		TowerMenu(Child(hud, "TowerUpgradePanel"));
 		string[] names = { "PANEL_InPlay", "PANEL_Defeat", "PANEL_Victory", "PANEL_Start", "PANEL_Empty", "PANEL_Loot", "PANEL_Failed" };
 		manager.panels = Array.ConvertAll(names, name =>
 		{
@@ -446,6 +446,32 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 
 		hud.AddComponent<SessionHUDController>();
 		hud.SetActive(true);
+	}
+
+	/// <summary>
+	/// The tower menu: the sell button (its price label and icon) and the upgrade button (its price,
+	/// MAX label and x2/x4 badge), each with its collider, sending its click to the menu; the lock
+	/// sprite over a boss level's sale, the splash and the show tween. The sound the menu plays as
+	/// it opens is a silent placeholder.
+	/// </summary>
+	private static void TowerMenu(GameObject menu)
+	{
+		menu.AddComponent<UITweenContainer>();
+		GameObject sell = Child(menu, "SellButton");
+		Message(sell, menu, "SellTowerButtonHandler");
+		Child(sell, "SellLabel").AddComponent<UILabel>();
+		Child(sell, "Icon").AddComponent<UISprite>();
+		GameObject upgrade = Child(menu, "UpgradeButton");
+		Message(upgrade, menu, "UpgradeButtonHandler");
+		foreach (string label in new[] { "UpgradeLabel", "MaxLabel" })
+		{
+			Child(upgrade, label).AddComponent<UILabel>();
+		}
+		Child(upgrade, "IconX2").AddComponent<UISprite>();
+		Child(menu, "LockSprite").AddComponent<UISprite>();
+		Child(Child(menu, "Splash"), "Tween").AddComponent<AutoTweener>();
+		menu.AddComponent<SessionTowerMenuUIPanelController>();
+		Resources.Placeholders["Sounds/SFX/Click_Back"] = () => new AudioClip { name = "Click_Back", length = 0.1f };
 	}
 
 	/// <summary>

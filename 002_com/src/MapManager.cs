@@ -27,6 +27,7 @@ public class MapManager : BaseMediator
 	private List<BaseTowerEntity> _placedTowers = new List<BaseTowerEntity>();
 	private ReusableObjectPool<BaseTowerEntity> _towerPool;
 	private ReusableObjectPool<BaseMagicEntity> _magicPool;
+	private BaseTowerEntity _selectedTower;
 
 	public static MapManager Instance
 	{
@@ -162,6 +163,25 @@ public class MapManager : BaseMediator
 			GameManager.Instance.SessionState.BuildTower(card.Key.ToString());
 		GameManager.Instance.SetPlayState(GamePlayStates.BuiltTower, new EntitySelectedEventArgs(card.Key, tower));
 		return tower;
+	}
+
+	/// <summary>
+	/// The player's click on the field, as its touch handler does (not in the first commit): a
+	/// tower shows its range and SwitchToTowerMenu hands it to the HUD's tower menu; no tower (null)
+	/// hides the last one's range and SwitchToTowerMenu without a tower closes the menu.
+	/// </summary>
+	public void SelectTower(BaseTowerEntity tower)
+	{
+		if (null != _selectedTower && _selectedTower != tower)
+			_selectedTower.ShowArea(false);
+		_selectedTower = tower;
+		if (null != tower)
+		{
+			tower.ShowArea(true);
+			GameManager.Instance.SetPlayState(GamePlayStates.SwitchToTowerMenu, new EntitySelectedEventArgs(tower.towerType, tower));
+		}
+		else
+			GameManager.Instance.SetPlayState(GamePlayStates.SwitchToTowerMenu, EventArgs.Empty);
 	}
 
 	private void GameStateHasChanged(object state, EventArgs e)

@@ -27,6 +27,15 @@ namespace com.fenbenix.td.map
 		}
 
 		/// <summary>
+		/// A click on the tile selects the tower standing on it; on a free tile it deselects.
+		/// </summary>
+		public void OnClick()
+		{
+			if (null != MapManager.Instance)
+				MapManager.Instance.SelectTower(occupiedBy as BaseTowerEntity);
+		}
+
+		/// <summary>
 		/// Does nothing while another tower boosts the tile.
 		/// </summary>
 		public void BoostBy(BaseTowerEntity booster, Modifier modifier)

@@ -1,0 +1,133 @@
+using System.Linq;
+using com.fenbenix.td.affecting.modifiers;
+using com.fenbenix.td.core;
+using com.fenbenix.td.map;
+using com.fenbenix.td.model;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class TowerMenuAndHintsTests : EngineFixture
+	{
+		static float Gold
+		{
+			get { return GameManager.Instance.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Gold).modValue; }
+		}
+
+		static SessionTowerMenuUIPanelController Menu
+		{
+			get { return GameObject.Find("TowerUpgradePanel").GetComponent<SessionTowerMenuUIPanelController>(); }
+		}
+
+		static T MenuWidget<T>(string name) where T : Component
+		{
+			return Menu.GetComponentsInChildren<Transform>(true).First(t => t.name == name).GetComponent<T>();
+		}
+
+		static FieldTileEntity Tile(string name)
+		{
+			return GameObject.Find(name).GetComponent<FieldTileEntity>();
+		}
+
+		/// <summary>
+		/// L1 from the start with a Shoot_tower (its card evolved enough for its one upgrade) on each
+		/// named tile.
+		/// </summary>
+		static BaseTowerEntity[] PlaceTowers(params string[] tiles)
+		{
+			LevelSessionTests.LoadL1();
+			Card card = ProfileManager.Instance.Profile.GetCardsInDeck(CardCategories.Tower).First(c => c != null && c.Key == Cards.Shoot_tower);
+			card.EvolLevel = 2;
+			return tiles.Select(tile => MapManager.Instance.PlaceTower(card, Tile(tile))).ToArray();
+		}
+
+		[Fact]
+		public void ClickingAPlacedTowerOpensTheMenuWithItsSaleAndUpgradePrices()
+		{
+			BaseTowerEntity tower = PlaceTowers("t_2_0")[0];
+			UICamera.Click(Tile("t_2_0").gameObject);
+			Assert.Same(tower, Menu.alteringTower);
+			Assert.Equal("15", MenuWidget<UILabel>("SellLabel").text); // half the price back
+			Assert.Equal("20", MenuWidget<UILabel>("UpgradeLabel").text);
+			Assert.True(MenuWidget<BoxCollider>("UpgradeButton").enabled); // 70 gold
+			Assert.False(MenuWidget<UILabel>("MaxLabel").enabled);
+			Assert.Equal("Tower_menu_x2", MenuWidget<UISprite>("IconX2").spriteName);
+			Assert.Empty(Errors);
+		}
+
+		[Fact]
+		public void TheUpgradeButtonBuysTheNextUpgradeForItsPriceAndTheMenuThenShowsMax()
+		{
+			BaseTowerEntity tower = PlaceTowers("t_2_0")[0];
+			UICamera.Click(Tile("t_2_0").gameObject);
+			float gold = Gold;
+			UICamera.Click(MenuWidget<Transform>("UpgradeButton").gameObject);
+			Assert.Equal(0, tower.UpgradeLevel);
+			Assert.Equal(gold - 20, Gold);
+			Assert.Equal(1, GameManager.Instance.SessionState.CreateSessionAction().Towers.First(t => t.CardKey == Cards.Shoot_tower).Up1Count);
+			// Shoot_tower has one upgrade: MAX, no price, no more clicks; the sale now returns half of both prices.
+			Assert.True(MenuWidget<UILabel>("MaxLabel").enabled);
+			Assert.False(MenuWidget<UILabel>("UpgradeLabel").enabled);
+			Assert.False(MenuWidget<BoxCollider>("UpgradeButton").enabled);
+			Assert.Equal("25", MenuWidget<UILabel>("SellLabel").text);
+			Assert.Empty(Errors);
+		}
+
+		[Fact]
+		public void TheSellButtonRefundsTheSalePriceFreesTheTileAndASecondClickDoesNothing()
+		{
+			BaseTowerEntity tower = PlaceTowers("t_2_0")[0];
+			UICamera.Click(Tile("t_2_0").gameObject);
+			float gold = Gold;
+			GameObject sell = MenuWidget<Transform>("SellButton").gameObject;
+			UICamera.Click(sell);
+			Assert.Equal(gold + 15, Gold);
+			Assert.False(Tile("t_2_0").occupied);
+			Assert.DoesNotContain(tower, MapManager.Instance.placedTowers);
+			Assert.Null(Menu.alteringTower);
+			UICamera.Click(sell);
+			Assert.Equal(gold + 15, Gold);
+			Assert.Empty(Errors);
+		}
+
+		[Fact]
+		public void AnUpgradeDearerThanTheGoldIsDisabledAndDimmedAndComesBackAsGoldCoversIt()
+		{
+			PlaceTowers("t_1_0", "t_2_0", "t_3_0");
+			Assert.Equal(10, Gold);
+			UICamera.Click(Tile("t_2_0").gameObject);
+			UILabel price = MenuWidget<UILabel>("UpgradeLabel");
+			Assert.Equal("20", price.text);
+			Assert.False(MenuWidget<BoxCollider>("UpgradeButton").enabled);
+			Assert.Equal(new Color(0.5f, 0.5f, 1f, 1f), price.color);
+
+			var bonus = new ModifierField { modType = ModifierFieldTypes.Gold, modValue = 10, isApplyToDefault = false };
+			bonus.valueType.type = ModifierValueTypes.isRealValue;
+			GameManager.Instance.modifierComponent.ApplyModifier(new Modifier(new[] { bonus }), false);
+			Assert.Equal(20, Gold); // the price exactly is enough
+			Assert.True(MenuWidget<BoxCollider>("UpgradeButton").enabled);
+			Assert.Equal(Color.white, price.color);
+			Assert.Empty(Errors);
+		}
+
+		[Fact]
+		public void ClickingAFreeTileClosesTheMenuAndAnotherTowerMovesIt()
+		{
+			BaseTowerEntity[] towers = PlaceTowers("t_2_0", "t_3_0");
+			UICamera.Click(Tile("t_2_0").gameObject);
+			UICamera.Click(Tile("t_3_0").gameObject);
+			Assert.Same(towers[1], Menu.alteringTower);
+
+			UICamera.Click(Tile("t_5_0").gameObject);
+			Assert.Null(Menu.alteringTower);
+			Assert.Equal(Screen.width * 2, Menu.transform.position.x); // off screen
+			float gold = Gold;
+			UICamera.Click(MenuWidget<Transform>("UpgradeButton").gameObject);
+			UICamera.Click(MenuWidget<Transform>("SellButton").gameObject);
+			Assert.Equal(gold, Gold);
+			Assert.Equal(2, MapManager.Instance.placedTowers.Count);
+			Assert.Empty(Errors);
+		}
+	}
+}
