@@ -436,6 +436,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		// the waves panel wakes with the in-play panel.
 		InfoPanel(Child(hud, "InfoPanel"));
 		ControlsPanel(Child(hud, "ControlsPanel"));
+		LevelInfoPopup(hud);
 		WavesPanel(Child(manager.panels[0].gameObject, "WavesPanel"));
 
 		GameObject defeat = manager.panels[1].gameObject;
@@ -472,6 +473,55 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		Child(Child(menu, "Splash"), "Tween").AddComponent<AutoTweener>();
 		menu.AddComponent<SessionTowerMenuUIPanelController>();
 		Resources.Placeholders["Sounds/SFX/Click_Back"] = () => new AudioClip { name = "Click_Back", length = 0.1f };
+	}
+
+	/// <summary>
+	/// The level-info popup that the controls' info button opens under the HUD's "GUICamera": its
+	/// template (under an inactive holder) with the caption, goals and enemies widgets, the hint
+	/// over the enemy icons, the Continue button that closes it, and the templates of an enemy
+	/// icon and of a goal.
+	/// </summary>
+	private static void LevelInfoPopup(GameObject hud)
+	{
+		Child(hud, "GUICamera");
+		GameObject holder = Child(hud, "LevelInfoPrefabs");
+		holder.SetActive(false);
+		GameObject popup = Child(holder, "SessionLevelInfo");
+		SessionLevelInfoController info = popup.AddComponent<SessionLevelInfoController>();
+		Func<string, UISlicedSprite> sliced = name => Child(popup, name).AddComponent<UISlicedSprite>();
+		info.CaptionLabel = Child(popup, "Caption").AddComponent<UILabel>();
+		info.CaptionBg = sliced("CaptionBg");
+		info.AchieveLabel = Child(popup, "AchieveLabel").AddComponent<UILabel>();
+		info.AchieveLine = sliced("AchieveLine");
+		info.Tint = Child(popup, "Tint").AddComponent<UISprite>();
+		info.Bg = sliced("Bg");
+		info.EnemyWaveContainer = Child(popup, "EnemyWaveContainer").AddComponent<UIPanel>();
+		info.EnemyWaveBg = sliced("EnemyWaveBg");
+		info.hint = Child(popup, "Hint").transform;
+		info.hintLabel = Child(info.hint.gameObject, "Label").AddComponent<UILabel>();
+		info.hintBackground = Child(info.hint.gameObject, "Background").AddComponent<UISprite>();
+		Message(Child(popup, "ContinueButton"), popup, "ContinueClickHandler");
+		GameObject icon = Child(holder, "WaveIcon");
+		icon.AddComponent<BoxCollider>();
+		icon.AddComponent<WaveIconController>().sprite = Child(icon, "Sprite").AddComponent<UISprite>();
+		info.WaveIconPrefab = icon;
+		info.AchieveItemPrefab = AchieveItemPrefab(holder);
+		hud.transform.FindChild("ControlsPanel").GetComponent<SessionControlsPanelController>().SessionLevelInfoPrefab = popup;
+	}
+
+	/// <summary>
+	/// A goal's template: its icon, backgrounds, texts, level caption and the two reward slots.
+	/// </summary>
+	private static GameObject AchieveItemPrefab(GameObject holder)
+	{
+		GameObject item = Child(holder, "AchieveItem");
+		AchieveItemController achieve = item.AddComponent<AchieveItemController>();
+		foreach (var field in typeof(AchieveItemController).GetFields())
+		{
+			if (typeof(UIWidget).IsAssignableFrom(field.FieldType))
+				field.SetValue(achieve, Child(item, field.Name).AddComponent(field.FieldType));
+		}
+		return item;
 	}
 
 	/// <summary>

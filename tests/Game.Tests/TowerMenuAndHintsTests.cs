@@ -129,5 +129,42 @@ namespace Game.Tests
 			Assert.Equal(2, MapManager.Instance.placedTowers.Count);
 			Assert.Empty(Errors);
 		}
+
+		[Fact]
+		public void TheInfoButtonShownAtTheFirstPauseOpensTheLevelsInfoWithItsGoalsAndEnemies()
+		{
+			LevelSessionTests.LoadL1();
+			GameObject button = GameObject.Find("InfoButton");
+			Assert.Equal(Vector3.zero, button.transform.localScale); // hidden on every state but FirstPause
+			GameManager.Instance.SetState(GameStates.FirstPause);
+			Assert.Equal(Vector3.one, button.transform.localScale);
+			UICamera.Click(button);
+			Engine.Frame();
+
+			SessionLevelInfoController info = GameObject.Find("GUICamera").GetComponentInChildren<SessionLevelInfoController>();
+			Assert.Equal("The Old Road", info.CaptionLabel.text);
+			Assert.False(button.GetComponent<UIImageCheckbox>().isChecked);
+			// The level's two goals, with the session's progress (none yet of 10 kills).
+			string[] goals = info.GetComponentsInChildren<AchieveItemController>().Select(a => a.title.text).ToArray();
+			Assert.Equal(2, goals.Length);
+			Assert.EndsWith("(0/10)", goals[1]);
+			// An icon for each kind of enemy in the waves; pressing one shows its hint.
+			WaveIconController[] icons = info.EnemyWaveContainer.GetComponentsInChildren<WaveIconController>();
+			Assert.Equal(new[] { "creep_small", "creep_base" }, icons.Select(i => i.sprite.spriteName));
+			UICamera.Press(icons[0].gameObject, true);
+			Assert.True(info.hintLabel.enabled);
+			Assert.Equal("Goblins are fast: build towers along the whole road.", info.hintLabel.text);
+			UICamera.Press(icons[0].gameObject, false);
+			Assert.False(info.hintLabel.enabled);
+
+			UICamera.Click(button); // one popup at a time
+			Engine.Frame();
+			Assert.Single(GameObject.Find("GUICamera").GetComponentsInChildren<SessionLevelInfoController>());
+
+			UICamera.Click(info.transform.Find("ContinueButton").gameObject);
+			Engine.Frame();
+			Assert.Null(GameObject.Find("GUICamera").GetComponentInChildren<SessionLevelInfoController>());
+			Assert.Empty(Errors);
+		}
 	}
 }
