@@ -322,7 +322,26 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 			tint.AddComponent<BoxCollider>();
 			tint.AddComponent<UITweenContainer>();
 			h.tint = tint.AddComponent<UISprite>();
+			HintPrefabs(h);
 		});
+	}
+
+	/// <summary>
+	/// The hint templates under an inactive holder: a dotted arrow (its dot and its big and small
+	/// captions) and the unlock notice (its two labels and the OK button that closes it).
+	/// </summary>
+	private static void HintPrefabs(HintManager hints)
+	{
+		GameObject holder = Child(hints.gameObject, "Prefabs");
+		holder.SetActive(false);
+		hints.arrowPref = Child(holder, "Arrow");
+		Child(hints.arrowPref, "dot").AddComponent<UISprite>();
+		Child(hints.arrowPref, "BigText").AddComponent<UILabel>();
+		Child(hints.arrowPref, "SmallText").AddComponent<UILabel>();
+		hints.hintUnlockPref = Child(holder, "UnlockHint");
+		Child(hints.hintUnlockPref, "Top_label").AddComponent<UILabel>();
+		Child(hints.hintUnlockPref, "Bot_label").AddComponent<UILabel>();
+		Message(Child(hints.hintUnlockPref, "OkBtn"), null, "CloseUnlockHint");
 	}
 
 	/// <summary>

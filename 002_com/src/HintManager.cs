@@ -156,11 +156,11 @@ public class HintManager : BaseMediator
 				{
 					GameObject dot2 = (GameObject) Instantiate(dot);
 					dot2.transform.parent = hint.transform;
-					// Dot j sits j/steps of the way back from end toward start, then is shifted by
-					// half of sizeView to cancel the hint's offset. For example, with end 500,
-					// start 100 and steps 4, dot 1 lands at 500 - 400/4*1 - 512 = -112 on x. Only
-					// steps-1 extra dots are made, because the end dot already exists.
-					dot2.transform.localPosition = new Vector3(end.x - A.x/hintArrowSL.coords.steps*j - sizeView.x/2, end.y - A.y/hintArrowSL.coords.steps*j - sizeView.y/2, 0);
+					// Dot j sits j/steps of the way back from end toward start, in the hint's own
+					// coordinates as the end dot. For example, with end 500, start 100 and steps 4,
+					// dot 1 lands at 500 - 400/4*1 = 400 on x. Only steps-1 extra dots are made,
+					// because the end dot already exists.
+					dot2.transform.localPosition = new Vector3(end.x - A.x/hintArrowSL.coords.steps*j, end.y - A.y/hintArrowSL.coords.steps*j, 0);
 					dot2.transform.localRotation = Quaternion.identity;
 					dot2.transform.localScale = new Vector3(6, 7, 1);
 				}

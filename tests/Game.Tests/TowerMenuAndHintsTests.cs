@@ -166,5 +166,65 @@ namespace Game.Tests
 			Assert.Null(GameObject.Find("GUICamera").GetComponentInChildren<SessionLevelInfoController>());
 			Assert.Empty(Errors);
 		}
+
+		/// <summary>
+		/// The arrows shown by the menu's hint manager (its templates sleep under an inactive holder).
+		/// </summary>
+		static Transform[] Arrows()
+		{
+			return HintManager.Instance.GetComponentsInChildren<Transform>().Where(t => t.Find("BigText") != null).ToArray();
+		}
+
+		[Fact]
+		public void AScreensHintsShowTheTintAndADottedArrowWithItsCaptionsForEachHintUntilClosed()
+		{
+			StartTests.Boot();
+			HintManager hints = HintManager.Instance;
+			Assert.False(hints.tint.enabled);
+			hints.ShowHints("Collection");
+			Assert.True(hints.tint.enabled);
+			Assert.True(hints.tint.collider.enabled); // clicks behind it are blocked
+			Assert.False(hints.HintIsHidden);
+
+			Transform[] arrows = Arrows();
+			Assert.Equal(2, arrows.Length);
+			// In view coordinates (origin at the lower left): four dots evenly from the end to the start...
+			Vector3[] dots = arrows[0].GetComponentsInChildren<UISprite>().Select(d => d.transform.localPosition).ToArray();
+			Assert.Equal(new[] { new Vector3(500, 400, -1), new Vector3(400, 325, 0), new Vector3(300, 250, 0), new Vector3(200, 175, 0) }, dots);
+			// ...or one every 100 units, while more than a step is left.
+			Assert.Equal(new[] { 400f, 300f, 200f }, arrows[1].GetComponentsInChildren<UISprite>().Select(d => d.transform.localPosition.y));
+			UILabel big = arrows[1].Find("BigText").GetComponent<UILabel>();
+			UILabel small = arrows[1].Find("SmallText").GetComponent<UILabel>();
+			Assert.Equal(("Your deck", "It holds the cards you play."), (big.text, small.text));
+			Assert.Equal((UIWidget.Pivot.TopRight, UIWidget.Pivot.TopRight, 200), (big.pivot, small.pivot, small.lineWidth));
+			Assert.Equal(new Vector3(880, 60, 0), small.transform.localPosition); // under the big caption
+			Assert.True(Engine.RunUntil(() => arrows[0].Find("dot").GetComponent<TweenColor>() != null, 30), "the end dot did not fade in");
+
+			hints.CloseHint();
+			Engine.Frame();
+			Assert.Empty(Arrows());
+			Assert.False(hints.tint.enabled);
+			Assert.True(hints.HintIsHidden);
+			Assert.Empty(Errors);
+		}
+
+		[Fact]
+		public void AnUnlockNoticeShowsItsTextsOverTheTintAndItsOkButtonClosesIt()
+		{
+			StartTests.Boot();
+			HintManager hints = HintManager.Instance;
+			hints.CreateUnlockHint("shop", "The shop is open", "Buy boosters for silver.");
+			Assert.True(hints.tint.enabled);
+			Transform notice = hints.GetComponentsInChildren<Transform>().Single(t => t.Find("OkBtn") != null);
+			Assert.Equal("The shop is open", notice.Find("Top_label").GetComponent<UILabel>().text);
+			Assert.Equal("Buy boosters for silver.", notice.Find("Bot_label").GetComponent<UILabel>().text);
+
+			UICamera.Click(notice.Find("OkBtn").gameObject);
+			Engine.Frame();
+			Assert.True(notice == null);
+			Assert.False(hints.tint.enabled);
+			Assert.False(hints.tint.collider.enabled);
+			Assert.Empty(Errors);
+		}
 	}
 }
