@@ -358,7 +358,26 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 			tint.AddComponent<BoxCollider>();
 			tint.AddComponent<UITweenContainer>();
 			h.tint = tint.AddComponent<UISprite>();
+			HintPrefabs(h);
 		});
+	}
+
+	/// <summary>
+	/// The hint templates under an inactive holder: a dotted arrow (its dot and its big and small
+	/// captions) and the unlock notice (its two labels and the OK button that closes it).
+	/// </summary>
+	private static void HintPrefabs(HintManager hints)
+	{
+		GameObject holder = Child(hints.gameObject, "Prefabs");
+		holder.SetActive(false);
+		hints.arrowPref = Child(holder, "Arrow");
+		Child(hints.arrowPref, "dot").AddComponent<UISprite>();
+		Child(hints.arrowPref, "BigText").AddComponent<UILabel>();
+		Child(hints.arrowPref, "SmallText").AddComponent<UILabel>();
+		hints.hintUnlockPref = Child(holder, "UnlockHint");
+		Child(hints.hintUnlockPref, "Top_label").AddComponent<UILabel>();
+		Child(hints.hintUnlockPref, "Bot_label").AddComponent<UILabel>();
+		Message(Child(hints.hintUnlockPref, "OkBtn"), null, "CloseUnlockHint");
 	}
 
 	/// <summary>
@@ -500,7 +519,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		var hud = new GameObject("HUD");
 		hud.SetActive(false);
 		UIPanelManager manager = hud.AddComponent<UIPanelManager>();
-		Child(hud, "TowerUpgradePanel");
+		TowerMenu(Child(hud, "TowerUpgradePanel"));
 		string[] names = { "PANEL_InPlay", "PANEL_Defeat", "PANEL_Victory", "PANEL_Start", "PANEL_Empty", "PANEL_Loot", "PANEL_Failed" };
 		manager.panels = Array.ConvertAll(names, name =>
 		{
@@ -525,6 +544,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		// the waves panel wakes with the in-play panel.
 		InfoPanel(Child(hud, "InfoPanel"));
 		ControlsPanel(Child(hud, "ControlsPanel"));
+		LevelInfoPopup(hud);
 		WavesPanel(Child(manager.panels[0].gameObject, "WavesPanel"));
 
 		GameObject defeat = manager.panels[1].gameObject;
@@ -535,6 +555,81 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 
 		hud.AddComponent<SessionHUDController>();
 		hud.SetActive(true);
+	}
+
+	/// <summary>
+	/// The tower menu: the sell button (its price label and icon) and the upgrade button (its price,
+	/// MAX label and x2/x4 badge), each with its collider, sending its click to the menu; the lock
+	/// sprite over a boss level's sale, the splash and the show tween. The sound the menu plays as
+	/// it opens is a silent placeholder.
+	/// </summary>
+	private static void TowerMenu(GameObject menu)
+	{
+		menu.AddComponent<UITweenContainer>();
+		GameObject sell = Child(menu, "SellButton");
+		Message(sell, menu, "SellTowerButtonHandler");
+		Child(sell, "SellLabel").AddComponent<UILabel>();
+		Child(sell, "Icon").AddComponent<UISprite>();
+		GameObject upgrade = Child(menu, "UpgradeButton");
+		Message(upgrade, menu, "UpgradeButtonHandler");
+		foreach (string label in new[] { "UpgradeLabel", "MaxLabel" })
+		{
+			Child(upgrade, label).AddComponent<UILabel>();
+		}
+		Child(upgrade, "IconX2").AddComponent<UISprite>();
+		Child(menu, "LockSprite").AddComponent<UISprite>();
+		Child(Child(menu, "Splash"), "Tween").AddComponent<AutoTweener>();
+		menu.AddComponent<SessionTowerMenuUIPanelController>();
+		Resources.Placeholders["Sounds/SFX/Click_Back"] = () => new AudioClip { name = "Click_Back", length = 0.1f };
+	}
+
+	/// <summary>
+	/// The level-info popup that the controls' info button opens under the HUD's "GUICamera": its
+	/// template (under an inactive holder) with the caption, goals and enemies widgets, the hint
+	/// over the enemy icons, the Continue button that closes it, and the templates of an enemy
+	/// icon and of a goal.
+	/// </summary>
+	private static void LevelInfoPopup(GameObject hud)
+	{
+		Child(hud, "GUICamera");
+		GameObject holder = Child(hud, "LevelInfoPrefabs");
+		holder.SetActive(false);
+		GameObject popup = Child(holder, "SessionLevelInfo");
+		SessionLevelInfoController info = popup.AddComponent<SessionLevelInfoController>();
+		Func<string, UISlicedSprite> sliced = name => Child(popup, name).AddComponent<UISlicedSprite>();
+		info.CaptionLabel = Child(popup, "Caption").AddComponent<UILabel>();
+		info.CaptionBg = sliced("CaptionBg");
+		info.AchieveLabel = Child(popup, "AchieveLabel").AddComponent<UILabel>();
+		info.AchieveLine = sliced("AchieveLine");
+		info.Tint = Child(popup, "Tint").AddComponent<UISprite>();
+		info.Bg = sliced("Bg");
+		info.EnemyWaveContainer = Child(popup, "EnemyWaveContainer").AddComponent<UIPanel>();
+		info.EnemyWaveBg = sliced("EnemyWaveBg");
+		info.hint = Child(popup, "Hint").transform;
+		info.hintLabel = Child(info.hint.gameObject, "Label").AddComponent<UILabel>();
+		info.hintBackground = Child(info.hint.gameObject, "Background").AddComponent<UISprite>();
+		Message(Child(popup, "ContinueButton"), popup, "ContinueClickHandler");
+		GameObject icon = Child(holder, "WaveIcon");
+		icon.AddComponent<BoxCollider>();
+		icon.AddComponent<WaveIconController>().sprite = Child(icon, "Sprite").AddComponent<UISprite>();
+		info.WaveIconPrefab = icon;
+		info.AchieveItemPrefab = AchieveItemPrefab(holder);
+		hud.transform.FindChild("ControlsPanel").GetComponent<SessionControlsPanelController>().SessionLevelInfoPrefab = popup;
+	}
+
+	/// <summary>
+	/// A goal's template: its icon, backgrounds, texts, level caption and the two reward slots.
+	/// </summary>
+	private static GameObject AchieveItemPrefab(GameObject holder)
+	{
+		GameObject item = Child(holder, "AchieveItem");
+		AchieveItemController achieve = item.AddComponent<AchieveItemController>();
+		foreach (var field in typeof(AchieveItemController).GetFields())
+		{
+			if (typeof(UIWidget).IsAssignableFrom(field.FieldType))
+				field.SetValue(achieve, Child(item, field.Name).AddComponent(field.FieldType));
+		}
+		return item;
 	}
 
 	/// <summary>

@@ -41,12 +41,13 @@ namespace com.fenbenix.td.map
 		}
 
 		/// <summary>
-		/// NGUI's click on the tile: the deck's chosen card is used here.
+		/// NGUI's click on the tile: the deck's chosen card is used here; with none used, a build
+		/// tile's click selects the tower standing on it, or on a free tile deselects.
 		/// </summary>
 		void OnClick()
 		{
-			if (null != MapManager.Instance)
-				MapManager.Instance.UseSelectedCard(this);
+			if (null != MapManager.Instance && null == MapManager.Instance.UseSelectedCard(this) && this is FieldTileEntity)
+				MapManager.Instance.SelectTower(occupiedBy as BaseTowerEntity);
 		}
 
 		/// <summary>
