@@ -151,6 +151,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 				Library.instance.othersPrefabs["SoundObject"] = sound;
 			});
 		}
+		CreateTutorialPrefab();
 		SceneObject<TutorialManager>("TutorialManager", null);
 		SceneObject<WaitMessageManager>("WaitMessageManager", null);
 		var prefabs = new GameObject("Prefabs");
@@ -166,6 +167,16 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		CreateScreenResolutionManager();
 		CreateHintManager();
 		GUISoundPlaceholders();
+	}
+
+	/// <summary>
+	/// The tutorial's overlay, which TutorialManager finds by name in its Awake (so it must be active
+	/// then), hides during the forge animations and measures its targets against: a placeholder
+	/// object, as its mask and hint art are absent.
+	/// </summary>
+	private static void CreateTutorialPrefab()
+	{
+		new GameObject("TutorialPrefab");
 	}
 
 	/// <summary>

@@ -19,7 +19,7 @@ namespace Game.Tests
 		/// <summary>
 		/// A medium card as the lists show it: the card and its drag detector.
 		/// </summary>
-		static GameObject MediumCard(string name)
+		internal static GameObject MediumCard(string name)
 		{
 			GameObject card = Template(name);
 			Card(card);
@@ -27,7 +27,7 @@ namespace Game.Tests
 			return card;
 		}
 
-		static GameObject InfoCardTemplate()
+		internal static GameObject InfoCardTemplate()
 		{
 			GameObject info = Template("InfoCardPrefab");
 			InfoCardController controller = info.AddComponent<InfoCardController>();
@@ -37,7 +37,7 @@ namespace Game.Tests
 			return info;
 		}
 
-		static Transform[] Slots(string name, Transform parent, int count)
+		internal static Transform[] Slots(string name, Transform parent, int count)
 		{
 			return Enumerable.Range(0, count).Select(i =>
 			{
@@ -50,7 +50,7 @@ namespace Game.Tests
 		/// <summary>
 		/// The selector: its list of medium cards, the filter over it, the slide.
 		/// </summary>
-		static CardSelector Selector()
+		internal static CardSelector Selector()
 		{
 			var go = new GameObject("CardSelector");
 			go.SetActive(false);
@@ -94,7 +94,7 @@ namespace Game.Tests
 			return anim;
 		}
 
-		static void Pick(CardSelector selector, params Card[] cards)
+		internal static void Pick(CardSelector selector, params Card[] cards)
 		{
 			foreach (GameObject item in selector.listSelector.Items)
 			{
@@ -160,7 +160,8 @@ namespace Game.Tests
 			Click(fuse.changeButton1);
 			Pick(selector, main);
 			Click(fuse.changeButton2);
-			Card[] fuel = selector.listSelector.Items.Select(i => i.GetComponent<MediumCardController>().Card).Where(c => c != null).Take(2).ToArray();
+			// Cards that add fuse power (Normal cards add none).
+			Card[] fuel = selector.listSelector.Items.Select(i => i.GetComponent<MediumCardController>().Card).Where(c => c != null && c.Params.FusePower > 0).Take(2).ToArray();
 			Assert.NotEmpty(fuel);
 			Pick(selector, fuel);
 			Assert.True(fuse.splitButton.isEnabled);
@@ -172,6 +173,7 @@ namespace Game.Tests
 			Assert.All(fuel, c => Assert.DoesNotContain(c.Id, Profile.CurrentCollection.Keys));
 			Card fused = Profile.BufferCollection.Values.Single(c => c.Key == main.Key);
 			Assert.True(fused.FuseLevel > main.FuseLevel);
+			Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
 		}
 	}
 }
