@@ -69,6 +69,8 @@ namespace Game.Tests
 					e.infoCard2Pos = Slots("InfoPos2", e.transform, 1)[0];
 					e.scController = selector;
 					e.evolChangeButton1Big = SlotButton("EvolChangeButton1Big", e).GetComponent<UIButtonMessage>();
+					// The small change button by the filled slot one (the big one is then disabled).
+					SlotButton("EvolChangeButton1", e);
 					e.evolChangeButton2 = SlotButton("EvolChangeButton2", e);
 					e.evolChangeButton2Big = SlotButton("EvolChangeButton2Big", e);
 					e.evolChangeButton2Big.AddComponent<UISprite>();
@@ -151,6 +153,71 @@ namespace Game.Tests
 			Assert.Equal(2, Profile.BufferCollection[evolved.Id].EvolLevel);
 			Assert.False(Profile.CurrentCollection.ContainsKey(first.Id) || Profile.CurrentCollection.ContainsKey(second.Id));
 			Assert.Equal(silver - price, Profile.Silver);
+		}
+
+		static int OpenBoxes()
+		{
+			return MessageBoxManager.Instance.GetComponentsInChildren<MessageBoxController>().Count(b => b.gameObject.activeInHierarchy);
+		}
+
+		[Fact]
+		public void SlotOneOffersTheEvolvableTowersAndMagicAndSlotTwoOnlyTheOtherCopiesOfSlotOnesCard()
+		{
+			Boot();
+			Card copy = BuySecondCopy();
+			EvolutionController evol = OpenEvolveScreen();
+
+			// Level-0 cards (AOE_magic) and enchants are not offered.
+			Click(evol.evolChangeButton1Big);
+			Assert.Equal(new[] { "c1", "c2", "c3", copy.Id }.OrderBy(id => id), Listed(evol).Select(c => c.Id).OrderBy(id => id));
+			Pick(evol.scController, Profile.CurrentCollection["c2"]);
+			Click(evol.evolChangeButton2Big.transform);
+			Assert.Equal(new[] { copy }, Listed(evol));
+			Pick(evol.scController);
+
+			// A card with no second copy: slot two has nothing to offer and says so.
+			Assert.False(evol.evolChangeButton1Big.enabled);
+			Click(evol.transform.FindChild("EvolChangeButton1"));
+			Pick(evol.scController, Profile.CurrentCollection["c1"]);
+			Click(evol.evolChangeButton2Big.transform);
+			Assert.Equal(Localization.instance.Get("#FORGE_ERROR"), OpenBox().messageLabel.text);
+			Click(OpenBox().buttonCenter);
+			Engine.Frame();
+			Assert.False(evol.splitButton.isEnabled);
+			Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
+		}
+
+		[Fact]
+		public void TheSplitButtonWaitsForBothSlotsAndWithTooLittleSilverOnlySaysSo()
+		{
+			Boot();
+			Card first = Profile.CurrentCollection["c2"];
+			Card second = BuySecondCopy();
+			EvolutionController evol = OpenEvolveScreen();
+
+			Click(evol.evolChangeButton1Big);
+			Pick(evol.scController, first);
+			Assert.False(evol.splitButton.isEnabled);
+			evol.splitButtonHandler(evol.splitButton.gameObject);
+			Assert.Equal(0, OpenBoxes());
+
+			Click(evol.evolChangeButton2Big.transform);
+			Pick(evol.scController, second);
+			Assert.True(evol.splitButton.isEnabled);
+			// One silver short; the silver is checked when the slot is filled, so slot two is changed again.
+			Profile.Silver = int.Parse(evol.moneyLabel.text) - 1;
+			Click(evol.evolChangeButton2.transform);
+			Pick(evol.scController, second);
+			Click(evol.splitButton);
+			Assert.Equal(Localization.instance.Get("#EVOL_NOT_ENOUGH_SILVER"), OpenBox().messageLabel.text);
+			Click(OpenBox().buttonCenter);
+			Engine.Frame();
+
+			Assert.Null(evol.panelController.GetComponentInChildren<EvolvAnimController>());
+			Assert.True(Profile.CurrentCollection.ContainsKey(first.Id) && Profile.CurrentCollection.ContainsKey(second.Id));
+			Assert.DoesNotContain(Profile.BufferCollection.Values, c => c.Key == first.Key);
+			Assert.Equal(int.Parse(evol.moneyLabel.text) - 1, Profile.Silver);
+			Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
 		}
 	}
 }

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using com.fenbenix.td.core;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.MenuScreens2Tests;
 
 namespace Game.Tests
 {
@@ -22,123 +22,9 @@ namespace Game.Tests
 			Dispose();
 		}
 
-		static void Click(Component control)
-		{
-			control.gameObject.SendMessage("OnClick");
-		}
-
-
-		/// <summary>
-		/// A screen as its prefab gives it: the component on a new object (under parent), the
-		/// fields set by the caller, and every other public field of an object or widget type
-		/// (Unity's and NGUI's components, the game's buttons and checkboxes with theirs, tween
-		/// containers) filled with a child named as the field, all before Awake. Fields of the game's screen
-		/// types are left to the caller.
-		/// </summary>
-		static T Build<T>(string name, Transform parent, Action<T> fields) where T : Component
-		{
-			var go = new GameObject(name);
-			go.SetActive(false);
-			if (parent != null)
-			{
-				go.transform.parent = parent;
-			}
-			T component = go.AddComponent<T>();
-			fields?.Invoke(component);
-			Fill(component);
-			go.SetActive(true);
-			return component;
-		}
-
-		static void Fill(Component component)
-		{
-			foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-			{
-				Type type = field.FieldType;
-				if (field.GetValue(component) as UnityEngine.Object != null || type.IsAbstract || type == typeof(Transform))
-				{
-					continue;
-				}
-				bool widget = type.Assembly == typeof(UISprite).Assembly || typeof(UIControl).IsAssignableFrom(type) || type == typeof(UITweenContainer);
-				if (type == typeof(GameObject) || widget && typeof(Component).IsAssignableFrom(type))
-				{
-					var child = new GameObject(field.Name);
-					child.transform.parent = component.transform;
-					Component added = type == typeof(GameObject) ? null : child.AddComponent(type);
-					field.SetValue(component, added == null ? (object)child : added);
-					// A button or checkbox gets its own sprites and labels too.
-					if (added is UIControl)
-					{
-						Fill(added);
-					}
-				}
-			}
-		}
-
-		/// <summary>
-		/// The menu's panel manager over the given panels, each with a short tween.
-		/// </summary>
-		static UIPanelManager Menu(params UIPanelController[] panels)
-		{
-			var go = new GameObject("01_MainMenu");
-			go.SetActive(false);
-			var manager = go.AddComponent<UIPanelManager>();
-			foreach (UIPanelController panel in panels)
-			{
-				panel.transform.parent = go.transform;
-			}
-			manager.panels = panels;
-			go.SetActive(true);
-			Assert.True(Engine.RunUntil(() => manager.CurrentPanel != null && !manager.Changing, 50));
-			return manager;
-		}
-
-		static UIPanelController Panel(string name, Action<GameObject> content = null)
-		{
-			var go = new GameObject(name);
-			go.SetActive(false);
-			var tweens = go.AddComponent<UITweenContainer>();
-			tweens.vector3Tweens = new[] { new UITweenContainer.TargetTweenVector3 { target = go, duration = 0.1f, type = UITweenContainer.TweenVector3Types.Position, to = Vector3.one } };
-			var panel = go.AddComponent<UIPanelController>();
-			panel.tweenContainer = tweens;
-			content?.Invoke(go);
-			go.SetActive(true);
-			return panel;
-		}
-
-		static void Go(UIPanelManager manager, string panel)
-		{
-			manager.StartSetCurrentPanel(panel);
-			Assert.True(Engine.RunUntil(() => !manager.Changing && manager.CurrentPanel.name == panel, 100));
-		}
-
-		static GameObject Template(string name)
-		{
-			var holder = new GameObject(name + "Holder");
-			holder.SetActive(false);
-			var go = new GameObject(name);
-			go.transform.parent = holder.transform;
-			return go;
-		}
-
-		/// <summary>
-		/// The start, until the menu's load screen has run to its end and hidden (panels tell they
-		/// are activated only then).
-		/// </summary>
-		static void Boot()
-		{
-			StartTests.Boot();
-			Assert.True(Engine.RunUntil(() => UILoadScreen.Instance.IsHiden, 200));
-		}
-
 		static T Open<T>() where T : Component
 		{
 			return MessageBoxManager.Instance.GetComponentsInChildren<T>().Single(b => b.gameObject.activeInHierarchy);
-		}
-
-		static MessageBoxController OpenBox()
-		{
-			return MessageBoxManager.Instance.GetComponentsInChildren<MessageBoxController>().Single(b => b.gameObject.activeInHierarchy && !(b is TradeDialogController));
 		}
 
 		static SettingsMessageBoxController ShowSettings(GlobalModes mode)
@@ -266,14 +152,7 @@ namespace Game.Tests
 		static GameObject CardTemplate(string name)
 		{
 			GameObject card = Template(name);
-			var face = new GameObject("Card");
-			face.transform.parent = card.transform;
-			// The atlases are art: an empty one, so every sprite name is simply kept.
-			face.AddComponent<UISprite>().atlas = face.AddComponent<UIAtlas>();
-			MediumCardController controller = card.AddComponent<MediumCardController>();
-			controller.cardSprite = face.AddComponent<AtlasArraySprite>();
-			controller.cardSprite._atlasArray = new UIAtlas[0];
-			Fill(controller);
+			Card(card);
 			card.AddComponent<DragDirect>();
 			return card;
 		}
