@@ -151,6 +151,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 				Library.instance.othersPrefabs["SoundObject"] = sound;
 			});
 		}
+		CreateTutorialPrefab();
 		SceneObject<TutorialManager>("TutorialManager", null);
 		SceneObject<WaitMessageManager>("WaitMessageManager", null);
 		var prefabs = new GameObject("Prefabs");
@@ -202,6 +203,16 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		Message(view.backButton, menu, "Back");
 		manager.panels = new[] { play, creditsPanel };
 		menu.SetActive(true);
+	}
+
+	/// <summary>
+	/// The tutorial's overlay, which TutorialManager finds by name in its Awake (so it must be active
+	/// then), hides during the forge animations and measures its targets against: a placeholder
+	/// object, as its mask and hint art are absent.
+	/// </summary>
+	private static void CreateTutorialPrefab()
+	{
+		new GameObject("TutorialPrefab");
 	}
 
 	/// <summary>
