@@ -397,12 +397,31 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		SceneObject<GlobalEventManager>("GlobalEventManager", null);
 		SceneObject<GameManager>("GameManager", null);
 		CreateHUD();
+		CreateHUDMessageBoxes();
+	}
+
+	/// <summary>
+	/// The HUD scene's own message boxes (the menu's leave with the menu): the session's settings
+	/// and the reward card's trade dialog.
+	/// </summary>
+	private static void CreateHUDMessageBoxes()
+	{
+		var prefabs = new GameObject("Prefabs");
+		prefabs.SetActive(false);
+		SceneObject<MessageBoxManager>("MessageBoxManager", m =>
+		{
+			prefabs.transform.parent = m.transform;
+			m.messageBoxPrefab = MessageBoxPrefab<MessageBoxController>(prefabs, "MessageBox");
+			m.tradeDialogPrefab = MessageBoxPrefab<TradeDialogController>(prefabs, "TradeDialog");
+			m.settingsPrefab = SettingsPrefab(prefabs);
+		});
 	}
 
 	/// <summary>
 	/// The HUD: SessionHUDController over a UIPanelManager whose panels stand at the indices it
 	/// switches to (0 in play, 1 defeat, 2 victory, 5 loot, 6 failed; "PANEL_Empty" and
-	/// "PANEL_InPlay" by name), the start panel first with its Start button. The panels sleep until
+	/// "PANEL_InPlay" by name, the victory panel's reward cards by their panel's name), the start
+	/// panel first with its Start button. The panels sleep until
 	/// shown, so the waves panel wakes once the level scene's WavesManager is there; each part holds
 	/// the widgets its controller finds by name (placeholders: the HUD's art is absent).
 	/// </summary>
@@ -412,7 +431,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		hud.SetActive(false);
 		UIPanelManager manager = hud.AddComponent<UIPanelManager>();
 		Child(hud, "TowerUpgradePanel");
-		string[] names = { "PANEL_InPlay", "PANEL_Defeat", "PANEL_Victory", "PANEL_Start", "PANEL_Empty", "PANEL_Loot", "PANEL_Failed" };
+		string[] names = { "PANEL_InPlay", "PANEL_Defeat", "PANEL_Victory", "PANEL_Start", "PANEL_Empty", "PANEL_Loot", "PANEL_Failed", "PANEL_Reward" };
 		manager.panels = Array.ConvertAll(names, name =>
 		{
 			GameObject panel = Child(hud, name);
@@ -443,6 +462,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		Message(Child(defeat, "ReplayButton"), defeat, "OnReplayClick");
 		Message(Child(defeat, "ContinueButton"), defeat, "OnContinueClick");
 		VictoryPanel((EndGamePanelController)manager.panels[2]);
+		((EndGamePanelController)manager.panels[2]).rewardPanel = RewardPanel(manager.panels[7]);
 
 		hud.AddComponent<SessionHUDController>();
 		hud.SetActive(true);
@@ -489,6 +509,72 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		}
 		Message(Child(panel, "NextButton"), panel, "OnNextButton");
 		Message(Child(panel, "ReplayButton"), panel, "OnReplayButton");
+	}
+
+	/// <summary>
+	/// The reward cards: the panel shows each won card on its info card (its widgets placeholders).
+	/// </summary>
+	private static SessionRewardPanelController RewardPanel(UIPanelController panel)
+	{
+		GameObject info = Child(panel.gameObject, "InfoCard");
+		info.SetActive(false);
+		InfoCardController card = info.AddComponent<InfoCardController>();
+		// The panel hides and shows its card; the card first wakes in Show, so it must not hide itself then.
+		card.hideOnStart = false;
+		card.cardSprite = AtlasSprite(info, "CardSprite");
+		card.creepSprite = AtlasSprite(info, "CreepSprite");
+		Placeholders(card);
+		CardTween(card.collectTween, card.cardPanel);
+		CardTween(card.disappearTween, card.cardPanel);
+		info.SetActive(true);
+		SessionRewardPanelController reward = panel.gameObject.AddComponent<SessionRewardPanelController>();
+		reward.panel = panel;
+		reward.infoCard = card;
+		return reward;
+	}
+
+	/// <summary>
+	/// The card shrinks away over a moment, as the scene's collect and disappear tweens take it off
+	/// (an empty container would finish inside Play, before the info card listens for its end).
+	/// </summary>
+	private static void CardTween(UITweenContainer container, GameObject card)
+	{
+		container.vector3Tweens = new[] { new UITweenContainer.TargetTweenVector3 { type = UITweenContainer.TweenVector3Types.Scale, target = card, duration = 0.3f, from = Vector3.one, to = Vector3.zero } };
+	}
+
+	/// <summary>
+	/// A card art sprite: its sprite over a placeholder atlas, with no atlases of its own.
+	/// </summary>
+	private static AtlasArraySprite AtlasSprite(GameObject parent, string name)
+	{
+		GameObject go = Child(parent, name);
+		go.AddComponent<UISprite>().atlas = go.AddComponent<UIAtlas>();
+		AtlasArraySprite sprite = go.AddComponent<AtlasArraySprite>();
+		sprite._atlasArray = new UIAtlas[0];
+		return sprite;
+	}
+
+	/// <summary>
+	/// Each unset widget or object field of the component gets a child of its own (a button's
+	/// sprites and labels too).
+	/// </summary>
+	private static void Placeholders(Component component)
+	{
+		foreach (var field in component.GetType().GetFields())
+		{
+			Type type = field.FieldType;
+			bool widget = type.Assembly == typeof(UISprite).Assembly || typeof(UIControl).IsAssignableFrom(type) || type == typeof(UITweenContainer);
+			if (field.GetValue(component) as UnityEngine.Object == null && !type.IsAbstract && type != typeof(Transform) && (type == typeof(GameObject) || widget && typeof(Component).IsAssignableFrom(type)))
+			{
+				GameObject part = Child(component.gameObject, field.Name);
+				Component added = type == typeof(GameObject) ? null : part.AddComponent(type);
+				field.SetValue(component, added == null ? (object)part : added);
+				if (added is UIControl)
+				{
+					Placeholders(added);
+				}
+			}
+		}
 	}
 
 	/// <summary>
