@@ -109,6 +109,7 @@ namespace Game.Tests
 				Assert.True(info.shopButton.IsVisible);
 				Click(info.shopButton);
 				Click(MessageBoxManager.Instance.GetComponentsInChildren<TradeDialogController>().Single(b => b.gameObject.activeInHierarchy).buttonRight);
+				Engine.Frame(); // the closed dialog goes at the frame's end
 			});
 			Assert.Equal(silver, Profile.Silver);
 			Assert.Equal(owned, Profile.CurrentCollection.Count);
