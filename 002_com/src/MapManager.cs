@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using com.fenbenix.td.affecting.modifiers;
 using com.fenbenix.td.ai;
 using com.fenbenix.td.core;
 using com.fenbenix.td.level;
@@ -157,8 +158,10 @@ public class MapManager : BaseMediator
 	/// <summary>
 	/// Builds the card's tower on the tile, as the deck's drop on a build tile does (the command
 	/// that does it is not in the first commit): a tower of the card from the pool, placed by
-	/// SpawnAtTile, its price (the tower's Gold, a negative value) taken from the player's, and
-	/// BuiltTower raised. Null when the tile is taken or the tower was not placed.
+	/// SpawnAtTile, BuiltTower raised (the tower counts on the field), then its price taken from
+	/// the player's: the tower's Gold (a negative value), raised as its deck card shows it by
+	/// "upkeep1Percent" or "upkeep2Percent" once "upkeep1Count" or "upkeep2Count" towers of the
+	/// card stand. Null when the tile is taken or the tower was not placed.
 	/// </summary>
 	public BaseTowerEntity PlaceTower(Card card, FieldTileEntity tile)
 	{
@@ -168,6 +171,7 @@ public class MapManager : BaseMediator
 		BaseTowerEntity tower = _towerPool.GetFreeObject(t => t.towerType == card.Key, card.Key);
 		if (null == tower)
 			return null;
+		int upkeepLevel = GetUpkeepLevel(card.Key);
 		tower.CardItem = card;
 		if (null == tower.SpawnAtTile(tile, false))
 		{
@@ -175,10 +179,18 @@ public class MapManager : BaseMediator
 			return null;
 		}
 
-		GameManager.Instance.modifierComponent.ApplyModifier(tower.modifierComponent.currentModifier.DeepCopy(), false);
+		Modifier price = tower.modifierComponent.currentModifier.DeepCopy();
+		string tier = upkeepLevel >= GlobalPreferences.Instance.GetValue("upkeep2Count").ToInt() ? "upkeep2Percent" : upkeepLevel >= GlobalPreferences.Instance.GetValue("upkeep1Count").ToInt() ? "upkeep1Percent" : null;
+		if (null != tier && price.HasModifierField(ModifierFieldTypes.Gold))
+		{
+			ModifierField gold = price.GetFieldByType(ModifierFieldTypes.Gold);
+			float basePrice = Mathf.Abs(gold.modValue);
+			gold.modValue = -Mathf.CeilToInt(basePrice + basePrice * GlobalPreferences.Instance.GetValue(tier).ToFloat() * 0.01f);
+		}
 		if (null != GameManager.Instance.SessionState)
 			GameManager.Instance.SessionState.BuildTower(card.Key.ToString());
 		GameManager.Instance.SetPlayState(GamePlayStates.BuiltTower, new EntitySelectedEventArgs(card.Key, tower));
+		GameManager.Instance.modifierComponent.ApplyModifier(price, false);
 		return tower;
 	}
 

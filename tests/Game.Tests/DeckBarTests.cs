@@ -94,7 +94,7 @@ namespace Game.Tests
 			Assert.Equal(Cards.Shoot_tower, tower.towerType);
 			Assert.Contains(tower, MapManager.Instance.placedTowers);
 			Assert.Equal(gold - 30, Gold);
-			Assert.Equal(StateEnum.Deselected, Card(Cards.Shoot_tower).currentState);
+			Assert.Equal(StateEnum.Normal, Card(Cards.Shoot_tower).currentState);
 			Assert.Equal(GamePlayStates.None, GameManager.Instance.currentPlayState);
 			Assert.Empty(Errors);
 		}
@@ -201,6 +201,24 @@ namespace Game.Tests
 			Assert.Equal(1, splashes);
 			UICamera.Click(Card(Cards.Frost_tower).gameObject);
 			Assert.Equal(GamePlayStates.BuildingTower, GameManager.Instance.currentPlayState);
+			Assert.Empty(Errors);
+		}
+		[Fact]
+		public void FromTheThirdTowerOfACardItsCardShowsAndItsNextTowerCostsTheUpkeepPriceUntilOneIsSold()
+		{
+			LevelSessionTests.LoadL1();
+			AddGold(200 - Gold);
+			Card shoot = Card(Cards.Shoot_tower).cardItem;
+			BaseTowerEntity[] towers = new[] { "t_1_0", "t_2_0", "t_3_0" }.Select(t => MapManager.Instance.PlaceTower(shoot, (FieldTileEntity)Tile(t))).ToArray();
+			Assert.Equal(110, Gold);
+			Assert.Equal(38, Card(Cards.Shoot_tower).price); // 30 and "upkeep1Percent" (25) from "upkeep1Count" (3) towers
+			Assert.Equal(40, Card(Cards.Frost_tower).price);
+			Assert.NotNull(MapManager.Instance.PlaceTower(shoot, (FieldTileEntity)Tile("t_4_0")));
+			Assert.Equal(72, Gold);
+
+			GameManager.Instance.SetPlayState(GamePlayStates.SellTower, new EntitySelectedEventArgs(towers[0]));
+			GameManager.Instance.SetPlayState(GamePlayStates.SellTower, new EntitySelectedEventArgs(towers[1]));
+			Assert.Equal(30, Card(Cards.Shoot_tower).price);
 			Assert.Empty(Errors);
 		}
 	}
