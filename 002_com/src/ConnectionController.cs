@@ -575,6 +575,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		InfoPanel(Child(hud, "InfoPanel"));
 		ControlsPanel(Child(hud, "ControlsPanel"));
 		LevelInfoPopup(hud);
+		HUDCamera(hud);
 		WavesPanel(Child(manager.panels[0].gameObject, "WavesPanel"));
 
 		GameObject defeat = manager.panels[1].gameObject;
@@ -612,6 +613,32 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		Child(Child(menu, "Splash"), "Tween").AddComponent<AutoTweener>();
 		menu.AddComponent<SessionTowerMenuUIPanelController>();
 		Resources.Placeholders["Sounds/SFX/Click_Back"] = () => new AudioClip { name = "Click_Back", length = 0.1f };
+	}
+
+	/// <summary>
+	/// The project's "GUI" layer (Constants.GUI_LAYER), the one the HUD's UI camera sees; its number
+	/// is a project setting, absent here: the first user layer.
+	/// </summary>
+	private const int GUI_LAYER = 8;
+
+	/// <summary>
+	/// The HUD's UI camera on its "GUICamera", as an NGUI scene has it: an orthographic camera over
+	/// the HUD (a unit a pixel, seeing far before and behind it: a chosen card comes 50 forward, the
+	/// level info 150) drawing only the GUI layer, which the HUD is put on, and its UICamera, through
+	/// which the deck cards' hotkeys cast their rays.
+	/// </summary>
+	private static void HUDCamera(GameObject hud)
+	{
+		Camera camera = hud.transform.FindChild("GUICamera").gameObject.AddComponent<Camera>();
+		camera.orthographic = true;
+		camera.orthographicSize = Screen.height / 2f;
+		camera.nearClipPlane = -1000f;
+		camera.farClipPlane = 1000f;
+		camera.depth = 1f;
+		camera.clearFlags = CameraClearFlags.Depth;
+		camera.cullingMask = 1 << GUI_LAYER;
+		camera.gameObject.AddComponent<UICamera>().eventReceiverMask = 1 << GUI_LAYER;
+		NGUITools.SetLayer(hud, GUI_LAYER);
 	}
 
 	/// <summary>
@@ -917,7 +944,26 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		DeckPanelController controller = panel.AddComponent<DeckPanelController>();
 		controller.deckCardPrefab = card;
 		controller.infoCardController = infoCard;
+		DeckBarLayout(panel, card);
 		panel.SetActive(true);
+	}
+
+	/// <summary>
+	/// The deck bar laid out as the HUD shows it to its UI camera: anchored at the screen's bottom,
+	/// the towers' bar on the left and the spells' on the right, their cards in front of the bars'
+	/// backgrounds; the bar and the card prefab on the GUI layer.
+	/// </summary>
+	private static void DeckBarLayout(GameObject panel, GameObject card)
+	{
+		panel.transform.parent.localPosition = new Vector3(0f, 45f - Screen.height / 2f, 0f);
+		panel.transform.FindChild("TowerDeck").localPosition = new Vector3(-400f, 0f, 0f);
+		panel.transform.FindChild("MagicDeck").localPosition = new Vector3(100f, 0f, 0f);
+		foreach (string deck in new[] { "TowerDeck", "MagicDeck" })
+		{
+			panel.transform.FindChild(deck + "/Cards").localPosition = new Vector3(0f, 0f, -1f);
+		}
+		NGUITools.SetLayer(panel.transform.parent.gameObject, GUI_LAYER);
+		NGUITools.SetLayer(card, GUI_LAYER);
 	}
 
 	/// <summary>

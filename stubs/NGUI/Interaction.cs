@@ -107,6 +107,14 @@ public class UICamera : MonoBehaviour
 	}
 	void OnDestroy() { mList.Remove(this); }
 
+	/// As NGUI's per-frame mouse step: the first UI camera casts at the mouse, which leaves currentCamera on a UI camera (no device events: those come from Click, Press, Hover, Drag).
+	void Update()
+	{
+		if (eventHandler != this) return;
+		RaycastHit hit = new RaycastHit();
+		Raycast(Input.mousePosition, ref hit);
+	}
+
 	/// Sends the event to the object (and to genericEventHandler) with SendMessage, no receiver required.
 	public static void Notify(GameObject go, string funcName, object obj)
 	{
@@ -115,13 +123,14 @@ public class UICamera : MonoBehaviour
 		if (genericEventHandler != null && genericEventHandler != go) genericEventHandler.SendMessage(funcName, obj, SendMessageOptions.DontRequireReceiver);
 	}
 
-	/// Casts a ray from a screen point through each enabled UI camera whose view holds the point; true and `hit` filled at the first collider hit.
+	/// Casts a ray from a screen point through each enabled UI camera whose view holds the point (currentCamera left on the last one tried); true and `hit` filled at the first collider hit.
 	public static bool Raycast(Vector3 inPos, ref RaycastHit hit)
 	{
 		foreach (UICamera cam in mList.ToArray())
 		{
 			if (cam == null || !cam.enabled || !cam.gameObject.activeInHierarchy || cam.cachedCamera == null) continue;
 			Camera c = cam.cachedCamera;
+			currentCamera = c;
 			Vector3 vp = c.ScreenToViewportPoint(inPos);
 			if (vp.x < 0f || vp.x > 1f || vp.y < 0f || vp.y > 1f) continue;
 			Ray ray = c.ScreenPointToRay(inPos);
