@@ -73,6 +73,7 @@ namespace UnityEngine
 			Physics.ResetState();
 			Time.ResetClock();
 			Application.ResetState();
+			Input.ResetState();
 		}
 
 		static void EndFrame()

@@ -48,6 +48,9 @@ namespace UnityEngine
 			if (!pressed && held.Remove(key)) up.Add(key);
 		}
 
+		/// No key held or pressed, the mouse at the origin (a fresh engine).
+		internal static void ResetState() { held.Clear(); down.Clear(); up.Clear(); stateFrame = -1; mousePosition = Vector3.zero; inputString = ""; }
+
 		static void Expire() { if (stateFrame != Time.frameCount && stateFrame != Time.frameCount - 1) { down.Clear(); up.Clear(); } }
 
 		public static Touch GetTouch(int index) { return touches[index]; }
