@@ -583,6 +583,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		Message(Child(defeat, "ContinueButton"), defeat, "OnContinueClick");
 		VictoryPanel((EndGamePanelController)manager.panels[2]);
 		((EndGamePanelController)manager.panels[2]).rewardPanel = RewardPanel(manager.panels[7]);
+		LootPanel(manager.panels[5], manager.panels[7].GetComponent<SessionRewardPanelController>());
 
 		hud.AddComponent<SessionHUDController>();
 		hud.SetActive(true);
@@ -726,6 +727,74 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		reward.panel = panel;
 		reward.infoCard = card;
 		return reward;
+	}
+
+	/// <summary>
+	/// The loot mini-game on the loot panel: its manager (on the panel, as SessionHUDController
+	/// finds it) with the prefabs it copies (the cards folder: a panel over a grid whose tween
+	/// container holds a position tween per card; the small card; the secret patch over each card;
+	/// the slot's placeholder; the card's fly-off effect) under an inactive holder, its button
+	/// (label and icon), the chest in its own holder (hidden for a preorder), the info card a picked
+	/// card shows on, the reward panel it goes on to, the session reward's panels with the labels
+	/// it finds by name, and its other widgets as placeholders (the art is absent).
+	/// </summary>
+	private static void LootPanel(UIPanelController panel, SessionRewardPanelController rewardPanel)
+	{
+		GameObject go = panel.gameObject;
+		// The panel wakes its whole tree as it shows: the templates lie beside it, on the HUD.
+		GameObject holder = Child(go.transform.parent.gameObject, "LootPrefabs");
+		holder.SetActive(false);
+		LootMiniGameManager loot = go.AddComponent<LootMiniGameManager>();
+		loot.pan = panel;
+		loot.rewardPanel = rewardPanel;
+		GameObject folder = Child(holder, "CardsFolder");
+		folder.AddComponent<UIPanel>();
+		GameObject grid = Child(folder, "Grid");
+		grid.AddComponent<UIGrid>().cellWidth = 110f;
+		grid.AddComponent<UITweenContainer>().vector3Tweens = Enumerable.Range(0, 10)
+			.Select(i => new UITweenContainer.TargetTweenVector3 { type = UITweenContainer.TweenVector3Types.Position, duration = 0.2f }).ToArray();
+		loot.CardsFolderPrefab = folder;
+		GameObject card = Child(holder, "SmallInfoCard");
+		MediumCardController medium = card.AddComponent<MediumCardController>();
+		medium.cardSprite = AtlasSprite(card, "CardSprite");
+		Placeholders(medium);
+		loot.SmallInfoCardItemPrefab = card;
+		GameObject patch = Child(holder, "SecretCardPatch");
+		SecretCardPatchPrefabController secret = patch.AddComponent<SecretCardPatchPrefabController>();
+		secret.block = Child(patch, "Block").transform;
+		secret.block.gameObject.AddComponent<UIPanelAlpha>();
+		Placeholders(secret);
+		loot.SecretCardPatchPrefab = patch;
+		loot.PlaceHolderPrefab = Child(holder, "PlaceHolder");
+		Child(loot.PlaceHolderPrefab, "Sprite").AddComponent<UISlicedSprite>();
+		loot.FxUsingCard = Child(holder, "FxUsingCard");
+		loot.FxUsingCard.AddComponent<TweenPosition>().enabled = false;
+		GameObject button = Child(go, "Button");
+		button.AddComponent<BoxCollider>();
+		Child(button, "Background").AddComponent<UISlicedSprite>();
+		Child(button, "Label").AddComponent<UILabel>();
+		loot._button = button.AddComponent<UIButtonWithImageController>();
+		loot._buttonIcon = Child(button, "Icon").AddComponent<UISprite>();
+		loot.chest = Child(Child(go, "Chest"), "ChestSprite").AddComponent<UISprite>();
+		GameObject info = Child(go, "InfoCard");
+		InfoCardController infoCard = info.AddComponent<InfoCardController>();
+		infoCard.cardSprite = AtlasSprite(info, "CardSprite");
+		infoCard.creepSprite = AtlasSprite(info, "CreepSprite");
+		Placeholders(infoCard);
+		CardTween(infoCard.collectTween, infoCard.cardPanel);
+		CardTween(infoCard.disappearTween, infoCard.cardPanel);
+		loot.infoCardController = infoCard;
+		foreach (string target in new[] { "goldCardTarget", "expaCardTarget", "silverCardTarget", "limitCardTarget", "levelRewardPanel", "bonusRewardPanel", "playerSilverRewardPanel" })
+		{
+			typeof(LootMiniGameManager).GetField(target).SetValue(loot, Child(go, target).transform);
+		}
+		Child(loot.bonusRewardPanel.gameObject, "silver_Label").AddComponent<UILabel>();
+		Child(loot.bonusRewardPanel.gameObject, "exp_Label").AddComponent<UILabel>();
+		GameObject silver = Child(loot.playerSilverRewardPanel.gameObject, "silver_Label");
+		silver.AddComponent<UILabel>().text = "0";
+		silver.AddComponent<LabelGainingValue>();
+		Child(loot.playerSilverRewardPanel.gameObject, "bg").AddComponent<UISlicedSprite>();
+		Placeholders(loot);
 	}
 
 	/// <summary>

@@ -1,0 +1,115 @@
+using System.Linq;
+using com.fenbenix.td.core;
+using com.fenbenix.td.logic;
+using com.fenbenix.td.model;
+using com.fenbenix.td.statistics;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class LootMiniGameTests : EngineFixture
+	{
+		static Profile Profile { get { return ProfileManager.Instance.Profile; } }
+
+		static UIPanelManager Panels { get { return GameObject.Find("HUD").GetComponent<UIPanelManager>(); } }
+
+		static void Click(Component control)
+		{
+			control.gameObject.SendMessage("OnClick");
+		}
+
+		/// <summary>
+		/// Boots, wins L1 through the session's own action (which opens L2's three grinds), loads
+		/// the easy grind from the profile as the level map's grind button does, starts it and wins
+		/// it as the host types `winlevel`; the loot panel comes. A loot of fewer than `cards`
+		/// cards (the grind rolls one or two) gets Normal cards added before the panel reads it.
+		/// </summary>
+		static LootMiniGameManager WinGrind(int cards = 1)
+		{
+			StartTests.Boot();
+			LevelStatistic first = Profile.GetLevelStatistic("L1", GameModes.Normal);
+			SessionState session = new SessionState(first, first.LevelSL.gold, first.LevelSL.health,
+				Profile.GetCardsInDeck(CardCategories.Tower), Profile.GetCardsInDeck(CardCategories.Magic));
+			session.Over(GameStates.Win, 50, 10, 0);
+			Assert.Null(ProfileManager.Instance.SessionOver(session.CreateSessionAction()).Error);
+
+			LevelStatistic grind = Profile.Grinds[GameModes.RandomEasy];
+			Profile.SetLastLevel(grind);
+			LevelManager.Instance.goToSession = true;
+			LevelManager.Instance.LoadLevel(grind);
+			Assert.True(Engine.RunUntil(() => GameManager.Exists && GameManager.Instance.currentGameState == GameStates.Ready, 200), "the grind did not load");
+			Assert.True(Engine.RunUntil(() => UILoadScreen.Instance.IsHiden, 200), "the load screen stayed");
+			Assert.True(GameModesExpansions.IsRandom(LevelManager.Instance.CurrentMode));
+			ConsoleManager console = HostConsole.Create();
+			GameManager.Instance.SetState(GameStates.Start);
+			Assert.True(Engine.RunUntil(() => !Panels.Changing, 60), "the in-play panel did not come");
+			HostConsole.Type(console, "winlevel");
+			Assert.Equal(GameStates.Win, GameManager.Instance.currentGameState);
+			Assert.Equal(LootTypes.LootGame, Profile.Loot.Type);
+			while (Profile.Loot.Cards.Count < cards)
+			{
+				Card card = ProfileHelper.CreateCard(Cards.Stone_tower);
+				Profile.Loot.Cards.Add(card.Id, card);
+			}
+			Assert.True(Engine.RunUntil(() => !Panels.Changing && Panels.CurrentPanel != null && Panels.CurrentPanel.name == "PANEL_Loot", 60), "no loot panel");
+			return Panels.CurrentPanel.GetComponent<LootMiniGameManager>();
+		}
+
+		static SecretCardPatchPrefabController[] Patches(LootMiniGameManager loot)
+		{
+			return loot.GetComponentsInChildren<SecretCardPatchPrefabController>();
+		}
+
+		/// <summary>
+		/// Clicks the button to mix; the cards gather and spread, and the button reads Continue.
+		/// </summary>
+		static void Mix(LootMiniGameManager loot)
+		{
+			Assert.Equal(LootStates.BeforeMix, Profile.Loot.State);
+			Assert.All(Patches(loot), p => Assert.False(p.Enabled));
+			Click(loot._button);
+			Assert.True(Engine.RunUntil(() => loot._button.Text == Localization.instance.Get("#BTN_CONTINUE"), 120), "the mix did not end");
+			Assert.Equal(LootStates.AfterMix, Profile.Loot.State);
+			Assert.All(Patches(loot), p => Assert.True(p.Enabled));
+		}
+
+		void NoErrorsButMissingSounds()
+		{
+			Assert.True(Errors.All(e => e.Contains("Sounds/")), string.Join("\n----\n", Errors));
+		}
+
+		[Fact]
+		public void AWonGrindOpensTheLootWhoseMixedPatchGivesItsCardAndContinueCompletesItIntoTheRewardPanelAndTheMenu()
+		{
+			LootMiniGameManager loot = WinGrind();
+			Loot won = Profile.Loot;
+			Mix(loot);
+
+			SecretCardPatchPrefabController patch = Patches(loot)[0];
+			int buffer = Profile.BufferCollection.Count, left = won.Cards.Count - 1;
+			Click(patch);
+			Assert.Equal(left, won.Cards.Count);
+			Assert.Equal(buffer + 1, Profile.BufferCollection.Count);
+			Card picked = loot.infoCardController.CurrentCard;
+			Assert.Same(Profile.BufferCollection.Values.Last(), picked);
+			Assert.Equal(LootStates.Bought1, won.State);
+			Assert.True(loot._button.IsEnabled);
+
+			Click(loot._button);
+			Assert.Null(Profile.Loot);
+			Assert.True(Engine.RunUntil(() => !Panels.Changing && Panels.CurrentPanel != null && Panels.CurrentPanel.name == "PANEL_Reward", 60), "no reward panel");
+			InfoCardController info = Panels.CurrentPanel.GetComponent<SessionRewardPanelController>().infoCard;
+			Assert.Contains(picked, Profile.BufferCollection.Values);
+			while (Profile.BufferCollection.Count > 0)
+			{
+				Card card = info.CurrentCard;
+				Click(info.collectButton);
+				Assert.Contains(Profile.CurrentCollection.Values, c => c.Key == card.Key);
+				Assert.True(Engine.RunUntil(() => Profile.BufferCollection.Count == 0 || info.CurrentCard != card, 60), "the next card was not shown");
+			}
+			Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MenuScene", 200), "the menu did not load");
+			NoErrorsButMissingSounds();
+		}
+	}
+}
