@@ -763,6 +763,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		SecretCardPatchPrefabController secret = patch.AddComponent<SecretCardPatchPrefabController>();
 		secret.block = Child(patch, "Block").transform;
 		secret.block.gameObject.AddComponent<UIPanelAlpha>();
+		secret.colliderBox = patch.AddComponent<BoxCollider>(); // the patch takes its own clicks
 		Placeholders(secret);
 		loot.SecretCardPatchPrefab = patch;
 		loot.PlaceHolderPrefab = Child(holder, "PlaceHolder");

@@ -862,8 +862,10 @@ public class LootMiniGameManager : MonoBehaviour {
                 _chancePrice *= 2;
                 ChangePrice();
             } else if (e.ClikedButton == "ButtonLeft") {
+                // Cancelling closes the slot that waits for this answer (2) too, or the next
+                // purchase would open it instead of the slot then clicked.
                 for (int i = 0; i < _patchList.Count; i++) {
-                    if (allowToOpen[i] == 1) {
+                    if (allowToOpen[i] > 0) {
                         allowToOpen[i] = 0;
                     }
                 }
@@ -871,10 +873,11 @@ public class LootMiniGameManager : MonoBehaviour {
         }
 
         private void ChanceNotEnoughMoney_ReturnResult(object sender, ResultEventArgs e) {
-            // Dismissing the not-enough-silver box closes any slot that was left marked pickable.
+            // Dismissing the not-enough-silver box closes any slot that was left marked pickable
+            // or waits for a purchase (2).
             if (e.ClikedButton == "ButtonCenter") {
                 for (int i = 0; i < _patchList.Count; i++) {
-                    if (allowToOpen[i] == 1) {
+                    if (allowToOpen[i] > 0) {
                         allowToOpen[i] = 0;
                     }
                 }

@@ -22,7 +22,7 @@ namespace Game.Tests
 		/// <summary>
 		/// Boots, wins L1 through the session's own action (which opens L2's three grinds), loads
 		/// the easy grind from the profile as the level map's grind button does, starts it and wins
-		/// it as the host types `winlevel`; the loot panel comes. A loot of fewer than `cards`
+		/// it as the host types `winlevel`; the loot panel comes (L1's won cards already taken). A loot of fewer than `cards`
 		/// cards (the grind rolls one or two) gets Normal cards added before the panel reads it.
 		/// </summary>
 		static LootMiniGameManager WinGrind(int cards = 1)
@@ -33,6 +33,7 @@ namespace Game.Tests
 				Profile.GetCardsInDeck(CardCategories.Tower), Profile.GetCardsInDeck(CardCategories.Magic));
 			session.Over(GameStates.Win, 50, 10, 0);
 			Assert.Null(ProfileManager.Instance.SessionOver(session.CreateSessionAction()).Error);
+			Profile.BufferCollection.Clear(); // L1's won cards, taken from its reward panel
 
 			LevelStatistic grind = Profile.Grinds[GameModes.RandomEasy];
 			Profile.SetLastLevel(grind);
@@ -74,6 +75,34 @@ namespace Game.Tests
 			Assert.All(Patches(loot), p => Assert.True(p.Enabled));
 		}
 
+		/// <summary>
+		/// The free pick: the first patch's card goes to the buffer.
+		/// </summary>
+		static SecretCardPatchPrefabController FreePick(LootMiniGameManager loot)
+		{
+			SecretCardPatchPrefabController patch = Patches(loot)[0];
+			Click(patch);
+			Assert.Equal(LootStates.Bought1, Profile.Loot.State);
+			return patch;
+		}
+
+		/// <summary>
+		/// The one message box the HUD shows now.
+		/// </summary>
+		static MessageBoxController Box()
+		{
+			return MessageBoxManager.Instance.GetComponentsInChildren<MessageBoxController>().Single(b => b.gameObject.activeInHierarchy && !(b is TradeDialogController));
+		}
+
+		/// <summary>
+		/// Clicks the box's button; the closed box goes at the frame's end.
+		/// </summary>
+		static void Answer(UIButtonController button)
+		{
+			Click(button);
+			Engine.Frame();
+		}
+
 		void NoErrorsButMissingSounds()
 		{
 			Assert.True(Errors.All(e => e.Contains("Sounds/")), string.Join("\n----\n", Errors));
@@ -108,6 +137,106 @@ namespace Game.Tests
 				Assert.Contains(Profile.CurrentCollection.Values, c => c.Key == card.Key);
 				Assert.True(Engine.RunUntil(() => Profile.BufferCollection.Count == 0 || info.CurrentCard != card, 60), "the next card was not shown");
 			}
+			Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MenuScene", 200), "the menu did not load");
+			NoErrorsButMissingSounds();
+		}
+
+		[Fact]
+		public void AnExtraPickAfterTheFreeOneIsBoughtForSilverAndGivesASecondCardButWithTooLittleSilverItIsRefused()
+		{
+			LootMiniGameManager loot = WinGrind(3);
+			Mix(loot);
+			FreePick(loot);
+			Engine.Frame(); // the picked card's slot goes at the frame's end
+			SecretCardPatchPrefabController[] left = Patches(loot);
+			Assert.Equal(2, left.Length);
+			Assert.All(left, p => Assert.Equal("1", p.price.text));
+			int buffer = Profile.BufferCollection.Count;
+
+			Profile.Silver = 0;
+			Click(left[0]);
+			MessageBoxController refused = Box();
+			Assert.Equal(Localization.instance.Get("#NOT_ENOUGHT_SILVER_CHANCE"), refused.messageLabel.text);
+			Answer(refused.buttonCenter);
+			Assert.Equal(0, Profile.Silver);
+			Assert.Equal(buffer, Profile.BufferCollection.Count);
+			Assert.Equal(2, Profile.Loot.Cards.Count);
+
+			Profile.Silver = 10;
+			Click(left[1]);
+			MessageBoxController confirm = Box();
+			Assert.Equal(string.Format(Localization.instance.Get("#CHANCE_CONFIRM"), 1), confirm.messageLabel.text);
+			Answer(confirm.buttonRight);
+			Assert.Equal(9, Profile.Silver);
+			Assert.Equal(buffer + 1, Profile.BufferCollection.Count);
+			Assert.Same(Profile.BufferCollection.Values.Last(), loot.infoCardController.CurrentCard);
+			Assert.Equal(LootStates.Bought2, Profile.Loot.State);
+			// The clicked patch was opened, the refused one stays closed with its card in the loot.
+			Assert.False(left[1].Enabled);
+			Assert.True(left[0].Enabled);
+			Assert.Same(left[0].GetComponentInParent<MediumCardController>().Card, Profile.Loot.Cards.Values.Single());
+			NoErrorsButMissingSounds();
+		}
+
+		[Fact]
+		public void OnlyTheFirstPickIsFreeEachBoughtOneDoublesThePriceACancelTakesNothingAndAfterThreeBoughtPicksThePatchesClose()
+		{
+			LootMiniGameManager loot = WinGrind(5);
+			Assert.All(Patches(loot), p => Assert.False(p.colliderBox.enabled));
+			Mix(loot);
+			Assert.All(Patches(loot), p => Assert.True(p.colliderBox.enabled));
+			// Continue waits for the free pick.
+			Assert.False(loot._button.IsEnabled);
+			Profile.Silver = 100;
+
+			SecretCardPatchPrefabController picked = FreePick(loot);
+			Assert.Equal(100, Profile.Silver);
+			Assert.Single(Profile.BufferCollection);
+			// The picked patch takes no more clicks and goes with its card at the frame's end.
+			Assert.False(picked.colliderBox.enabled);
+			Engine.Frame();
+			Assert.Equal(4, Patches(loot).Length);
+
+			Click(Patches(loot)[0]);
+			Answer(Box().buttonLeft);
+			Assert.Equal(100, Profile.Silver);
+			Assert.Single(Profile.BufferCollection);
+
+			int silver = Profile.Silver;
+			foreach (int price in new[] { 1, 2, 4 })
+			{
+				SecretCardPatchPrefabController patch = Patches(loot)[1];
+				Assert.Equal(price.ToString(), patch.price.text);
+				Click(patch);
+				Answer(Box().buttonRight);
+				silver -= price;
+				Assert.Equal(silver, Profile.Silver);
+				Assert.False(patch.Enabled);
+			}
+			Assert.Equal(LootStates.Remaining, Profile.Loot.State);
+			Assert.Equal(4, Profile.BufferCollection.Count);
+
+			// The last patch no longer answers: no box, no card, no silver.
+			SecretCardPatchPrefabController last = Patches(loot).Single();
+			Click(last);
+			Assert.DoesNotContain(MessageBoxManager.Instance.GetComponentsInChildren<MessageBoxController>(), b => b.gameObject.activeInHierarchy);
+			Assert.Equal(silver, Profile.Silver);
+			Assert.Single(Profile.Loot.Cards);
+			NoErrorsButMissingSounds();
+		}
+
+		[Fact]
+		public void CollectingTheFreeCardOnItsInfoCardWithTwoCardsLeftCompletesTheLootAndWithNothingBufferedGoesBackToTheMenu()
+		{
+			LootMiniGameManager loot = WinGrind(3);
+			Mix(loot);
+			FreePick(loot);
+			Card card = loot.infoCardController.CurrentCard;
+
+			Click(loot.infoCardController.collectButton);
+			Assert.True(Engine.RunUntil(() => Profile.Loot == null, 60), "the loot was not completed");
+			Assert.Empty(Profile.BufferCollection);
+			Assert.Contains(Profile.CurrentCollection.Values, c => c.Key == card.Key);
 			Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MenuScene", 200), "the menu did not load");
 			NoErrorsButMissingSounds();
 		}
