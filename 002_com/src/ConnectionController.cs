@@ -732,8 +732,9 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 	/// <summary>
 	/// The loot mini-game on the loot panel: its manager (on the panel, as SessionHUDController
 	/// finds it) with the prefabs it copies (the cards folder: a panel over a grid whose tween
-	/// container holds a position tween per card; the small card; the secret patch over each card;
-	/// the slot's placeholder; the card's fly-off effect) under an inactive holder, its button
+	/// container holds a position tween per card, ten, more than a loot rolls; the small card; the
+	/// secret patch over each card; the slot's placeholder; the card's fly-off effect) under an
+	/// inactive holder beside the panel, its button
 	/// (label and icon), the chest in its own holder (hidden for a preorder), the info card a picked
 	/// card shows on, the reward panel it goes on to, the session reward's panels with the labels
 	/// it finds by name, and its other widgets as placeholders (the art is absent).

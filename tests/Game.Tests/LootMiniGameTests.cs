@@ -22,8 +22,9 @@ namespace Game.Tests
 		/// <summary>
 		/// Boots, wins L1 through the session's own action (which opens L2's three grinds), loads
 		/// the easy grind from the profile as the level map's grind button does, starts it and wins
-		/// it as the host types `winlevel`; the loot panel comes (L1's won cards already taken). A loot of fewer than `cards`
-		/// cards (the grind rolls one or two) gets Normal cards added before the panel reads it.
+		/// it as the host types `winlevel`; the loot panel comes (L1's won cards already taken). A
+		/// loot of fewer than `cards` cards (the grind rolls one or two) gets Stone_tower cards
+		/// added before the panel reads it.
 		/// </summary>
 		static LootMiniGameManager WinGrind(int cards = 1)
 		{
@@ -129,14 +130,10 @@ namespace Game.Tests
 			Assert.Null(Profile.Loot);
 			Assert.True(Engine.RunUntil(() => !Panels.Changing && Panels.CurrentPanel != null && Panels.CurrentPanel.name == "PANEL_Reward", 60), "no reward panel");
 			InfoCardController info = Panels.CurrentPanel.GetComponent<SessionRewardPanelController>().infoCard;
-			Assert.Contains(picked, Profile.BufferCollection.Values);
-			while (Profile.BufferCollection.Count > 0)
-			{
-				Card card = info.CurrentCard;
-				Click(info.collectButton);
-				Assert.Contains(Profile.CurrentCollection.Values, c => c.Key == card.Key);
-				Assert.True(Engine.RunUntil(() => Profile.BufferCollection.Count == 0 || info.CurrentCard != card, 60), "the next card was not shown");
-			}
+			Assert.Same(picked, info.CurrentCard);
+			Click(info.collectButton);
+			Assert.Empty(Profile.BufferCollection);
+			Assert.Contains(Profile.CurrentCollection.Values, c => c.Key == picked.Key);
 			Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MenuScene", 200), "the menu did not load");
 			NoErrorsButMissingSounds();
 		}
