@@ -1190,8 +1190,52 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		{
 			Resources.Placeholders["Prefabs/GUI/Notifications/" + name] = () => NotificationPrefab<TalkNotificationEntity>(name);
 		}
-		Resources.Placeholders["Prefabs/GUI/Notifications/creepNotification"] = () => NotificationPrefab<CreepNotificationEntity>("creepNotification");
-		SceneObject<NotificationManager>("NotificationManager", null);
+		CreateHintAndCreepInfoPrefabs();
+		SceneObject<NotificationManager>("NotificationManager", m => m.infoCardController = NotificationInfoCard());
+	}
+
+	/// <summary>
+	/// The info card a clicked creep icon shows its creep on (its widgets placeholders), under the
+	/// dialogs' container.
+	/// </summary>
+	private static InfoCardController NotificationInfoCard()
+	{
+		GameObject info = Child(GameObject.Find("UINotifications"), "InfoCard");
+		info.SetActive(false);
+		InfoCardController card = info.AddComponent<InfoCardController>();
+		card.cardSprite = AtlasSprite(info, "CardSprite");
+		card.creepSprite = AtlasSprite(info, "CreepSprite");
+		Placeholders(card);
+		info.SetActive(true);
+		return card;
+	}
+
+	/// <summary>
+	/// The notices the map's dialogs name besides the talks: the map and GUI hints, the creep info
+	/// talk with its stat labels, the creep icon's effects component, and the cutscene's map object
+	/// (absent art: blank placeholders).
+	/// </summary>
+	private static void CreateHintAndCreepInfoPrefabs()
+	{
+		Resources.Placeholders["Prefabs/GUI/Notifications/mapHintNotification"] = () => NotificationPrefab<MapHintNotificationEntity>("mapHintNotification");
+		Resources.Placeholders["Prefabs/GUI/Notifications/guiHintNotification"] = () => NotificationPrefab<GUIHintNotificationEntity>("guiHintNotification");
+		Resources.Placeholders["Prefabs/GUI/Notifications/creepInfoNotification"] = () =>
+		{
+			GameObject go = NotificationPrefab<CreepInfoNotificationEntity>("creepInfoNotification");
+			Child(go, "CreepWaveIcon").AddComponent<UISprite>();
+			foreach (string label in new[] { "CreepHealthTF", "CreepSpeedTF", "CreepCostTF" })
+			{
+				Child(go, label).AddComponent<UILabel>();
+			}
+			return go;
+		};
+		Resources.Placeholders["Prefabs/GUI/Notifications/creepNotification"] = () =>
+		{
+			GameObject go = NotificationPrefab<CreepNotificationEntity>("creepNotification");
+			go.AddComponent<UIFXComponent>();
+			return go;
+		};
+		Resources.Placeholders["Prefabs/Entities/MapObjects/L1_Gate"] = () => new GameObject("L1_Gate");
 	}
 
 	/// <summary>
@@ -1204,7 +1248,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		go.SetActive(false);
 		Child(go, "Text").AddComponent<UILabel>();
 		Child(go, "Icon").AddComponent<UISprite>();
-		if (typeof(T) == typeof(TalkNotificationEntity))
+		if (typeof(TalkNotificationEntity).IsAssignableFrom(typeof(T)))
 		{
 			Child(go, "CharacterName").AddComponent<UILabel>();
 			Child(go, "CharacterIcon").AddComponent<UISprite>();
