@@ -65,8 +65,10 @@ namespace UnityEngine
 
 		public Component AddComponent(Type componentType)
 		{
+			int count = components.Count;
 			Component c = AddComponentInternal(componentType);
-			if (activeInHierarchy) { c.Wake(); c.Enable(); }
+			// The components it requires, added with it, wake before it.
+			if (activeInHierarchy) foreach (Component a in components.Skip(count + 1).Append(c).ToArray()) { a.Wake(); a.Enable(); }
 			return c;
 		}
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
