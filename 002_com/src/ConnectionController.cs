@@ -1186,7 +1186,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 	{
 		var go = new GameObject("Creep");
 		go.SetActive(false);
-		Child(go, "Model");
+		CreepModel(go);
 		Child(go, "PrimePoint");
 		go.AddComponent<CapsuleCollider>();
 		go.AddComponent<ModifierComponent>();
@@ -1196,6 +1196,17 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		DeathAnimation(go);
 		go.AddComponent<BaseEnemyEntity>();
 		return go;
+	}
+
+	/// <summary>
+	/// The creep's "Model": its blank mesh renderer with one tinted material, that the creep's
+	/// abilities hide, show and re-shade (teleporter, invisible, antislower).
+	/// </summary>
+	private static void CreepModel(GameObject creep)
+	{
+		Material material = new Material(Shader.Find("Mobile/VertexLit Colored"));
+		material.SetColor("_Color", Color.white);
+		Child(creep, "Model").AddComponent<MeshRenderer>().sharedMaterial = material;
 	}
 
 	/// <summary>
