@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
+using com.fenbenix.td.affecting.abilities;
 using com.fenbenix.td.affecting.modifiers;
+using com.fenbenix.td.utils;
 using com.fenbenix.td.core;
 using com.fenbenix.td.entities.enemies;
 using com.fenbenix.td.map;
@@ -24,9 +26,10 @@ namespace Game.Tests
 		}
 
 		/// <summary>L1 with its first wave made of the given creep (in memory only) and the first creep that comes.</summary>
-		static BaseEnemyEntity FirstCreep(string enemyType, int count = 5)
+		static BaseEnemyEntity FirstCreep(string enemyType, int count = 5, Action data = null)
 		{
 			StartTests.Boot();
+			data?.Invoke();
 			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("L1", GameModes.Normal);
 			level.LevelSL.waves.OrderedWaves[0].enemyType = enemyType;
 			level.LevelSL.waves.OrderedWaves[0].count = count;
@@ -119,6 +122,54 @@ namespace Game.Tests
 			Assert.True(Engine.RunUntil(() => !creep.isActive, 5), "the creep did not vanish");
 			Assert.True(Engine.RunUntil(() => creep.isActive, 20), "the creep did not show again");
 			Assert.True(creep.info.transform.position.x >= x + 2 * 70 - 1, "not 2 nodes ahead: " + creep.info.transform.position.x);
+			Assert.Empty(Errors);
+		}
+
+		/// <summary>The arrow tower's shooter (in memory, before the level's towers are made) with an antistealth of the given range: its tower sees invisible creeps in it.</summary>
+		static void Antistealth(float radius)
+		{
+			AbilitySL antistealth = new AbilitySL();
+			antistealth.settings.abilityType = AbilityTypes.Antistealth;
+			antistealth.settings.entityTypeFilter = GameEntityTypes.Tower; // the tower's own ability, not its hits'
+			antistealth.settings.trigger = AbilityTriggers.Immediate;
+			antistealth.settings.durationSeconds = -1;
+			antistealth.settings.radius = radius;
+			ResourceManager.Instance.TowerShooters.GetEntityWithName("arrow_shooter").setting.abilities = new[] { antistealth };
+		}
+
+		/// <summary>An arrow tower at t_2_0, next to the path's middle.</summary>
+		static BaseTowerEntity ArrowTower()
+		{
+			return MapManager.Instance.PlaceTower(new Card { Key = Cards.Shoot_tower, EvolLevel = 1 }, GameObject.Find("t_2_0").GetComponent<FieldTileEntity>());
+		}
+
+		[Fact]
+		public void AnInvisibleCreepIsShotOnlyWhileATowersAntistealthSeesIt()
+		{
+			BaseEnemyEntity creep = FirstCreep("n_base_creep_mod2", 1);
+			Assert.True(creep.enemyBitFlag.IsSet(EnemyBitFlags.Invisible));
+			BaseTowerEntity tower = ArrowTower();
+			Assert.False(Engine.RunUntil(() => Field(creep, ModifierFieldTypes.Health) < 10, 200), "an invisible creep was shot");
+			Assert.Null(tower.shooter.currentEnemyToShoot);
+		}
+
+		[Fact]
+		public void AnAntistealthTowerShootsAnInvisibleCreepInItsRange()
+		{
+			BaseEnemyEntity creep = FirstCreep("n_base_creep_mod2", 1, () => Antistealth(200));
+			ArrowTower();
+			Assert.True(Engine.RunUntil(() => creep.enemyBitFlag.IsSet(EnemyBitFlags.Antistealth), 100), "the creep was not seen");
+			Assert.True(Engine.RunUntil(() => Field(creep, ModifierFieldTypes.Health) < 10, 100), "the seen creep was not shot");
+			Assert.Empty(Errors);
+		}
+
+		[Fact]
+		public void AnAntislowerCreepIsNotSlowedByAFrostTowersHits()
+		{
+			BaseEnemyEntity creep = FirstCreep("n_base_creep_mod8", 1);
+			MapManager.Instance.PlaceTower(new Card { Key = Cards.Frost_tower, EvolLevel = 1 }, GameObject.Find("t_2_0").GetComponent<FieldTileEntity>());
+			Assert.True(Engine.RunUntil(() => Field(creep, ModifierFieldTypes.Health) < 10, 200), "no hit");
+			Assert.False(Engine.RunUntil(() => Field(creep, ModifierFieldTypes.Speed) < 75, 20), "the creep was slowed");
 			Assert.Empty(Errors);
 		}
 	}
