@@ -754,9 +754,8 @@ public abstract class BaseShooter : GameEntity, com.fenbenix.td.entities.enchant
 		if (FlagsHelper.IsSet(checkTarget.enemyBitFlag, EnemyBitFlags.Invisible) && !FlagsHelper.IsSet(checkTarget.enemyBitFlag, EnemyBitFlags.Antistealth))
 			return false;
 
-		// Every flag on the enemy but its Invisible/Antistealth status (checked above) must also be
-		// set in this shooter's mask.
-		return FlagsHelper.IsSet(_enemyBitFlags, FlagsHelper.Unset(checkTarget.enemyBitFlag, EnemyBitFlags.Invisible | EnemyBitFlags.Antistealth));
+		// Every flag on the enemy must also be set in this shooter's mask.
+		return FlagsHelper.IsSet(_enemyBitFlags, checkTarget.enemyBitFlag);
 	}
 
 	public virtual bool AbleAddEnemyType(BaseEnemyEntity checkTarget)
@@ -767,8 +766,7 @@ public abstract class BaseShooter : GameEntity, com.fenbenix.td.entities.enchant
 
 		if (checkTarget.isPortalTotem) return false;
 
-		// An invisible enemy is taken in too: AbleShootToEnemyType holds its fire until it is seen.
-		return FlagsHelper.IsSet(_enemyBitFlags, FlagsHelper.Unset(checkTarget.enemyBitFlag, EnemyBitFlags.Invisible | EnemyBitFlags.Antistealth));
+		return FlagsHelper.IsSet(_enemyBitFlags, checkTarget.enemyBitFlag);
 	}
 
 	/// <summary>

@@ -10,13 +10,12 @@ namespace com.fenbenix.td.utils
 	public static class FlagsHelper
 	{
 		/// <summary>
-		/// True when every bit of flag is also set in flags, so a flag of several bits needs all of
-		/// them. A flag of 0 is always set.
+		/// True when any bit of flag is also set in flags: a shooter's mask holds an enemy whose
+		/// flags share a bit with it. A flag of 0 is never set.
 		/// </summary>
 		public static bool IsSet<T>(this T flags, T flag) where T : struct, Enum
 		{
-			long flagValue = ToLong(flag);
-			return (ToLong(flags) & flagValue) == flagValue;
+			return (ToLong(flags) & ToLong(flag)) != 0;
 		}
 
 		public static T Set<T>(this T flags, T flag) where T : struct, Enum
