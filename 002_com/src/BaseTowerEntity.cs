@@ -103,7 +103,9 @@ public class BaseTowerEntity : GameEntity, com.fenbenix.td.entities.enchants.IEn
 		if ( null != _shooter )
 		{
 			// The shooter gets its own deep copy so later changes to one component's modifier do
-			// not leak into the other.
+			// not leak into the other. A stat's saved default bounds it; the booster's modifier
+			// widens the bound first, as a rune does.
+			_shooter.modifierComponent.EnlargeModifier(modifier);
 			_shooter.modifierComponent.ApplyModifier(modifier.DeepCopy(), replace);
 		}
 	}

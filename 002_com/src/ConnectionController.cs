@@ -911,6 +911,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 			Resources.Placeholders["Prefabs/Entities/Creeps/" + creep.name] = CreepPrefab;
 		}
 		CreateTowerPlaceholders();
+		CreateAbilityFXPlaceholders();
 		CreateMagicPlaceholders();
 		CreateEnchantPlaceholders();
 	}
@@ -1094,6 +1095,33 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		foreach (string fx in new[] { "upgrade_apply_fx", "enchant_apply_fx", "chain_fx" })
 		{
 			Resources.Placeholders["Prefabs/FX/" + fx] = SessionFXPrefab;
+		}
+	}
+
+	/// <summary>
+	/// The effects the tower abilities name (absent art) as blank placeholders: the beam's line
+	/// from the tower to its target.
+	/// </summary>
+	private static void CreateAbilityFXPlaceholders()
+	{
+		Resources.Placeholders["Prefabs/FX/beam_fx"] = () =>
+		{
+			var go = (GameObject)SessionFXPrefab();
+			go.AddComponent<LineRenderer>();
+			go.AddComponent<BeamLine>();
+			return go;
+		};
+	}
+
+	/// <summary>
+	/// The beam's line has its two ends, as the art's has; Instantiate does not copy them, so
+	/// each copy sets them on waking.
+	/// </summary>
+	private class BeamLine : MonoBehaviour
+	{
+		void Awake()
+		{
+			GetComponent<LineRenderer>().SetVertexCount(2);
 		}
 	}
 
