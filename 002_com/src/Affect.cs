@@ -422,7 +422,9 @@ public class Affect : GameEntity, IComparable, IAffect, ITriggerDelegate {
 
                             IAbility ability1 = Destination.Affects[i].abilityComponent.GetAbilityWithType(abilityComponent.abilities[j].AbilityType);
 
-                            if (null != ability1 && !ability1.Deactivated && ability1.wasApplied)
+                            // A stopped ability (an Attack one after its ping down) is not
+                            // there to replace: it fires again with the hit (GetAppliedModifier).
+                            if (null != ability1 && !ability1.Deactivated && ability1.wasApplied && ability1.IsWorking)
                             {
                                 if (abilityComponent.abilities[j].CompareTo(ability1) > 0)
                                 {

@@ -133,5 +133,27 @@ namespace Game.Tests
 			Assert.DoesNotContain(creep.Affects, a => a.isActive && a.abilityComponent.HasAbilityWithType(AbilityTypes.Beam));
 			Assert.Empty(Errors);
 		}
+
+		[Fact]
+		public void ASecondStunOnAStunnedCreepProlongsItAndEveryLaterHitStunsAgain()
+		{
+			LevelSessionTests.LoadL1();
+			WavesManager.Instance.DifficultyCoef = 10;
+			BaseEnemyEntity creep = FirstTarget(Place(Cards.Stun_tower, "t_1_0"));
+			float speed = Field(creep, ModifierFieldTypes.Speed);
+			Assert.True(Engine.RunUntil(() => Field(creep, ModifierFieldTypes.Speed) == 0, 60), "the creep was not stunned");
+			Engine.RunUntil(() => false, 6);
+
+			// A second tower's stun 0.3 s into the first restarts its 1 s; the speed saved is not 0.
+			Place(Cards.Stun_tower, "t_1_2");
+			int stopped = 0;
+			Assert.True(Engine.RunUntil(() => { stopped++; return Field(creep, ModifierFieldTypes.Speed) == speed; }, 60), "the creep stayed stopped");
+			Assert.True(stopped > 20 - 6, "the second stun did not prolong the first");
+
+			// Each tower's next hit, 2 s after its first, stuns the creep again.
+			Assert.True(Engine.RunUntil(() => Field(creep, ModifierFieldTypes.Speed) == 0, 30), "a later hit did not stun");
+			Assert.True(Engine.RunUntil(() => Field(creep, ModifierFieldTypes.Speed) == speed, 60), "the creep stayed stopped");
+			Assert.Empty(Errors);
+		}
 	}
 }

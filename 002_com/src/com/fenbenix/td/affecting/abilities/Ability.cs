@@ -386,6 +386,8 @@ namespace com.fenbenix.td.affecting.abilities
 
 			// -1 keeps Update's unapply check from firing again.
 			nextUnapplyTime = -1;
+			// Its effect is undone: an Attack ability fires again on the next hit as a new one.
+			_wasReplaced = false;
 
 		    if (onAbilityStop != null)
 		        onAbilityStop(this, EventArgs.Empty);
