@@ -155,5 +155,31 @@ namespace Game.Tests
 			Assert.True(Engine.RunUntil(() => Field(creep, ModifierFieldTypes.Speed) == speed, 60), "the creep stayed stopped");
 			Assert.Empty(Errors);
 		}
+
+		[Fact]
+		public void ASecondDotOnADottedCreepRestartsItsTicksInsteadOfAddingToThem()
+		{
+			LevelSessionTests.LoadL1();
+			WavesManager.Instance.DifficultyCoef = 10;
+			BaseTowerEntity first = Place(Cards.Poison_tower, "t_1_0");
+			BaseEnemyEntity creep = FirstTarget(first);
+			Assert.True(Engine.RunUntil(() => Health(creep) < 40, 60), "no hit");
+			Engine.RunUntil(() => false, 15); // 0.75 s: the first tick of 1 came
+
+			// A second tower's dot 0.75 s into the first: its hit of 1 restarts the dot (not a
+			// second one); both towers are then sold.
+			BaseTowerEntity second = Place(Cards.Poison_tower, "t_1_2");
+			float health = Health(creep);
+			Assert.True(Engine.RunUntil(() => Health(creep) < health, 4), "no hit");
+			Assert.Equal(health - 1, Health(creep));
+			foreach (BaseTowerEntity tower in new[] { first, second })
+				GameManager.Instance.SetPlayState(GamePlayStates.SellTower, new EntitySelectedEventArgs(tower));
+			// The restarted dot's 3 other ticks of 1 in the 2 s from the second hit, then none.
+			health = Health(creep);
+			Engine.RunUntil(() => false, 45);
+			Assert.True(creep.isAlive && creep.isActive);
+			Assert.Equal(health - 3, Health(creep));
+			Assert.Empty(Errors);
+		}
 	}
 }

@@ -493,6 +493,9 @@ namespace com.fenbenix.td.affecting.abilities
                 _wasReplaced = true;
 				_applyTimer = 0.0f;
             	_tickCounter = 0;
+				// The ticks start over with the timer (Start, which plans them, does nothing
+				// while working).
+				_nextApplyTime = settings.tickDuration;
                 DestroyAbilityFX();
 				AddAbilityFX();
                 if (CouldBeApplied)
