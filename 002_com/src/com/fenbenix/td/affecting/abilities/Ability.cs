@@ -386,6 +386,8 @@ namespace com.fenbenix.td.affecting.abilities
 
 			// -1 keeps Update's unapply check from firing again.
 			nextUnapplyTime = -1;
+			// Its effect is undone: an Attack ability fires again on the next hit as a new one.
+			_wasReplaced = false;
 
 		    if (onAbilityStop != null)
 		        onAbilityStop(this, EventArgs.Empty);
@@ -491,6 +493,9 @@ namespace com.fenbenix.td.affecting.abilities
                 _wasReplaced = true;
 				_applyTimer = 0.0f;
             	_tickCounter = 0;
+				// The ticks start over with the timer (Start, which plans them, does nothing
+				// while working).
+				_nextApplyTime = settings.tickDuration;
                 DestroyAbilityFX();
 				AddAbilityFX();
                 if (CouldBeApplied)
