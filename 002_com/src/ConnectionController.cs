@@ -952,6 +952,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		Camera camera = SceneObject<Camera>("GameCamera", null);
 		camera.gameObject.AddComponent<CameraManager>();
 		Map<MapWaypointEntity> map = XMLMapLoader.LoadMapFile(levelSL.mapFile, true, true, levelSL.grindMap);
+		CameraAnimations(camera, map);
 		foreach (TileSL tile in map != null ? map.tiles : new TileSL[0])
 		{
 			GameObject go = new GameObject(tile.name);
@@ -984,6 +985,23 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		CreateTowerPlaceholders();
 		CreateMagicPlaceholders();
 		CreateEnchantPlaceholders();
+	}
+
+	/// <summary>
+	/// The level camera's Animation, which the CameraManager plays the cutscenes' camera moves on:
+	/// a clip for each cutscene of the map's dialogs, named as its cameraAnimation (absent art: a
+	/// blank placeholder clip).
+	/// </summary>
+	private static void CameraAnimations(Camera camera, Map<MapWaypointEntity> map)
+	{
+		Animation animation = camera.gameObject.AddComponent<Animation>();
+		foreach (DialogSL dialog in map != null ? map.dialogs : new DialogSL[0])
+		{
+			if (dialog.cutscene != null && !string.IsNullOrEmpty(dialog.cutscene.cameraAnimation))
+			{
+				animation.AddClip(new AnimationClip { name = dialog.cutscene.cameraAnimation }, dialog.cutscene.cameraAnimation);
+			}
+		}
 	}
 
 	/// <summary>
