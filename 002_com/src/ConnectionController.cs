@@ -167,6 +167,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		CreateScreenResolutionManager();
 		CreateHintManager();
 		GUISoundPlaceholders();
+		MapSoundPlaceholders();
 		CreateCreditsPanel();
 	}
 
@@ -356,6 +357,15 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 			string clipName = name;
 			Resources.Placeholders["Sounds/SFX/" + name] = () => new AudioClip { name = clipName, length = 0.1f };
 		}
+	}
+
+	/// <summary>
+	/// The flare the level map plays as a level point appears or is upgraded is absent art: a
+	/// short silent clip stands for it.
+	/// </summary>
+	private static void MapSoundPlaceholders()
+	{
+		Resources.Placeholders["Sounds/SFX/flare_tower_shoot"] = () => new AudioClip { name = "flare_tower_shoot", length = 0.1f };
 	}
 
 	/// <summary>

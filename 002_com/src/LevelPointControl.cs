@@ -127,9 +127,11 @@ public class LevelPointControl : MonoBehaviour {
     /// only if the button background has a child with that name.
     /// </summary>
     private void StartFx(string key) {
-        // A null key with no current particle falls through, and FindChild then receives null.
-        if (string.IsNullOrEmpty(key) && currentParticle != null) {
-            currentParticle.Release();
+        // A null or empty key only releases the current effect, if any (hidden markers ask this
+        // with no effect attached).
+        if (string.IsNullOrEmpty(key)) {
+            if (currentParticle != null)
+                currentParticle.Release();
             currentParticle = null;
             return;
         }

@@ -205,10 +205,10 @@ public class RandomLevelController : MonoBehaviour {
 	} 
 	
 	private void StartFx(string key) {
-		// A null or empty key releases any running effect. If there is no effect, it falls
-		// through, and FindChild runs with that null key.
-		if(string.IsNullOrEmpty(key) && currentParticle != null) {
-			currentParticle.Release();
+		// A null or empty key only releases any running effect.
+		if(string.IsNullOrEmpty(key)) {
+			if(currentParticle != null)
+				currentParticle.Release();
 			currentParticle = null;
 			return;		
 		} else {
