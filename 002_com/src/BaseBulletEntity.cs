@@ -311,8 +311,8 @@ public abstract class BaseBulletEntity : GameEntity, IMediatable, IShootable, IR
             {
                 // Talent damage bonuses are applied to the shooter's modifier before the shot. The
                 // shooter's flags make sure each bonus is applied at most once until OnHit removes
-                // it.
-                if (x.entitySL.setting != null)
+                // it. A tile (a mine spell's target) has no entity settings and takes none.
+                if (null != x.entitySL && x.entitySL.setting != null)
                 {
                     //is flying
                     if (x.entitySL.setting.modifier != null && x.entitySL.setting.modifier.GetModifier().GetFieldByType(ModifierFieldTypes.EnemyType).bitFlag == EnemyBitFlags.Air &&

@@ -974,6 +974,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 				modifiers.ApplyModifier(new Modifier(new[] { lives }), true);
 			}
 		}
+		ActivateTiles();
 		SceneObject<MapManager>("MapManager", null);
 		SceneObject<WavesManager>("WavesManager", null);
 		CreateDeckBar();
@@ -1002,6 +1003,19 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 			{
 				animation.AddClip(new AnimationClip { name = dialog.cutscene.cameraAnimation }, dialog.cutscene.cameraAnimation);
 			}
+		}
+	}
+
+	/// <summary>
+	/// The map's tiles active game entities, as the level's map has them once laid out: a spell
+	/// cast at a tile (a mine) keeps it as its bullet's target (a bullet drops a target that is not
+	/// active).
+	/// </summary>
+	private static void ActivateTiles()
+	{
+		foreach (MapWaypointEntity waypoint in UnityEngine.Object.FindObjectsOfType(typeof(MapWaypointEntity)))
+		{
+			waypoint.Activate();
 		}
 	}
 
@@ -1259,9 +1273,10 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 	};
 
 	/// <summary>
-	/// The bullets of the aiming shooters (interceptor, ballistic, linear), that fly to their point.
+	/// The bullets of the aiming shooters (interceptor, ballistic, linear), that fly to their point,
+	/// and the spells' (a bullet with no speed reaches only a target that moves, not a tile).
 	/// </summary>
-	private static readonly string[] FlyingBullets = { "air_bullet", "fire_bullet", "ray_bullet" };
+	private static readonly string[] FlyingBullets = { "air_bullet", "fire_bullet", "ray_bullet", "magic_bullet" };
 
 	/// <summary>
 	/// A blank bullet that hits at once, or flies (FlyingBullets; ray_bullet, the linear shooter's,
