@@ -140,5 +140,25 @@ namespace Game.Tests
 			Assert.True(Engine.RunUntil(() => received.Count == 2, 2000), "no second try");
 			Assert.Equal("OfflineLogin", received[1].Action);
 		}
+
+		[Fact]
+		public void OfflineALoginInSyncWithTheServerSendsTheWholeProfileAsJsonButItsFriends()
+		{
+			string sync = null;
+			Serve(ConnectionController.OFFLINE_SETTINGS, WorkerTypes.HTTP, r =>
+			{
+				if (r.Action == "OfflineLogin")
+					return SerializeUtility.Obj2JsonStr(new OfflineLoginActionResult { Type = ServerActionTypes.OfflineLogin, Return = new LoginReturn { Session = "s1", Level = 1 } });
+				sync = r.Data;
+				return SerializeUtility.Obj2JsonStr(new ServerActionResult { Type = ServerActionTypes.Sync });
+			});
+			StartTests.Boot();
+			Assert.True(Engine.RunUntil(() => sync != null, 2000), "no sync");
+			Assert.True(SyncManager.Instance.IsLogin);
+			var profile = Newtonsoft.Json.Linq.JObject.Parse(Newtonsoft.Json.Linq.JObject.Parse(sync)["param"].ToString());
+			Assert.Equal(ProfileManager.Instance.Profile.Silver, (int)profile["Silver"]);
+			Assert.Equal(ProfileManager.Instance.Profile.CurrentCollection.Count, ((Newtonsoft.Json.Linq.JContainer)profile["CurrentCollection"]).Count);
+			Assert.Null(profile["Friends"]);
+		}
 	}
 }
