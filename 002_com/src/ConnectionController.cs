@@ -169,6 +169,91 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		GUISoundPlaceholders();
 		MapSoundPlaceholders();
 		CreateCreditsPanel();
+		CreateMenuInitPanel();
+	}
+
+	/// <summary>
+	/// The rest of the main menu "01_MainMenu" that the credits made: its level select panel (a
+	/// blank panel, as the map's art is absent), the secondary menu over it with the level info
+	/// (blank too), the title over the menu, and the menu's root with MenuInitPanel, which picks the
+	/// menu's first panel from the panel the game saved (LevelManager.SavePanelState) before the
+	/// menus start. The menu's own cursor goes with it.
+	/// </summary>
+	private static void CreateMenuInitPanel()
+	{
+		GameObject menu = GameObject.Find("01_MainMenu");
+		UIPanelManager manager = menu.GetComponent<UIPanelManager>();
+		manager.panels = manager.panels.Concat(new[] { BlankPanel(menu, "LevelSelectPanel") }).ToArray();
+
+		var secondaryObject = new GameObject("SecondaryMenu");
+		secondaryObject.SetActive(false);
+		UIPanelManager secondary = secondaryObject.AddComponent<UIPanelManager>();
+		secondary.panels = new[] { BlankPanel(secondaryObject, "LevelInfoPanel") };
+		secondaryObject.SetActive(true);
+
+		MenuTitle(Child(menu, "Title"), manager);
+		SceneObject<MenuInitPanel>("UI Root", m =>
+		{
+			m.mainMenu = manager;
+			m.secondaryMenu = secondary;
+			menu.transform.parent = secondaryObject.transform.parent = m.transform;
+		});
+		CreateMouseCursor(null);
+	}
+
+	/// <summary>
+	/// A blank menu panel that sleeps until shown.
+	/// </summary>
+	private static UIPanelController BlankPanel(GameObject menu, string name)
+	{
+		GameObject panel = Child(menu, name);
+		panel.SetActive(false);
+		UIPanelController controller = panel.AddComponent<UIPanelController>();
+		controller.deactivateOnDismiss = true;
+		return controller;
+	}
+
+	/// <summary>
+	/// The menu's title: its label, glow and the two decorations TitleController finds by name and
+	/// spaces around the text, which names the menu's current panel.
+	/// </summary>
+	private static void MenuTitle(GameObject title, UIPanelManager manager)
+	{
+		Child(title, "Label").AddComponent<UILabel>();
+		Child(title, "Glow").AddComponent<UISlicedSprite>();
+		Child(title, "LeftDecor").AddComponent<UISprite>();
+		Child(title, "RightDecor").AddComponent<UISprite>();
+		title.AddComponent<TitleController>().panelManager = manager;
+	}
+
+	/// <summary>
+	/// The drawn mouse cursor "MouseCursor" (which the console hides in free-camera mode) on the
+	/// GUI layer: UICursor moves it to the mouse as seen by the UI camera (the HUD's, or in the
+	/// menu a camera of its own that only draws it) and shows the sprite MouseCursorController
+	/// picks by what the mouse is over, from the cursor atlas (absent art: a placeholder).
+	/// </summary>
+	private static void CreateMouseCursor(Camera uiCamera)
+	{
+		if (uiCamera == null)
+		{
+			uiCamera = new GameObject("CursorCamera").AddComponent<Camera>();
+			uiCamera.orthographic = true;
+			uiCamera.orthographicSize = Screen.height / 2f;
+			uiCamera.nearClipPlane = -1000f;
+			uiCamera.farClipPlane = 1000f;
+			uiCamera.depth = 2f;
+			uiCamera.clearFlags = CameraClearFlags.Depth;
+			uiCamera.cullingMask = 1 << GUI_LAYER;
+		}
+		var cursor = new GameObject("MouseCursor");
+		cursor.SetActive(false);
+		cursor.transform.parent = uiCamera.transform.parent;
+		UIAtlas atlas = cursor.AddComponent<UIAtlas>();
+		Child(cursor, "Sprite").AddComponent<UISprite>().atlas = atlas;
+		cursor.AddComponent<UICursor>().uiCamera = uiCamera;
+		cursor.AddComponent<MouseCursorController>().atlas = atlas;
+		NGUITools.SetLayer(cursor, GUI_LAYER);
+		cursor.SetActive(true);
 	}
 
 	/// <summary>
@@ -526,6 +611,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		SceneObject<GlobalEventManager>("GlobalEventManager", null);
 		SceneObject<GameManager>("GameManager", null);
 		CreateHUD();
+		CreateMouseCursor(GameObject.Find("HUD/GUICamera").GetComponent<Camera>());
 		CreateHUDMessageBoxes();
 	}
 
