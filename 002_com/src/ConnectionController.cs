@@ -1524,6 +1524,23 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 	}
 
 	/// <summary>
+	/// A talk's frame, which its HelperController sizes around the talk's text (the field padded on
+	/// each side, the OK button at its corner) while the talk shows and once more as its show ends:
+	/// the field, its circle and decoration (blank, as the art is absent).
+	/// </summary>
+	private static void TalkFrame(TalkNotificationEntity entity)
+	{
+		GameObject talk = entity.gameObject;
+		HelperController frame = talk.AddComponent<HelperController>();
+		frame.field = Child(talk, "Field").AddComponent<UISlicedSprite>();
+		frame.circle = Child(talk, "Circle").AddComponent<UISprite>();
+		frame.decor = Child(talk, "Decor").AddComponent<UISprite>();
+		frame.label = talk.transform.FindChild("Text").GetComponent<UILabel>();
+		frame.okButton = talk.transform.FindChild("DismissButton").gameObject;
+		entity.viewController = frame;
+	}
+
+	/// <summary>
 	/// A blank notice: its text and icon; a talk also its speaker's name and icon and the button
 	/// that dismisses it; a creep notice its circle and back.
 	/// </summary>
@@ -1544,7 +1561,8 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 			Child(go, "Circle").AddComponent<UISprite>();
 			Child(go, "Back").AddComponent<UISprite>();
 		}
-		go.AddComponent<T>();
+		T entity = go.AddComponent<T>();
+		if (entity is TalkNotificationEntity) TalkFrame(entity as TalkNotificationEntity);
 		return go;
 	}
 

@@ -1,6 +1,7 @@
 using System.Linq;
 using com.fenbenix.td.affecting.modifiers;
 using com.fenbenix.td.core;
+using com.fenbenix.td.map;
 using com.fenbenix.td.model;
 using UnityEngine;
 using Xunit;
@@ -146,6 +147,27 @@ namespace Game.Tests
 			Assert.Equal(MouseCursorController.CURSOR_ARROW, UICursor.currentSprite);
 			Assert.False(Screen.showCursor);
 			Assert.NotNull(GameObject.Find("MouseCursor"));
+		}
+
+		[Fact]
+		public void ATalksFrameFitsItsTextOnceItsShowEnds()
+		{
+			LevelSessionTests.LoadL1();
+			GameManager.Instance.SetState(GameStates.Start);
+			var gold = new ModifierField { modType = ModifierFieldTypes.Gold, modValue = 500, isApplyToDefault = false };
+			gold.valueType.type = ModifierValueTypes.isRealValue;
+			GameManager.Instance.modifierComponent.ApplyModifier(new Modifier(new[] { gold }), false);
+			Card shoot = ProfileManager.Instance.Profile.GetCardsInDeck(CardCategories.Tower).First(c => c != null && c.Key == Cards.Shoot_tower);
+			MapManager.Instance.PlaceTower(shoot, Object.FindObjectsOfType<FieldTileEntity>().First(t => t.name == "t_1_0"));
+			TalkNotificationEntity talk = null;
+			Assert.True(Engine.RunUntil(() => (talk = Object.FindObjectsOfType<TalkNotificationEntity>().FirstOrDefault(n => n.gameObject.activeSelf && n.setting != null && n.setting.locKey == "#L1_TALK_BUILT")) != null && talk.tweenCompleted, 100), "the talk was not shown");
+
+			HelperController frame = talk.viewController;
+			Assert.True(frame.tweenComplete);
+			Vector2 text = TextUtils.GetMultilineTextFieldRect(frame.label, frame.labelW);
+			Assert.True(text.x > 0);
+			Assert.Equal(new Vector3(text.x + 90, text.y + 140, 1), frame.field.transform.localScale);
+			Assert.Equal(new Vector3(frame.field.transform.localScale.x / 2, -frame.field.transform.localScale.y + 17, 0), frame.okButton.transform.localPosition);
 		}
 	}
 }
