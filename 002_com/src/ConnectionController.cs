@@ -432,12 +432,12 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 	}
 
 	/// <summary>
-	/// The sounds the menu's screens play on clicks, buys and cards are absent art: a short silent
+	/// The sounds the menu's screens play on clicks, buys and cards, and the level's win and lose, are absent art: a short silent
 	/// clip stands for each.
 	/// </summary>
 	private static void GUISoundPlaceholders()
 	{
-		foreach (string name in new[] { "Booster", "BuySFX", "Click_Arrow", "DialogWindow", "EvolutionSFX", "FlashCard", "MarkedObject", "MixCards", "OpenCard", "PrognosisNotice", "SellSFX", "SetOfCard", "fuse", "fuseEnd" })
+		foreach (string name in new[] { "Booster", "BuySFX", "Click_Arrow", "DialogWindow", "EvolutionSFX", "FlashCard", "MarkedObject", "MixCards", "OpenCard", "PrognosisNotice", "SellSFX", "SetOfCard", "fuse", "fuseEnd", "sfx_win", "sfx_lose" })
 		{
 			string clipName = name;
 			Resources.Placeholders["Sounds/SFX/" + name] = () => new AudioClip { name = clipName, length = 0.1f };

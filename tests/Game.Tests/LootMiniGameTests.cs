@@ -106,7 +106,7 @@ namespace Game.Tests
 
 		void NoErrorsButMissingSounds()
 		{
-			Assert.True(Errors.All(e => e.Contains("Sounds/")), string.Join("\n----\n", Errors));
+			Assert.Empty(Errors);
 		}
 
 		[Fact]

@@ -47,7 +47,7 @@ namespace Game.Tests
 			Engine.Frames(5);
 			Assert.Null(SecondaryMenu.CurrentPanel);
 			// The defeat's sound is absent art the HUD has no placeholder for.
-			Assert.Empty(Errors.Where(e => !e.Contains("Sounds/SFX/sfx_lose")));
+			Assert.Empty(Errors);
 		}
 
 		/// <summary>
