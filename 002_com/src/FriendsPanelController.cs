@@ -410,7 +410,6 @@ public class FriendsPanelController : BaseMediator
             }
             else if (panState == FriendsPanelState.Opened)
             {
-              openedTween.Play(true);
               // panState stays Opened here; ChangingUpStep lowers it once the animation ends, then
               // continues on to Closed.
               openedTween.AllTweensFinished += ChangingUpStep;
