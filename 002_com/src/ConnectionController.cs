@@ -935,6 +935,52 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		waves.hintLabel = Child(panel, "HintLabel").AddComponent<UILabel>();
 		waves.stageTimeLabel = Child(panel, "StageTimeLabel").AddComponent<UILabel>();
 		waves.wavesLabel = Child(panel, "WavesLabel").AddComponent<UILabel>();
+		WavesLines(waves);
+	}
+
+	/// <summary>
+	/// The waves panel's two strips, each with the panel's hint label, which stands in their place
+	/// between battles: the time line (a wave where its stage time puts it, 5 units a second, in a
+	/// 300-unit view) and the queue (the waves in their order, in a 315-unit view with the spawn
+	/// line in its middle; the first mode). Each has its own wave icon template under an inactive
+	/// holder: the creep icon and its background, the blink (the time line plays a tween
+	/// container, the queue an alpha tween) and its width (the time line reads its scale).
+	/// </summary>
+	private static void WavesLines(SessionWavesInfoPanelController waves)
+	{
+		GameObject holder = Child(waves.gameObject, "WaveIconPrefabs");
+		holder.SetActive(false);
+		Func<string, GameObject> icon = name =>
+		{
+			GameObject go = Child(holder, name);
+			WaveIconController controller = go.AddComponent<WaveIconController>();
+			controller.sprite = Child(go, "Sprite").AddComponent<UISprite>();
+			controller.background = Child(go, "Background").AddComponent<UISprite>();
+			controller.tween = go.AddComponent<TweenAlpha>();
+			controller.tween.from = 0f;
+			controller.tween.style = UITweener.Style.PingPong;
+			controller.tween.enabled = false;
+			controller.tweener = go.AddComponent<UITweenContainer>();
+			controller.tweener.alfaTweens = new[] { new UITweenContainer.TargetTweenColorAlfa { target = controller.sprite.gameObject, duration = 0.25f, repeatCount = -4 } };
+			controller.tweener.enabled = false;
+			return go;
+		};
+		WavesTimeLine time = Child(waves.gameObject, "WavesTimeLine").AddComponent<WavesTimeLine>();
+		time.hintLabel = waves.hintLabel;
+		time.ViewWidth = 300f;
+		time.waveIconPrefab = icon("TimeLineWaveIcon");
+		time.waveIconPrefab.transform.localScale = new Vector3(63f, 63f, 1f);
+		waves.wavesTimeLine = time;
+		WavesQueueLine queue = Child(waves.gameObject, "WavesQueueLine").AddComponent<WavesQueueLine>();
+		queue.hintLabel = waves.hintLabel;
+		queue.spawnLine = Child(queue.gameObject, "SpawnLine").AddComponent<UISprite>();
+		queue.viewWidth = 315f;
+		queue.waveIconPrefab = icon("QueueWaveIcon");
+		waves.wavesQueueLine = queue;
+		// The early call's bonus popup fades out (an empty container would end inside Play, before
+		// the button's image is hidden, which then never came back for the next call).
+		GameObject bonus = waves.transform.FindChild("CallWaveBonus").gameObject;
+		bonus.GetComponent<UITweenContainer>().alfaTweens = new[] { new UITweenContainer.TargetTweenColorAlfa { target = bonus, duration = 0.5f } };
 	}
 
 	/// <summary>

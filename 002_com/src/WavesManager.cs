@@ -233,6 +233,9 @@ public class WavesManager : BaseMediator
 		stage.endTime = stage.startTime + stage.time;
 
 		List<WaveState> states = new List<WaveState>();
+		// Each wave's planned stage time, by which the HUD's time line places it as the stage
+		// starts: the first waveDelay in, each next waveDelay after the one before spawned its last.
+		float plannedTime = 0;
 		if (null != stage.waveIndexes && null != _waves.OrderedWaves)
 		{
 			foreach (WaveIndexSL waveIndex in stage.waveIndexes)
@@ -246,6 +249,9 @@ public class WavesManager : BaseMediator
 				waveState.key = stage.stageIndex + "_" + states.Count;
 				waveState.waveIndex = waveIndex.index;
 				waveState.killedCount = 0;
+				plannedTime += wave.waveDelay;
+				waveState.playTimeWhenSpawn = plannedTime;
+				plannedTime += SpawnDuration(wave);
 				states.Add(waveState);
 			}
 		}
@@ -302,7 +308,7 @@ public class WavesManager : BaseMediator
 		waveState.Refresh();
 		waveState.isRunning = true;
 		waveState.spawningTime = _globalPlayTime;
-		waveState.playTimeWhenSpawn = _globalPlayTime;
+		waveState.playTimeWhenSpawn = _stageTime;
 		waveState.nextSpawnTime = _globalPlayTime;
 		for (int i = 0; i < waveState.nextIncludedSpawnTime.Length; i++)
 			waveState.nextIncludedSpawnTime[i] = _globalPlayTime;
@@ -334,6 +340,18 @@ public class WavesManager : BaseMediator
 
 		if (IsSpawned(waveState))
 			waveState.isRunning = false;
+	}
+
+	/// <summary>
+	/// Seconds from a wave's start to its last creep, its included waves' too (a creep every
+	/// spawnTimer, the first at the start).
+	/// </summary>
+	private static float SpawnDuration(Wave wave)
+	{
+		float duration = Mathf.Max(wave.count - 1, 0) * Mathf.Max(wave.spawnTimer, 0.01f);
+		foreach (Wave included in wave.includedWaves)
+			duration = Mathf.Max(duration, Mathf.Max(included.count - 1, 0) * Mathf.Max(included.spawnTimer, 0.01f));
+		return duration;
 	}
 
 	private static bool IsSpawned(WaveState waveState)
