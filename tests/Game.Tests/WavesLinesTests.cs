@@ -2,6 +2,7 @@ using System.Linq;
 using com.fenbenix.td.affecting.modifiers;
 using com.fenbenix.td.core;
 using com.fenbenix.td.entities.enemies;
+using com.fenbenix.td.level;
 using com.fenbenix.td.model;
 using UnityEngine;
 using Xunit;
@@ -126,6 +127,96 @@ namespace Game.Tests
 			Assert.True(Engine.RunUntil(() => Mover(Queue) == QueueStart + Icon * 2, 140), "the queue did not scroll past the called wave");
 			Assert.All(Icons(Queue).Take(2), i => Assert.False(i.tween.enabled));
 			Assert.Empty(Errors);
+		}
+
+		[Fact]
+		public void AWavesIncludedOnesFollowItOnBothStripsAndItsLongestSpawnPutsOffTheNextWave()
+		{
+			LevelSessionTests.LoadL1();
+			Settle();
+			Widget("StartButton").gameObject.SendMessage("OnClick");
+			// L1's first wave with 4 base creeps every 2 s as well, with no icon of their own.
+			LevelManager.Instance.CurrentLevel.LevelSL.waves.OrderedWaves[0].includedWaves = new[] { new Wave { enemyType = "n_base_creep", count = 4, spawnTimer = 2 } };
+			CallWave();
+
+			// The included creeps spawn for 6 s, longer than the wave's own 4 s: the next waves
+			// are planned at 2 + 6 + 10 = 18 s and 18 + 5.6 + 10 = 33.6 s.
+			Assert.Equal(new[] { 2f, 18f, 33.6f }, WavesManager.Instance.StageWaves.Select(w => w.playTimeWhenSpawn), new FloatTolerance());
+			// On the time line the included icon overlaps the wave's by 10 units; it shows its
+			// creep's default icon.
+			Assert.Equal(new[] { "creep_small", "creep_base", "creep_small", "creep_base" }, Icons(TimeLine).Select(i => i.sprite.spriteName));
+			Assert.Equal(new[] { -41.5f, -41.5f - (Icon - 10), -(18f * 5 + Icon / 2), -(33.6f * 5 + Icon / 2) }, Icons(TimeLine).Select(i => i.transform.localPosition.x), new FloatTolerance());
+			// In the queue the wave's slot is two icons wide, which leaves the last wave out of
+			// the view.
+			Assert.Equal(new[] { "creep_small", "creep_base", "creep_small" }, Icons(Queue).Select(i => i.sprite.spriteName));
+			Assert.Equal(new[] { -(QueueStart + Icon / 2), -(QueueStart + Icon * 1.5f), -(QueueStart + Icon * 2.5f) }, Icons(Queue).Select(i => i.transform.localPosition.x), new FloatTolerance());
+			Assert.Empty(Errors);
+		}
+
+		/// <summary>
+		/// Waves whose icons are named by their index, each spawning its one creep in half a second.
+		/// </summary>
+		static WaveState[] Waves(params float[] times)
+		{
+			return times.Select((time, i) => new WaveState(new Wave { icon = "w" + i, count = 1, spawnTimer = 0.5f }, null) { playTimeWhenSpawn = time }).ToArray();
+		}
+
+		[Fact]
+		public void TheStripsShowOnlyTheWavesInTheirViewAndReuseTheIconsOfThoseThatLeftIt()
+		{
+			LevelSessionTests.LoadL1();
+			Settle();
+			Widget("StartButton").gameObject.SendMessage("OnClick");
+			Settle();
+
+			// The time line sees 60 s ahead: a wave 61 s off comes into it a second later, and the
+			// one 2 s off leaves it as it reaches its right edge.
+			float now = WavesManager.Instance.StageTime;
+			TimeLine.WaveStates = Waves(now + 2, now + 61);
+			Assert.Equal(new[] { "w0" }, Icons(TimeLine).Select(i => i.sprite.spriteName));
+			Assert.True(Engine.RunUntil(() => Icons(TimeLine).Length == 2, 30), "the far wave did not come into the view");
+			Assert.True(Engine.RunUntil(() => Icons(TimeLine).Select(i => i.sprite.spriteName).SequenceEqual(new[] { "w1" }), 30), "the near wave did not leave the view");
+
+			// The queue sees its first three slots; scrolled past the fifth wave, it shows the
+			// third to the eighth and the first's icon is back in use for a later wave.
+			Queue.WaveStates = Waves(0, 0, 0, 0, 0, 0, 0, 0);
+			Assert.Equal(new[] { "w0", "w1", "w2" }, Icons(Queue).Select(i => i.sprite.spriteName));
+			WaveIconController first = Icons(Queue)[0];
+			Queue.BlinkIcon(Queue.WaveStates[4]);
+			Assert.True(Engine.RunUntil(() => Mover(Queue) == QueueStart + Icon * 5, 20), "the queue did not scroll past the fifth wave");
+			Assert.Equal(new[] { "w2", "w3", "w4", "w5", "w6", "w7" }, Icons(Queue).Select(i => i.sprite.spriteName));
+			Assert.Contains(first, Icons(Queue).Skip(1));
+			Assert.Empty(Errors);
+		}
+
+		[Fact]
+		public void TheEndOfTheSessionHidesTheStripsAndStopsTheBlinkAndAReplayShowsTheHintAndTheWavesAnew()
+		{
+			StartBattle();
+			Assert.True(Engine.RunUntil(() => WavesManager.Instance.CurrentWaveState != null, 100), "the first wave did not come");
+			WaveIconController blinking = Icons(Queue)[0];
+			Assert.True(blinking.tween.enabled);
+
+			AddLives(-GameManager.Instance.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Lives).modValue);
+			Assert.Equal(GameStates.Lose, GameManager.Instance.currentGameState);
+			Assert.Equal(5, Icons(TimeLine).Length + Icons(Queue).Length);
+			Assert.All(Icons(TimeLine).Concat(Icons(Queue)), i => Assert.False(i.IsVisible));
+			Assert.False(Queue.spawnLine.enabled);
+			Assert.False(blinking.tween.enabled);
+			Assert.Equal(1f, blinking.sprite.alpha);
+			Assert.False(Widget("HintLabel").GetComponent<UILabel>().enabled);
+			Assert.Equal(string.Empty, Widget("WavesLabel").GetComponent<UILabel>().text);
+
+			Settle();
+			Widget("ReplayButton").gameObject.SendMessage("OnClick");
+			Assert.True(Widget("HintLabel").GetComponent<UILabel>().enabled);
+			Hud.SendMessage("StartGameButtonHandler");
+			Settle();
+			CallWave();
+			Assert.Equal(new[] { -41.5f, -111.5f, -189.5f }, Icons(TimeLine).Select(i => i.transform.localPosition.x), new FloatTolerance());
+			Assert.Equal(new[] { "creep_small", "creep_small", "creep_base" }, Icons(Queue).Select(i => i.sprite.spriteName));
+			Assert.True(Icons(Queue).All(i => i.IsVisible && !i.Spawn));
+			Assert.Equal(QueueStart, Mover(Queue));
 		}
 
 		class FloatTolerance : System.Collections.Generic.IEqualityComparer<float>
