@@ -996,6 +996,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		CreateTowerPlaceholders();
 		CreateAbilityFXPlaceholders();
 		CreateMagicPlaceholders();
+		CreateMagicShooterKinds();
 		CreateEnchantPlaceholders();
 	}
 
@@ -1164,6 +1165,14 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 
 	private static UnityEngine.Object MagicPrefab()
 	{
+		return MagicPrefab(typeof(BaseMagicBulletShooter));
+	}
+
+	/// <summary>
+	/// A blank spell whose "Shooter" child is of the given kind (a bullet shooter fires "magic_bullet").
+	/// </summary>
+	private static GameObject MagicPrefab(Type kind)
+	{
 		var go = new GameObject("Magic");
 		go.SetActive(false);
 		go.AddComponent<ModifierComponent>();
@@ -1172,9 +1181,32 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		GameObject shooter = Child(go, "Shooter");
 		shooter.AddComponent<ModifierComponent>();
 		shooter.AddComponent<AbilityComponent>();
-		shooter.AddComponent<BaseMagicBulletShooter>().bulletType = "magic_bullet";
+		BaseMagicBulletShooter bulletShooter = shooter.AddComponent(kind) as BaseMagicBulletShooter;
+		if (null != bulletShooter)
+			bulletShooter.bulletType = "magic_bullet";
 		return go;
 	}
+
+	/// <summary>
+	/// The spells whose prefab's shooter is not a bullet shooter, as MagicShooterKinds names them.
+	/// </summary>
+	private static void CreateMagicShooterKinds()
+	{
+		foreach (GameEntitySL magic in ResourceManager.Instance.Magic.gameEntities)
+		{
+			Type kind;
+			if (MagicShooterKinds.TryGetValue(magic.name, out kind))
+				Resources.Placeholders["Prefabs/Entities/Magics/" + magic.name] = () => MagicPrefab(kind);
+		}
+	}
+
+	/// <summary>
+	/// The shooter kind of each spell's prefab that is not a bullet shooter.
+	/// </summary>
+	private static readonly Dictionary<string, Type> MagicShooterKinds = new Dictionary<string, Type>
+	{
+		{ "Frost_magic", typeof(ZoneMagicShooter) },
+	};
 
 	/// <summary>
 	/// What the towers, bullets and upgrades find in a level scene: the holders they look up by
@@ -1336,8 +1368,32 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		// The creep turns toward each next tile as it walks.
 		go.AddComponent<MoveByPathComponent>().rotationSmoothness = 10f;
 		DeathAnimation(go);
+		CreepHealthBar(go);
 		go.AddComponent<BaseEnemyEntity>();
 		return go;
+	}
+
+	/// <summary>
+	/// The creep's health bar: its component, whose prefab (a blank placeholder asset) holds the
+	/// "GreenBar" over the "BlackBar", each a mesh the bar sizes; it shows for 2 seconds after a hit.
+	/// </summary>
+	private static void CreepHealthBar(GameObject creep)
+	{
+		Resources.Placeholders["Prefabs/Entities/Others/HealthBar"] = () =>
+		{
+			var bar = new GameObject("HealthBar");
+			bar.SetActive(false);
+			foreach (string name in new[] { "GreenBar", "BlackBar" })
+			{
+				GameObject mesh = Child(bar, name);
+				mesh.AddComponent<MeshFilter>();
+				mesh.AddComponent<MeshRenderer>();
+			}
+			return bar;
+		};
+		HealthBarComponent healthBar = creep.AddComponent<HealthBarComponent>();
+		healthBar.componentPrefab = (GameObject)Resources.Load("Prefabs/Entities/Others/HealthBar");
+		healthBar.secondsToShow = 2f;
 	}
 
 	/// <summary>

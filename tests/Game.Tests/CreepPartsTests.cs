@@ -1,0 +1,186 @@
+using System;
+using System.Linq;
+using com.fenbenix.td.affecting.modifiers;
+using com.fenbenix.td.core;
+using com.fenbenix.td.entities.enemies;
+using com.fenbenix.td.logic;
+using com.fenbenix.td.map;
+using com.fenbenix.td.model;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>The creep's health bar, the portal creep and the zone spell, in L1.</summary>
+	public class CreepPartsTests : EngineFixture
+	{
+		static float Field(GameEntity entity, ModifierFieldTypes type)
+		{
+			return entity.modifierComponent.currentModifier.GetFieldByType(type).modValue;
+		}
+
+		static BaseEnemyEntity[] Creeps(string type)
+		{
+			return WavesManager.Instance.EnemyPool.BusyObjects.Where(c => c.isActive && c.isAlive && c.entitySL.name == type).ToArray();
+		}
+
+		/// <summary>A hit as a bullet's: an affect from the pool with the given health change.</summary>
+		static void Hit(BaseEnemyEntity creep, float health)
+		{
+			ModifierField field = new ModifierField();
+			field.modType = ModifierFieldTypes.Health;
+			field.modValue = health;
+			field.defaultValue = health;
+			field.valueType.type = ModifierValueTypes.isRealValue;
+			field.applyType = ModifierApplyTypes.Additive;
+			Affect affect = GameManager.Instance.affectsPool.GetFreeObject();
+			affect.InitializeAffect(new Modifier(new[] { field }), null, 1);
+			affect.Activate();
+			affect.ApplyToEntityBy(creep, creep);
+		}
+
+		static Transform Bar(BaseEnemyEntity creep, string name)
+		{
+			return creep.healthBarComponent.componentGameObject.transform.FindChild(name);
+		}
+
+		static bool Shown(BaseEnemyEntity creep)
+		{
+			return Bar(creep, "GreenBar").renderer.enabled && Bar(creep, "BlackBar").renderer.enabled;
+		}
+
+		/// <summary>L1 from the start, its first wave called, and its first creep.</summary>
+		static BaseEnemyEntity FirstSmallCreep()
+		{
+			LevelSessionTests.LoadL1();
+			GameManager.Instance.SetState(GameStates.Start);
+			WavesManager.Instance.CallNextWave();
+			Assert.True(Engine.RunUntil(() => Creeps("n_small_creep").Length > 0, 200), "no creep came");
+			return Creeps("n_small_creep")[0];
+		}
+
+		[Fact]
+		public void AHitCreepsHealthBarShowsItsHealthFractionForItsSecondsThenHides()
+		{
+			BaseEnemyEntity creep = FirstSmallCreep();
+			float width = Bar(creep, "GreenBar").localScale.x;
+			Assert.False(Shown(creep));
+
+			Hit(creep, -1); // of its 4
+			Assert.Equal(3, Field(creep, ModifierFieldTypes.Health));
+			Assert.Equal(width * 0.75f, Bar(creep, "GreenBar").localScale.x, 4);
+			Assert.True(Shown(creep));
+			Assert.True(Engine.RunUntil(() => !Shown(creep), 2 * 20 + 2), "the bar did not hide");
+			Assert.Empty(Errors);
+		}
+
+		[Fact]
+		public void AnUnchangedHealthLeavesTheBarHiddenDeathHidesItAndTheReusedCreepsBarIsFullAgain()
+		{
+			BaseEnemyEntity creep = FirstSmallCreep();
+			float width = Bar(creep, "GreenBar").localScale.x;
+			Hit(creep, -1);
+			Assert.True(Engine.RunUntil(() => !Shown(creep), 2 * 20 + 2), "the bar did not hide");
+
+			Hit(creep, 0); // the same 3 of 4: the bar neither shows nor restarts its time
+			Assert.False(Shown(creep));
+			Hit(creep, -1);
+			Assert.Equal(width * 0.5f, Bar(creep, "GreenBar").localScale.x, 4);
+			Assert.True(Shown(creep));
+			Hit(creep, -2);
+			Assert.False(creep.isAlive);
+			Assert.False(Shown(creep));
+			Assert.Equal(width * 0.5f, Bar(creep, "GreenBar").localScale.x, 4);
+
+			Assert.True(Engine.RunUntil(() => !creep.isActive, 40), "the dead creep did not leave");
+			Assert.Same(creep, WavesManager.Instance.EnemyPool.GetFreeObject(e => e.creepType == "n_small_creep", "n_small_creep"));
+			creep.Activate();
+			Assert.Equal(width, Bar(creep, "GreenBar").localScale.x);
+			Assert.False(Shown(creep));
+			Assert.Empty(Errors);
+		}
+
+		static float Speed(GameEntity entity)
+		{
+			return Field(entity, ModifierFieldTypes.Speed);
+		}
+
+		/// <summary>
+		/// L1 from the start with the frost zone spell in the profile's spell deck (as DeckBarTests
+		/// does), played once the bar takes input; its spells' bar.
+		/// </summary>
+		static SessionDeckUIPanelController FrostZoneInDeck()
+		{
+			StartTests.Boot();
+			Profile profile = ProfileManager.Instance.Profile;
+			Card frost = ProfileHelper.CreateCard(Cards.Frost_magic);
+			profile.CurrentCollection.Add(frost.Id, frost);
+			profile.MagicDeck.Add(2, new DeckSlot(profile.CurrentCollection) { Index = 2, CardId = frost.Id });
+			LevelManager.Instance.goToSession = true;
+			LevelManager.Instance.LoadLevel(profile.GetLevelStatistic("L1", GameModes.Normal));
+			Assert.True(Engine.RunUntil(() => GameManager.Exists && GameManager.Instance.currentGameState == GameStates.Ready, 200), "the level did not load");
+			GameManager.Instance.SetState(GameStates.Start);
+			SessionDeckUIPanelController spells = GameObject.Find("DeckPanel").GetComponent<DeckPanelController>().DeckList.First(b => b.cardsCategory == CardCategories.Magic);
+			Assert.True(Engine.RunUntil(() => spells.Interactive, 40), "the bar took no input");
+			return spells;
+		}
+
+		[Fact]
+		public void AFrostZoneCastAtACreepSlowsTheCreepsInsideItWhileTheyAreInItAndNotThoseOutside()
+		{
+			SessionDeckUIPanelController spells = FrostZoneInDeck();
+			WavesManager.Instance.CallNextWave();
+			Func<BaseEnemyEntity[]> creeps = () => WavesManager.Instance.EnemyPool.BusyObjects.Where(c => c.isActive && c.isAlive).OrderByDescending(c => c.info.transform.position.x).ToArray();
+			Assert.True(Engine.RunUntil(() => creeps().Length >= 3, 400), "the creeps did not come");
+			BaseEnemyEntity first = creeps()[0];
+			float speed = Speed(first);
+
+			UICamera.Click(spells.DeckCards.First(c => c.cardItem.Key == Cards.Frost_magic).gameObject);
+			UICamera.Click(first.gameObject);
+			Assert.Equal(GamePlayStates.ApplyMagic, GameManager.Instance.currentPlayState);
+			BaseMagicEntity zone = MapManager.Instance.MagicPool.BusyObjects.Single();
+			Assert.IsType<ZoneMagicShooter>(zone.shooter);
+			Vector3 center = zone.info.transform.position;
+			Func<BaseEnemyEntity, bool> inside = c => Vector3.Distance(c.info.transform.position, center) < 100;
+			Assert.True(Engine.RunUntil(() => Speed(first) < speed, 5), "the creep in the zone was not slowed");
+			Assert.Equal(speed * 0.5f, Speed(first), 3);
+			Assert.All(creeps().Where(c => !inside(c)), c => Assert.Equal(speed, Speed(c)));
+
+			Assert.True(Engine.RunUntil(() => !inside(first), 100), "the creep did not leave the zone");
+			Engine.Frame();
+			Assert.Equal(speed, Speed(first));
+			Assert.Empty(Errors);
+		}
+
+		/// <summary>The walking creeps, the one furthest along first.</summary>
+		static BaseEnemyEntity[] Walking()
+		{
+			return WavesManager.Instance.EnemyPool.BusyObjects.Where(c => c.isActive && c.isAlive).OrderByDescending(c => c.info.transform.position.x).ToArray();
+		}
+
+		/// <summary>The frost zone's card clicked, then the creep: the zone cast at it.</summary>
+		static BaseMagicEntity CastFrostZone(SessionDeckUIPanelController spells, BaseEnemyEntity creep)
+		{
+			UICamera.Click(spells.DeckCards.First(c => c.cardItem.Key == Cards.Frost_magic).gameObject);
+			UICamera.Click(creep.gameObject);
+			return MapManager.Instance.MagicPool.BusyObjects.Single(m => m.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void AFrostZoneEndsAfterItsLifetimeFreeingTheCreepsStillInside()
+		{
+			SessionDeckUIPanelController spells = FrostZoneInDeck();
+			WavesManager.Instance.DifficultyCoef = 10;
+			WavesManager.Instance.CallNextWave();
+			Assert.True(Engine.RunUntil(() => Walking().Length >= 3, 400), "the creeps did not come");
+			float speed = Speed(Walking()[0]);
+			BaseMagicEntity zone = CastFrostZone(spells, Walking()[2]);
+			Assert.True(Engine.RunUntil(() => Walking().Count(c => Speed(c) < speed) >= 2, 40), "no creeps slowed");
+			Assert.False(Engine.RunUntil(() => !zone.gameObject.activeSelf, 3 * 20 - 5), "the zone ended before its 3 s");
+			Assert.True(Walking().Any(c => Speed(c) < speed), "no creep inside at the end");
+			Assert.True(Engine.RunUntil(() => !zone.gameObject.activeSelf, 10), "the zone did not end after its 3 s");
+			Assert.All(Walking(), c => Assert.Equal(speed, Speed(c)));
+			Assert.Empty(Errors);
+		}
+	}
+}
