@@ -993,6 +993,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		{
 			Resources.Placeholders["Prefabs/Entities/Creeps/" + creep.name] = CreepPrefab;
 		}
+		CreateCreepEntityKinds();
 		CreateTowerPlaceholders();
 		CreateAbilityFXPlaceholders();
 		CreateMagicPlaceholders();
@@ -1358,6 +1359,35 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 	/// </summary>
 	private static UnityEngine.Object CreepPrefab()
 	{
+		return CreepPrefab(typeof(BaseEnemyEntity));
+	}
+
+	/// <summary>
+	/// The creeps whose prefab's entity is not a plain creep, as CreepEntityKinds names them.
+	/// </summary>
+	private static void CreateCreepEntityKinds()
+	{
+		foreach (GameEntitySL creep in ResourceManager.Instance.Creeps.gameEntities)
+		{
+			Type kind;
+			if (CreepEntityKinds.TryGetValue(creep.name, out kind))
+				Resources.Placeholders["Prefabs/Entities/Creeps/" + creep.name] = () => CreepPrefab(kind);
+		}
+	}
+
+	/// <summary>
+	/// The entity kind of each creep's prefab that is not a plain creep: the demon portal.
+	/// </summary>
+	private static readonly Dictionary<string, Type> CreepEntityKinds = new Dictionary<string, Type>
+	{
+		{ "n_demon_portal", typeof(PortalEnemyEntity) },
+	};
+
+	/// <summary>
+	/// A blank creep whose entity is of the given kind.
+	/// </summary>
+	private static GameObject CreepPrefab(Type entity)
+	{
 		var go = new GameObject("Creep");
 		go.SetActive(false);
 		CreepModel(go);
@@ -1369,7 +1399,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		go.AddComponent<MoveByPathComponent>().rotationSmoothness = 10f;
 		DeathAnimation(go);
 		CreepHealthBar(go);
-		go.AddComponent<BaseEnemyEntity>();
+		go.AddComponent(entity);
 		return go;
 	}
 

@@ -182,5 +182,48 @@ namespace Game.Tests
 			Assert.All(Walking(), c => Assert.Equal(speed, Speed(c)));
 			Assert.Empty(Errors);
 		}
+
+		/// <summary>
+		/// L1 from the start with its first wave a demon portal and its second a demon totem (in
+		/// memory only), an arrow tower at t_0_0 next to the start where both stand, and the first
+		/// wave called: the portal.
+		/// </summary>
+		static BaseEnemyEntity PortalBesideATower(out BaseTowerEntity tower)
+		{
+			StartTests.Boot();
+			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("L1", GameModes.Normal);
+			level.LevelSL.waves.OrderedWaves[0].enemyType = "n_demon_portal";
+			level.LevelSL.waves.OrderedWaves[0].count = 1;
+			level.LevelSL.waves.OrderedWaves[1].enemyType = "n_demon_totem";
+			level.LevelSL.waves.OrderedWaves[1].count = 1;
+			LevelManager.Instance.goToSession = true;
+			LevelManager.Instance.LoadLevel(level);
+			Assert.True(Engine.RunUntil(() => GameManager.Exists && GameManager.Instance.currentGameState == GameStates.Ready, 200), "the level did not load");
+			tower = MapManager.Instance.PlaceTower(new Card { Key = Cards.Shoot_tower, EvolLevel = 1 }, GameObject.Find("t_0_0").GetComponent<FieldTileEntity>());
+			GameManager.Instance.SetState(GameStates.Start);
+			WavesManager.Instance.CallNextWave();
+			Assert.True(Engine.RunUntil(() => Creeps("n_demon_portal").Length > 0, 200), "no portal came");
+			return Creeps("n_demon_portal")[0];
+		}
+
+		[Fact]
+		public void ADemonPortalIsNeverShotAndDiesWhenItsDemonTotemDies()
+		{
+			BaseTowerEntity tower;
+			BaseEnemyEntity portal = PortalBesideATower(out tower);
+			Assert.IsType<PortalEnemyEntity>(portal);
+			Assert.True(portal.isPortalTotem);
+			Assert.False(portal.isAbleToCapturePrime);
+			Assert.False(Engine.RunUntil(() => Field(portal, ModifierFieldTypes.Health) < 10, 60), "the portal was shot");
+			Assert.DoesNotContain(portal, tower.shooter.enemiesToShoot);
+
+			WavesManager.Instance.CallNextWave();
+			Assert.True(Engine.RunUntil(() => Creeps("n_demon_totem").Length > 0, 200), "no totem came");
+			BaseEnemyEntity totem = Creeps("n_demon_totem")[0];
+			Assert.True(Engine.RunUntil(() => !totem.isAlive, 60), "the tower did not kill the totem");
+			Assert.False(portal.isAlive);
+			Assert.Equal(10, Field(portal, ModifierFieldTypes.Health));
+			Assert.Empty(Errors);
+		}
 	}
 }
