@@ -25,6 +25,7 @@ namespace Game.Tests
 		{
 			Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS_DIR", PrefsFolder);
 			Engine.Reset();
+			UnityEngine.Random.InitState(1); // the same rolls on every run
 			Debug.Logged += Logged;
 		}
 
