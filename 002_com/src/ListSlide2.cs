@@ -143,9 +143,9 @@ public class ListSlide2 : MonoBehaviour
 	}
 	public bool SlideLeft()
 	{
-		// Slides only when no iTween is attached to the panel object, and tells the caller whether
-		// it did.
-		if (_panel.gameObject.GetComponent<iTween>() == null)
+		// Slides only when no tween moves the list (Drag ignores the step then), and tells the
+		// caller whether it did.
+		if (iTween.Count(target.gameObject) == 0)
 		{
 			Vector2 a;
 			a = new Vector2 ();
@@ -162,7 +162,7 @@ public class ListSlide2 : MonoBehaviour
 	}
 	public bool SlideRight()
 	{
-		if (_panel.gameObject.GetComponent<iTween>() == null)
+		if (iTween.Count(target.gameObject) == 0)
 		{
 			Vector2 a;
 			a = new Vector2 ();

@@ -100,9 +100,8 @@ public class UIButtonController : UIControl
         if (eventCollider != null) {
             eventCollider.enabled = isVisible && isEnabled;
         }
-        if (disabledSettings != null) {
-            // _enabledSettings is created in Start, so a change of isEnabled before Start runs
-            // would read null here.
+        // _enabledSettings is created in Start: before it, enabling has no saved look to restore.
+        if (disabledSettings != null && (!isEnabled || _enabledSettings != null)) {
             BtnSettings data = isEnabled ? _enabledSettings : disabledSettings;
             if (data.useSpriteName && background != null) {
                 background.spriteName = data.spriteName;
