@@ -1123,13 +1123,12 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		CreateNotifications();
 		foreach (GameEntitySL creep in ResourceManager.Instance.Creeps.gameEntities)
 		{
-			Resources.Placeholders["Prefabs/Entities/Creeps/" + creep.name] = CreepPrefab;
+			string name = creep.name;
+			Resources.Placeholders["Prefabs/Entities/Creeps/" + name] = () => CreepPrefab(name);
 		}
-		CreateCreepEntityKinds();
 		CreateTowerPlaceholders();
 		CreateAbilityFXPlaceholders();
 		CreateMagicPlaceholders();
-		CreateMagicShooterKinds();
 		CreateEnchantPlaceholders();
 	}
 
@@ -1285,27 +1284,27 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 
 	/// <summary>
 	/// Every spell's prefab as a blank placeholder: a magic entity whose "Shooter" child fires one
-	/// "magic_bullet" at the spell's target (its abilities, e.g. MagicSplash, act where it hits).
+	/// "magic_bullet" at the spell's target (its abilities, e.g. MagicSplash, act where it hits),
+	/// unless MagicShooterKinds names another shooter kind.
 	/// </summary>
 	private static void CreateMagicPlaceholders()
 	{
 		foreach (GameEntitySL magic in ResourceManager.Instance.Magic.gameEntities)
 		{
-			Resources.Placeholders["Prefabs/Entities/Magics/" + magic.name] = MagicPrefab;
+			string name = magic.name;
+			Resources.Placeholders["Prefabs/Entities/Magics/" + name] = () => MagicPrefab(name);
 		}
 		Resources.Placeholders["Prefabs/Entities/Bullets/magic_bullet"] = () => BulletPrefab("magic_bullet");
 	}
 
-	private static UnityEngine.Object MagicPrefab()
-	{
-		return MagicPrefab(typeof(BaseMagicBulletShooter));
-	}
-
 	/// <summary>
-	/// A blank spell whose "Shooter" child is of the given kind (a bullet shooter fires "magic_bullet").
+	/// A blank spell whose "Shooter" child is of its kind (a bullet shooter fires "magic_bullet").
 	/// </summary>
-	private static GameObject MagicPrefab(Type kind)
+	private static GameObject MagicPrefab(string name)
 	{
+		Type kind;
+		if (!MagicShooterKinds.TryGetValue(name, out kind))
+			kind = typeof(BaseMagicBulletShooter);
 		var go = new GameObject("Magic");
 		go.SetActive(false);
 		go.AddComponent<ModifierComponent>();
@@ -1318,19 +1317,6 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		if (null != bulletShooter)
 			bulletShooter.bulletType = "magic_bullet";
 		return go;
-	}
-
-	/// <summary>
-	/// The spells whose prefab's shooter is not a bullet shooter, as MagicShooterKinds names them.
-	/// </summary>
-	private static void CreateMagicShooterKinds()
-	{
-		foreach (GameEntitySL magic in ResourceManager.Instance.Magic.gameEntities)
-		{
-			Type kind;
-			if (MagicShooterKinds.TryGetValue(magic.name, out kind))
-				Resources.Placeholders["Prefabs/Entities/Magics/" + magic.name] = () => MagicPrefab(kind);
-		}
 	}
 
 	/// <summary>
@@ -1486,28 +1472,6 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 	}
 
 	/// <summary>
-	/// A blank creep prefab: a collider, the modifier, ability and path-walking components and the
-	/// creep entity, with the children Model and PrimePoint that the creep looks up.
-	/// </summary>
-	private static UnityEngine.Object CreepPrefab()
-	{
-		return CreepPrefab(typeof(BaseEnemyEntity));
-	}
-
-	/// <summary>
-	/// The creeps whose prefab's entity is not a plain creep, as CreepEntityKinds names them.
-	/// </summary>
-	private static void CreateCreepEntityKinds()
-	{
-		foreach (GameEntitySL creep in ResourceManager.Instance.Creeps.gameEntities)
-		{
-			Type kind;
-			if (CreepEntityKinds.TryGetValue(creep.name, out kind))
-				Resources.Placeholders["Prefabs/Entities/Creeps/" + creep.name] = () => CreepPrefab(kind);
-		}
-	}
-
-	/// <summary>
 	/// The entity kind of each creep's prefab that is not a plain creep: the demon portal.
 	/// </summary>
 	private static readonly Dictionary<string, Type> CreepEntityKinds = new Dictionary<string, Type>
@@ -1516,10 +1480,15 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 	};
 
 	/// <summary>
-	/// A blank creep whose entity is of the given kind.
+	/// A blank creep prefab: a collider, the modifier, ability and path-walking components and the
+	/// creep entity (a plain creep unless CreepEntityKinds names another kind), with the children
+	/// Model and PrimePoint that the creep looks up.
 	/// </summary>
-	private static GameObject CreepPrefab(Type entity)
+	private static GameObject CreepPrefab(string name)
 	{
+		Type entity;
+		if (!CreepEntityKinds.TryGetValue(name, out entity))
+			entity = typeof(BaseEnemyEntity);
 		var go = new GameObject("Creep");
 		go.SetActive(false);
 		CreepModel(go);
