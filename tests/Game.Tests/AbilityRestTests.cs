@@ -20,11 +20,6 @@ namespace Game.Tests
 			return entity.modifierComponent.currentModifier.GetFieldByType(type).modValue;
 		}
 
-		static BaseEnemyEntity[] Creeps(string type)
-		{
-			return WavesManager.Instance.EnemyPool.BusyObjects.Where(c => c.isActive && c.isAlive && c.entitySL.name == type).ToArray();
-		}
-
 		/// <summary>L1 with its first wave (in memory only) one creep of the given kind and, spawned with it, one of the included kind; the wave called.</summary>
 		static void Wave(string enemyType, string included = null)
 		{
@@ -42,31 +37,20 @@ namespace Game.Tests
 			WavesManager.Instance.CallNextWave();
 		}
 
-		/// <summary>A hit as a bullet's: an affect from the pool, reworked by the abilities on the creep.</summary>
-		static void Hit(BaseEnemyEntity creep, float health)
-		{
-			ModifierField field = new ModifierField { modType = ModifierFieldTypes.Health, modValue = health, defaultValue = health, applyType = ModifierApplyTypes.Additive };
-			field.valueType.type = ModifierValueTypes.isRealValue;
-			Affect affect = GameManager.Instance.affectsPool.GetFreeObject();
-			affect.InitializeAffect(new Modifier(new[] { field }), null, 1);
-			affect.Activate();
-			affect.ApplyToEntityBy(creep, creep);
-		}
-
 		[Fact]
 		public void ARangeBuffCreepHalvesTheHitsOnTheCreepsNearItNotOnItselfAndNoMoreOnceItDies()
 		{
 			Wave("n_base_creep_mod9", "n_base_creep");
-			Assert.True(Engine.RunUntil(() => Creeps("n_base_creep").Any(c => null != c.GetAffectWithAbilityType(AbilityTypes.Buff)), 60), "the creep near it got no buff");
-			BaseEnemyEntity aura = Creeps("n_base_creep_mod9")[0], near = Creeps("n_base_creep")[0];
-			Hit(aura, -4);
-			Hit(near, -4);
+			Assert.True(Engine.RunUntil(() => CreepAbilities2Tests.Creeps("n_base_creep").Any(c => null != c.GetAffectWithAbilityType(AbilityTypes.Buff)), 60), "the creep near it got no buff");
+			BaseEnemyEntity aura = CreepAbilities2Tests.Creeps("n_base_creep_mod9")[0], near = CreepAbilities2Tests.Creeps("n_base_creep")[0];
+			CreepAbilitiesTests.Hit(aura, -4);
+			CreepAbilitiesTests.Hit(near, -4);
 			Assert.Equal(10 - 4, Field(aura, ModifierFieldTypes.Health));
 			Assert.Equal(10 - 2, Field(near, ModifierFieldTypes.Health)); // 50 % less
 
-			Hit(aura, -10);
+			CreepAbilitiesTests.Hit(aura, -10);
 			Assert.True(Engine.RunUntil(() => null == near.GetAffectWithAbilityType(AbilityTypes.Buff), 20), "the buff outlived its aura");
-			Hit(near, -4);
+			CreepAbilitiesTests.Hit(near, -4);
 			Assert.Equal(8 - 4, Field(near, ModifierFieldTypes.Health));
 			Assert.Empty(Errors);
 		}
@@ -76,11 +60,11 @@ namespace Game.Tests
 		{
 			// n_base_creep_mod12's speed may go up to 150 (a creep at its maxValue keeps its base).
 			Wave("n_base_creep_mod10", "n_base_creep_mod12");
-			Assert.True(Engine.RunUntil(() => Creeps("n_base_creep_mod12").Any(c => Field(c, ModifierFieldTypes.Speed) == 75 * 1.5f), 60), "the creep near it was not sped up");
-			BaseEnemyEntity aura = Creeps("n_base_creep_mod10")[0], near = Creeps("n_base_creep_mod12")[0];
+			Assert.True(Engine.RunUntil(() => CreepAbilities2Tests.Creeps("n_base_creep_mod12").Any(c => Field(c, ModifierFieldTypes.Speed) == 75 * 1.5f), 60), "the creep near it was not sped up");
+			BaseEnemyEntity aura = CreepAbilities2Tests.Creeps("n_base_creep_mod10")[0], near = CreepAbilities2Tests.Creeps("n_base_creep_mod12")[0];
 			Assert.Equal(75 * 1.5f, Field(aura, ModifierFieldTypes.Speed));
 
-			Hit(aura, -10);
+			CreepAbilitiesTests.Hit(aura, -10);
 			Assert.True(Engine.RunUntil(() => Field(near, ModifierFieldTypes.Speed) == 75, 20), "the speed-up outlived its aura");
 			Engine.RunUntil(() => false, 20);
 			Assert.Equal(75, Field(near, ModifierFieldTypes.Speed));
@@ -98,8 +82,8 @@ namespace Game.Tests
 			Wave("n_base_creep_mod11");
 			WavesManager.Instance.DifficultyCoef = 10;
 			MapManager.Instance.PlaceTower(new Card { Key = Cards.Stun_tower, EvolLevel = 1 }, GameObject.Find("t_1_0").GetComponent<FieldTileEntity>());
-			Assert.True(Engine.RunUntil(() => Creeps("n_base_creep_mod11").Length > 0, 60), "no creep came");
-			BaseEnemyEntity creep = Creeps("n_base_creep_mod11")[0];
+			Assert.True(Engine.RunUntil(() => CreepAbilities2Tests.Creeps("n_base_creep_mod11").Length > 0, 60), "no creep came");
+			BaseEnemyEntity creep = CreepAbilities2Tests.Creeps("n_base_creep_mod11")[0];
 			AbilityDeminishing deminishing = Deminishing(creep);
 			Assert.Equal(AbilityTypes.Unknown, deminishing.blockAbilitiesOnApply); // blocks nothing
 

@@ -20,7 +20,7 @@ namespace Game.Tests
 			return entity.modifierComponent.currentModifier.GetFieldByType(type).modValue;
 		}
 
-		static BaseEnemyEntity[] Creeps(string type)
+		internal static BaseEnemyEntity[] Creeps(string type)
 		{
 			return WavesManager.Instance.EnemyPool.BusyObjects.Where(c => c.isActive && c.isAlive && c.entitySL.name == type).ToArray();
 		}
@@ -42,30 +42,13 @@ namespace Game.Tests
 			return Creeps(enemyType)[0];
 		}
 
-		/// <summary>A hit as a bullet's: an affect from the pool, reworked by the abilities on the creep.</summary>
-		static void Hit(BaseEnemyEntity creep, float health)
-		{
-			Modifier hit = new Modifier();
-			ModifierField field = new ModifierField();
-			field.modType = ModifierFieldTypes.Health;
-			field.modValue = health;
-			field.defaultValue = health;
-			field.valueType.type = ModifierValueTypes.isRealValue;
-			field.applyType = ModifierApplyTypes.Additive;
-			hit.AddField(field);
-			Affect affect = GameManager.Instance.affectsPool.GetFreeObject();
-			affect.InitializeAffect(hit, null, 1);
-			affect.Activate();
-			affect.ApplyToEntityBy(creep, creep);
-		}
-
 		[Fact]
 		public void ARegeneratorHealsItsAmountOnEachTick()
 		{
 			BaseEnemyEntity creep = FirstCreep("n_base_creep_mod3");
 			Engine.RunUntil(() => false, 25); // the first tick, at full health
 			Assert.Equal(10, Field(creep, ModifierFieldTypes.Health));
-			Hit(creep, -5);
+			CreepAbilitiesTests.Hit(creep, -5);
 			Assert.Equal(5, Field(creep, ModifierFieldTypes.Health));
 			Assert.True(Engine.RunUntil(() => Field(creep, ModifierFieldTypes.Health) == 6, 25), "no heal");
 			Assert.True(Engine.RunUntil(() => Field(creep, ModifierFieldTypes.Health) == 7, 25), "no second heal");
@@ -77,10 +60,10 @@ namespace Game.Tests
 		{
 			BaseEnemyEntity creep = FirstCreep("n_base_creep_mod7");
 			Assert.Equal(75, Field(creep, ModifierFieldTypes.Speed));
-			Hit(creep, -1);
+			CreepAbilitiesTests.Hit(creep, -1);
 			Assert.Equal(75 * 1.5f, Field(creep, ModifierFieldTypes.Speed));
 			Assert.True(Engine.RunUntil(() => Field(creep, ModifierFieldTypes.Speed) == 75, 25), "the speed-up did not end after 1 s");
-			Hit(creep, -1);
+			CreepAbilitiesTests.Hit(creep, -1);
 			Assert.Equal(75 * 1.5f, Field(creep, ModifierFieldTypes.Speed)); // again on the next hit
 			Assert.Empty(Errors);
 		}
@@ -107,7 +90,7 @@ namespace Game.Tests
 			BaseEnemyEntity creep = FirstCreep("n_base_creep_mod6");
 			Engine.RunUntil(() => false, 5);
 			Assert.Empty(Creeps("n_small_creep"));
-			Hit(creep, -100);
+			CreepAbilitiesTests.Hit(creep, -100);
 			Assert.False(creep.isAlive);
 			Assert.True(Engine.RunUntil(() => Creeps("n_small_creep").Length == 2, 40), "no creeps came out");
 			Assert.Empty(Errors);
@@ -118,7 +101,7 @@ namespace Game.Tests
 		{
 			BaseEnemyEntity creep = FirstCreep("n_base_creep_mod5");
 			float x = creep.info.transform.position.x;
-			Hit(creep, -1);
+			CreepAbilitiesTests.Hit(creep, -1);
 			Assert.True(Engine.RunUntil(() => !creep.isActive, 5), "the creep did not vanish");
 			Assert.True(Engine.RunUntil(() => creep.isActive, 20), "the creep did not show again");
 			Assert.True(creep.info.transform.position.x >= x + 2 * 70 - 1, "not 2 nodes ahead: " + creep.info.transform.position.x);

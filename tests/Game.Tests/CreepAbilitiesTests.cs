@@ -39,7 +39,7 @@ namespace Game.Tests
 			get { return GameManager.Instance.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Gold).modValue; }
 		}
 
-		static void Hit(BaseEnemyEntity creep, float health)
+		internal static void Hit(BaseEnemyEntity creep, float health)
 		{
 			Modifier hit = new Modifier();
 			ModifierField field = new ModifierField();

@@ -19,26 +19,6 @@ namespace Game.Tests
 			return entity.modifierComponent.currentModifier.GetFieldByType(type).modValue;
 		}
 
-		static BaseEnemyEntity[] Creeps(string type)
-		{
-			return WavesManager.Instance.EnemyPool.BusyObjects.Where(c => c.isActive && c.isAlive && c.entitySL.name == type).ToArray();
-		}
-
-		/// <summary>A hit as a bullet's: an affect from the pool with the given health change.</summary>
-		static void Hit(BaseEnemyEntity creep, float health)
-		{
-			ModifierField field = new ModifierField();
-			field.modType = ModifierFieldTypes.Health;
-			field.modValue = health;
-			field.defaultValue = health;
-			field.valueType.type = ModifierValueTypes.isRealValue;
-			field.applyType = ModifierApplyTypes.Additive;
-			Affect affect = GameManager.Instance.affectsPool.GetFreeObject();
-			affect.InitializeAffect(new Modifier(new[] { field }), null, 1);
-			affect.Activate();
-			affect.ApplyToEntityBy(creep, creep);
-		}
-
 		static Transform Bar(BaseEnemyEntity creep, string name)
 		{
 			return creep.healthBarComponent.componentGameObject.transform.FindChild(name);
@@ -55,8 +35,8 @@ namespace Game.Tests
 			LevelSessionTests.LoadL1();
 			GameManager.Instance.SetState(GameStates.Start);
 			WavesManager.Instance.CallNextWave();
-			Assert.True(Engine.RunUntil(() => Creeps("n_small_creep").Length > 0, 200), "no creep came");
-			return Creeps("n_small_creep")[0];
+			Assert.True(Engine.RunUntil(() => CreepAbilities2Tests.Creeps("n_small_creep").Length > 0, 200), "no creep came");
+			return CreepAbilities2Tests.Creeps("n_small_creep")[0];
 		}
 
 		[Fact]
@@ -66,7 +46,7 @@ namespace Game.Tests
 			float width = Bar(creep, "GreenBar").localScale.x;
 			Assert.False(Shown(creep));
 
-			Hit(creep, -1); // of its 4
+			CreepAbilitiesTests.Hit(creep, -1); // of its 4
 			Assert.Equal(3, Field(creep, ModifierFieldTypes.Health));
 			Assert.Equal(width * 0.75f, Bar(creep, "GreenBar").localScale.x, 4);
 			Assert.True(Shown(creep));
@@ -79,15 +59,15 @@ namespace Game.Tests
 		{
 			BaseEnemyEntity creep = FirstSmallCreep();
 			float width = Bar(creep, "GreenBar").localScale.x;
-			Hit(creep, -1);
+			CreepAbilitiesTests.Hit(creep, -1);
 			Assert.True(Engine.RunUntil(() => !Shown(creep), 2 * 20 + 2), "the bar did not hide");
 
-			Hit(creep, 0); // the same 3 of 4: the bar neither shows nor restarts its time
+			CreepAbilitiesTests.Hit(creep, 0); // the same 3 of 4: the bar neither shows nor restarts its time
 			Assert.False(Shown(creep));
-			Hit(creep, -1);
+			CreepAbilitiesTests.Hit(creep, -1);
 			Assert.Equal(width * 0.5f, Bar(creep, "GreenBar").localScale.x, 4);
 			Assert.True(Shown(creep));
-			Hit(creep, -2);
+			CreepAbilitiesTests.Hit(creep, -2);
 			Assert.False(creep.isAlive);
 			Assert.False(Shown(creep));
 			Assert.Equal(width * 0.5f, Bar(creep, "GreenBar").localScale.x, 4);
@@ -202,8 +182,8 @@ namespace Game.Tests
 			tower = MapManager.Instance.PlaceTower(new Card { Key = Cards.Shoot_tower, EvolLevel = 1 }, GameObject.Find("t_0_0").GetComponent<FieldTileEntity>());
 			GameManager.Instance.SetState(GameStates.Start);
 			WavesManager.Instance.CallNextWave();
-			Assert.True(Engine.RunUntil(() => Creeps("n_demon_portal").Length > 0, 200), "no portal came");
-			return Creeps("n_demon_portal")[0];
+			Assert.True(Engine.RunUntil(() => CreepAbilities2Tests.Creeps("n_demon_portal").Length > 0, 200), "no portal came");
+			return CreepAbilities2Tests.Creeps("n_demon_portal")[0];
 		}
 
 		[Fact]
@@ -218,8 +198,8 @@ namespace Game.Tests
 			Assert.DoesNotContain(portal, tower.shooter.enemiesToShoot);
 
 			WavesManager.Instance.CallNextWave();
-			Assert.True(Engine.RunUntil(() => Creeps("n_demon_totem").Length > 0, 200), "no totem came");
-			BaseEnemyEntity totem = Creeps("n_demon_totem")[0];
+			Assert.True(Engine.RunUntil(() => CreepAbilities2Tests.Creeps("n_demon_totem").Length > 0, 200), "no totem came");
+			BaseEnemyEntity totem = CreepAbilities2Tests.Creeps("n_demon_totem")[0];
 			Assert.True(Engine.RunUntil(() => !totem.isAlive, 60), "the tower did not kill the totem");
 			Assert.False(portal.isAlive);
 			Assert.Equal(10, Field(portal, ModifierFieldTypes.Health));

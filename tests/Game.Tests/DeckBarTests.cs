@@ -28,7 +28,7 @@ namespace Game.Tests
 			get { return GameManager.Instance.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Gold).modValue; }
 		}
 
-		static void AddGold(float gold)
+		internal static void AddGold(float gold)
 		{
 			var field = new ModifierField { modType = ModifierFieldTypes.Gold, modValue = gold, isApplyToDefault = false };
 			field.valueType.type = ModifierValueTypes.isRealValue;

@@ -41,13 +41,6 @@ namespace Game.Tests
 			Input.Simulate(key, false);
 		}
 
-		static void AddGold(float gold)
-		{
-			var field = new ModifierField { modType = ModifierFieldTypes.Gold, modValue = gold, isApplyToDefault = false };
-			field.valueType.type = ModifierValueTypes.isRealValue;
-			GameManager.Instance.modifierComponent.ApplyModifier(new Modifier(new[] { field }), false);
-		}
-
 		[Fact]
 		public void TheOneKeyChoosesTheFirstTowerCardToBuildAndAgainDropsIt()
 		{
@@ -126,7 +119,7 @@ namespace Game.Tests
 			Assert.Equal(StateEnum.Cooldown, Card(Cards.Damage_enchant).currentState);
 
 			// 42 gold: the stone tower (45) is disabled, its key 2 does nothing; the 1 still works.
-			AddGold(42 - GameManager.Instance.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Gold).modValue);
+			DeckBarTests.AddGold(42 - GameManager.Instance.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Gold).modValue);
 			Assert.Equal(StateEnum.Disabled, Card(Cards.Stone_tower).currentState);
 			Press(KeyCode.Alpha2);
 			Assert.NotEqual(GamePlayStates.BuildingTower, PlayState);

@@ -53,13 +53,6 @@ namespace Game.Tests
 			return GameObject.Find("DeckPanel").GetComponent<DeckPanelController>().DeckList.SelectMany(b => b.DeckCards).First(c => c.cardItem.Key == key);
 		}
 
-		static void AddGold(float gold)
-		{
-			var field = new ModifierField { modType = ModifierFieldTypes.Gold, modValue = gold, isApplyToDefault = false };
-			field.valueType.type = ModifierValueTypes.isRealValue;
-			GameManager.Instance.modifierComponent.ApplyModifier(new Modifier(new[] { field }), false);
-		}
-
 		/// <summary>
 		/// Runs until the (timed) notice of that key has shown and left again.
 		/// </summary>
@@ -76,7 +69,7 @@ namespace Game.Tests
 		{
 			LevelSessionTests.LoadL1();
 			GameManager.Instance.SetState(GameStates.Start);
-			AddGold(500);
+			DeckBarTests.AddGold(500);
 
 			// Tower_built matches its card: a Stone tower brings nothing, the first Shoot tower its
 			// talk, the second none (value 0: it fires once).
