@@ -100,52 +100,6 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// The level info panel of the secondary menu, as MenuScreensTests builds it, with the
-		/// grind's reward rows.
-		/// </summary>
-		static UIPanelController LevelInfoPanel(out LevelInfoController info)
-		{
-			GameObject slot = Template("DeckSlot");
-			slot.AddComponent<UISprite>().atlas = slot.AddComponent<UIAtlas>();
-			ViewDeckItem item = slot.AddComponent<ViewDeckItem>();
-			item.mainSprite = slot.AddComponent<AtlasArraySprite>();
-			item.mainSprite._atlasArray = new UIAtlas[0];
-			item.price = Build<IconTextFieldController>("Price", slot.transform, null);
-			Fill(item);
-			DeckPanelViewController deck = Build<DeckPanelViewController>("Deck", null, d =>
-			{
-				d.gameObject.AddComponent<EqualizationStruct>();
-				d.ViewCardItemPref = slot;
-			});
-			GameObject wave = Template("WaveIcon");
-			Fill(wave.AddComponent<WaveIconController>());
-			LevelInfoController levelInfo = Build<LevelInfoController>("LevelInfo", null, i =>
-			{
-				i.enemies = Build<IconEnemiesController>("Enemies", i.transform, e => e.waveIconPrefab = wave);
-				i.expLabel = Build<UILabel>("ExpLabel", Build<PositionMover>("ExpRow", i.transform, null).transform, null);
-				i.moneyLabel = Build<UILabel>("MoneyLabel", Build<PositionMover>("MoneyRow", i.transform, null).transform, null);
-				// So do the grind's reward rows, beside its drop chest.
-				i.grindExpLabel = Build<UILabel>("GrindExpLabel", Build<PositionMover>("GrindExpRow", i.transform, null).transform, null);
-				i.grindMoneyLabel = Build<UILabel>("GrindMoneyLabel", Build<PositionMover>("GrindMoneyRow", i.transform, null).transform, null);
-				var achieve = new GameObject("achieve1");
-				achieve.transform.parent = i.transform;
-				achieve.AddComponent<PositionMover>();
-				i.achieve1 = achieve.AddComponent<UIButtonWithImageController>();
-				Fill(i.achieve1);
-			});
-			InfoCardController card = Build<InfoCardController>("InfoCard", null, null);
-			info = levelInfo;
-			return Panel("LevelInfoPanel", go =>
-			{
-				LevelInfoPanelController panel = go.AddComponent<LevelInfoPanelController>();
-				panel.panel = go.GetComponent<UIPanelController>();
-				panel.levelInfo = levelInfo;
-				panel.deckPanel = deck;
-				panel.infoCardController = card;
-			});
-		}
-
-		/// <summary>
 		/// The menu scene's map screen: the achieve hints the map shows when it settles, the
 		/// secondary menu (empty at start, as MenuInitPanel sets it) with the level info and the
 		/// level-up notice, and the
@@ -160,7 +114,12 @@ namespace Game.Tests
 			var secondaryGo = new GameObject("SecondaryMenu");
 			secondaryGo.SetActive(false);
 			screen.secondary = secondaryGo.AddComponent<UIPanelManager>();
-			UIPanelController infoPanel = LevelInfoPanel(out screen.info);
+			UIPanelController infoPanel = MenuScreensTests.LevelInfoPanel(out screen.info, out _, i =>
+			{
+				// The grind's reward rows, beside its drop chest.
+				i.grindExpLabel = Build<UILabel>("GrindExpLabel", Build<PositionMover>("GrindExpRow", i.transform, null).transform, null);
+				i.grindMoneyLabel = Build<UILabel>("GrindMoneyLabel", Build<PositionMover>("GrindMoneyRow", i.transform, null).transform, null);
+			});
 			infoPanel.transform.parent = secondaryGo.transform;
 			UIPanelController levelUp = Panel("LevelUpPanel", go => Fill(go.AddComponent<LevelUpPanelController>()));
 			levelUp.transform.parent = secondaryGo.transform;

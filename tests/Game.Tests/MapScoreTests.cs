@@ -77,53 +77,6 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// The level info as MenuScreensTests builds it (the panel shows the profile's last level
-		/// as it opens), with the score button that opens the leaderboard over the level select.
-		/// </summary>
-		static UIPanelController LevelInfoPanel(Screens s)
-		{
-			GameObject slot = Template("DeckSlot");
-			slot.AddComponent<UISprite>().atlas = slot.AddComponent<UIAtlas>();
-			ViewDeckItem item = slot.AddComponent<ViewDeckItem>();
-			item.mainSprite = slot.AddComponent<AtlasArraySprite>();
-			item.mainSprite._atlasArray = new UIAtlas[0];
-			item.price = Build<IconTextFieldController>("Price", slot.transform, null);
-			Fill(item);
-			DeckPanelViewController deck = Build<DeckPanelViewController>("Deck", null, d =>
-			{
-				d.gameObject.AddComponent<EqualizationStruct>();
-				d.ViewCardItemPref = slot;
-			});
-			GameObject wave = Template("WaveIcon");
-			Fill(wave.AddComponent<WaveIconController>());
-			s.info = Build<LevelInfoController>("LevelInfo", null, i =>
-			{
-				i.enemies = Build<IconEnemiesController>("Enemies", i.transform, e => e.waveIconPrefab = wave);
-				i.expLabel = Build<UILabel>("ExpLabel", Build<PositionMover>("ExpRow", i.transform, null).transform, null);
-				i.moneyLabel = Build<UILabel>("MoneyLabel", Build<PositionMover>("MoneyRow", i.transform, null).transform, null);
-				var achieve = new GameObject("achieve1");
-				achieve.transform.parent = i.transform;
-				achieve.AddComponent<PositionMover>();
-				i.achieve1 = achieve.AddComponent<UIButtonWithImageController>();
-				Fill(i.achieve1);
-			});
-			InfoCardController card = Build<InfoCardController>("InfoCard", null, null);
-			return Panel("LevelInfoPanel", go =>
-			{
-				LevelInfoPanelController panel = go.AddComponent<LevelInfoPanelController>();
-				panel.panel = go.GetComponent<UIPanelController>();
-				panel.levelInfo = s.info;
-				panel.deckPanel = deck;
-				panel.infoCardController = card;
-				s.scoreButton = Build<UIButtonChangePanel>("ScoreButton", go.transform, b =>
-				{
-					b.panelName = "ScorePanel";
-					b.backPanelName = "LevelSelectPanel";
-				});
-			});
-		}
-
-		/// <summary>
 		/// The leaderboard panel: the score controller (friends and world grids, their row prefab,
 		/// the tab checkboxes and arrows), its three pages each switched by its tab's checkbox (the
 		/// prefab's checkbox-controlled page), the map board with its grids, level art and row
@@ -184,7 +137,12 @@ namespace Game.Tests
 		static Screens Build()
 		{
 			var s = new Screens();
-			UIPanelController info = LevelInfoPanel(s);
+			// The level info, with the score button that opens the leaderboard over the level select.
+			UIPanelController info = MenuScreensTests.LevelInfoPanel(out s.info, out _, null, go => s.scoreButton = Build<UIButtonChangePanel>("ScoreButton", go.transform, b =>
+			{
+				b.panelName = "ScorePanel";
+				b.backPanelName = "LevelSelectPanel";
+			}));
 			s.menu = Menu(Panel("LevelSelectPanel"), info, ScorePanel(s));
 			return s;
 		}

@@ -203,10 +203,14 @@ namespace Game.Tests
 			Assert.Empty(Errors);
 		}
 
-		[Fact]
-		public void TheLevelInfosPlayLoadsTheShownLevelWithATowerInTheDeck()
+		/// <summary>
+		/// The level info panel as its prefab holds it: the level info (its enemies, the reward rows
+		/// that move aside for the drop icon, the first featured achievement that moves when a second
+		/// one is shown), the deck of its slots and its info card; `levelInfo` and `panel` add a
+		/// caller's parts to the level info and to the panel.
+		/// </summary>
+		internal static UIPanelController LevelInfoPanel(out LevelInfoController info, out DeckPanelViewController deck, Action<LevelInfoController> levelInfo = null, Action<GameObject> panel = null)
 		{
-			Boot();
 			GameObject slot = Template("DeckSlot");
 			slot.AddComponent<UISprite>().atlas = slot.AddComponent<UIAtlas>();
 			ViewDeckItem item = slot.AddComponent<ViewDeckItem>();
@@ -214,20 +218,19 @@ namespace Game.Tests
 			item.mainSprite._atlasArray = new UIAtlas[0];
 			item.price = Build<IconTextFieldController>("Price", slot.transform, null);
 			Fill(item);
-			DeckPanelViewController deck = Build<DeckPanelViewController>("Deck", null, d =>
+			DeckPanelViewController deckPanel = Build<DeckPanelViewController>("Deck", null, d =>
 			{
 				d.gameObject.AddComponent<EqualizationStruct>();
 				d.ViewCardItemPref = slot;
 			});
 			GameObject wave = Template("WaveIcon");
 			Fill(wave.AddComponent<WaveIconController>());
-			LevelInfoController info = Build<LevelInfoController>("LevelInfo", null, i =>
+			LevelInfoController infoController = Build<LevelInfoController>("LevelInfo", null, i =>
 			{
 				i.enemies = Build<IconEnemiesController>("Enemies", i.transform, e => e.waveIconPrefab = wave);
-				// The reward rows move aside for the drop icon.
 				i.expLabel = Build<UILabel>("ExpLabel", Build<PositionMover>("ExpRow", i.transform, null).transform, null);
 				i.moneyLabel = Build<UILabel>("MoneyLabel", Build<PositionMover>("MoneyRow", i.transform, null).transform, null);
-				// So is the first featured achievement when a second one is shown.
+				levelInfo?.Invoke(i);
 				var achieve = new GameObject("achieve1");
 				achieve.transform.parent = i.transform;
 				achieve.AddComponent<PositionMover>();
@@ -235,14 +238,24 @@ namespace Game.Tests
 				Fill(i.achieve1);
 			});
 			InfoCardController card = Build<InfoCardController>("InfoCard", null, null);
-			UIPanelManager menu = Menu(Panel("LevelSelectPanel"), Panel("LevelInfoPanel", go =>
+			info = infoController;
+			deck = deckPanel;
+			return Panel("LevelInfoPanel", go =>
 			{
-				LevelInfoPanelController panel = go.AddComponent<LevelInfoPanelController>();
-				panel.panel = go.GetComponent<UIPanelController>();
-				panel.levelInfo = info;
-				panel.deckPanel = deck;
-				panel.infoCardController = card;
-			}));
+				LevelInfoPanelController controller = go.AddComponent<LevelInfoPanelController>();
+				controller.panel = go.GetComponent<UIPanelController>();
+				controller.levelInfo = infoController;
+				controller.deckPanel = deckPanel;
+				controller.infoCardController = card;
+				panel?.Invoke(go);
+			});
+		}
+
+		[Fact]
+		public void TheLevelInfosPlayLoadsTheShownLevelWithATowerInTheDeck()
+		{
+			Boot();
+			UIPanelManager menu = Menu(Panel("LevelSelectPanel"), LevelInfoPanel(out LevelInfoController info, out DeckPanelViewController deck));
 			bool loaded = false;
 			LevelManager.Instance.LevelLoaded += (s, e) => loaded = true;
 
