@@ -154,16 +154,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		CreateTutorialPrefab();
 		SceneObject<TutorialManager>("TutorialManager", null);
 		SceneObject<WaitMessageManager>("WaitMessageManager", null);
-		var prefabs = new GameObject("Prefabs");
-		prefabs.SetActive(false);
-		SceneObject<MessageBoxManager>("MessageBoxManager", m =>
-		{
-			prefabs.transform.parent = m.transform;
-			m.messageBoxPrefab = MessageBoxPrefab<MessageBoxController>(prefabs, "MessageBox");
-			m.tradeDialogPrefab = MessageBoxPrefab<TradeDialogController>(prefabs, "TradeDialog");
-			m.settingsPrefab = SettingsPrefab(prefabs);
-			m.loginDialogPrefab = LoginDialogPrefab(prefabs);
-		});
+		CreateMessageBoxes(true);
 		CreateScreenResolutionManager();
 		CreateHintManager();
 		GUISoundPlaceholders();
@@ -612,14 +603,15 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		SceneObject<GameManager>("GameManager", null);
 		CreateHUD();
 		CreateMouseCursor(GameObject.Find("HUD/GUICamera").GetComponent<Camera>());
-		CreateHUDMessageBoxes();
+		CreateMessageBoxes(false);
 	}
 
 	/// <summary>
-	/// The HUD scene's own message boxes (the menu's leave with the menu): the session's settings
-	/// and the reward card's trade dialog.
+	/// A scene's MessageBoxManager with its prefabs: the message box, the trade dialog, the settings
+	/// and, in the menu, the login dialog. The HUD scene holds its own (the menu's leave with the
+	/// menu) for the session's settings and the reward card's trade dialog.
 	/// </summary>
-	private static void CreateHUDMessageBoxes()
+	private static void CreateMessageBoxes(bool login)
 	{
 		var prefabs = new GameObject("Prefabs");
 		prefabs.SetActive(false);
@@ -629,6 +621,8 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 			m.messageBoxPrefab = MessageBoxPrefab<MessageBoxController>(prefabs, "MessageBox");
 			m.tradeDialogPrefab = MessageBoxPrefab<TradeDialogController>(prefabs, "TradeDialog");
 			m.settingsPrefab = SettingsPrefab(prefabs);
+			if (login)
+				m.loginDialogPrefab = LoginDialogPrefab(prefabs);
 		});
 	}
 
