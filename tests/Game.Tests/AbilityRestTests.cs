@@ -101,18 +101,9 @@ namespace Game.Tests
 		[Fact]
 		public void AMineCastAtAPathTileBlowsUpUnderTheFirstCreepThatStepsOnItAndSplashesTheOnesNearIt()
 		{
-			// The mine spell in the profile's spell deck, then L1 loaded as LoadL1 does.
-			StartTests.Boot();
-			Profile profile = ProfileManager.Instance.Profile;
-			Card mine = ProfileHelper.CreateCard(Cards.Mine_magic);
-			profile.CurrentCollection.Add(mine.Id, mine);
-			profile.MagicDeck.Add(2, new DeckSlot(profile.CurrentCollection) { Index = 2, CardId = mine.Id });
-			LevelManager.Instance.goToSession = true;
-			LevelManager.Instance.LoadLevel(profile.GetLevelStatistic("L1", GameModes.Normal));
-			Assert.True(Engine.RunUntil(() => GameManager.Exists && GameManager.Instance.currentGameState == GameStates.Ready, 200), "the level did not load");
-			GameManager.Instance.SetState(GameStates.Start);
-			SessionDeckUIPanelController spells = GameObject.Find("DeckPanel").GetComponent<DeckPanelController>().DeckList.First(b => b.cardsCategory == CardCategories.Magic);
-			Assert.True(Engine.RunUntil(() => spells.Interactive, 40), "the bar took no input");
+			DeckBarTests.LoadL1WithSpell(Cards.Mine_magic);
+			DeckBarTests.Play();
+			SessionDeckUIPanelController spells = DeckBarTests.Bar(CardCategories.Magic);
 
 			MapWaypointEntity tile = GameObject.Find("t_2_1").GetComponent<MapWaypointEntity>();
 			UICamera.Click(spells.DeckCards.First(c => c.cardItem.Key == Cards.Mine_magic).gameObject);

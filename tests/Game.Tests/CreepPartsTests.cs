@@ -91,17 +91,9 @@ namespace Game.Tests
 		/// </summary>
 		static SessionDeckUIPanelController FrostZoneInDeck()
 		{
-			StartTests.Boot();
-			Profile profile = ProfileManager.Instance.Profile;
-			Card frost = ProfileHelper.CreateCard(Cards.Frost_magic);
-			profile.CurrentCollection.Add(frost.Id, frost);
-			profile.MagicDeck.Add(2, new DeckSlot(profile.CurrentCollection) { Index = 2, CardId = frost.Id });
-			LevelManager.Instance.goToSession = true;
-			LevelManager.Instance.LoadLevel(profile.GetLevelStatistic("L1", GameModes.Normal));
-			Assert.True(Engine.RunUntil(() => GameManager.Exists && GameManager.Instance.currentGameState == GameStates.Ready, 200), "the level did not load");
-			GameManager.Instance.SetState(GameStates.Start);
-			SessionDeckUIPanelController spells = GameObject.Find("DeckPanel").GetComponent<DeckPanelController>().DeckList.First(b => b.cardsCategory == CardCategories.Magic);
-			Assert.True(Engine.RunUntil(() => spells.Interactive, 40), "the bar took no input");
+			DeckBarTests.LoadL1WithSpell(Cards.Frost_magic);
+			DeckBarTests.Play();
+			SessionDeckUIPanelController spells = DeckBarTests.Bar(CardCategories.Magic);
 			return spells;
 		}
 

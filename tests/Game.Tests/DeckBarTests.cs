@@ -13,7 +13,7 @@ namespace Game.Tests
 {
 	public class DeckBarTests : EngineFixture
 	{
-		static SessionDeckUIPanelController Bar(CardCategories category)
+		internal static SessionDeckUIPanelController Bar(CardCategories category)
 		{
 			return GameObject.Find("DeckPanel").GetComponent<DeckPanelController>().DeckList.First(b => b.cardsCategory == category);
 		}
@@ -41,9 +41,24 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// L1 loaded as LoadL1 does, the spell's card added to the profile's spell deck first.
+		/// </summary>
+		internal static void LoadL1WithSpell(Cards spell)
+		{
+			StartTests.Boot();
+			Profile profile = ProfileManager.Instance.Profile;
+			Card card = ProfileHelper.CreateCard(spell);
+			profile.CurrentCollection.Add(card.Id, card);
+			profile.MagicDeck.Add(2, new DeckSlot(profile.CurrentCollection) { Index = 2, CardId = card.Id });
+			LevelManager.Instance.goToSession = true;
+			LevelManager.Instance.LoadLevel(profile.GetLevelStatistic("L1", GameModes.Normal));
+			Assert.True(Engine.RunUntil(() => GameManager.Exists && GameManager.Instance.currentGameState == GameStates.Ready, 200), "the level did not load");
+		}
+
+		/// <summary>
 		/// L1 started, once the bar takes input (after its activation delay).
 		/// </summary>
-		static void Play()
+		internal static void Play()
 		{
 			GameManager.Instance.SetState(GameStates.Start);
 			Assert.True(Engine.RunUntil(() => Bar(CardCategories.Tower).Interactive && Bar(CardCategories.Magic).Interactive, 40), "the bar took no input");
@@ -149,15 +164,7 @@ namespace Game.Tests
 		[Fact]
 		public void ACastSpellCoolsDownForItsOwnCooldownTheOtherSpellsForTheGlobalOneAndACoolingCardTakesNoClick()
 		{
-			// A second spell in the profile's spell deck, then L1 loaded as LoadL1 does.
-			StartTests.Boot();
-			Profile profile = ProfileManager.Instance.Profile;
-			Card spark = ProfileHelper.CreateCard(Cards.Small_AOE_magic);
-			profile.CurrentCollection.Add(spark.Id, spark);
-			profile.MagicDeck.Add(2, new DeckSlot(profile.CurrentCollection) { Index = 2, CardId = spark.Id });
-			LevelManager.Instance.goToSession = true;
-			LevelManager.Instance.LoadLevel(profile.GetLevelStatistic("L1", GameModes.Normal));
-			Assert.True(Engine.RunUntil(() => GameManager.Exists && GameManager.Instance.currentGameState == GameStates.Ready, 200), "the level did not load");
+			LoadL1WithSpell(Cards.Small_AOE_magic);
 			Play();
 			BaseEnemyEntity[] creeps = Creeps();
 
