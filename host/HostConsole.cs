@@ -1,4 +1,4 @@
-// The host's side of the cheat console: the console object as the scene holds it, and typing a line into it.
+// The host's side of the player: the cheat console object as the scene holds it, typing a line into it, and the mouse's click on an object.
 using UnityEngine;
 
 public static class HostConsole
@@ -22,6 +22,25 @@ public static class HostConsole
 		go.SetActive(true);
 		Engine.Frame();
 		return console;
+	}
+
+	/// <summary>
+	/// The mouse's click, as NGUI delivers it, on the first active object whose path in the scene
+	/// ends with the given one ("PlayMenuPanel/PlayButton"); false if there is none.
+	/// </summary>
+	public static bool Click(string path)
+	{
+		foreach (Transform t in Object.FindObjectsOfType<Transform>())
+		{
+			string full = t.name;
+			for (Transform p = t.parent; p != null; p = p.parent) full = p.name + "/" + full;
+			if (t.gameObject.activeInHierarchy && (full == path || full.EndsWith("/" + path)))
+			{
+				UICamera.Click(t.gameObject);
+				return true;
+			}
+		}
+		return false;
 	}
 
 	static GameObject Child(GameObject parent, string name)

@@ -1,4 +1,4 @@
-// The example that does Unity's part and no more: creates the start object, runs frames, and hands typed lines to the game's console.
+// The example that does Unity's part and no more: creates the start object, runs frames, and hands typed lines to the game's console ("click <object>" to the mouse).
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
@@ -26,6 +26,12 @@ static class Program
 				continue;
 			}
 			if (line.Trim() == "quit") break;
+			if (line.StartsWith("click "))
+			{
+				string path = line.Substring(6).Trim();
+				Debug.Log(HostConsole.Click(path) ? "clicked " + path : "nothing to click at " + path);
+				continue;
+			}
 			HostConsole.Type(console, line.Trim());
 			Debug.Log("> " + line.Trim());
 		}

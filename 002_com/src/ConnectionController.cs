@@ -17,7 +17,7 @@ using UnityEngine;
 /// then boots: login, static resources, localization, the empty profile, the saved profile, the menu.
 /// It stays loaded and, on each loaded level, creates the objects that level's code needs.
 /// </summary>
-public class ConnectionController : UnityEngine.MonoBehaviour
+public partial class ConnectionController : UnityEngine.MonoBehaviour
 {
 	/// <summary>
 	/// The settings object whose name makes TransactionManager offline.
@@ -164,32 +164,123 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 	}
 
 	/// <summary>
-	/// The rest of the main menu "01_MainMenu" that the credits made: its level select panel (a
-	/// blank panel, as the map's art is absent), the secondary menu over it with the level info
-	/// (blank too), the title over the menu, and the menu's root with MenuInitPanel, which picks the
-	/// menu's first panel from the panel the game saved (LevelManager.SavePanelState) before the
-	/// menus start. The menu's own cursor goes with it.
+	/// The menu's screens as the menu scene holds them, handed from builder to builder: the two
+	/// panel managers with the panels each builder adds, the menu's UI camera and its card popup.
+	/// </summary>
+	private class MenuScreens
+	{
+		/// <summary>"GUICamera": the menu's UI camera, over the menus (CardSelector and the tutorial find it by name).</summary>
+		public GameObject Camera;
+		/// <summary>"GUICamera/InfoCardPrefab": the card popup the collection and the forge find by name.</summary>
+		public InfoCardController InfoCard;
+		/// <summary>"01_MainMenu": the play menu, the credits, the map and the screens that replace it.</summary>
+		public UIPanelManager Main;
+		/// <summary>"SecondaryMenu": the panels that open over the map.</summary>
+		public UIPanelManager Secondary;
+		public readonly List<UIPanelController> MainPanels = new List<UIPanelController>();
+		public readonly List<UIPanelController> SecondaryPanels = new List<UIPanelController>();
+	}
+
+	/// <summary>
+	/// The rest of the main menu "01_MainMenu" that the credits made, under the menu's UI camera
+	/// "GUICamera" with its card popup: the secondary menu (empty at start) with the panels that
+	/// open over the map, the main menu's other panels, the title over the menu, and the menu's
+	/// root with MenuInitPanel, which picks the menu's first panel from the panel the game saved
+	/// (LevelManager.SavePanelState) before the menus start. The menu's own cursor goes with it.
 	/// </summary>
 	private static void CreateMenuInitPanel()
 	{
 		GameObject menu = GameObject.Find("01_MainMenu");
-		UIPanelManager manager = menu.GetComponent<UIPanelManager>();
-		manager.panels = manager.panels.Concat(new[] { BlankPanel(menu, "LevelSelectPanel") }).ToArray();
-
+		var screens = new MenuScreens { Main = menu.GetComponent<UIPanelManager>(), Camera = MenuCamera() };
+		screens.InfoCard = InfoCard(screens.Camera, "InfoCardPrefab", true);
 		var secondaryObject = new GameObject("SecondaryMenu");
 		secondaryObject.SetActive(false);
-		UIPanelManager secondary = secondaryObject.AddComponent<UIPanelManager>();
-		secondary.panels = new[] { BlankPanel(secondaryObject, "LevelInfoPanel") };
+		screens.Secondary = secondaryObject.AddComponent<UIPanelManager>();
+
+		LevelMapScreens(screens, menu, secondaryObject);
+		CollectionScreens(screens, secondaryObject);
+		ForgeScreens(screens, secondaryObject);
+		ProgressScreens(screens, menu, secondaryObject);
+		PlayMenuScreens(screens, menu);
+
+		screens.Main.panels = screens.Main.panels.Concat(screens.MainPanels).ToArray();
+		screens.Secondary.panels = screens.SecondaryPanels.ToArray();
 		secondaryObject.SetActive(true);
 
-		MenuTitle(Child(menu, "Title"), manager);
+		MenuTitle(Child(menu, "Title"), screens.Main);
 		SceneObject<MenuInitPanel>("UI Root", m =>
 		{
-			m.mainMenu = manager;
-			m.secondaryMenu = secondary;
-			menu.transform.parent = secondaryObject.transform.parent = m.transform;
+			m.mainMenu = screens.Main;
+			m.secondaryMenu = screens.Secondary;
+			screens.Camera.transform.parent = m.transform;
+			menu.transform.parent = secondaryObject.transform.parent = screens.Camera.transform;
 		});
-		CreateMouseCursor(null);
+		CreateMouseCursor(screens.Camera.GetComponent<Camera>());
+	}
+
+	/// <summary>
+	/// The menu's UI camera "GUICamera": an orthographic camera on the GUI layer, a unit a pixel,
+	/// that draws the menus and the drawn mouse cursor.
+	/// </summary>
+	private static GameObject MenuCamera()
+	{
+		Camera camera = new GameObject("GUICamera").AddComponent<Camera>();
+		camera.orthographic = true;
+		camera.orthographicSize = Screen.height / 2f;
+		camera.nearClipPlane = -1000f;
+		camera.farClipPlane = 1000f;
+		camera.depth = 2f;
+		camera.clearFlags = CameraClearFlags.Depth;
+		camera.cullingMask = 1 << GUI_LAYER;
+		return camera.gameObject;
+	}
+
+	/// <summary>
+	/// A card popup: its card and creep art and each of its widgets (placeholders), and the
+	/// collect and disappear tweens that take the card off; it wakes with its fields set. One
+	/// that hides on start hides as it wakes; one shown by its panel as that panel wakes must not.
+	/// </summary>
+	private static InfoCardController InfoCard(GameObject parent, string name, bool hideOnStart)
+	{
+		GameObject info = Child(parent, name);
+		info.SetActive(false);
+		InfoCardController card = info.AddComponent<InfoCardController>();
+		card.hideOnStart = hideOnStart;
+		card.cardSprite = AtlasSprite(info, "CardSprite");
+		card.creepSprite = AtlasSprite(info, "CreepSprite");
+		Placeholders(card);
+		CardTween(card.collectTween, card.cardPanel);
+		CardTween(card.disappearTween, card.cardPanel);
+		info.SetActive(true);
+		return card;
+	}
+
+	/// <summary>
+	/// The map's buttons to the panels that open over it ("CollectionButton", "ShopButton",
+	/// "ForgeButton", "TalentButton"), each opening its panel of the secondary menu.
+	/// </summary>
+	private static GameObject MapButtons(GameObject levelSelect, UIPanelManager secondary)
+	{
+		GameObject buttons = Child(levelSelect, "Buttons");
+		foreach (string[] button in new[] { new[] { "CollectionButton", "CollectionPanel" }, new[] { "ShopButton", "ShopPanel" }, new[] { "ForgeButton", "ForgePanel" }, new[] { "TalentButton", "TalentsPanel" } })
+		{
+			ChangePanelButton(buttons, button[0], secondary, button[1], null);
+		}
+		return buttons;
+	}
+
+	/// <summary>
+	/// A button that opens a panel of the given menu (and the panel Back returns to, if any).
+	/// </summary>
+	private static UIButtonChangePanel ChangePanelButton(GameObject parent, string name, UIPanelManager manager, string panelName, string backPanelName)
+	{
+		GameObject button = Child(parent, name);
+		button.AddComponent<BoxCollider>();
+		UIButtonChangePanel change = button.AddComponent<UIButtonChangePanel>();
+		change.manager = manager;
+		change.panelName = panelName;
+		change.backPanelName = backPanelName;
+		return change;
 	}
 
 	/// <summary>
@@ -219,23 +310,12 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 
 	/// <summary>
 	/// The drawn mouse cursor "MouseCursor" (which the console hides in free-camera mode) on the
-	/// GUI layer: UICursor moves it to the mouse as seen by the UI camera (the HUD's, or in the
-	/// menu a camera of its own that only draws it) and shows the sprite MouseCursorController
+	/// GUI layer: UICursor moves it to the mouse as seen by the UI camera (the HUD's or the
+	/// menu's) and shows the sprite MouseCursorController
 	/// picks by what the mouse is over, from the cursor atlas (absent art: a placeholder).
 	/// </summary>
 	private static void CreateMouseCursor(Camera uiCamera)
 	{
-		if (uiCamera == null)
-		{
-			uiCamera = new GameObject("CursorCamera").AddComponent<Camera>();
-			uiCamera.orthographic = true;
-			uiCamera.orthographicSize = Screen.height / 2f;
-			uiCamera.nearClipPlane = -1000f;
-			uiCamera.farClipPlane = 1000f;
-			uiCamera.depth = 2f;
-			uiCamera.clearFlags = CameraClearFlags.Depth;
-			uiCamera.cullingMask = 1 << GUI_LAYER;
-		}
 		var cursor = new GameObject("MouseCursor");
 		cursor.SetActive(false);
 		cursor.transform.parent = uiCamera.transform.parent;
@@ -829,17 +909,8 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 	/// </summary>
 	private static SessionRewardPanelController RewardPanel(UIPanelController panel)
 	{
-		GameObject info = Child(panel.gameObject, "InfoCard");
-		info.SetActive(false);
-		InfoCardController card = info.AddComponent<InfoCardController>();
 		// The panel hides and shows its card; the card first wakes in Show, so it must not hide itself then.
-		card.hideOnStart = false;
-		card.cardSprite = AtlasSprite(info, "CardSprite");
-		card.creepSprite = AtlasSprite(info, "CreepSprite");
-		Placeholders(card);
-		CardTween(card.collectTween, card.cardPanel);
-		CardTween(card.disappearTween, card.cardPanel);
-		info.SetActive(true);
+		InfoCardController card = InfoCard(panel.gameObject, "InfoCard", false);
 		SessionRewardPanelController reward = panel.gameObject.AddComponent<SessionRewardPanelController>();
 		reward.panel = panel;
 		reward.infoCard = card;
@@ -895,13 +966,7 @@ public class ConnectionController : UnityEngine.MonoBehaviour
 		loot._button = button.AddComponent<UIButtonWithImageController>();
 		loot._buttonIcon = Child(button, "Icon").AddComponent<UISprite>();
 		loot.chest = Child(Child(go, "Chest"), "ChestSprite").AddComponent<UISprite>();
-		GameObject info = Child(go, "InfoCard");
-		InfoCardController infoCard = info.AddComponent<InfoCardController>();
-		infoCard.cardSprite = AtlasSprite(info, "CardSprite");
-		infoCard.creepSprite = AtlasSprite(info, "CreepSprite");
-		Placeholders(infoCard);
-		CardTween(infoCard.collectTween, infoCard.cardPanel);
-		CardTween(infoCard.disappearTween, infoCard.cardPanel);
+		InfoCardController infoCard = InfoCard(go, "InfoCard", true);
 		loot.infoCardController = infoCard;
 		foreach (string target in new[] { "goldCardTarget", "expaCardTarget", "silverCardTarget", "limitCardTarget", "levelRewardPanel", "bonusRewardPanel", "playerSilverRewardPanel" })
 		{

@@ -1,11 +1,15 @@
 using UnityEngine;
 
 /// <summary>
-/// Button that opens another panel of the UIPanelManager it lives under when clicked; the click
-/// is ignored while the component is disabled.
+/// Button that opens another panel of its manager (the UIPanelManager it lives under, unless one
+/// is given) when clicked; the click is ignored while the component is disabled.
 /// </summary>
 public class UIButtonChangePanel : MonoBehaviour
 {
+    /// <summary>
+    /// The manager whose panel opens; none takes the manager the button lives under.
+    /// </summary>
+    public UIPanelManager manager;
     public string panelName;
     /// <summary>
     /// Panel that Back returns to; empty keeps the manager's own back panel.
@@ -17,7 +21,7 @@ public class UIButtonChangePanel : MonoBehaviour
         if (!enabled || string.IsNullOrEmpty(panelName)) {
             return;
         }
-        UIPanelManager manager = NGUITools.FindInParents<UIPanelManager>(gameObject);
+        UIPanelManager manager = this.manager != null ? this.manager : NGUITools.FindInParents<UIPanelManager>(gameObject);
         if (manager == null) {
             return;
         }

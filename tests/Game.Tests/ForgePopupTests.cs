@@ -94,16 +94,13 @@ namespace Game.Tests
 		/// </summary>
 		static PanelCollectionController OpenCollection()
 		{
-			if (GameObject.Find("GUICamera") == null)
-			{
-				new GameObject("GUICamera");
-			}
 			CardSelector selector = Selector();
 			GameObject infoCard = InfoCardTemplate();
 			// The slots' cards are shown and hidden by their screen only: a slot card hidden by its
 			// screen's Start before its own Start would otherwise hide itself once first shown.
 			infoCard.GetComponent<InfoCardController>().hideOnStart = false;
-			InfoCardController popup = InfoCard();
+			// The card popup of the menu that the start built.
+			InfoCardController popup = GameObject.Find("GUICamera").transform.FindChild("InfoCardPrefab").GetComponent<InfoCardController>();
 			ForgePanelController forge = null;
 			UIPanelController forgePanel = Panel("ForgePanel", go =>
 			{
