@@ -6,6 +6,23 @@ using UnityEngine;
 public partial class ConnectionController
 {
 	/// <summary>
+	/// The play menu "PlayMenuPanel": PlayMenuController with its Play (the first play's intro
+	/// comics, else the map), Options (the settings) and Exit (the exit question) buttons.
+	/// </summary>
+	private static UIPanelController PlayMenuPanel(GameObject menu)
+	{
+		GameObject panel = Child(menu, "PlayMenuPanel");
+		panel.SetActive(false);
+		UIPanelController controller = panel.AddComponent<UIPanelController>();
+		panel.AddComponent<PlayMenuController>();
+		Message(Child(panel, "PlayButton"), panel, "PlayButtonClick");
+		Message(Child(panel, "OptionsButton"), panel, "OptionsClickHandler");
+		Message(Child(panel, "ExitButton"), panel, "ExitClickHandler");
+		panel.SetActive(true);
+		return controller;
+	}
+
+	/// <summary>
 	/// The main menu's bars over its panels: the top bar and the friends strip.
 	/// </summary>
 	private static void PlayMenuScreens(MenuScreens screens, GameObject menu)

@@ -330,7 +330,7 @@ public partial class ConnectionController : UnityEngine.MonoBehaviour
 	/// <summary>
 	/// The main menu's panel manager "01_MainMenu", which the settings dialog's Credits button
 	/// finds by name to switch to "CreditsPanel" with "PlayMenuPanel" to go back to: the play menu
-	/// (a blank panel, shown first) and the credits, asleep until shown. The credits scroll their
+	/// (shown first) and the credits, asleep until shown. The credits scroll their
 	/// container of sections, each from the section template (its title label, and the name label
 	/// template it adds a copy of for each member); their back button sends its click to the
 	/// manager's Back. The templates lie under an inactive holder, so they never wake.
@@ -348,7 +348,7 @@ public partial class ConnectionController : UnityEngine.MonoBehaviour
 		var menu = new GameObject("01_MainMenu");
 		menu.SetActive(false);
 		UIPanelManager manager = menu.AddComponent<UIPanelManager>();
-		UIPanelController play = Child(menu, "PlayMenuPanel").AddComponent<UIPanelController>();
+		UIPanelController play = PlayMenuPanel(menu);
 		GameObject credits = Child(menu, "CreditsPanel");
 		UIPanelController creditsPanel = credits.AddComponent<UIPanelController>();
 		creditsPanel.deactivateOnDismiss = true;

@@ -29,6 +29,65 @@ namespace Game.Tests
 			Assert.True(Engine.RunUntil(() => UILoadScreen.Instance.IsHiden, 200));
 		}
 
+		internal static UIPanelManager MainMenu { get { return GameObject.Find("01_MainMenu").GetComponent<UIPanelManager>(); } }
+
+		internal static UIPanelManager SecondaryMenu { get { return GameObject.Find("SecondaryMenu").GetComponent<UIPanelManager>(); } }
+
+		/// <summary>
+		/// The first active object of the scene whose path ends with the given one
+		/// ("PlayMenuPanel/PlayButton"), as the host's click finds it.
+		/// </summary>
+		internal static GameObject Find(string path)
+		{
+			foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
+			{
+				string full = t.name;
+				for (Transform p = t.parent; p != null; p = p.parent) full = p.name + "/" + full;
+				if (t.gameObject.activeInHierarchy && (full == path || full.EndsWith("/" + path))) return t.gameObject;
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// The mouse's click on the object at the path, as NGUI delivers it.
+		/// </summary>
+		internal static void Click(string path)
+		{
+			GameObject go = Find(path);
+			Assert.True(go != null, "nothing to click at " + path);
+			UICamera.Click(go);
+		}
+
+		/// <summary>
+		/// Runs frames until the menu shows the named panel and has stopped changing.
+		/// </summary>
+		internal static void Shown(UIPanelManager menu, string panel)
+		{
+			Assert.True(Engine.RunUntil(() => !menu.Changing && menu.CurrentPanel != null && menu.CurrentPanel.name == panel, 200), panel + " was not shown");
+		}
+
+		/// <summary>
+		/// Boots into the play menu, whose Play opens the map (the first play's comics seen before).
+		/// </summary>
+		internal static void OpenMap()
+		{
+			Boot();
+			Shown(MainMenu, "PlayMenuPanel");
+			ProfileManager.Instance.Profile.Set("FirstPlay", false);
+			Click("PlayMenuPanel/PlayButton");
+			Shown(MainMenu, "LevelSelectPanel");
+		}
+
+		/// <summary>
+		/// From the booted menu, the map's button opens its panel over the map.
+		/// </summary>
+		internal static void OpenOverMap(string button, string panel)
+		{
+			OpenMap();
+			Click("LevelSelectPanel/Buttons/" + button);
+			Shown(SecondaryMenu, panel);
+		}
+
 		/// <summary>
 		/// The component on a new object, the caller's fields set, then every public object or
 		/// widget field filled with a child named as the field, all before Awake.
