@@ -177,6 +177,10 @@ public partial class ConnectionController : UnityEngine.MonoBehaviour
 		public UIPanelManager Main;
 		/// <summary>"SecondaryMenu": the panels that open over the map.</summary>
 		public UIPanelManager Secondary;
+		/// <summary>The map on the level select panel, which the level info moves.</summary>
+		public LevelSelectMap Map;
+		/// <summary>The level info of the secondary menu's "LevelInfoPanel", which the leaderboard's map tab reads.</summary>
+		public LevelInfoController LevelInfo;
 		public readonly List<UIPanelController> MainPanels = new List<UIPanelController>();
 		public readonly List<UIPanelController> SecondaryPanels = new List<UIPanelController>();
 	}
