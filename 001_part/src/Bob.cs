@@ -63,9 +63,9 @@ public class Bob : MonoBehaviour {
 				meshes.Add(meshFilter.sharedMesh);
 				transforms.Add(meshFilter.transform);				
 				
-				// One empty object per part becomes that part's bone; gameObjects, meshes and
-				// transforms must stay in step because CombineMeshes indexes all three with one
-				// counter.
+				// One empty object per part becomes that part's bone; gameObjects and meshes stay in
+				// step because CombineMeshes indexes both with one counter; transforms holds the parts
+				// added since the last combine.
 				GameObject go = new GameObject(meshFilter.gameObject.name);
 				gameObjects.Add(go);
 				
@@ -109,6 +109,8 @@ public class Bob : MonoBehaviour {
 		var k = 0;
 		var arrayOfBones = new Transform[gameObjects.Count];
 		var gameObjectBindPoses = new Matrix4x4[gameObjects.Count];
+		// The parts of earlier combines keep their bone's pose and bind pose; transforms holds the parts added since.
+		var combined = gameObjects.Count - transforms.Count;
 		
 		foreach(Mesh m in sourceMs)
 		{
@@ -172,6 +174,7 @@ public class Bob : MonoBehaviour {
 			
 			// get the relative bind pose
 			arrayOfBones[k] = gameObjects[k].transform;
+			if (k < combined) { gameObjectBindPoses[k] = mesh.bindposes[k]; k++; continue; }
 			arrayOfBones[k].parent = transform;
 			arrayOfBones[k].localRotation = Quaternion.identity;
 			arrayOfBones[k].localPosition = Vector3.zero;
@@ -179,9 +182,9 @@ public class Bob : MonoBehaviour {
 			// bone to the part's recorded local pose below carries the part's vertices with it.
 			gameObjectBindPoses[k] = arrayOfBones[k].worldToLocalMatrix*transform.localToWorldMatrix;
 			
-			gameObjects[k].transform.localPosition = transforms[k].localPosition;
-			gameObjects[k].transform.localRotation = transforms[k].localRotation;
-			gameObjects[k].transform.localScale = transforms[k].localScale;
+			gameObjects[k].transform.localPosition = transforms[k - combined].localPosition;
+			gameObjects[k].transform.localRotation = transforms[k - combined].localRotation;
+			gameObjects[k].transform.localScale = transforms[k - combined].localScale;
 			
 			k++;
 		}

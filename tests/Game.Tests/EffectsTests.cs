@@ -51,6 +51,45 @@ namespace Game.Tests
 			Assert.Null(bob.transform.Find("Trash"));
 		}
 
+		/// <summary>
+		/// Nothing in the program holds a Bob (an editor tool driven by its flags), so the test makes
+		/// one and ticks its flags as a user does: a second add and combine, without a reset, merges
+		/// the new part with the parts combined before, each on its bone in its pose.
+		/// </summary>
+		[Fact]
+		public void BobsSecondCombineAddsTheNewPartToTheMergedMesh()
+		{
+			var material = new GameObject("Material").AddComponent<MeshRenderer>();
+			material.sharedMaterial = new Material(Shader.Find("Diffuse"));
+			Bob bob = new GameObject("Bob").AddComponent<Bob>();
+			bob.goMat = material.gameObject;
+			Engine.Frame();
+			for (int i = 0; i < 3; i++)
+			{
+				var part = new GameObject("Part" + i).AddComponent<MeshFilter>();
+				part.sharedMesh = Triangle(i * 10);
+				part.transform.parent = bob.transform;
+				part.transform.localPosition = new Vector3(i, 0, 0);
+				if (i == 0) continue; // the first two parts are combined together, then the third
+				bob._add = true;
+				Engine.Frame();
+				bob.combine = true;
+				Engine.Frame();
+			}
+			Engine.Frame();
+
+			Assert.Empty(Errors);
+			var skin = bob.GetComponent<SkinnedMeshRenderer>();
+			Mesh merged = skin.sharedMesh;
+			Assert.Equal(9, merged.vertexCount);
+			Assert.Equal(new[] { 0, 1, 2, 3, 4, 5, 6, 7, 8 }, merged.triangles);
+			Assert.Equal(new[] { 0, 0, 0, 1, 1, 1, 2, 2, 2 }, System.Array.ConvertAll(merged.boneWeights, w => w.boneIndex0));
+			Assert.Equal(3, skin.bones.Length);
+			Assert.Equal(new Vector3(1, 0, 0), skin.bones[1].localPosition);
+			Assert.Equal(new Vector3(2, 0, 0), skin.bones[2].localPosition);
+			Assert.Equal(3, merged.bindposes.Length);
+		}
+
 		[Fact]
 		public void TronTrailBuildsAStripOfSectionsThatFadeAndExpire()
 		{
