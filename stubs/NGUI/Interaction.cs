@@ -941,11 +941,12 @@ public class UIPopupList : MonoBehaviour
 	/// Opens the list (there is nothing to show: a following Choose picks the item).
 	protected virtual void OnClick() { if (enabled && items.Count > 0) mOpen = !mOpen; }
 
-	/// Stand-in only: picks an item as a click on it in the open list would, and closes the list.
+	/// Stand-in only: picks an item as a click on it in the open list would: the selection is set
+	/// (and its event sent) while the list is open, then the list closes.
 	public void Choose(string item)
 	{
-		mOpen = false;
 		selection = item;
+		mOpen = false;
 	}
 }
 

@@ -48,10 +48,10 @@ namespace Game.Tests
 			Assert.Equal(ScreenResolutionManager.SupportedResolutions.Keys, popup.items);
 			Assert.Equal("1024x768", popup.selection);
 
-			// The list is opened by its button; a choice asks first, and Cancel keeps the size.
+			// The list is opened by its button; a pick in the list asks first, and Cancel keeps the size.
 			Click(Find(settings, "ResolutionButton"));
 			Assert.True(popup.isOpen);
-			popup.selection = "1280x720";
+			popup.Choose("1280x720");
 			Assert.False(popup.isOpen);
 			Assert.Equal(Localization.instance.Get("#RESOLUTION_CHANGE_MESSAGE"), OpenBox().messageLabel.text);
 			Click(OpenBox().buttonLeft);
@@ -60,11 +60,12 @@ namespace Game.Tests
 			Assert.Equal("1024x768", popup.selection);
 
 			Click(Find(settings, "ResolutionButton"));
-			popup.selection = "1280x720";
+			popup.Choose("1280x720");
 			Click(OpenBox().buttonRight);
 			Engine.Frame();
 			Assert.Equal("1280x720", ScreenResolutionManager.Instance.CurrentResolutionKey);
 			Assert.Equal("1280x720", popup.selection);
+			Assert.Equal(1280, Screen.width);
 
 			Click(Find(settings, "FullscreenButton"));
 			Engine.Frame();
