@@ -127,6 +127,21 @@ public partial class ConnectionController : UnityEngine.MonoBehaviour
 			Child(u.loadBar, "ToolTip").AddComponent<UILabel>();
 			u.loadPanelController = u.loadBar.AddComponent<LoaderPanelController>();
 		});
+		CreateFirstSceneServices();
+	}
+
+	/// <summary>
+	/// The first scene's services with their defaults: GameCenterManager, which signs the local
+	/// player in and fetches the friends (off the iPhone its proxy answers a fake player and three
+	/// fake friends), MemoryManager, which refreshes the memory figures on each loaded level (its
+	/// labels and object list are off by default), and the debug console LogPanel with its command
+	/// field, which takes the logger's lines as it starts.
+	/// </summary>
+	private static void CreateFirstSceneServices()
+	{
+		Create<GameCenterManager>("GameCenterManager", null);
+		Create<MemoryManager>("MemoryManager", null);
+		Create<LogPanel>("LogPanel", null);
 	}
 
 	/// <summary>

@@ -39,12 +39,11 @@ namespace Game.Tests
 		public void TheLogPanelTakesTheLogOpensFromItsFpsButtonAndRunsTheTypedCommandThroughTheParser()
 		{
 			StartTests.Boot();
-			LogPanel log = SceneObject<LogPanel>("LogPanel");
-			Engine.Frame();
+			LogPanel log = GameObject.Find("LogPanel").GetComponent<LogPanel>();
 			Assert.Same(log, LoggerInstance.LogTarget);
 			Assert.Contains("INFO: goto score", log.stringToLog); // the parser's help, on start
 
-			GUI.ClickNext(string.Format("{0:F1}", 0f)); // closed: only the FPS button
+			GUI.ClickNext(string.Format("{0:F1}", Time.timeScale / Time.deltaTime)); // closed: only the FPS button, with the frame rate
 			GUI.SendOnGUI();
 			GUI.ClickNext("Clear");
 			GUI.SendOnGUI();

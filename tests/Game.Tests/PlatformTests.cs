@@ -1,4 +1,5 @@
 using com.fenbenix.td.gamecenter;
+using com.fenbenix.td.utils.system;
 using UnityEngine;
 using Xunit;
 
@@ -6,7 +7,7 @@ namespace Game.Tests
 {
 	/// <summary>
 	/// The platform services that are jobs off the devices: the clipboard, Game Center's fake player
-	/// and friends, the memory manager's object counts.
+	/// and friends, the memory manager's memory figures and object counts.
 	/// </summary>
 	public class PlatformTests : EngineFixture
 	{
@@ -19,15 +20,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void OffIPhoneGameCenterManagerSignsInTheFakePlayerAndRetrievesItsThreeFakeFriends()
+		public void OffIPhoneTheStartsGameCenterManagerSignsInTheFakePlayerAndRetrievesItsThreeFakeFriendsIntoTheLogPanel()
 		{
+			GameCenterProxy.Instance.localPlayer = new GCPlayer();
 			GameCenterProxy.Instance.localPlayerFriends = null;
-			SceneObject<GameCenterManager>("GameCenterManager");
+			SysUtilsProxy.Instance.sysInfo = new TDSysInfo();
+			StartTests.Boot();
+			Assert.NotNull(Object.FindObjectOfType<GameCenterManager>());
+			// The start's MemoryManager read the memory figures as the menu loaded.
+			Assert.NotNull(SysUtilsProxy.Instance.sysInfo.memUsed);
+			LogPanel log = GameObject.Find("LogPanel").GetComponent<LogPanel>();
 
 			Assert.True(Engine.RunUntil(() => GameCenterProxy.Instance.localPlayerFriends != null, 400), "no friends retrieved");
 
 			Assert.Equal("MySelf", GameCenterProxy.Instance.localPlayer.alias);
 			Assert.Equal(new[] { "John", "Michael", "Marie" }, System.Array.ConvertAll(GameCenterProxy.Instance.localPlayerFriends, f => f.alias));
+			Assert.Contains("INFO: Local player has been authenticated MySelf\n", log.stringToLog);
+			Assert.Contains("INFO: Faked total friends:  3\n", log.stringToLog);
 		}
 
 		[Fact]
