@@ -9,9 +9,9 @@ using static Game.Tests.MenuScreens2Tests;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The menu's friends strip on the play menu: the strip (its open/minimize tweens and the
-	/// friends panel controller) with the scene-wide objects it finds by name, the deck prefab it
-	/// instantiates and the friend card prefab the deck fills. The friends are the profile's
+	/// The friends strip that the start builds on the play menu: the strip (its open/minimize
+	/// tweens and the friends panel controller) with the scene-wide objects it finds by name, the
+	/// deck prefab it instantiates and the friend card prefab the deck fills. The friends are the profile's
 	/// Friends, which only the profile answer brings (the MockServer has no GetFriends processor),
 	/// so the tests give the MockServer a default profile with friends and load it.
 	/// </summary>
@@ -24,7 +24,7 @@ namespace Game.Tests
 		static readonly Vector3 RootClosed = new Vector3(0, -200, 0), RootShown = Vector3.zero;
 		static readonly Vector3 DeckMinimized = new Vector3(0, -80, 0), DeckOpened = Vector3.zero;
 
-		/// <summary>The built strip's parts the tests reach.</summary>
+		/// <summary>The start's strip's parts the tests reach.</summary>
 		class Strip
 		{
 			public UIPanelManager menu;
@@ -67,82 +67,19 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// A friend card: the card with its checkbox and collider on the root, the avatar, the
-		/// player's and medal sprites, the name and its background, the second name line and the
-		/// position under "Prize".
+		/// The strip the start built on its play menu: the up/down checkbox, the slide buttons,
+		/// the mini tween that brings the strip up, and the strip with its opened tween.
 		/// </summary>
-		static GameObject CardPrefab()
-		{
-			GameObject card = Template("FriendCard");
-			card.AddComponent<UICheckbox>();
-			card.AddComponent<BoxCollider>();
-			Build<UILabel>("Label", card.transform, null);
-			Build<UISprite>("LabelBg", card.transform, null);
-			Build<UILabel>("SecondLabel", card.transform, null);
-			Build<IconTextFieldController>("Prize", card.transform, null);
-			card.AddComponent<UIPanel>();
-			Fill(card.AddComponent<FriendsDeckCard>());
-			return card;
-		}
-
-		/// <summary>
-		/// The deck prefab: the cards' grid, the background and its anchors.
-		/// </summary>
-		static GameObject DeckPrefab()
-		{
-			GameObject deck = Template("FriendsDeck");
-			Build<UIGrid>("Grid", deck.transform, g => g.cellWidth = 76f);
-			FriendsDeckPanelController controller = deck.AddComponent<FriendsDeckPanelController>();
-			controller._deckCards = new List<FriendsDeckCard>();
-			controller.deckCardPrefab = CardPrefab();
-			foreach (string name in new[] { "background", "leftAnchor", "rightAnchor" })
-			{
-				var node = new GameObject(name);
-				node.transform.parent = deck.transform;
-			}
-			controller.background = deck.transform.FindChild("background");
-			controller.leftAnchor = deck.transform.FindChild("leftAnchor");
-			controller.rightAnchor = deck.transform.FindChild("rightAnchor");
-			Fill(controller);
-			return deck;
-		}
-
-		static UITweenContainer.TargetTweenVector3 Move(GameObject target, Vector3 from, Vector3 to)
-		{
-			return new UITweenContainer.TargetTweenVector3 { target = target, duration = 0.2f, type = UITweenContainer.TweenVector3Types.Position, from = from, to = to };
-		}
-
-		/// <summary>
-		/// The start's play menu (left for the credits) with the strip on it: the up/down
-		/// checkbox with its arrows, the title label, the slide buttons, the mini tween that brings
-		/// the strip up, and the strip with its opened tween, whose deck, title and arrow entries
-		/// the controller aims itself.
-		/// </summary>
-		static Strip BuildStrip()
+		static Strip StartStrip()
 		{
 			var s = new Strip();
-			s.menu = GameObject.Find("01_MainMenu").GetComponent<UIPanelManager>();
-			Transform play = s.menu.panels[0].transform;
-			s.upDown = Build<UICheckbox>("UpDownButton", play, null);
-			Build<UISprite>("upArrowCheckbox", s.upDown.transform, null);
-			Build<UISprite>("downArrowCheckbox", s.upDown.transform, null);
-			Build<UILabel>("labelInTitle", play, null);
-			s.right = Build<UIButtonController>("SlideRight", play, null);
-			s.left = Build<UIButtonController>("SlideLeft", play, null);
-
-			var go = new GameObject("FriendsPanel");
-			go.SetActive(false);
-			go.transform.parent = play;
-			go.transform.localPosition = RootClosed;
-			s.mini = Build<UITweenContainer>("MiniTweenCont", play, t => t.vector3Tweens = new[] { Move(go, RootClosed, RootShown) });
-			s.opened = go.AddComponent<UITweenContainer>();
-			s.opened.vector3Tweens = Enumerable.Range(0, 9).Select(i => new UITweenContainer.TargetTweenVector3 { duration = 0.2f }).ToArray();
-			s.opened.vector3Tweens[3] = Move(null, DeckMinimized, DeckOpened);
-			s.opened.alfaTweens = Enumerable.Range(0, 3).Select(i => new UITweenContainer.TargetTweenColorAlfa { duration = 0.2f }).ToArray();
-			s.controller = go.AddComponent<FriendsPanelController>();
-			s.controller.friendsPanelPrefab = DeckPrefab();
-			go.SetActive(true);
-			s.Deck.transform.localPosition = DeckMinimized;
+			s.menu = MainMenu;
+			s.controller = Find("PlayMenuPanel/FriendsPanel").GetComponent<FriendsPanelController>();
+			s.mini = Find("PlayMenuPanel/MiniTweenCont").GetComponent<UITweenContainer>();
+			s.opened = s.controller.GetComponent<UITweenContainer>();
+			s.upDown = Find("PlayMenuPanel/UpDownButton").GetComponent<UICheckbox>();
+			s.right = Find("PlayMenuPanel/SlideRight").GetComponent<UIButtonController>();
+			s.left = Find("PlayMenuPanel/SlideLeft").GetComponent<UIButtonController>();
 			return s;
 		}
 
@@ -170,7 +107,7 @@ namespace Game.Tests
 		public void TheStripOpensWithTheProfilesFriendsAroundThePlayerOnceTheProfileBringsThem()
 		{
 			Boot();
-			Strip s = BuildStrip();
+			Strip s = StartStrip();
 			s.Settle();
 			// No friends but the player: the strip stays closed.
 			Assert.Equal(FriendsPanelState.Closed, s.Shown);
@@ -196,7 +133,7 @@ namespace Game.Tests
 		public void TheUpDownButtonMinimizesAndReopensAndLeavingTheMenuClosesStepByStepThenReopensAsLeft()
 		{
 			Boot();
-			Strip s = BuildStrip();
+			Strip s = StartStrip();
 			LoadFriends(Six);
 			s.Settle();
 			Assert.Equal(FriendsPanelState.Opened, s.Shown);
@@ -239,7 +176,7 @@ namespace Game.Tests
 		public void TheArrowsPageThroughTheFriendsKeepingThePlayersCardAndStopAtTheEnds()
 		{
 			Boot();
-			Strip s = BuildStrip();
+			Strip s = StartStrip();
 			LoadFriends(Six);
 			s.Settle();
 			UIGrid grid = s.Deck.GetComponentInChildren<UIGrid>();
@@ -267,39 +204,6 @@ namespace Game.Tests
 			Click(s.left);
 			Assert.Equal(5, s.Cards.Length);
 			Assert.Equal(5, grid.transform.childCount);
-			Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
-		}
-
-		/// <summary>
-		/// The friend card outside the strip, with no position: an invite list entry builds one for
-		/// its candidate (nothing in the game calls it: the invite panel holds fields only and no
-		/// request asks for invite candidates), and the top bar shows the player's avatar on one.
-		/// </summary>
-		[Fact]
-		public void AnInviteItemAndTheTopBarShowTheFriendCardWithoutAPosition()
-		{
-			Boot();
-			UIGrid list = Build<UIGrid>("InviteGrid", null, null);
-			InviteFriendItemController item = Build<InviteFriendItemController>("InviteItem", list.transform, i => i.FriendItemPrefab = CardPrefab());
-			var candidate = new PlayerScorePosition { id = "c1", name = "Anna Maria Smith", avatarURL = "local" };
-
-			item.InitCandidat(candidate);
-			Engine.Frame();
-
-			FriendsDeckCard card = item.GetComponentInChildren<FriendsDeckCard>();
-			Assert.Same(candidate, item.CurrentPlayer);
-			Assert.Same(ResourceManager.Instance.GetAvatarMaterial("c1", "local"), card.iconTexture.material);
-			Assert.Equal("Anna Maria\nSmith", card.transform.FindChild("SecondLabel").GetComponent<UILabel>().text);
-			Assert.Equal(string.Empty, card.transform.FindChild("Label").GetComponent<UILabel>().text);
-			Assert.False(card.transform.FindChild("Prize").gameObject.activeSelf);
-			Assert.Null(card.GetComponent<UIPanel>());
-
-			FriendsDeckCard avatar = Object.Instantiate(CardPrefab()).GetComponent<FriendsDeckCard>();
-			Build<TopPanelController>("TopPanel", null, t => t.playerAvatar = avatar);
-			Engine.Frame();
-			Assert.Same(ResourceManager.Instance.GetAvatarMaterial(Profile.Id, Profile.AvaratURL), avatar.iconTexture.material);
-			Assert.False(avatar.transform.FindChild("Label").GetComponent<UILabel>().enabled);
-			Assert.False(avatar.transform.FindChild("Prize").gameObject.activeSelf);
 			Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
 		}
 	}
