@@ -77,20 +77,11 @@ namespace Game.Tests
 		public void TheFirstPlaysComicsSkippedPageByPageReturnsToTheMenu()
 		{
 			MenuScreens2Tests.Boot();
-			UIPanelController play = MenuScreens2Tests.Panel("PlayMenuPanel", go =>
-			{
-				go.AddComponent<PlayMenuController>();
-				var button = new GameObject("PlayButton");
-				button.transform.parent = go.transform;
-				UIButtonMessage message = button.AddComponent<UIButtonMessage>();
-				message.target = go;
-				message.functionName = "PlayButtonClick";
-			});
-			MenuScreens2Tests.Menu(play);
+			MenuScreens2Tests.Shown(MenuScreens2Tests.MainMenu, "PlayMenuPanel");
 			bool menu = false;
 			LevelManager.Instance.MenuLoaded += (s, e) => menu = true;
 
-			Click(play.transform.FindChild("PlayButton"));
+			MenuScreens2Tests.Click("PlayMenuPanel/PlayButton");
 			ComicsBook book = Book("ComicsIntro");
 			Engine.Frame();
 			Component screen = Button(book, "ScreenButton");
@@ -105,6 +96,8 @@ namespace Game.Tests
 			Assert.Equal("MenuScene", Application.loadedLevelName);
 			Assert.False(ProfileManager.Instance.Profile.Get("FirstPlay", true));
 			Assert.Equal("LevelSelectPanel", LevelManager.Instance.SavePanelState);
+			// Back in the menu, the map.
+			MenuScreens2Tests.Shown(MenuScreens2Tests.MainMenu, "LevelSelectPanel");
 			Assert.Empty(Errors);
 		}
 
