@@ -1,5 +1,6 @@
 using System.Linq;
 using com.fenbenix.td.core;
+using com.fenbenix.td.model;
 using UnityEngine;
 using Xunit;
 
@@ -12,10 +13,21 @@ namespace Game.Tests
 			return Object.FindObjectsOfType<BaseSoundMediator>().Where(m => m.AudioTypeValue == type && m.Source.isPlaying).Select(m => m.Source).SingleOrDefault();
 		}
 
+		/// <summary>
+		/// The menu theme at the first start (the play menu starts it: the menu's audio is not
+		/// there yet as LevelManager loads the menu), the level's theme in the level, and the menu
+		/// theme again back in the menu.
+		/// </summary>
 		[Fact]
-		public void TheLevelAndBackInTheMenuPlayTheirThemeAtTheMusicVolume()
+		public void TheMenuAtTheFirstStartTheLevelAndBackInTheMenuPlayTheirThemeAtTheMusicVolume()
 		{
-			LevelSessionTests.LoadL1();
+			MenuScreens2Tests.Boot();
+			Assert.Equal("Main_menu_music", Playing(AudioType.MUSIC).clip.name);
+			Assert.Equal("Main_menu_ambient", Playing(AudioType.AMBIENT).clip.name);
+
+			LevelManager.Instance.goToSession = true;
+			LevelManager.Instance.LoadLevel(ProfileManager.Instance.Profile.GetLevelStatistic("L1", GameModes.Normal));
+			Assert.True(Engine.RunUntil(() => GameManager.Exists && GameManager.Instance.currentGameState == GameStates.Ready, 200), "the level did not load");
 			GameManager.Instance.SetState(GameStates.Start);
 			AudioSource music = Playing(AudioType.MUSIC);
 			Assert.Equal("L1_music", music.clip.name);
