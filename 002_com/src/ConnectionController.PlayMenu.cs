@@ -56,12 +56,12 @@ public partial class ConnectionController
 		Placeholders(top);
 		GameObject exp = top.expaProgressBar.gameObject;
 		exp.AddComponent<BoxCollider>();
-		foreach (KeyValuePair<UIButtonMessage.Trigger, string> hover in new Dictionary<UIButtonMessage.Trigger, string> { { UIButtonMessage.Trigger.OnMouseOver, "ShowEXPHint" }, { UIButtonMessage.Trigger.OnMouseOut, "HideEXPHint" } })
+		foreach (UIButtonMessage.Trigger trigger in new[] { UIButtonMessage.Trigger.OnMouseOver, UIButtonMessage.Trigger.OnMouseOut })
 		{
 			UIButtonMessage message = exp.AddComponent<UIButtonMessage>();
 			message.target = bar;
-			message.trigger = hover.Key;
-			message.functionName = hover.Value;
+			message.trigger = trigger;
+			message.functionName = trigger == UIButtonMessage.Trigger.OnMouseOver ? "ShowEXPHint" : "HideEXPHint";
 		}
 		bar.SetActive(true);
 	}
