@@ -10,8 +10,8 @@ using M = Game.Tests.MenuScreens2Tests;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The collection (deck editing), leaderboard and achievements screens, each built as its
-	/// prefab would give it, after the real start.
+	/// The collection (deck editing) screen of the menu that the start built, and the leaderboard
+	/// and achievements screens, each built as its prefab would give it, after the real start.
 	/// </summary>
 	public class CollectionScreensTests : EngineFixture
 	{
@@ -22,49 +22,65 @@ namespace Game.Tests
 			return M.Build<ShareSocialController>("Share", parent, null);
 		}
 
-		[Fact]
-		public void ChoosingACardForAFilledDeckSlotSwapsTheSlotsAndTheNextStartReadsTheDeck()
+		static string[] Ids(UIListHelper list)
 		{
-			M.Boot();
-			// A deck slot: its art and price field under the root.
-			GameObject slot = M.Template("ViewDeckItem");
-			var item = slot.AddComponent<ViewDeckItem>();
-			item.mainSprite = M.Sprite("Main", slot.transform);
-			item.price = M.Build<IconTextFieldController>("Price", slot.transform, null);
-			M.Fill(item);
-			var deck = M.Build<DeckPanelViewController>("Deck", null, d =>
-			{
-				d.ViewCardItemPref = slot;
-				d.gameObject.AddComponent<EqualizationStruct>();
-			});
-			var collection = M.Build<PanelCollectionController>("CollectionPanel", null, c =>
-			{
-				c.deckView = deck;
-				c.dragCard = M.Build<DragCardController>("DragCard", c.transform, d => d.viewDeckItemPrefab = slot);
-				c.listTower = M.Build<UIListHelper>("Towers", c.transform, null);
-				c.listMagic = M.Build<UIListHelper>("Magic", c.transform, null);
-			});
-			Engine.Frame();
-			ViewDeckItem first = deck.GetViewDeckByIndex(0);
+			return list.Items.Select(i => i.GetComponent<MediumCardController>().Card.Id).OrderBy(id => id).ToArray();
+		}
+
+		static GameObject Card(UIListHelper list, string id)
+		{
+			return list.Items.Single(i => i.GetComponent<MediumCardController>().Card.Id == id);
+		}
+
+		static string[] Ids(CardCategories category)
+		{
+			return Profile.CurrentCollection.Values.Where(c => c.Params.Category == category).Select(c => c.Id).OrderBy(id => id).ToArray();
+		}
+
+		[Fact]
+		public void ACardChosenOrDraggedIntoAFilledDeckSlotSwapsInADraggedSlotCardMovesOutAndTheNextStartReadsTheDeck()
+		{
+			M.OpenOverMap("CollectionButton", "CollectionPanel");
+			var collection = M.Find("CollectionPanel").GetComponent<PanelCollectionController>();
+			UIPanelManager tabs = collection.tabControl.panelManager;
+			M.Shown(tabs, "Tower");
+			Assert.Equal(Ids(CardCategories.Tower), Ids(collection.listTower));
+			ViewDeckItem first = M.Find("TowerDeck/Grid/DeckTower_0").GetComponent<ViewDeckItem>();
 			Assert.Equal("c1", first.cardItem.Id);
 
-			var selected = new GameObject("Selected");
-			selected.SetActive(false);
-			collection.selectedCard = M.Card(selected);
-			selected.SetActive(true);
-			collection.selectedCard.Card = Profile.CurrentCollection["c3"];
-			collection.CardDeckInfoCall(first);
-
+			// The list's Frost_tower is picked, then the first slot clicked: the card goes in there,
+			// and the slot's card takes the picked card's old slot.
+			UICamera.Click(Card(collection.listTower, "c3"));
+			M.Click("TowerDeck/Grid/DeckTower_0");
 			Assert.Equal("c3", Profile.TowerDeck[0].CardId);
 			Assert.Equal("c1", Profile.TowerDeck[2].CardId);
 			Assert.Equal("c3", first.cardItem.Id);
+
+			// The card dragged out of the first slot onto the second swaps with that slot's card.
+			UICamera.Drag(first.gameObject, new Vector2(0f, -40f), M.Find("TowerDeck/Grid/DeckTower_1"));
+			Assert.Equal("c2", Profile.TowerDeck[0].CardId);
+			Assert.Equal("c3", Profile.TowerDeck[1].CardId);
+			Assert.Equal("c2", first.cardItem.Id);
+
+			// The list's Shoot_tower dragged down onto the first slot goes in, its old slot takes
+			// that slot's card.
+			UICamera.Drag(Card(collection.listTower, "c1"), new Vector2(0f, -40f), first.gameObject);
+			Assert.Equal("c1", Profile.TowerDeck[0].CardId);
+			Assert.Equal("c2", Profile.TowerDeck[2].CardId);
+
+			// The strip's magic tab shows the profile's magic cards.
+			M.Click("CollectionPanel/TabStrip/MagicTab");
+			M.Shown(tabs, "Magic");
+			Assert.Equal(Ids(CardCategories.Magic), Ids(collection.listMagic));
+			M.Click("CollectionPanel/CloseButton");
+			Assert.True(Engine.RunUntil(() => !M.SecondaryMenu.Changing && M.SecondaryMenu.CurrentPanel == null, 50));
 			Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
 
 			Engine.Reset();
 			StartTests.Boot();
-			Assert.Equal("c3", Profile.TowerDeck[0].CardId);
-			Assert.Equal("c1", Profile.TowerDeck[2].CardId);
-			Assert.Equal("c2", Profile.TowerDeck[1].CardId);
+			Assert.Equal("c1", Profile.TowerDeck[0].CardId);
+			Assert.Equal("c3", Profile.TowerDeck[1].CardId);
+			Assert.Equal("c2", Profile.TowerDeck[2].CardId);
 		}
 
 		[Fact]

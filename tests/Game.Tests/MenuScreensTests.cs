@@ -146,61 +146,72 @@ namespace Game.Tests
 			Assert.Empty(Errors);
 		}
 		/// <summary>
-		/// A card of a list as the shop and the collection show it: the card controller with its
-		/// sprites and labels, and the drag detector.
+		/// The card of the shop's list that shows a card of the given kind.
 		/// </summary>
-		static GameObject CardTemplate(string name)
+		static MediumCardController ShopCard(ShopPanelController shop, Cards key)
 		{
-			GameObject card = Template(name);
-			Card(card);
-			card.AddComponent<DragDirect>();
-			return card;
-		}
-
-		static UIListHelper List(string name, GameObject itemPrefab)
-		{
-			var go = new GameObject(name);
-			go.SetActive(false);
-			new GameObject("Grid").transform.parent = go.transform;
-			go.transform.FindChild("Grid").gameObject.AddComponent<UIGrid>();
-			go.AddComponent<UIPanel>();
-			UIListHelper list = go.AddComponent<UIListHelper>();
-			list.itemPrefab = itemPrefab;
-			ListSlide slide = go.AddComponent<ListSlide>();
-			slide.listHelper = list;
-			Fill(slide);
-			go.SetActive(true);
-			return list;
+			return shop.boosters.Items.Select(i => i.GetComponent<MediumCardController>()).Single(c => c.Card.Key == key);
 		}
 
 		[Fact]
 		public void TheShopListsTheShopCardsAndAClickedCardIsBoughtThroughTheTradeDialog()
 		{
-			Boot();
-			UIPanelManager tabs = Menu(Panel("Money"), Panel("Boosters"));
-			UIListHelper boosters = List("Boosters", CardTemplate("ShopCard"));
-			InfoCardController info = Build<InfoCardController>("InfoCard", null, null);
-			UIPanelManager menu = Menu(Panel("PlayMenuPanel"), Panel("ShopPanel", go =>
-			{
-				ShopPanelController shop = go.AddComponent<ShopPanelController>();
-				shop.boosters = boosters;
-				shop.infoCardController = info;
-				shop.shopTabControl = Build<UITabControl>("Tabs", null, t => { t.panelManager = tabs; t.tabs = new UITabControl.TabLink[0]; });
-			}));
+			OpenOverMap("ShopButton", "ShopPanel");
+			ShopPanelController shop = MenuScreens2Tests.Find("ShopPanel").GetComponent<ShopPanelController>();
 			com.fenbenix.td.model.Profile profile = ProfileManager.Instance.Profile;
-
-			Go(menu, "ShopPanel");
-			Assert.Equal("Boosters", tabs.CurrentPanel.name);
+			Assert.Equal("Boosters", shop.shopTabControl.panelManager.CurrentPanel.name);
 			Assert.False(profile.Get("NewShop", true));
-			MediumCardController stone = boosters.Items.Select(i => i.GetComponent<MediumCardController>()).Single(c => c.Card.Id == "Stone_tower");
-			Assert.Equal(profile.GetShopCards(CardCategories.Tower, CardCategories.Magic, CardCategories.Enchant, CardCategories.Booster, CardCategories.Chest).Length, boosters.Items.Count);
+			MediumCardController stone = ShopCard(shop, Cards.Stone_tower);
+			Assert.Equal(profile.GetShopCards(CardCategories.Tower, CardCategories.Magic, CardCategories.Enchant, CardCategories.Booster, CardCategories.Chest).Length, shop.boosters.Items.Count);
 			int silver = profile.Silver, price = stone.Card.Params.PriceInShop;
 
-			Click(stone);
-			Click(Open<TradeDialogController>().buttonRight);
+			// The card's info button shows it on the menu's card popup.
+			UICamera.Click(stone.infoButton.gameObject);
+			Assert.Same(stone.Card, shop.infoCardController.CurrentCard);
+			UICamera.Click(stone.gameObject);
+			UICamera.Click(Open<TradeDialogController>().buttonRight.gameObject);
 			Engine.Frame();
 			Assert.Equal(silver - price, profile.Silver);
 			Assert.Empty(Errors);
+		}
+
+		[Fact]
+		public void TheConsolesOfferIsBoughtAtItsPriceThenTooLittleSilverIsAnsweredByTheShopsDialogAndTheNextStartReadsTheBuy()
+		{
+			OpenMap();
+			HostConsole.Type(HostConsole.Create(), "updatespecialoffer");
+			Click("LevelSelectPanel/Buttons/ShopButton");
+			Shown(SecondaryMenu, "ShopPanel");
+			ShopPanelController shop = MenuScreens2Tests.Find("ShopPanel").GetComponent<ShopPanelController>();
+			com.fenbenix.td.model.Profile profile = ProfileManager.Instance.Profile;
+			MediumCardController offer = ShopCard(shop, Cards.L_Air_tower);
+			Assert.True(offer.SpecialOfferVisible);
+			int silver = profile.Silver, price = offer.Card.Params.PriceInShop;
+			Assert.Equal(200, price);
+
+			UICamera.Click(offer.gameObject);
+			UICamera.Click(Open<TradeDialogController>().buttonRight.gameObject);
+			Engine.Frame();
+			Assert.Equal(silver - price, profile.Silver);
+			Assert.Empty(profile.PersonalShop);
+			Assert.DoesNotContain(shop.boosters.Items, i => i.GetComponent<MediumCardController>().Card.Key == Cards.L_Air_tower);
+
+			// Stone_tower costs more than is left: the dialog says so, and its Shop button opens the Money tab.
+			int cards = profile.CurrentCollection.Count;
+			UICamera.Click(ShopCard(shop, Cards.Stone_tower).gameObject);
+			TradeDialogController dialog = Open<TradeDialogController>();
+			Assert.Equal(Localization.instance.Get("#NOT_ENOUGHT_SILVER"), dialog.messageLabel.text);
+			UICamera.Click(dialog.buttonRight.gameObject);
+			Shown(shop.shopTabControl.panelManager, "Money");
+			Assert.Equal(silver - price, profile.Silver);
+			Assert.Equal(cards, profile.CurrentCollection.Count);
+			Assert.Empty(Errors);
+
+			Engine.Reset();
+			StartTests.Boot();
+			Assert.Equal(silver - price, ProfileManager.Instance.Profile.Silver);
+			Assert.Contains(ProfileManager.Instance.Profile.CurrentCollection.Values, c => c.Key == Cards.L_Air_tower);
+			Assert.Empty(ProfileManager.Instance.Profile.PersonalShop);
 		}
 
 		/// <summary>
