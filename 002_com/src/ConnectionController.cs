@@ -190,7 +190,8 @@ public partial class ConnectionController : UnityEngine.MonoBehaviour
 	/// "GUICamera" with its card popup: the secondary menu (empty at start) with the panels that
 	/// open over the map, the main menu's other panels, the title over the menu, and the menu's
 	/// root with MenuInitPanel, which picks the menu's first panel from the panel the game saved
-	/// (LevelManager.SavePanelState) before the menus start. The menu's own cursor goes with it.
+	/// (LevelManager.SavePanelState) before the menus start, and NGUI's UIRoot, whose scale the
+	/// forge's fuse animation reads. The menu's own cursor goes with it.
 	/// </summary>
 	private static void CreateMenuInitPanel()
 	{
@@ -214,6 +215,7 @@ public partial class ConnectionController : UnityEngine.MonoBehaviour
 		MenuTitle(Child(menu, "Title"), screens.Main);
 		SceneObject<MenuInitPanel>("UI Root", m =>
 		{
+			m.gameObject.AddComponent<UIRoot>();
 			m.mainMenu = screens.Main;
 			m.secondaryMenu = screens.Secondary;
 			screens.Camera.transform.parent = m.transform;

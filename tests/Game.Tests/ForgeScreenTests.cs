@@ -10,7 +10,7 @@ using static Game.Tests.MenuScreens2Tests;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The forge's fuse sub-panel, built as its prefab gives it, reached by its clicks.
+	/// The forge's fuse sub-panel of the menu that the start built, reached by clicks from the boot.
 	/// </summary>
 	public class ForgeScreenTests : EngineFixture
 	{
@@ -79,21 +79,6 @@ namespace Game.Tests
 			return selector;
 		}
 
-		/// <summary>
-		/// The fuse animation: the main card's place, the six cards' places, the effects.
-		/// </summary>
-		static GameObject FuseAnimation(GameObject infoCard, GameObject mediumCard)
-		{
-			GameObject anim = Template("FuseAnimation");
-			FuseAnimationController controller = anim.AddComponent<FuseAnimationController>();
-			controller.infoCardPrefab = infoCard;
-			controller.mediumCardPrefab = mediumCard;
-			controller.mediumCardPositions = Slots("Pos", anim.transform, 6);
-			controller.mainCardContainer = Slots("Main", anim.transform, 1)[0];
-			Fill(controller);
-			return anim;
-		}
-
 		internal static void Pick(CardSelector selector, params Card[] cards)
 		{
 			foreach (GameObject item in selector.listSelector.Items)
@@ -107,65 +92,68 @@ namespace Game.Tests
 			selector.PressOK();
 		}
 
-		[Fact]
-		public void TheFuseScreenFusesTheChosenCardsIntoTheBufferAndTheSourcesGo()
+		/// <summary>
+		/// The forge's card selector, which the start built.
+		/// </summary>
+		internal static CardSelector ForgeSelector
 		{
-			Boot();
-			if (GameObject.Find("GUICamera") == null)
-			{
-				new GameObject("GUICamera");
-			}
-			CardSelector selector = Selector();
-			GameObject infoCard = InfoCardTemplate();
-			GameObject mediumCard = MediumCard("MediumCard");
-			InfoCardController popup = InfoCard();
-			FuseController fuse = null;
-			UIPanelController fusePanel = Panel("FusePanel");
-			UIPanelController forge = Panel("ForgePanel", go =>
-			{
-				fusePanel.transform.parent = go.transform;
-				fuse = Build<FuseController>("Fuse", fusePanel.transform, f =>
-				{
-					f.infoCardPrefab = infoCard;
-					f.infoCardPos = Slots("InfoPos", f.transform, 1)[0];
-					f.mediumCardPrefab = mediumCard;
-					f.slotPosList = Slots("Slot", f.transform, 6);
-					f.framesList = Slots("Frame", f.transform, 6).Select(t => t.gameObject.AddComponent<UISprite>()).ToArray();
-					f.scController = selector;
-					// The buttons: their image button and collider, and the fuse as their target.
-					f.changeButton1 = Build<UIButtonMessage>("ChangeButton1", f.transform, null);
-					f.changeButton2 = Build<UIButtonMessage>("ChangeButton2", f.transform, null);
-					foreach (UIButtonMessage button in new[] { f.changeButton1, f.changeButton2 })
-					{
-						button.gameObject.AddComponent<UIImageButton>();
-						button.gameObject.AddComponent<BoxCollider>();
-						button.target = f.gameObject;
-						button.functionName = "changeButtonHandler";
-					}
-					f.splitButton = Build<UIButton>("SplitButton", f.transform, b => b.gameObject.AddComponent<BoxCollider>());
-					f.panelController = go.GetComponent<UIPanelController>();
-					f.thisPanelController = fusePanel;
-					f.infoCardController = popup;
-					f.animPrefab = FuseAnimation(infoCard, mediumCard);
-					f.statsInfoBarPrefab = Template("StatsInfoBar");
-					Fill(f.statsInfoBarPrefab.AddComponent<StatsInfoBarController>());
-				});
-			});
-			UIPanelManager menu = Menu(Panel("PlayMenuPanel"), forge);
-			fuse.panelManager = menu;
-			Engine.Frame();
+			get { return Find("ForgePanel/CardSelector").GetComponent<CardSelector>(); }
+		}
 
-			Go(menu, "ForgePanel");
+		/// <summary>
+		/// The cards the forge's selector lists.
+		/// </summary>
+		internal static Card[] Listed()
+		{
+			return ForgeSelector.listSelector.Items.Where(i => i.activeSelf).Select(i => i.GetComponent<MediumCardController>().Card).ToArray();
+		}
+
+		/// <summary>
+		/// The player's picks in the forge's selector: a click on each card's item, then on OK.
+		/// </summary>
+		internal static void Choose(params Card[] cards)
+		{
+			foreach (GameObject item in ForgeSelector.listSelector.Items.ToArray())
+			{
+				if (cards.Contains(item.GetComponent<MediumCardController>().Card))
+				{
+					UICamera.Click(item);
+				}
+			}
+			Click("ForgePanel/CardSelector/OkButton");
+		}
+
+		/// <summary>
+		/// The forge's sub-panels' manager, which the start built.
+		/// </summary>
+		internal static UIPanelManager ForgeTabs
+		{
+			get { return Find("ForgePanel/Tabs").GetComponent<UIPanelManager>(); }
+		}
+
+		/// <summary>
+		/// The card popup of the menu that the start built.
+		/// </summary>
+		internal static InfoCardController Popup
+		{
+			get { return GameObject.Find("GUICamera").transform.FindChild("InfoCardPrefab").GetComponent<InfoCardController>(); }
+		}
+
+		[Fact]
+		public void TheFuseScreenFusesTheChosenCardsIntoTheBufferAndTheSourcesGoWhichTheNextStartReads()
+		{
+			OpenOverMap("ForgeButton", "ForgePanel");
+			Shown(ForgeTabs, "FusePanel");
 			Card main = Profile.CurrentCollection.Values.First(c => c.Params.Category == CardCategories.Tower && c.Params.Rarity != CardRarity.None);
-			Click(fuse.changeButton1);
-			Pick(selector, main);
-			Click(fuse.changeButton2);
+			Click("FusePanel/ChangeButton1");
+			Choose(main);
+			Click("FusePanel/ChangeButton2");
 			// Cards that add fuse power (Normal cards add none).
-			Card[] fuel = selector.listSelector.Items.Select(i => i.GetComponent<MediumCardController>().Card).Where(c => c != null && c.Params.FusePower > 0).Take(2).ToArray();
+			Card[] fuel = Listed().Where(c => c != null && c.Params.FusePower > 0).Take(2).ToArray();
 			Assert.NotEmpty(fuel);
-			Pick(selector, fuel);
-			Assert.True(fuse.splitButton.isEnabled);
-			fuse.splitButtonHandler(fuse.splitButton.gameObject);
+			Choose(fuel);
+			Assert.True(Find("FusePanel/FuseSplitButton").GetComponent<UIButton>().isEnabled);
+			Click("FusePanel/FuseSplitButton");
 			Click(OpenBox().buttonRight);
 			Engine.Frame();
 
@@ -173,7 +161,15 @@ namespace Game.Tests
 			Assert.All(fuel, c => Assert.DoesNotContain(c.Id, Profile.CurrentCollection.Keys));
 			Card fused = Profile.BufferCollection.Values.Single(c => c.Key == main.Key);
 			Assert.True(fused.FuseLevel > main.FuseLevel);
+			// The animation plays out; the popup then shows the fused card to collect.
+			Assert.True(Engine.RunUntil(() => Popup.gameObject.activeSelf && Popup.CurrentCard == fused, 2000), "the fused card was not shown");
+			Assert.True(Popup.collectButton.IsVisible);
 			Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
+
+			Engine.Reset();
+			StartTests.Boot();
+			Assert.Equal(fused.FuseLevel, Profile.BufferCollection[fused.Id].FuseLevel);
+			Assert.False(Profile.CurrentCollection.ContainsKey(main.Id));
 		}
 	}
 }
