@@ -11,127 +11,23 @@ using static Game.Tests.ForgeScreenTests;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The card popup's forge buttons, from the collection screen to the forge's fuse and evolution
-	/// sub-panels, and the achievements screen's paging arrows; built as their prefabs give them.
+	/// The card popup's forge buttons, to the fuse and evolution sub-panels of the forge that the
+	/// start built, and the achievements screen's paging arrows, built as their prefabs give them.
 	/// </summary>
 	public class ForgePopupTests : EngineFixture
 	{
 		static Profile Profile { get { return ProfileManager.Instance.Profile; } }
 
 		/// <summary>
-		/// A button that sends its screen's handler with itself.
+		/// From the boot, the map; the card popup of the menu that the start built is shown on the
+		/// profile's card as the collection's deck slot shows it (the collection screen is not
+		/// built here).
 		/// </summary>
-		static GameObject SendingButton(string name, MonoBehaviour screen, string handler)
+		static InfoCardController ShowInPopup(string cardId)
 		{
-			var button = new GameObject(name);
-			button.transform.parent = screen.transform;
-			button.AddComponent<BoxCollider>();
-			UIButtonMessage message = button.AddComponent<UIButtonMessage>();
-			message.target = screen.gameObject;
-			message.functionName = handler;
-			return button;
-		}
-
-		/// <summary>
-		/// The forge's fuse sub-panel, on the panel's object: the main card's place, the six slots,
-		/// the two change buttons.
-		/// </summary>
-		static FuseController Fuse(UIPanelController forge, CardSelector selector, GameObject infoCard, InfoCardController popup)
-		{
-			FuseController fuse = null;
-			Panel("FusePanel", go =>
-			{
-				FuseController f = fuse = go.AddComponent<FuseController>();
-				f.infoCardPrefab = infoCard;
-				f.infoCardPos = Slots("InfoPos", f.transform, 1)[0];
-				f.mediumCardPrefab = MediumCard("MediumCard");
-				f.slotPosList = Slots("Slot", f.transform, 6);
-				f.framesList = Slots("Frame", f.transform, 6).Select(t => t.gameObject.AddComponent<UISprite>()).ToArray();
-				f.scController = selector;
-				f.changeButton1 = SendingButton("ChangeButton1", f, "changeButtonHandler").GetComponent<UIButtonMessage>();
-				f.changeButton2 = SendingButton("ChangeButton2", f, "changeButtonHandler").GetComponent<UIButtonMessage>();
-				f.changeButton1.gameObject.AddComponent<UIImageButton>();
-				f.splitButton = Build<UIButton>("SplitButton", f.transform, b => b.gameObject.AddComponent<BoxCollider>());
-				f.panelController = forge;
-				f.thisPanelController = go.GetComponent<UIPanelController>();
-				f.infoCardController = popup;
-				Fill(f);
-			}).transform.parent = forge.transform;
-			return fuse;
-		}
-
-		/// <summary>
-		/// The forge's evolution sub-panel, on the panel's object: the two card places, the slot
-		/// buttons, the split button.
-		/// </summary>
-		static EvolutionController Evolution(UIPanelController forge, CardSelector selector, GameObject infoCard, InfoCardController popup)
-		{
-			EvolutionController evol = null;
-			Panel("EvolutionPanel", go =>
-			{
-				EvolutionController e = evol = go.AddComponent<EvolutionController>();
-				e.infoCardPrefab = infoCard;
-				e.infoCard1Pos = Slots("InfoPos1", e.transform, 1)[0];
-				e.infoCard2Pos = Slots("InfoPos2", e.transform, 1)[0];
-				e.scController = selector;
-				e.evolChangeButton1Big = SendingButton("EvolChangeButton1Big", e, "changeButtonHandler").GetComponent<UIButtonMessage>();
-				e.evolChangeButton2 = SendingButton("EvolChangeButton2", e, "changeButtonHandler");
-				e.evolChangeButton2Big = SendingButton("EvolChangeButton2Big", e, "changeButtonHandler");
-				e.evolChangeButton2Big.AddComponent<UISprite>();
-				e.splitButton = Build<UIButton>("SplitButton", e.transform, b => b.gameObject.AddComponent<BoxCollider>());
-				e.panelController = forge;
-				e.thisPanelController = go.GetComponent<UIPanelController>();
-				e.infoCardController = popup;
-				Fill(e);
-			}).transform.parent = forge.transform;
-			return evol;
-		}
-
-		/// <summary>
-		/// The collection screen, whose deck slots open the card popup, and the menu with the forge,
-		/// whose fuse and evolution sub-panels are the tabs of a panel manager of its own; the
-		/// popup's forge is that forge.
-		/// </summary>
-		static PanelCollectionController OpenCollection()
-		{
-			CardSelector selector = Selector();
-			GameObject infoCard = InfoCardTemplate();
-			// The slots' cards are shown and hidden by their screen only: a slot card hidden by its
-			// screen's Start before its own Start would otherwise hide itself once first shown.
-			infoCard.GetComponent<InfoCardController>().hideOnStart = false;
-			// The card popup of the menu that the start built.
-			InfoCardController popup = GameObject.Find("GUICamera").transform.FindChild("InfoCardPrefab").GetComponent<InfoCardController>();
-			ForgePanelController forge = null;
-			UIPanelController forgePanel = Panel("ForgePanel", go =>
-			{
-				UIPanelController self = go.GetComponent<UIPanelController>();
-				forge = go.AddComponent<ForgePanelController>();
-				forge.fuseController = Fuse(self, selector, infoCard, popup);
-				forge.evolController = Evolution(self, selector, infoCard, popup);
-				UIPanelController[] tabs = { forge.fuseController.GetComponent<UIPanelController>(), forge.evolController.GetComponent<UIPanelController>() };
-				Build<UIPanelManager>("Tabs", go.transform, m => m.panels = tabs);
-			});
-			popup.forge = forge;
-			// A deck slot: its art and price field under the root.
-			GameObject slot = Template("ViewDeckItem");
-			var item = slot.AddComponent<ViewDeckItem>();
-			item.mainSprite = Sprite("Main", slot.transform);
-			item.price = Build<IconTextFieldController>("Price", slot.transform, null);
-			Fill(item);
-			// The collection screen, as CollectionScreensTests builds it.
-			PanelCollectionController collection = Build<PanelCollectionController>("CollectionPanel", null, c =>
-			{
-				c.deckView = Build<DeckPanelViewController>("Deck", c.transform, d =>
-				{
-					d.ViewCardItemPref = slot;
-					d.gameObject.AddComponent<EqualizationStruct>();
-				});
-				c.dragCard = Build<DragCardController>("DragCard", c.transform, d => d.viewDeckItemPrefab = slot);
-				c.infoCardController = popup;
-			});
-			Menu(Panel("PlayMenuPanel"), forgePanel);
-			Engine.Frame();
-			return collection;
+			InfoCardController popup = Popup;
+			popup.Show(Profile.CurrentCollection[cardId], InfoCardController.InfoCardModes.CollectionMode);
+			return popup;
 		}
 
 		/// <summary>
@@ -145,23 +41,16 @@ namespace Game.Tests
 			return tabs.CurrentPanel;
 		}
 
-		static ViewDeckItem DeckSlot(PanelCollectionController collection, string cardId)
-		{
-			return collection.deckView.hashCardsLists.Single(s => s.cardItem != null && s.cardItem.Id == cardId);
-		}
-
 		[Fact]
 		public void ThePopupsFuseButtonOpensTheForgesFuseWithTheCardAsItsTarget()
 		{
-			Boot();
+			OpenMap();
 			// The forge opens at the fourth level (the data has two): the console's open-all switch.
 			Profile.openAllPanels = true;
-			PanelCollectionController collection = OpenCollection();
-			InfoCardController popup = collection.infoCardController;
 			// Frost_tower: a rare tower, with other towers to fuse into it.
 			Card card = Profile.CurrentCollection["c3"];
 
-			UICamera.Click(DeckSlot(collection, "c3").gameObject);
+			InfoCardController popup = ShowInPopup("c3");
 			Assert.Same(card, popup.CurrentCard);
 			Assert.True(popup.fuseButton.IsVisible);
 			Click(popup.fuseButton);
@@ -179,16 +68,14 @@ namespace Game.Tests
 		[Fact]
 		public void ThePopupsEvolButtonOpensTheForgesEvolutionWithTheCardInSlotOne()
 		{
-			Boot();
+			OpenMap();
 			Profile.openAllPanels = true;
 			// A second Stone_tower from the shop, so the profile's Stone_tower can evolve.
 			ITransaction bought = ProfileManager.Instance.BuyCard(Profile.GeneralShop["Stone_tower"]);
 			Assert.True(bought.IsDone && bought.Error == null);
-			PanelCollectionController collection = OpenCollection();
-			InfoCardController popup = collection.infoCardController;
 			Card card = Profile.CurrentCollection["c2"];
 
-			UICamera.Click(DeckSlot(collection, "c2").gameObject);
+			InfoCardController popup = ShowInPopup("c2");
 			Assert.True(popup.evolButton.IsVisible);
 			Click(popup.evolButton);
 			Assert.False(popup.gameObject.activeSelf);
@@ -205,13 +92,11 @@ namespace Game.Tests
 		[Fact]
 		public void TheForgeButtonsShowOnlyForACardThatAllowsTheActionWithTheForgeOpenAndEvolvingALoneCopyOnlySaysSo()
 		{
-			Boot();
-			PanelCollectionController collection = OpenCollection();
-			InfoCardController popup = collection.infoCardController;
+			OpenMap();
 			Func<string, bool[]> shown = id =>
 			{
-				UICamera.Click(DeckSlot(collection, id).gameObject);
-				return new[] { popup.fuseButton.IsVisible, popup.evolButton.IsVisible };
+				InfoCardController p = ShowInPopup(id);
+				return new[] { p.fuseButton.IsVisible, p.evolButton.IsVisible };
 			};
 
 			// The forge is shut at the start: no forge button even for a card that allows both.
@@ -224,7 +109,7 @@ namespace Game.Tests
 			Assert.Equal(new[] { false, false }, shown("c4"));
 
 			// The only Shoot_tower has no copy to evolve with: a message, and the popup stays.
-			shown("c1");
+			InfoCardController popup = ShowInPopup("c1");
 			Click(popup.evolButton);
 			Assert.Equal(Localization.instance.Get("#FORGE_ERROR"), OpenBox().messageLabel.text);
 			Assert.True(popup.gameObject.activeSelf);
