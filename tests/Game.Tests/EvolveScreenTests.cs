@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using com.fenbenix.td.core;
+using com.fenbenix.td.map;
 using com.fenbenix.td.model;
 using com.fenbenix.td.transaction;
 using UnityEngine;
@@ -11,97 +13,29 @@ using static Game.Tests.ForgeScreenTests;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The forge's evolve sub-panel, built as its prefab gives it, reached by its clicks.
+	/// The forge's evolution sub-panel of the menu that the start built, reached by clicks from the
+	/// boot, and a tower card evolved there in a level.
 	/// </summary>
 	public class EvolveScreenTests : EngineFixture
 	{
 		static Profile Profile { get { return ProfileManager.Instance.Profile; } }
 
 		/// <summary>
-		/// A slot button: its name tells the screen which slot it fills; it sends the screen's handler.
+		/// The evolution sub-panel, which the start built.
 		/// </summary>
-		static GameObject SlotButton(string name, EvolutionController evol)
+		static EvolutionController Evol
 		{
-			var button = new GameObject(name);
-			button.transform.parent = evol.transform;
-			button.AddComponent<BoxCollider>();
-			UIButtonMessage message = button.AddComponent<UIButtonMessage>();
-			message.target = evol.gameObject;
-			message.functionName = "changeButtonHandler";
-			return button;
+			get { return Find("ForgePanel/EvolutionPanel").GetComponent<EvolutionController>(); }
 		}
 
 		/// <summary>
-		/// The evolution animation: the two cards it shows; its clip's end event calls OnEndAnimation.
+		/// From the boot, the map's ForgeButton opens the forge, whose tab opens its evolution.
 		/// </summary>
-		static GameObject EvolveAnimation()
+		static void OpenEvolveScreen()
 		{
-			GameObject anim = Template("EvolveAnimation");
-			EvolvAnimController controller = anim.AddComponent<EvolvAnimController>();
-			controller.infoCardSlot1 = Build<InfoCardController>("Card1", anim.transform, i => { i.cardSprite = Sprite("CardSprite", i.transform); i.creepSprite = Sprite("CreepSprite", i.transform); });
-			controller.infoCardSlot2 = Build<InfoCardController>("Card2", anim.transform, i => { i.cardSprite = Sprite("CardSprite", i.transform); i.creepSprite = Sprite("CreepSprite", i.transform); });
-			Fill(controller);
-			return anim;
-		}
-
-		/// <summary>
-		/// The menu with the forge, whose evolve sub-panel holds the two card places, the slot
-		/// buttons, the split button, the forecast and the card selector; the forge is opened.
-		/// </summary>
-		static EvolutionController OpenEvolveScreen()
-		{
-			if (GameObject.Find("GUICamera") == null)
-			{
-				new GameObject("GUICamera");
-			}
-			CardSelector selector = Selector();
-			GameObject infoCard = InfoCardTemplate();
-			InfoCardController popup = InfoCard();
-			EvolutionController evol = null;
-			UIPanelController evolPanel = Panel("EvolutionPanel");
-			UIPanelController forge = Panel("ForgePanel", go =>
-			{
-				evolPanel.transform.parent = go.transform;
-				evol = Build<EvolutionController>("Evolution", evolPanel.transform, e =>
-				{
-					e.infoCardPrefab = infoCard;
-					e.infoCard1Pos = Slots("InfoPos1", e.transform, 1)[0];
-					e.infoCard2Pos = Slots("InfoPos2", e.transform, 1)[0];
-					e.scController = selector;
-					e.evolChangeButton1Big = SlotButton("EvolChangeButton1Big", e).GetComponent<UIButtonMessage>();
-					// The small change button by the filled slot one (the big one is then disabled).
-					SlotButton("EvolChangeButton1", e);
-					e.evolChangeButton2 = SlotButton("EvolChangeButton2", e);
-					e.evolChangeButton2Big = SlotButton("EvolChangeButton2Big", e);
-					e.evolChangeButton2Big.AddComponent<UISprite>();
-					e.splitButton = Build<UIButton>("SplitButton", e.transform, b =>
-					{
-						b.gameObject.AddComponent<BoxCollider>();
-						UIButtonMessage message = b.gameObject.AddComponent<UIButtonMessage>();
-						message.target = e.gameObject;
-						message.functionName = "splitButtonHandler";
-					});
-					e.panelController = go.GetComponent<UIPanelController>();
-					e.thisPanelController = evolPanel;
-					e.infoCardController = popup;
-					e.animPrefab = EvolveAnimation();
-					e.statsInfoBarPrefab = Template("StatsInfoBar");
-					Fill(e.statsInfoBarPrefab.AddComponent<StatsInfoBarController>());
-				});
-			});
-			UIPanelManager menu = Menu(Panel("PlayMenuPanel"), forge);
-			evol.panelManager = menu;
-			Engine.Frame();
-			Go(menu, "ForgePanel");
-			return evol;
-		}
-
-		/// <summary>
-		/// The cards the selector lists.
-		/// </summary>
-		static Card[] Listed(EvolutionController evol)
-		{
-			return evol.scController.listSelector.Items.Where(i => i.activeSelf).Select(i => i.GetComponent<MediumCardController>().Card).ToArray();
+			OpenOverMap("ForgeButton", "ForgePanel");
+			Click("ForgePanel/Tabs/EvolutionTab");
+			Shown(ForgeTabs, "EvolutionPanel");
 		}
 
 		/// <summary>
@@ -114,37 +48,48 @@ namespace Game.Tests
 			return Profile.CurrentCollection[(bought.GetResult() as ReturnActionResult).Return];
 		}
 
+		/// <summary>
+		/// The two cards put in the slots by their big change buttons, the split button and the
+		/// dialog's Yes clicked.
+		/// </summary>
+		static void Evolve(Card first, Card second)
+		{
+			Click("EvolutionPanel/EvolChangeButton1Big");
+			Choose(first);
+			Click("EvolutionPanel/EvolChangeButton2Big");
+			Choose(second);
+			Click("EvolutionPanel/EvolSplitButton");
+			Click(OpenBox().buttonRight);
+		}
+
 		[Fact]
 		public void TheEvolveScreenEvolvesTheTwoChosenCopiesIntoTheBufferTakesTheSilverAndSaves()
 		{
-			Boot();
+			OpenEvolveScreen();
 			Card first = Profile.CurrentCollection["c2"];
 			Card second = BuySecondCopy();
 			Assert.True(Profile.CanEvolution(first));
 			var sent = new List<ServerActionTypes>();
 			ProfileManager.Instance.TransactionCreated += t => sent.Add(t.Action.Type);
-			EvolutionController evol = OpenEvolveScreen();
 			int silver = Profile.Silver;
 
-			Click(evol.evolChangeButton1Big);
-			Pick(evol.scController, first);
-			Click(evol.evolChangeButton2Big.transform);
-			Pick(evol.scController, second);
-			int price = int.Parse(evol.moneyLabel.text);
+			Click("EvolutionPanel/EvolChangeButton1Big");
+			Choose(first);
+			Click("EvolutionPanel/EvolChangeButton2Big");
+			Choose(second);
+			int price = int.Parse(Evol.moneyLabel.text);
 			Assert.True(price > 0);
-			Click(evol.splitButton);
+			Click("EvolutionPanel/EvolSplitButton");
 			Click(OpenBox().buttonRight);
-			Engine.Frame();
-			// The animation's clip ends with its event.
-			evol.panelController.GetComponentInChildren<EvolvAnimController>().SendMessage("OnEndAnimation");
+			// The animation's clip ends with its event, which sends the evolution.
+			Assert.True(Engine.RunUntil(() => sent.Contains(ServerActionTypes.EvolCard), 200), "the animation did not end");
 			Engine.Frame();
 
-			Assert.Contains(ServerActionTypes.EvolCard, sent);
 			Assert.DoesNotContain(first.Id, Profile.CurrentCollection.Keys);
 			Assert.DoesNotContain(second.Id, Profile.CurrentCollection.Keys);
 			Card evolved = Profile.BufferCollection.Values.Single(c => c.Key == first.Key);
 			Assert.Equal(2, evolved.EvolLevel);
-			Assert.Same(evolved, evol.infoCardController.CurrentCard);
+			Assert.Same(evolved, Evol.infoCardController.CurrentCard);
 			Assert.Equal(silver - price, Profile.Silver);
 			Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
 
@@ -163,61 +108,105 @@ namespace Game.Tests
 		[Fact]
 		public void SlotOneOffersTheEvolvableTowersAndMagicAndSlotTwoOnlyTheOtherCopiesOfSlotOnesCard()
 		{
-			Boot();
+			OpenEvolveScreen();
 			Card copy = BuySecondCopy();
-			EvolutionController evol = OpenEvolveScreen();
 
 			// Level-0 cards (AOE_magic) and enchants are not offered.
-			Click(evol.evolChangeButton1Big);
-			Assert.Equal(new[] { "c1", "c2", "c3", copy.Id }.OrderBy(id => id), Listed(evol).Select(c => c.Id).OrderBy(id => id));
-			Pick(evol.scController, Profile.CurrentCollection["c2"]);
-			Click(evol.evolChangeButton2Big.transform);
-			Assert.Equal(new[] { copy }, Listed(evol));
-			Pick(evol.scController);
+			Click("EvolutionPanel/EvolChangeButton1Big");
+			Assert.Equal(new[] { "c1", "c2", "c3", copy.Id }.OrderBy(id => id), Listed().Select(c => c.Id).OrderBy(id => id));
+			Choose(Profile.CurrentCollection["c2"]);
+			Click("EvolutionPanel/EvolChangeButton2Big");
+			Assert.Equal(new[] { copy }, Listed());
+			Choose();
 
 			// A card with no second copy: slot two has nothing to offer and says so.
-			Assert.False(evol.evolChangeButton1Big.enabled);
-			Click(evol.transform.FindChild("EvolChangeButton1"));
-			Pick(evol.scController, Profile.CurrentCollection["c1"]);
-			Click(evol.evolChangeButton2Big.transform);
+			Assert.False(Evol.evolChangeButton1Big.enabled);
+			Click("EvolutionPanel/EvolChangeButton1");
+			Choose(Profile.CurrentCollection["c1"]);
+			Click("EvolutionPanel/EvolChangeButton2Big");
 			Assert.Equal(Localization.instance.Get("#FORGE_ERROR"), OpenBox().messageLabel.text);
 			Click(OpenBox().buttonCenter);
 			Engine.Frame();
-			Assert.False(evol.splitButton.isEnabled);
+			Assert.False(Evol.splitButton.isEnabled);
 			Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
 		}
 
 		[Fact]
 		public void TheSplitButtonWaitsForBothSlotsAndWithTooLittleSilverOnlySaysSo()
 		{
-			Boot();
+			OpenEvolveScreen();
 			Card first = Profile.CurrentCollection["c2"];
 			Card second = BuySecondCopy();
-			EvolutionController evol = OpenEvolveScreen();
 
-			Click(evol.evolChangeButton1Big);
-			Pick(evol.scController, first);
-			Assert.False(evol.splitButton.isEnabled);
-			evol.splitButtonHandler(evol.splitButton.gameObject);
+			Click("EvolutionPanel/EvolChangeButton1Big");
+			Choose(first);
+			Assert.False(Evol.splitButton.isEnabled);
+			Click("EvolutionPanel/EvolSplitButton");
 			Assert.Equal(0, OpenBoxes());
 
-			Click(evol.evolChangeButton2Big.transform);
-			Pick(evol.scController, second);
-			Assert.True(evol.splitButton.isEnabled);
+			Click("EvolutionPanel/EvolChangeButton2Big");
+			Choose(second);
+			Assert.True(Evol.splitButton.isEnabled);
 			// One silver short; the silver is checked when the slot is filled, so slot two is changed again.
-			Profile.Silver = int.Parse(evol.moneyLabel.text) - 1;
-			Click(evol.evolChangeButton2.transform);
-			Pick(evol.scController, second);
-			Click(evol.splitButton);
+			Profile.Silver = int.Parse(Evol.moneyLabel.text) - 1;
+			Click("EvolutionPanel/EvolChangeButton2");
+			Choose(second);
+			Click("EvolutionPanel/EvolSplitButton");
 			Assert.Equal(Localization.instance.Get("#EVOL_NOT_ENOUGH_SILVER"), OpenBox().messageLabel.text);
 			Click(OpenBox().buttonCenter);
 			Engine.Frame();
 
-			Assert.Null(evol.panelController.GetComponentInChildren<EvolvAnimController>());
+			Assert.Null(Find("ForgePanel").GetComponentInChildren<EvolvAnimController>());
 			Assert.True(Profile.CurrentCollection.ContainsKey(first.Id) && Profile.CurrentCollection.ContainsKey(second.Id));
 			Assert.DoesNotContain(Profile.BufferCollection.Values, c => c.Key == first.Key);
-			Assert.Equal(int.Parse(evol.moneyLabel.text) - 1, Profile.Silver);
+			Assert.Equal(int.Parse(Evol.moneyLabel.text) - 1, Profile.Silver);
 			Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
+		}
+
+		[Fact]
+		public void ATowerCardEvolvedInTheForgeAndPutInTheDeckGivesInALevelATowerTheTowerMenuUpgrades()
+		{
+			OpenEvolveScreen();
+			// Two Shoot_towers besides the deck's (c1), from the game's console.
+			ConsoleManager console = HostConsole.Create();
+			HostConsole.Type(console, "addcard Shoot_tower");
+			HostConsole.Type(console, "addcard Shoot_tower");
+			Card[] copies = Profile.CurrentCollection.Values.Where(c => c.Key == Cards.Shoot_tower && c.Id != "c1").ToArray();
+			Assert.Equal(2, copies.Length);
+
+			Evolve(copies[0], copies[1]);
+			InfoCardController popup = Popup;
+			Assert.True(Engine.RunUntil(() => popup.gameObject.activeSelf && popup.CurrentCard != null && popup.CurrentCard.Key == Cards.Shoot_tower, 200), "the evolved card was not shown");
+			Assert.Equal(2, popup.CurrentCard.EvolLevel);
+			// Its Collect takes the card into the collection; the deck keeps c1.
+			Click(popup.collectButton);
+			Assert.True(Engine.RunUntil(() => !popup.gameObject.activeSelf, 100));
+			Card evolved = Profile.CurrentCollection.Values.Single(c => c.Key == Cards.Shoot_tower && c.EvolLevel == 2);
+			Assert.False(Profile.CardInDeck(evolved));
+			// Put in the deck's first tower slot, as the collection does.
+			DeckSlot slot = Profile.GetDeckSlot(CardCategories.Tower, 0);
+			slot.CardId = evolved.Id;
+			Assert.True(ProfileManager.Instance.ChangedDeck(CardCategories.Tower, slot).Error == null);
+			Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
+
+			// The next start reads the deck back; its tower, dragged from the deck bar onto a tile.
+			Engine.Reset();
+			LevelSessionTests.LoadL1();
+			DeckBarTests.Play();
+			SessionDeckCardUIButton card = DeckBarTests.Bar(CardCategories.Tower).DeckCards.Single(c => c.cardItem.Key == Cards.Shoot_tower);
+			Assert.Equal(evolved.Id, card.cardItem.Id);
+			GameObject tile = GameObject.Find("t_2_0");
+			UICamera.Drag(card.gameObject, new Vector2(0, 60), tile);
+			BaseTowerEntity tower = Assert.IsType<BaseTowerEntity>(tile.GetComponent<MapWaypointEntity>().occupiedBy);
+			Assert.Equal(2, tower.CardItem.EvolLevel);
+
+			// The tower menu's upgrade button upgrades it.
+			UICamera.Click(tile);
+			Transform upgrade = GameObject.Find("TowerUpgradePanel").GetComponentsInChildren<Transform>(true).First(t => t.name == "UpgradeButton");
+			Assert.True(upgrade.GetComponent<BoxCollider>().enabled);
+			UICamera.Click(upgrade.gameObject);
+			Assert.Equal(0, tower.UpgradeLevel);
+			Assert.Empty(Errors);
 		}
 	}
 }
