@@ -1,4 +1,5 @@
 // The host's side of the player: the cheat console object as the scene holds it, typing a line into it, and the mouse's click on an object.
+using System.Linq;
 using UnityEngine;
 
 public static class HostConsole
@@ -26,21 +27,32 @@ public static class HostConsole
 
 	/// <summary>
 	/// The mouse's click, as NGUI delivers it, on the first active object whose path in the scene
-	/// ends with the given one ("PlayMenuPanel/PlayButton"); false if there is none.
+	/// ends with the given one ("PlayMenuPanel/PlayButton"), once no menu is switching its panels:
+	/// a click typed ahead waits for it, up to 20 simulated seconds; false if it never comes.
 	/// </summary>
 	public static bool Click(string path)
+	{
+		for (int frame = 0; frame < 400; frame++, Engine.Frame())
+		{
+			GameObject go = Find(path);
+			if (go != null && !Object.FindObjectsOfType<UIPanelManager>().Any(m => m.Changing))
+			{
+				UICamera.Click(go);
+				return true;
+			}
+		}
+		return false;
+	}
+
+	static GameObject Find(string path)
 	{
 		foreach (Transform t in Object.FindObjectsOfType<Transform>())
 		{
 			string full = t.name;
 			for (Transform p = t.parent; p != null; p = p.parent) full = p.name + "/" + full;
-			if (t.gameObject.activeInHierarchy && (full == path || full.EndsWith("/" + path)))
-			{
-				UICamera.Click(t.gameObject);
-				return true;
-			}
+			if (t.gameObject.activeInHierarchy && (full == path || full.EndsWith("/" + path))) return t.gameObject;
 		}
-		return false;
+		return null;
 	}
 
 	static GameObject Child(GameObject parent, string name)
