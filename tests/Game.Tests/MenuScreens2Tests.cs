@@ -67,15 +67,14 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// Boots into the play menu, whose Play opens the map (the first play's comics seen before).
+		/// Boots into the play menu, whose Play opens the map (the first play's comics seen before,
+		/// the first start's daily bonus taken before), and waits until the map has settled with no
+		/// panel over it.
 		/// </summary>
 		internal static void OpenMap()
 		{
 			Boot();
-			Shown(MainMenu, "PlayMenuPanel");
-			ProfileManager.Instance.Profile.Set("FirstPlay", false);
-			Click("PlayMenuPanel/PlayButton");
-			Shown(MainMenu, "LevelSelectPanel");
+			LevelMapTests.Enter();
 		}
 
 		/// <summary>
