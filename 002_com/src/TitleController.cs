@@ -63,8 +63,9 @@ public class TitleController : MonoBehaviour
     void SwitchTab(object sender, EventArgs ar)
     {
         // The localisation key is "#" plus the panel name in upper case, e.g. panel "Shop" reads
-        // "#SHOP".
-        SetTitleString(Localization.instance.Get("#"+panelManager.CurrentPanel.name.ToUpper()));
+        // "#SHOP". A menu left with no panel keeps its title.
+        if (panelManager.CurrentPanel != null)
+            SetTitleString(Localization.instance.Get("#"+panelManager.CurrentPanel.name.ToUpper()));
     } // End Of 'SwitchTab' function
 
     void Arrange()

@@ -198,5 +198,35 @@ namespace Game.Tests
 			Assert.Equal(GameModes.RandomEasy, Profile.LastMode);
 			Assert.Empty(Errors);
 		}
+
+		[Fact]
+		public void BackOnTheMapTheMenuReopensOnAfterALevelGoesToThePlayMenuWhosePlayOpensTheMapAgain()
+		{
+			OpenMap();
+			Click("Map/L1/L1");
+			Shown(SecondaryMenu, "LevelInfoPanel");
+			Click("LevelInfoPanel/LevelInfo/play");
+			Assert.True(Engine.RunUntil(() => GameManager.Exists && GameManager.Instance.currentGameState == GameStates.Ready, 500), "the level did not load");
+			UIPanelManager hud = GameObject.Find("HUD").GetComponent<UIPanelManager>();
+			Shown(hud, "PANEL_Start");
+			Click("PANEL_Start/StartButton");
+			Shown(hud, "PANEL_InPlay");
+			HostConsole.Type(HostConsole.Create(), "loselevel");
+			Shown(hud, "PANEL_Defeat");
+			bool menu = false;
+			LevelManager.Instance.MenuLoaded += (s, e) => menu = true;
+			Click("PANEL_Defeat/ContinueButton");
+			Assert.True(Engine.RunUntil(() => menu, 500), "the menu did not load");
+			Shown(MainMenu, "LevelSelectPanel");
+			Assert.True(Engine.RunUntil(() => UILoadScreen.Instance.IsHiden, 200));
+			Engine.Frames(5);
+
+			Click("LevelSelectPanel/BackButton");
+			Shown(MainMenu, "PlayMenuPanel");
+			Assert.Equal("Main menu", Find("01_MainMenu/Title/Label").GetComponent<UILabel>().text);
+			Click("PlayMenuPanel/PlayButton");
+			Shown(MainMenu, "LevelSelectPanel");
+			Assert.Empty(Errors);
+		}
 	}
 }

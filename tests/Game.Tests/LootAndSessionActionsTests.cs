@@ -222,6 +222,7 @@ namespace Game.Tests
 		{
 			StartTests.Boot();
 			int gameCards = WinGrindLoot().Cards.Count, buffer = Profile.BufferCollection.Count;
+			Profile.Daily = null; // the first start's daily bonus, taken
 
 			Assert.NotNull(ProfileManager.Instance.LootTakeCard("no_such_card", LootTypes.LootGame, false, false).Error);
 			Assert.Equal(gameCards, Profile.Loot.Cards.Count);

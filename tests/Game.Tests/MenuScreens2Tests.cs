@@ -215,39 +215,30 @@ namespace Game.Tests
 			return MessageBoxManager.Instance.GetComponentsInChildren<MessageBoxController>().Single(b => b.gameObject.activeInHierarchy && !(b is TradeDialogController));
 		}
 
+		/// <summary>
+		/// From the booted play menu (a first start: the default profile holds a daily bonus),
+		/// Play opens the map, which opens the daily bonus over itself first.
+		/// </summary>
+		static DailyBonusManager OpenDailyBonus()
+		{
+			Shown(MainMenu, "PlayMenuPanel");
+			Profile.Set("FirstPlay", false);
+			Click("PlayMenuPanel/PlayButton");
+			Shown(SecondaryMenu, "DailyBonusGame");
+			return Find("SecondaryMenu/DailyBonusGame").GetComponent<DailyBonusManager>();
+		}
+
+		static InfoCardController CardPopup { get { return Find("GUICamera/InfoCardPrefab").GetComponent<InfoCardController>(); } }
+
 		[Fact]
 		public void TheDailyBonusShowsFiveDaysAndItsButtonTakesTodaysCardWhichTheNextStartReads()
 		{
 			Boot();
-			Profile.Daily = ProfileHelper.CreateLoot(2, LootTypes.Booster);
 			string cardId = Profile.Daily.Cards.Values.First().Id;
 			string[] buffer = Profile.BufferCollection.Keys.ToArray();
-			// A day of the strip: the checkbox, fade and tween on the root, the card under it, its
-			// effects and the day number.
-			GameObject day = Template("DailyDay");
-			day.AddComponent<UICheckbox>().checkSprite = Build<UISprite>("Check", day.transform, null);
-			day.AddComponent<UIPanelAlpha>();
-			day.AddComponent<UITweenContainer>();
-			var face = new GameObject("MediumCard");
-			face.transform.parent = day.transform;
-			Card(face);
-			Build<ParticleSystem>("fxSetGalochka", day.transform, null);
-			Build<ParticleSystem>("fxBlockedTalentOpen", day.transform, null);
-			Build<UILabel>("DescriptionLabel", day.transform, null);
-			InfoCardController info = InfoCard();
-			DailyBonusManager daily = null;
-			UIPanelManager menu = Menu(Panel("PlayMenuPanel"), Panel("DailyBonusPanel", go =>
-			{
-				Build<UIGrid>("Grid", go.transform, null);
-				daily = go.AddComponent<DailyBonusManager>();
-				daily.infoCardController = info;
-				daily.DailyBonusItemPrefab = day;
-				Fill(daily);
-			}));
 			Profile.DailyProgress = 2;
 
-			menu.StartSetCurrentPanel("DailyBonusPanel");
-			Engine.RunUntil(() => !menu.Changing && menu.CurrentPanel.name == "DailyBonusPanel", 100);
+			DailyBonusManager daily = OpenDailyBonus();
 			UIGrid grid = daily.GetComponentInChildren<UIGrid>();
 			MediumCardController[] days = grid.GetComponentsInChildren<MediumCardController>();
 			Assert.Equal(5, days.Length);
@@ -255,10 +246,11 @@ namespace Game.Tests
 			Assert.False(days[2].lockSprite.enabled);
 			Assert.True(days[3].lockSprite.enabled);
 
-			Click(daily._button);
+			Click("DailyBonusGame/_button");
 			Engine.Frame();
-			// The taken card is a copy with an id of its own.
+			// The taken card is a copy with an id of its own, shown on the card popup.
 			string taken = Profile.BufferCollection.Keys.Except(buffer).Single();
+			Assert.Equal(taken, CardPopup.CurrentCard.Id);
 			Assert.Null(Profile.Daily);
 			Assert.Empty(Errors);
 
@@ -266,6 +258,82 @@ namespace Game.Tests
 			StartTests.Boot();
 			Assert.True(Profile.BufferCollection.ContainsKey(taken));
 			Assert.Null(Profile.Daily);
+			Assert.Empty(Errors);
+		}
+
+		[Fact]
+		public void TheTakenDailyCardIsCollectedOnThePopupAndContinueClosesTheDailyBonusOverTheMap()
+		{
+			Boot();
+			int cards = Profile.CurrentCollection.Count;
+			OpenDailyBonus();
+			Click("DailyBonusGame/_button");
+			Engine.Frame();
+
+			Click("InfoCardPrefab/collectButton");
+			Assert.True(Engine.RunUntil(() => Find("DailyBonusGame/_buttonLabel").GetComponent<UILabel>().text == Localization.instance.Get("#BTN_CONTINUE"), 100), "the collect did not end");
+			Assert.Empty(Profile.BufferCollection);
+			Assert.Equal(cards + 1, Profile.CurrentCollection.Count);
+			Click("DailyBonusGame/_button");
+			Assert.True(Engine.RunUntil(() => !SecondaryMenu.Changing && SecondaryMenu.CurrentPanel == null, 100), "the daily bonus did not close");
+			// The map then shows its points, with nothing more over it.
+			Engine.Frames(100);
+			Assert.Null(SecondaryMenu.CurrentPanel);
+			Assert.True(Find("Map/L1/L1").GetComponent<UIButtonController>().isVisible);
+			Assert.Empty(Errors);
+		}
+
+		[Fact]
+		public void ACardLeftInTheBufferComesBackOnTheRewardPanelOverTheMapWithTheForgottenLootMessage()
+		{
+			Boot();
+			// A card won, not yet collected when the game was left.
+			Card card = ProfileHelper.CreateCard(Cards.Stone_tower);
+			Profile.BufferCollection.Add(card.Id, card);
+			Profile.Daily = null;
+			int stones = Profile.CurrentCollection.Values.Count(c => c.Key == Cards.Stone_tower);
+			Shown(MainMenu, "PlayMenuPanel");
+			Profile.Set("FirstPlay", false);
+
+			Click("PlayMenuPanel/PlayButton");
+			Shown(SecondaryMenu, "PANEL_Reward");
+			MessageBoxController box = OpenBox();
+			Assert.Equal(Localization.instance.Get("#LOOT_FOGOTTEN_MSG"), box.messageLabel.text);
+			Click(box.buttonCenter);
+			Assert.Equal(card.Id, Find("PANEL_Reward/InfoCard").GetComponent<InfoCardController>().CurrentCard.Id);
+			Click("PANEL_Reward/InfoCard/collectButton");
+			Assert.True(Engine.RunUntil(() => !SecondaryMenu.Changing && SecondaryMenu.CurrentPanel == null, 100), "the reward panel did not close");
+			Assert.Empty(Profile.BufferCollection);
+			Assert.Equal(stones + 1, Profile.CurrentCollection.Values.Count(c => c.Key == Cards.Stone_tower));
+			Assert.Empty(Errors);
+		}
+
+		[Fact]
+		public void AForgottenLootOpensOverTheMapAndItsPickedCardGoesThroughTheRewardPanelBackToTheMap()
+		{
+			Boot();
+			// A won loot not yet played when the game was left.
+			Profile.Loot = ProfileHelper.CreateLoot(1, LootTypes.LootGame);
+			Profile.Daily = null;
+			Shown(MainMenu, "PlayMenuPanel");
+			Profile.Set("FirstPlay", false);
+
+			Click("PlayMenuPanel/PlayButton");
+			Shown(SecondaryMenu, "LootMiniGame");
+			Assert.Equal(Localization.instance.Get("#LOOT_MINIGAME_FOGOTTEN_MSG"), OpenBox().messageLabel.text);
+			Click(OpenBox().buttonCenter);
+			LootMiniGameManager loot = Find("SecondaryMenu/LootMiniGame").GetComponent<LootMiniGameManager>();
+			Click("LootMiniGame/Button");
+			Assert.True(Engine.RunUntil(() => loot._button.Text == Localization.instance.Get("#BTN_CONTINUE"), 120), "the mix did not end");
+			UICamera.Click(loot.GetComponentsInChildren<SecretCardPatchPrefabController>()[0].gameObject);
+			Card picked = loot.infoCardController.CurrentCard;
+			Click("LootMiniGame/Button");
+			Assert.Null(Profile.Loot);
+			Shown(SecondaryMenu, "PANEL_Reward");
+			Assert.Same(picked, Find("PANEL_Reward/InfoCard").GetComponent<InfoCardController>().CurrentCard);
+			Click("PANEL_Reward/InfoCard/collectButton");
+			Assert.True(Engine.RunUntil(() => !SecondaryMenu.Changing && SecondaryMenu.CurrentPanel == null, 100), "the reward panel did not close");
+			Assert.Empty(Profile.BufferCollection);
 			Assert.Empty(Errors);
 		}
 	}

@@ -254,17 +254,38 @@ namespace Game.Tests
 		[Fact]
 		public void TheLevelInfosPlayLoadsTheShownLevelWithATowerInTheDeck()
 		{
-			Boot();
-			UIPanelManager menu = Menu(Panel("LevelSelectPanel"), LevelInfoPanel(out LevelInfoController info, out DeckPanelViewController deck));
+			OpenMap();
 			bool loaded = false;
 			LevelManager.Instance.LevelLoaded += (s, e) => loaded = true;
 
-			Go(menu, "LevelInfoPanel");
+			Click("Map/L1/L1");
+			Shown(SecondaryMenu, "LevelInfoPanel");
+			LevelInfoController info = LevelMapTests.Info;
 			Assert.Equal(ProfileManager.Instance.Profile.GetLastLevel(), info.LevelStatistic);
-			Assert.False(deck.IsTypeFree(CardCategories.Tower));
-			Click(info.play);
+			// The level's name, its two goals and its two kinds of enemies.
+			Assert.Equal(Localization.instance.Get("#LEVEL_L1"), info.title.text);
+			Assert.True(info.achieve1.isVisible && info.achieve2.isVisible);
+			Assert.Equal(2, info.enemies.GetComponentsInChildren<WaveIconController>().Count(i => i.IsVisible));
+			Assert.False(MenuScreens2Tests.Find("LevelInfoPanel/Deck").GetComponent<DeckPanelViewController>().IsTypeFree(CardCategories.Tower));
+			Click("LevelInfoPanel/LevelInfo/play");
 			Assert.True(Engine.RunUntil(() => loaded, 500));
 			Assert.Equal(info.LevelStatistic.LevelSL.sceneName, Application.loadedLevelName);
+			Assert.Empty(Errors);
+		}
+
+		[Fact]
+		public void TheLevelInfosBackClosesItOverTheMapWhosePointsOpenItAgain()
+		{
+			OpenMap();
+			Click("Map/L1/L1");
+			Shown(SecondaryMenu, "LevelInfoPanel");
+
+			Click("LevelInfoPanel/BackButton");
+			Assert.True(Engine.RunUntil(() => !SecondaryMenu.Changing && SecondaryMenu.CurrentPanel == null, 100), "the level info did not close");
+			Assert.Equal("LevelSelectPanel", MainMenu.CurrentPanel.name);
+			Assert.True(MenuScreens2Tests.Find("Map/L1/L1").GetComponent<UIButtonController>().isEnabled);
+			Click("Map/L1/L1");
+			Shown(SecondaryMenu, "LevelInfoPanel");
 			Assert.Empty(Errors);
 		}
 	}
