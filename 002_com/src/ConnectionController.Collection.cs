@@ -18,7 +18,8 @@ public partial class ConnectionController
 		holder.SetActive(false);
 		GameObject card = ListCard(holder);
 		screens.SecondaryPanels.Add(CollectionPanel(screens, secondary, card, DeckSlot(holder)));
-		screens.SecondaryPanels.Add(ShopPanel(screens, secondary, card));
+		// The forge's dialogs open the shop by its index in the secondary menu: the third.
+		screens.SecondaryPanels.Insert(2, ShopPanel(screens, secondary, card));
 	}
 
 	/// <summary>

@@ -128,6 +128,11 @@ namespace Game.Tests
 			Click(OpenBox().buttonCenter);
 			Engine.Frame();
 			Assert.False(Evol.splitButton.isEnabled);
+			// Once the shop is open, the box offers it too.
+			Profile.openAllPanels = true;
+			Click("EvolutionPanel/EvolChangeButton2Big");
+			Click(OpenBox().buttonRight);
+			Shown(SecondaryMenu, "ShopPanel");
 			Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
 		}
 

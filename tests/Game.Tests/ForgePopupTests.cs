@@ -19,15 +19,14 @@ namespace Game.Tests
 		static Profile Profile { get { return ProfileManager.Instance.Profile; } }
 
 		/// <summary>
-		/// From the boot, the map; the card popup of the menu that the start built is shown on the
-		/// profile's card as the collection's deck slot shows it (the collection screen is not
-		/// built here).
+		/// The card popup of the menu that the start built, shown by a click on the collection's
+		/// deck slot that holds the profile's card.
 		/// </summary>
 		static InfoCardController ShowInPopup(string cardId)
 		{
-			InfoCardController popup = Popup;
-			popup.Show(Profile.CurrentCollection[cardId], InfoCardController.InfoCardModes.CollectionMode);
-			return popup;
+			ViewDeckItem slot = Find("CollectionPanel/Deck").GetComponentsInChildren<ViewDeckItem>().First(v => v.cardItem != null && v.cardItem.Id == cardId);
+			UICamera.Click(slot.gameObject);
+			return Popup;
 		}
 
 		/// <summary>
@@ -44,7 +43,7 @@ namespace Game.Tests
 		[Fact]
 		public void ThePopupsFuseButtonOpensTheForgesFuseWithTheCardAsItsTarget()
 		{
-			OpenMap();
+			OpenOverMap("CollectionButton", "CollectionPanel");
 			// The forge opens at the fourth level (the data has two): the console's open-all switch.
 			Profile.openAllPanels = true;
 			// Frost_tower: a rare tower, with other towers to fuse into it.
@@ -68,7 +67,7 @@ namespace Game.Tests
 		[Fact]
 		public void ThePopupsEvolButtonOpensTheForgesEvolutionWithTheCardInSlotOne()
 		{
-			OpenMap();
+			OpenOverMap("CollectionButton", "CollectionPanel");
 			Profile.openAllPanels = true;
 			// A second Stone_tower from the shop, so the profile's Stone_tower can evolve.
 			ITransaction bought = ProfileManager.Instance.BuyCard(Profile.GeneralShop["Stone_tower"]);
@@ -92,7 +91,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheForgeButtonsShowOnlyForACardThatAllowsTheActionWithTheForgeOpenAndEvolvingALoneCopyOnlySaysSo()
 		{
-			OpenMap();
+			OpenOverMap("CollectionButton", "CollectionPanel");
 			Func<string, bool[]> shown = id =>
 			{
 				InfoCardController p = ShowInPopup(id);
