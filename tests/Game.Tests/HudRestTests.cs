@@ -71,7 +71,7 @@ namespace Game.Tests
 			Assert.True(ProfileManager.Instance.Profile.IsComletedTutorial("TalentsTutorial")); // saved as done when it starts
 
 			Assert.False(tutorial.OnTrigger(TutorialTrigger.PressButton, "BackButton")); // not this step's trigger
-			Assert.True(tutorial.OnTrigger(TutorialTrigger.SelectTalent, "Talent_1"));
+			Assert.True(tutorial.OnTrigger(TutorialTrigger.PressButton, "TalentsBuyButton"));
 			Engine.Frame();
 			Assert.Equal(-400f, tutorial.x);
 			Assert.True(tutorial.OnTrigger(TutorialTrigger.PressButton, "BackButton"));
