@@ -17,6 +17,7 @@ public partial class ConnectionController
 		var templates = new GameObject("ProgressPrefabs");
 		templates.SetActive(false);
 		screens.SecondaryPanels.Add(TalentsPanel(secondary, templates));
+		screens.MainPanels.Add(AchievesPanel(menu, templates));
 	}
 
 	/// <summary>
@@ -81,5 +82,89 @@ public partial class ConnectionController
 		talent.blocked.gameObject.AddComponent<TweenColorAlfa>().enabled = false;
 		check.eventReceiver = item;
 		return root;
+	}
+
+	/// <summary>
+	/// The main menu's achievements panel "AchievesPanel", asleep until shown: the page arrows
+	/// (which wake before the screen, as it plays their tweens as it wakes), the screen with its
+	/// progress bar, the switches between the list of all achievements and the levels' list, the
+	/// two lists under the clip panel one page (896) wide, each grid sliding a page at a time,
+	/// moved by its own position tween, and laid out in two columns (the item's background 396
+	/// wide plus 52) of five (all) or four (levels) items; the page dots go on the screen. The
+	/// Back button returns to the play menu.
+	/// </summary>
+	private static UIPanelController AchievesPanel(GameObject menu, GameObject templates)
+	{
+		UIPanelController panel = BlankPanel(menu, "AchievesPanel");
+		GameObject go = panel.gameObject;
+		Message(Child(go, "BackButton"), menu, "Back");
+		Func<string, UIButtonController> arrow = name =>
+		{
+			UIButtonController button = Button(go, name);
+			button.gameObject.AddComponent<BoxCollider>();
+			button.gameObject.AddComponent<UITweenContainer>();
+			return button;
+		};
+		UIButtonController left = arrow("LeftButton"), right = arrow("RightButton");
+
+		GameObject screen = Child(go, "Achieves");
+		AchievesPanelController achieves = screen.AddComponent<AchievesPanelController>();
+		achieves.uiPanelController = panel;
+		achieves.leftBtn = left;
+		achieves.rightBtn = right;
+		GameObject item = AchieveItemPrefab(templates);
+		item.GetComponent<AchieveItemController>().bg_inactive.transform.localScale = new Vector3(396, 100, 1);
+		achieves.AchieveItemPrefab = item;
+		GameObject dot = Child(templates, "AchievePage");
+		AchieveCirclePageController page = dot.AddComponent<AchieveCirclePageController>();
+		page.circle = Child(dot, "Circle").AddComponent<UISprite>();
+		page.actived = Child(dot, "Actived").AddComponent<UISprite>();
+		achieves.AchieveCirclePagePrefab = dot;
+
+		SliderPercentageController slider = Child(screen, "Slider").AddComponent<SliderPercentageController>();
+		slider._progressBar = slider.gameObject.AddComponent<UISlider>();
+		slider._loadText = Child(slider.gameObject, "Label").AddComponent<UILabel>();
+		GameObject switches = Child(screen, "Switches");
+		achieves.switchAll = TabCheckbox(switches, "AllSwitch", true);
+		achieves.switchLevels = TabCheckbox(switches, "LevelsSwitch", false);
+		foreach (UIImageCheckbox box in new[] { achieves.switchAll, achieves.switchLevels })
+		{
+			box.gameObject.AddComponent<UIImageCheckboxSettings>().target = Child(box.gameObject, "Icon").AddComponent<UISprite>();
+		}
+		GameObject lists = Child(screen, "Lists");
+		lists.AddComponent<UIPanel>().clipRange = new Vector4(0, 0, 896, 600);
+		Func<string, int, ListSlide2> list = (name, rows) =>
+		{
+			GameObject gridObject = Child(lists, name);
+			UIGrid grid = gridObject.AddComponent<UIGrid>();
+			grid.arrangement = UIGrid.Arrangement.Vertical;
+			grid.maxPerLine = rows;
+			gridObject.AddComponent<TweenPosition>().enabled = false;
+			gridObject.AddComponent<UITweenContainer>().vector3Tweens = new[] { new UITweenContainer.TargetTweenVector3 { type = UITweenContainer.TweenVector3Types.Position, target = gridObject, duration = 0.5f } };
+			ListSlide2 slide = gridObject.AddComponent<ListSlide2>();
+			slide.target = gridObject.transform;
+			slide._panel = panel;
+			return slide;
+		};
+		achieves.listSlideAll = list("All", 5);
+		achieves.listSlideLevels = list("Levels", 4);
+		achieves.allGridPanel = achieves.listSlideAll.GetComponent<UIGrid>();
+		achieves.levelsGridPanel = achieves.listSlideLevels.GetComponent<UIGrid>();
+		return panel;
+	}
+
+	/// <summary>
+	/// A tab's checkbox: its collider, label and sprite, one of the radio group under its parent.
+	/// </summary>
+	private static UIImageCheckbox TabCheckbox(GameObject parent, string name, bool isChecked)
+	{
+		GameObject tab = Child(parent, name);
+		tab.AddComponent<BoxCollider>();
+		UIImageCheckbox box = tab.AddComponent<UIImageCheckbox>();
+		box.label = Child(tab, "Label").AddComponent<UILabel>();
+		box.target = Child(tab, "Background").AddComponent<UISprite>();
+		box.radioButtonRoot = parent.transform;
+		box.isChecked = isChecked;
+		return box;
 	}
 }

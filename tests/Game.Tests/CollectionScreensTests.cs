@@ -109,43 +109,12 @@ namespace Game.Tests
 		public void TheAchievementsScreenListsEveryAchievementOfTheProfile()
 		{
 			M.Boot();
-			GameObject achieve = M.Template("Achieve");
-			var achieveItem = achieve.AddComponent<AchieveItemController>();
-			achieveItem.shareSocialButtonController = Share(achieve.transform);
-			M.Fill(achieveItem);
-			GameObject dot = M.Template("Dot");
-			M.Fill(dot.AddComponent<AchieveCirclePageController>());
-			AchievesPanelController screen = null;
-			UIPanelManager menu = M.Menu(M.Panel("PlayMenuPanel"), M.Panel("AchievesPanel", go =>
-			{
-				// The arrows play their tweens from the screen's Awake, so they wake first.
-				Func<string, UIButtonController> arrow = name => M.Build<UIButtonController>(name, go.transform, b => b.gameObject.AddComponent<UITweenContainer>());
-				UIButtonController left = arrow("LeftButton"), right = arrow("RightButton");
-				screen = M.Build<AchievesPanelController>("Achieves", go.transform, a =>
-				{
-					M.Build<SliderPercentageController>("Slider", a.transform, null);
-					var lists = new GameObject("Lists");
-					lists.transform.parent = a.transform;
-					a.allGridPanel = M.Build<UIGrid>("All", lists.transform, g => g.gameObject.AddComponent<TweenPosition>());
-					a.levelsGridPanel = M.Build<UIGrid>("Levels", lists.transform, g =>
-					{
-						g.gameObject.AddComponent<TweenPosition>();
-						g.gameObject.AddComponent<UITweenContainer>().vector3Tweens = new[] { new UITweenContainer.TargetTweenVector3 { target = g.gameObject } };
-					});
-					a.uiPanelController = go.GetComponent<UIPanelController>();
-					a.AchieveItemPrefab = achieve;
-					a.AchieveCirclePagePrefab = dot;
-					a.leftBtn = left;
-					a.rightBtn = right;
-					M.Fill(a);
-					foreach (UIImageCheckbox box in new[] { a.switchAll, a.switchLevels })
-					{
-						box.gameObject.AddComponent<UIImageCheckboxSettings>().target = M.Build<UISprite>("Icon", box.transform, null);
-					}
-				});
-			}));
-
-			M.Go(menu, "AchievesPanel");
+			M.Shown(M.MainMenu, "PlayMenuPanel");
+			M.Click("PlayMenuPanel/AchievesButton");
+			M.Shown(M.MainMenu, "AchievesPanel");
+			// A frame on, as the player sees it (the empty cells' parts are gone).
+			Engine.Frame();
+			AchievesPanelController screen = M.Find("AchievesPanel/Achieves").GetComponent<AchievesPanelController>();
 			Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
 			int listed = screen.allGridPanel.GetComponentsInChildren<AchieveItemController>(true).Length
 				+ screen.levelsGridPanel.GetComponentsInChildren<AchieveItemController>(true).Count(i => i.title != null);

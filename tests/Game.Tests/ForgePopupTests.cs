@@ -234,7 +234,8 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// More achievements not tied to a level, as the static data could hold (the data has two):
+		/// More achievements not tied to a level, as the static data could hold (the data has two),
+		/// added before the screen first wakes:
 		/// copies of the first with keys and sort indexes of their own.
 		/// </summary>
 		static void AddAchieves(int count)
@@ -255,63 +256,17 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// The menu with the achievements screen, built as CollectionScreensTests builds it, with
-		/// the two lists' slides: each on its grid, under the clip panel one page (896) wide; two
-		/// columns (the item's background 396 wide plus 52) of five (all) or four (levels) items make
-		/// the screen's ten and eight items a page. The screen is shown.
+		/// The achievements screen that the start builds, opened by the play menu's button: two
+		/// columns of five (all) or four (levels) items make its ten and eight items a page.
 		/// </summary>
 		static AchievesPanelController OpenAchieves()
 		{
-			GameObject achieve = Template("Achieve");
-			var achieveItem = achieve.AddComponent<AchieveItemController>();
-			achieveItem.shareSocialButtonController = Build<ShareSocialController>("Share", achieve.transform, null);
-			Fill(achieveItem);
-			achieveItem.bg_inactive.transform.localScale = new Vector3(396, 100, 1);
-			GameObject dot = Template("Dot");
-			Fill(dot.AddComponent<AchieveCirclePageController>());
-			AchievesPanelController screen = null;
-			UIPanelManager menu = Menu(Panel("PlayMenuPanel"), Panel("AchievesPanel", go =>
-			{
-				Func<string, UIButtonController> arrow = name => Build<UIButtonController>(name, go.transform, b => b.gameObject.AddComponent<UITweenContainer>());
-				UIButtonController left = arrow("LeftButton"), right = arrow("RightButton");
-				screen = Build<AchievesPanelController>("Achieves", go.transform, a =>
-				{
-					Build<SliderPercentageController>("Slider", a.transform, null);
-					var lists = new GameObject("Lists");
-					lists.transform.parent = a.transform;
-					lists.AddComponent<UIPanel>().clipRange = new Vector4(0, 0, 896, 600);
-					Func<UIGrid, int, ListSlide2> slide = (grid, rows) =>
-					{
-						grid.arrangement = UIGrid.Arrangement.Vertical;
-						grid.maxPerLine = rows;
-						// The slide wakes with its grid, after the screen has filled it.
-						ListSlide2 s2 = grid.gameObject.AddComponent<ListSlide2>();
-						s2.target = grid.transform;
-						s2._panel = go.GetComponent<UIPanelController>();
-						return s2;
-					};
-					a.allGridPanel = Build<UIGrid>("All", lists.transform, g => g.gameObject.AddComponent<TweenPosition>());
-					a.levelsGridPanel = Build<UIGrid>("Levels", lists.transform, g =>
-					{
-						g.gameObject.AddComponent<TweenPosition>();
-						g.gameObject.AddComponent<UITweenContainer>().vector3Tweens = new[] { new UITweenContainer.TargetTweenVector3 { target = g.gameObject } };
-					});
-					a.listSlideAll = slide(a.allGridPanel, 5);
-					a.listSlideLevels = slide(a.levelsGridPanel, 4);
-					a.uiPanelController = go.GetComponent<UIPanelController>();
-					a.AchieveItemPrefab = achieve;
-					a.AchieveCirclePagePrefab = dot;
-					a.leftBtn = left;
-					a.rightBtn = right;
-					Fill(a);
-					foreach (UIImageCheckbox box in new[] { a.switchAll, a.switchLevels })
-					{
-						box.gameObject.AddComponent<UIImageCheckboxSettings>().target = Build<UISprite>("Icon", box.transform, null);
-					}
-				});
-			}));
-			Go(menu, "AchievesPanel");
-			return screen;
+			Shown(MainMenu, "PlayMenuPanel");
+			Click("PlayMenuPanel/AchievesButton");
+			Shown(MainMenu, "AchievesPanel");
+			// A frame on, as the player sees it (the dots the screen replaced as it showed are gone).
+			Engine.Frame();
+			return Find("AchievesPanel/Achieves").GetComponent<AchievesPanelController>();
 		}
 
 		/// <summary>
@@ -336,23 +291,23 @@ namespace Game.Tests
 			Assert.Equal(new[] { 0, 0 }, Page(screen));
 			Assert.False(screen.leftBtn.IsEnabled);
 
-			Click(screen.rightBtn);
+			Click("AchievesPanel/RightButton");
 			Assert.Equal(new[] { 1, 1 }, Page(screen));
 			Assert.True(screen.leftBtn.IsEnabled && screen.rightBtn.IsEnabled);
-			Click(screen.rightBtn);
+			Click("AchievesPanel/RightButton");
 			Assert.Equal(new[] { 2, 2 }, Page(screen));
 			Assert.False(screen.rightBtn.IsEnabled);
 			// The last page: the right arrow does nothing.
-			Click(screen.rightBtn);
+			Click("AchievesPanel/RightButton");
 			Assert.Equal(new[] { 2, 2 }, Page(screen));
 
-			Click(screen.leftBtn);
+			Click("AchievesPanel/LeftButton");
 			Assert.Equal(new[] { 1, 1 }, Page(screen));
-			Click(screen.leftBtn);
+			Click("AchievesPanel/LeftButton");
 			Assert.Equal(new[] { 0, 0 }, Page(screen));
 			Assert.False(screen.leftBtn.IsEnabled);
 			Assert.True(screen.rightBtn.IsEnabled);
-			Click(screen.leftBtn);
+			Click("AchievesPanel/LeftButton");
 			Assert.Equal(new[] { 0, 0 }, Page(screen));
 			Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
 		}
@@ -364,14 +319,14 @@ namespace Game.Tests
 			AddAchieves(23);
 			AchievesPanelController screen = OpenAchieves();
 
-			Click(screen.rightBtn);
-			Click(screen.rightBtn);
+			Click("AchievesPanel/RightButton");
+			Click("AchievesPanel/RightButton");
 			Assert.Equal(new[] { 1, 1 }, Page(screen));
 			// The last page can still be reached.
-			Click(screen.rightBtn);
+			Click("AchievesPanel/RightButton");
 			Assert.Equal(new[] { 2, 2 }, Page(screen));
-			Click(screen.leftBtn);
-			Click(screen.leftBtn);
+			Click("AchievesPanel/LeftButton");
+			Click("AchievesPanel/LeftButton");
 			Assert.Equal(new[] { 1, 1 }, Page(screen));
 			Assert.True(screen.leftBtn.IsEnabled && screen.rightBtn.IsEnabled);
 			Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
