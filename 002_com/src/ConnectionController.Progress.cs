@@ -18,6 +18,7 @@ public partial class ConnectionController
 		templates.SetActive(false);
 		screens.SecondaryPanels.Add(TalentsPanel(secondary, templates));
 		screens.MainPanels.Add(AchievesPanel(menu, templates));
+		screens.MainPanels.Add(ScorePanel(screens, menu, templates));
 	}
 
 	/// <summary>
@@ -166,5 +167,143 @@ public partial class ConnectionController
 		box.radioButtonRoot = parent.transform;
 		box.isChecked = isChecked;
 		return box;
+	}
+
+	/// <summary>
+	/// The main menu's leaderboard panel "ScorePanel". It wakes with the menu and stays awake,
+	/// parked off screen while closed (ScoreController parks it so), so its pages are ready
+	/// whichever way it opens: ScoreController with its three pages, each a panel of a tab
+	/// manager of its own (the friends page first) that the tabs' checkboxes switch
+	/// (ScoreController checks the friends or map tab to switch page): the friends and world grids
+	/// with their labels, paging arrows and row template, and the map board (MapScoreController)
+	/// with its grids, level art, row template and arrows. ScoreMenuController's strip holds the
+	/// tabs "FriendsTab", "WorldTab" and "MapsTab" (named as its click handler reads them), each
+	/// with its look checkbox, and the background it sizes. The Back button returns to the panel
+	/// it came from.
+	/// </summary>
+	private static UIPanelController ScorePanel(MenuScreens screens, GameObject menu, GameObject templates)
+	{
+		GameObject go = Child(menu, "ScorePanel");
+		go.SetActive(false);
+		go.transform.localPosition = new Vector3(0, 10000, 0);
+		UIPanelController panel = go.AddComponent<UIPanelController>();
+		ScoreController score = go.AddComponent<ScoreController>();
+		score.uiPanelController = panel;
+		score.levelInfoController = screens.LevelInfo;
+		score.FriendsRowPrefab = ScoreRowPrefab(templates);
+		Message(Child(go, "BackButton"), menu, "Back");
+
+		GameObject pagesObject = Child(go, "Pages");
+		UIPanelManager pages = pagesObject.AddComponent<UIPanelManager>();
+		Func<string, GameObject> page = name =>
+		{
+			GameObject pageObject = Child(pagesObject, name);
+			pageObject.AddComponent<UIPanelController>().deactivateOnDismiss = true;
+			return pageObject;
+		};
+		GameObject friends = page("FriendsPage"), world = page("WorldPage"), maps = page("MapPage");
+		pages.panels = new[] { friends, world, maps }.Select(p => p.GetComponent<UIPanelController>()).ToArray();
+		Func<GameObject, string, UILabel> label = (parent, name) => Child(parent, name).AddComponent<UILabel>();
+		Func<GameObject, string, GameObject, string, GameObject> arrow = (parent, name, target, function) =>
+		{
+			GameObject button = Child(parent, name);
+			Message(button, target, function);
+			return button;
+		};
+		score.FriendsGridPanel = Child(friends, "FriendsGrid").AddComponent<UIGrid>();
+		score.FriendsTotalLabel = label(friends, "FriendsTotalLabel");
+		score.FriendsBonusLabel = label(friends, "FriendsBonusLabel");
+		score.FriendsPlaceLabel = label(friends, "FriendsPlaceLabel");
+		score.FriendsScoreLabel = label(friends, "FriendsScoreLabel");
+		score.prevFiends = arrow(friends, "PrevFriends", go, "FriendsShowPrevPage");
+		score.nextFiends = arrow(friends, "NextFriends", go, "FriendsShowNextPage");
+		score.WorldGridPanel = Child(world, "WorldGrid").AddComponent<UIGrid>();
+		score.WorldPlaceLabel = label(world, "WorldPlaceLabel");
+		score.WorldScoreLabel = label(world, "WorldScoreLabel");
+		score.prevWorld = arrow(world, "PrevWorld", go, "WorldShowPrevPage");
+		score.nextWorld = arrow(world, "NextWorld", go, "WorldShowNextPage");
+
+		MapScoreController map = Child(maps, "MapScore").AddComponent<MapScoreController>();
+		map.scoreController = score;
+		map.MapScorePrefab = MapScoreRowPrefab(templates);
+		foreach (string grid in new[] { "NormalGridPanel", "HeroicGridPanel", "RushGridPanel", "PortalGridPanel" })
+		{
+			typeof(MapScoreController).GetField(grid).SetValue(map, Child(map.gameObject, grid).AddComponent<UIGrid>());
+		}
+		map.LevelSprite = Child(map.gameObject, "LevelSprite").AddComponent<UISprite>();
+		map.LevelLabel = label(map.gameObject, "LevelLabel");
+		score.mapScoreController = map;
+		score.prevMap = arrow(maps, "PrevMap", map.gameObject, "ShowPrevPage");
+		score.nextMap = arrow(maps, "NextMap", map.gameObject, "ShowNextPage");
+
+		GameObject strip = Child(go, "ScoreMenu");
+		ScoreMenuController tabs = strip.AddComponent<ScoreMenuController>();
+		tabs.bg = Child(strip, "Bg");
+		tabs.bg.AddComponent<UISlicedSprite>();
+		UITabControl control = strip.AddComponent<UITabControl>();
+		control.panelManager = pages;
+		Func<string, string, bool, UITabControl.TabLink> tab = (name, pageName, isChecked) =>
+		{
+			UIImageCheckbox box = TabCheckbox(strip, name, isChecked);
+			Message(box.gameObject, strip, "OnClickTabHandler");
+			UICheckbox look = Child(box.gameObject, "Selected").AddComponent<UICheckbox>();
+			look.checkSprite = look.gameObject.AddComponent<UISprite>();
+			look.startsChecked = isChecked;
+			return new UITabControl.TabLink { checkbox = box, panelName = pageName };
+		};
+		control.tabs = new[] { tab("FriendsTab", "FriendsPage", true), tab("WorldTab", "WorldPage", false), tab("MapsTab", "MapPage", false) };
+		Func<int, UICheckbox> selected = i => control.tabs[i].checkbox.GetComponentsInChildren<UICheckbox>(true)[0];
+		tabs.friendsTab = selected(0);
+		tabs.worldTab = selected(1);
+		tabs.mapTab = selected(2);
+		score.friendsTab = control.tabs[0].checkbox;
+		score.mapsTab = control.tabs[2].checkbox;
+		go.SetActive(true);
+		return panel;
+	}
+
+	/// <summary>
+	/// A leaderboard row: the labels, backgrounds and crown it finds by name, the avatar, and the
+	/// share button it shows on the player's own row (its icon a placeholder).
+	/// </summary>
+	private static GameObject ScoreRowPrefab(GameObject templates)
+	{
+		GameObject row = Child(templates, "ScoreRow");
+		ScoreFriendsRowController controller = row.AddComponent<ScoreFriendsRowController>();
+		ScoreRowParts(row);
+		controller.avatarSprite = Child(row, "AvatarSprite").AddComponent<UITexture>();
+		GameObject share = Child(row, "ShareButton");
+		controller.shareSocialButtonController = share.AddComponent<ShareSocialController>();
+		controller.shareSocialButtonController.iconSprite = Child(share, "Icon").AddComponent<UISprite>();
+		return row;
+	}
+
+	/// <summary>
+	/// A map board row: the prefab's root is its UIPanel, which the board moves under its grid,
+	/// with the parts it finds by name and the avatar "CardSprite".
+	/// </summary>
+	private static GameObject MapScoreRowPrefab(GameObject templates)
+	{
+		GameObject row = Child(templates, "MapScoreRow");
+		row.AddComponent<UIPanel>();
+		ScoreRowParts(row);
+		Child(row, "CardSprite").AddComponent<UITexture>();
+		return row;
+	}
+
+	/// <summary>
+	/// A row's backgrounds, place, name and score labels and crown, named as the rows find them.
+	/// </summary>
+	private static void ScoreRowParts(GameObject row)
+	{
+		foreach (string bg in new[] { "Bg1", "Bg2", "Bg3" })
+		{
+			Child(row, bg).AddComponent<UISlicedSprite>();
+		}
+		foreach (string label in new[] { "PlaceLabel", "NameLabel", "ScoreLabel" })
+		{
+			Child(row, label).AddComponent<UILabel>();
+		}
+		Child(row, "CrownSprite").AddComponent<UISprite>();
 	}
 }

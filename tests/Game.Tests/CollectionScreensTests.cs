@@ -17,11 +17,6 @@ namespace Game.Tests
 	{
 		static Profile Profile { get { return ProfileManager.Instance.Profile; } }
 
-		static ShareSocialController Share(Transform parent)
-		{
-			return M.Build<ShareSocialController>("Share", parent, null);
-		}
-
 		[Fact]
 		public void ChoosingACardForAFilledDeckSlotSwapsTheSlotsAndTheNextStartReadsTheDeck()
 		{
@@ -71,29 +66,12 @@ namespace Game.Tests
 		public void TheLeaderboardOpensWithThePlayersOwnRowInBothTabs()
 		{
 			M.Boot();
-			GameObject row = M.Template("Row");
-			var rowController = row.AddComponent<ScoreFriendsRowController>();
-			foreach (string label in new[] { "PlaceLabel", "NameLabel", "ScoreLabel" })
-			{
-				M.Build<UILabel>(label, row.transform, null);
-			}
-			foreach (string bg in new[] { "Bg1", "Bg2", "Bg3" })
-			{
-				M.Build<UISlicedSprite>(bg, row.transform, null);
-			}
-			M.Build<UISprite>("CrownSprite", row.transform, null);
-			rowController.shareSocialButtonController = Share(row.transform);
-			M.Fill(rowController);
-			ScoreController score = null;
-			UIPanelManager menu = M.Menu(M.Panel("PlayMenuPanel"), M.Panel("ScorePanel", go =>
-			{
-				score = go.AddComponent<ScoreController>();
-				score.uiPanelController = go.GetComponent<UIPanelController>();
-				score.FriendsRowPrefab = row;
-				M.Fill(score);
-			}));
-
-			M.Go(menu, "ScorePanel");
+			M.Shown(M.MainMenu, "PlayMenuPanel");
+			// Offline with no sync, the play menu's button opens the leaderboard all the same.
+			Assert.True(TransactionManager.Instance.IsOffline && !SyncManager.Instance.CanSync);
+			M.Click("PlayMenuPanel/ScoreButton");
+			M.Shown(M.MainMenu, "ScorePanel");
+			ScoreController score = M.Find("ScorePanel").GetComponent<ScoreController>();
 			Engine.Frame();
 			foreach (UIGrid grid in new[] { score.FriendsGridPanel, score.WorldGridPanel })
 			{

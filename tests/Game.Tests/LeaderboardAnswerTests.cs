@@ -10,8 +10,8 @@ using static Game.Tests.MenuScreens2Tests;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The leaderboard screen online, where its code asks the server (the start's server worker,
-	/// which runs the MockServer's processors) for the world rows as it opens.
+	/// The leaderboard screen that the start builds, online, where its code asks the server (the
+	/// start's server worker, which runs the MockServer's processors) for the world rows as it opens.
 	/// </summary>
 	public class LeaderboardAnswerTests : EngineFixture, IDisposable
 	{
@@ -21,27 +21,6 @@ namespace Game.Tests
 		{
 			ConnectionController.Settings = ConnectionController.OFFLINE_SETTINGS;
 			Dispose();
-		}
-
-		/// <summary>
-		/// A leaderboard row: its labels, backgrounds, crown and share button under the root.
-		/// </summary>
-		static GameObject Row()
-		{
-			GameObject row = Template("Row");
-			var controller = row.AddComponent<ScoreFriendsRowController>();
-			foreach (string label in new[] { "PlaceLabel", "NameLabel", "ScoreLabel" })
-			{
-				Build<UILabel>(label, row.transform, null);
-			}
-			foreach (string bg in new[] { "Bg1", "Bg2", "Bg3" })
-			{
-				Build<UISlicedSprite>(bg, row.transform, null);
-			}
-			Build<UISprite>("CrownSprite", row.transform, null);
-			controller.shareSocialButtonController = Build<ShareSocialController>("Share", row.transform, null);
-			Fill(controller);
-			return row;
 		}
 
 		static string Score(UIGrid grid)
@@ -55,15 +34,8 @@ namespace Game.Tests
 			ConnectionController.Settings = ConnectionController.ONLINE_SETTINGS;
 			Boot();
 			Assert.False(TransactionManager.Instance.IsOffline);
-			GameObject row = Row();
-			ScoreController score = null;
-			UIPanelManager menu = Menu(Panel("PlayMenuPanel"), Panel("ScorePanel", go =>
-			{
-				score = go.AddComponent<ScoreController>();
-				score.uiPanelController = go.GetComponent<UIPanelController>();
-				score.FriendsRowPrefab = row;
-				Fill(score);
-			}));
+			Shown(MainMenu, "PlayMenuPanel");
+			ScoreController score = Find("ScorePanel").GetComponent<ScoreController>();
 			int shown = Profile.Score;
 			// The server's score differs from the one the screen shows before its answer, so the
 			// row that holds it comes from the answer.
@@ -77,7 +49,8 @@ namespace Game.Tests
 				}
 			};
 
-			Go(menu, "ScorePanel");
+			Click("PlayMenuPanel/ScoreButton");
+			Shown(MainMenu, "ScorePanel");
 			Assert.True(Engine.RunUntil(() => asked.Count == 1 && asked[0].IsDone, 100));
 			Engine.Frame();
 

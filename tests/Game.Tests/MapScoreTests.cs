@@ -12,22 +12,19 @@ namespace Game.Tests
 {
 	/// <summary>
 	/// The leaderboard's map tab: the per-level board MapScoreController fills from the profile's
-	/// level statistics and its friends' ones, reached from the level info's score button, and
-	/// the tab strip (ScoreMenuController) that switches the leaderboard's pages.
+	/// level statistics and its friends' ones, reached through the leaderboard that the start
+	/// builds, and the tab strip (ScoreMenuController) that switches the leaderboard's pages.
 	/// </summary>
 	public class MapScoreTests : EngineFixture
 	{
 		static Profile Profile { get { return ProfileManager.Instance.Profile; } }
 
-		/// <summary>The built screens' parts the tests reach.</summary>
+		/// <summary>The parts of the start's leaderboard that the tests reach.</summary>
 		class Screens
 		{
-			public UIPanelManager menu;
 			public ScoreController score;
 			public MapScoreController map;
 			public ScoreMenuController tabs;
-			public LevelInfoController info;
-			public UIButtonChangePanel scoreButton;
 			public GameObject friendsPage, worldPage, mapPage;
 
 			/// <summary>The map board's rows: (place, name, score, crown, background).</summary>
@@ -46,104 +43,19 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// A map board row: the prefab's root is its UIPanel, which the board moves under its grid,
-		/// with the backgrounds, place, crown, name, score and avatar under it.
+		/// The play menu's score button opens the leaderboard that the start builds.
 		/// </summary>
-		static GameObject MapRow()
+		static Screens OpenScore()
 		{
-			GameObject row = Template("MapScore");
-			row.AddComponent<UIPanel>();
-			foreach (string bg in new[] { "Bg1", "Bg2", "Bg3" })
-			{
-				Build<UISlicedSprite>(bg, row.transform, null);
-			}
-			foreach (string label in new[] { "PlaceLabel", "NameLabel", "ScoreLabel" })
-			{
-				Build<UILabel>(label, row.transform, null);
-			}
-			Build<UISprite>("CrownSprite", row.transform, null);
-			Build<UITexture>("CardSprite", row.transform, null);
-			return row;
-		}
-
-		/// <summary>A button that sends the named message with itself to the target, as NGUI's UIButtonMessage does.</summary>
-		static GameObject Button(string name, Transform parent, GameObject target, string function)
-		{
-			return Build<UIButtonMessage>(name, parent, b =>
-			{
-				b.target = target;
-				b.functionName = function;
-			}).gameObject;
-		}
-
-		/// <summary>
-		/// The leaderboard panel: the score controller (friends and world grids, their row prefab,
-		/// the tab checkboxes and arrows), its three pages each switched by its tab's checkbox (the
-		/// prefab's checkbox-controlled page), the map board with its grids, level art and row
-		/// prefab, the map arrows sending the board's paging, and the tab strip whose tab buttons
-		/// send their clicks to it.
-		/// </summary>
-		static UIPanelController ScorePanel(Screens s)
-		{
-			GameObject friendsRow = Template("Row");
-			var rowController = friendsRow.AddComponent<ScoreFriendsRowController>();
-			foreach (string label in new[] { "PlaceLabel", "NameLabel", "ScoreLabel" })
-			{
-				Build<UILabel>(label, friendsRow.transform, null);
-			}
-			foreach (string bg in new[] { "Bg1", "Bg2", "Bg3" })
-			{
-				Build<UISlicedSprite>(bg, friendsRow.transform, null);
-			}
-			Build<UISprite>("CrownSprite", friendsRow.transform, null);
-			rowController.shareSocialButtonController = Build<ShareSocialController>("Share", friendsRow.transform, null);
-			Fill(rowController);
-			GameObject mapRow = MapRow();
-			return Panel("ScorePanel", go =>
-			{
-				s.friendsPage = new GameObject("FriendsPage");
-				s.worldPage = new GameObject("WorldPage");
-				s.mapPage = new GameObject("MapPage");
-				foreach (GameObject page in new[] { s.friendsPage, s.worldPage, s.mapPage })
-				{
-					page.transform.parent = go.transform;
-				}
-				s.map = Build<MapScoreController>("MapScore", s.mapPage.transform, m => m.MapScorePrefab = mapRow);
-				s.score = go.AddComponent<ScoreController>();
-				s.score.uiPanelController = go.GetComponent<UIPanelController>();
-				s.score.FriendsRowPrefab = friendsRow;
-				s.score.FriendsGridPanel = Build<UIGrid>("FriendsGrid", s.friendsPage.transform, null);
-				s.score.WorldGridPanel = Build<UIGrid>("WorldGrid", s.worldPage.transform, null);
-				s.score.mapScoreController = s.map;
-				s.score.levelInfoController = s.info;
-				s.score.prevMap = Button("PrevMap", s.mapPage.transform, s.map.gameObject, "ShowPrevPage");
-				s.score.nextMap = Button("NextMap", s.mapPage.transform, s.map.gameObject, "ShowNextPage");
-				Fill(s.score);
-				// The score's tab looks are one radio group, the friends tab checked.
-				s.score.friendsTab.radioButtonRoot = s.score.mapsTab.radioButtonRoot = go.transform;
-				s.score.mapsTab.isChecked = false;
-				s.map.scoreController = s.score;
-				s.tabs = Build<ScoreMenuController>("ScoreMenu", go.transform, null);
-				s.tabs.friendsTab.onStateChange = on => s.friendsPage.SetActive(on);
-				s.tabs.worldTab.onStateChange = on => s.worldPage.SetActive(on);
-				s.tabs.mapTab.onStateChange = on => s.mapPage.SetActive(on);
-				foreach (string tab in new[] { "FriendsTab", "WorldTab", "MapsTab" })
-				{
-					Button(tab, go.transform, s.tabs.gameObject, "OnClickTabHandler");
-				}
-			});
-		}
-
-		static Screens Build()
-		{
-			var s = new Screens();
-			// The level info, with the score button that opens the leaderboard over the level select.
-			UIPanelController info = MenuScreensTests.LevelInfoPanel(out s.info, out _, null, go => s.scoreButton = Build<UIButtonChangePanel>("ScoreButton", go.transform, b =>
-			{
-				b.panelName = "ScorePanel";
-				b.backPanelName = "LevelSelectPanel";
-			}));
-			s.menu = Menu(Panel("LevelSelectPanel"), info, ScorePanel(s));
+			Shown(MainMenu, "PlayMenuPanel");
+			Click("PlayMenuPanel/ScoreButton");
+			Shown(MainMenu, "ScorePanel");
+			var s = new Screens { score = Find("ScorePanel").GetComponent<ScoreController>() };
+			s.map = s.score.mapScoreController;
+			s.tabs = s.score.GetComponentInChildren<ScoreMenuController>();
+			s.friendsPage = s.score.FriendsGridPanel.transform.parent.gameObject;
+			s.worldPage = s.score.WorldGridPanel.transform.parent.gameObject;
+			s.mapPage = s.map.transform.parent.gameObject;
 			return s;
 		}
 
@@ -174,26 +86,33 @@ namespace Game.Tests
 			Assert.True(loaded.IsDone && loaded.Error == null);
 		}
 
-		/// <summary>Opens the level info on L1 and clicks its score button; waits for the board.</summary>
-		static void OpenFromLevelInfo(Screens s)
+		/// <summary>
+		/// Opens the leaderboard from the play menu and clicks its map tab; waits for the board.
+		/// </summary>
+		static Screens OpenMapTab()
 		{
-			Go(s.menu, "LevelInfoPanel");
-			Assert.Equal("L1", s.info.LevelStatistic.LevelKey);
-			Click(s.scoreButton);
-			Assert.True(Engine.RunUntil(() => !s.menu.Changing && s.menu.CurrentPanel.name == "ScorePanel", 100));
+			Screens s = OpenScore();
+			Click("ScoreMenu/MapsTab");
 			Engine.Frames(20);
+			return s;
+		}
+
+		/// <summary>Back from the leaderboard to the play menu.</summary>
+		static void Back()
+		{
+			Click("ScorePanel/BackButton");
+			Shown(MainMenu, "PlayMenuPanel");
 		}
 
 		[Fact]
-		public void TheLevelInfosScoreButtonOpensTheMapTabOnThatLevelWithThePlayersWinAndItsArrowsPage()
+		public void TheMapTabShowsThePlayersWinOnTheFirstLevelAndItsArrowsPageThroughTheLevels()
 		{
 			Boot();
 			Win("L1", 10);
 			int best = Profile.GetLevelStatistic("L1", GameModes.Normal).Score;
 			Assert.True(best > 0);
-			Screens s = Build();
 
-			OpenFromLevelInfo(s);
+			Screens s = OpenMapTab();
 
 			Assert.True(s.score.mapsTab.isChecked);
 			Assert.False(s.score.friendsTab.isChecked);
@@ -207,16 +126,16 @@ namespace Game.Tests
 			Assert.Equal(Vector3.one, s.score.nextMap.transform.localScale);
 
 			// The next arrow shows L2, not won yet: an empty board; the arrows swap.
-			Click(s.score.nextMap.transform);
+			Click("MapPage/NextMap");
 			Engine.Frames(5);
 			Assert.Equal("Level_02", s.map.LevelSprite.spriteName);
 			Assert.Empty(s.Rows);
 			Assert.Equal(Vector3.one, s.score.prevMap.transform.localScale);
 			Assert.Equal(Vector3.zero, s.score.nextMap.transform.localScale);
-			Click(s.score.nextMap.transform);
+			Click("MapPage/NextMap");
 			Assert.Equal(1, s.map.currentMap);
 
-			Click(s.score.prevMap.transform);
+			Click("MapPage/PrevMap");
 			Engine.Frames(5);
 			Assert.Equal("Level_01", s.map.LevelSprite.spriteName);
 			Assert.Single(s.Rows);
@@ -228,21 +147,20 @@ namespace Game.Tests
 		{
 			Boot();
 			LoadFriends(("f1", "Anna", 900000), ("f2", "Boris", 800000), ("f3", "Clara", 700000), ("f4", "Dmitri", 600000), ("f5", "Elena", 0));
-			Screens s = Build();
 
 			// Not won yet: the friends alone, the one with no score left out of the rows.
-			OpenFromLevelInfo(s);
+			Screens s = OpenMapTab();
 			Assert.Equal(new[] { "Anna", "Boris", "Clara", "Dmitri" }, s.Rows.Select(r => r.name));
 			Assert.Equal(new[] { "gold_crown", "silver_crown", "bronze_crown", null }, s.Rows.Select(r => r.crown));
 			Assert.Equal("900,000", s.Rows[0].score);
 			Assert.All(s.Rows, r => Assert.Equal("tField", r.bg));
 
 			// Won: the player ranks fifth, shown in the fourth row with its own place.
-			Go(s.menu, "LevelSelectPanel");
+			Back();
 			Win("L1", 10);
 			int best = Profile.GetLevelStatistic("L1", GameModes.Normal).Score;
 			Assert.InRange(best, 1, 599999);
-			OpenFromLevelInfo(s);
+			s = OpenMapTab();
 			Assert.Equal(new[] { ("1", "Anna"), ("2", "Boris"), ("3", "Clara"), ("5", Profile.Name) }, s.Rows.Select(r => (r.place, r.name)));
 			Assert.Equal(("5", Profile.Name, best.ToString("#,##0"), (string)null, "tFieldLight"), s.Rows[3]);
 			Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
@@ -253,18 +171,16 @@ namespace Game.Tests
 		{
 			Boot();
 			Win("L1", 10);
-			Screens s = Build();
-			Go(s.menu, "ScorePanel");
-			Transform strip = s.tabs.transform.parent;
+			Screens s = OpenScore();
 			// The background fills the screen's height but the strip's margin.
 			Assert.Equal(new Vector3(854, Screen.height - 144, 1), s.tabs.bg.transform.localScale);
 
-			Click(strip.FindChild("WorldTab"));
+			Click("ScoreMenu/WorldTab");
 			Assert.Equal(new[] { false, true, false }, new[] { s.tabs.friendsTab.isChecked, s.tabs.worldTab.isChecked, s.tabs.mapTab.isChecked });
 			Assert.False(s.mapPage.activeSelf);
 			Assert.True(s.worldPage.activeSelf);
 
-			Click(strip.FindChild("MapsTab"));
+			Click("ScoreMenu/MapsTab");
 			Engine.Frames(5);
 			Assert.Equal(new[] { false, false, true }, new[] { s.tabs.friendsTab.isChecked, s.tabs.worldTab.isChecked, s.tabs.mapTab.isChecked });
 			Assert.False(s.worldPage.activeSelf);
@@ -273,7 +189,7 @@ namespace Game.Tests
 			Assert.Equal("Level_01", s.map.LevelSprite.spriteName);
 			Assert.Equal(Profile.Name, Assert.Single(s.Rows).name);
 
-			Click(strip.FindChild("FriendsTab"));
+			Click("ScoreMenu/FriendsTab");
 			Assert.Equal(new[] { true, false, false }, new[] { s.tabs.friendsTab.isChecked, s.tabs.worldTab.isChecked, s.tabs.mapTab.isChecked });
 			Assert.False(s.mapPage.activeSelf);
 			Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
