@@ -19,6 +19,7 @@ public partial class ConnectionController
 		screens.SecondaryPanels.Add(TalentsPanel(secondary, templates));
 		screens.MainPanels.Add(AchievesPanel(menu, templates));
 		screens.MainPanels.Add(ScorePanel(screens, menu, templates));
+		screens.MainPanels.Add(EncyclopediaPanel(menu, templates));
 	}
 
 	/// <summary>
@@ -305,5 +306,82 @@ public partial class ConnectionController
 			Child(row, label).AddComponent<UILabel>();
 		}
 		Child(row, "CrownSprite").AddComponent<UISprite>();
+	}
+
+	/// <summary>
+	/// The main menu's encyclopedia panel "EncyclopediaPanel" (the console's
+	/// openallitemencyclopedia finds it by name), asleep until shown, with
+	/// PanelEncyclopediaController: its tabs "Enemy", "Card" and "Story" (panels of a tab manager
+	/// of their own, which its tab checkboxes switch), each with its grid under a draggable panel
+	/// (the story grid holding the heroes' grid and the comics' grid, whose first child is its
+	/// header), the comic's info with its Play button, the anchor of the info card it copies (shown
+	/// by the panel as it wakes), and the entries' templates: each with its data, radio checkbox,
+	/// drag contents, the button message the screen aims at itself, its lock and its art. The Back
+	/// button returns to the play menu.
+	/// </summary>
+	private static UIPanelController EncyclopediaPanel(GameObject menu, GameObject templates)
+	{
+		UIPanelController panel = BlankPanel(menu, "EncyclopediaPanel");
+		GameObject go = panel.gameObject;
+		Message(Child(go, "BackButton"), menu, "Back");
+		GameObject tabPanels = Child(go, "TabPanels");
+		UIPanelManager tabs = tabPanels.AddComponent<UIPanelManager>();
+		tabs.panels = new[] { "Enemy", "Card", "Story" }.Select(name => Child(tabPanels, name).AddComponent<UIPanelController>()).ToArray();
+		GameObject strip = Child(go, "Tabs");
+		UITabControl control = strip.AddComponent<UITabControl>();
+		control.panelManager = tabs;
+		control.tabs = tabs.panels.Select((p, i) => new UITabControl.TabLink { panelName = p.name, checkbox = TabCheckbox(strip, p.name + "Tab", i == 0) }).ToArray();
+		Func<int, UIGrid> grid = i =>
+		{
+			GameObject drag = Child(tabs.panels[i].gameObject, "Drag");
+			drag.AddComponent<UIDraggablePanel>();
+			return Child(drag, "Grid").AddComponent<UIGrid>();
+		};
+
+		PanelEncyclopediaController screen = go.AddComponent<PanelEncyclopediaController>();
+		screen.tabControl = control;
+		screen.enemyGrid = grid(0);
+		screen.cardGrid = grid(1);
+		screen.storyGrid = grid(2);
+		Child(screen.storyGrid.gameObject, "Heroes").AddComponent<UIGrid>();
+		GameObject comics = Child(screen.storyGrid.gameObject, "Comics");
+		comics.AddComponent<UIGrid>();
+		Child(comics, "Header").AddComponent<UILabel>();
+		screen.comicsInfo = Child(go, "ComicsInfo");
+		screen.comicsInfo.AddComponent<UITweenContainer>();
+		Child(screen.comicsInfo, "ComicsIcon").AddComponent<UISprite>();
+		Child(screen.comicsInfo, "StoryLabel").AddComponent<UILabel>();
+		Message(Child(screen.comicsInfo, "PlayButton"), go, "StartComics");
+		screen.infoCardPos = Child(go, "InfoCardPos").transform;
+		screen.infoCardPrefab = InfoCard(templates, "EncyclopediaInfoCard", false).gameObject;
+
+		screen.ItemEncyclopedia = EncyclopediaEntry(templates, "ItemEncyclopedia", "TapElement");
+		GameObject field = Child(screen.ItemEncyclopedia, "IconTextField");
+		field.AddComponent<IconTextFieldController>();
+		screen.ItemEncyclopedia.GetComponent<ItemEncyclopediaData>().iconCharacter = Child(field, "IconCharacter").AddComponent<UISprite>();
+		screen.ItemEncyclopediaHero = EncyclopediaEntry(templates, "ItemEncyclopediaHero", "TapElementStoryHero");
+		screen.ItemEncyclopediaHero.GetComponent<ItemEncyclopediaData>().iconCharacter = Child(screen.ItemEncyclopediaHero, "HeroIcon").AddComponent<UISprite>();
+		screen.ItemEncyclopediaComics = EncyclopediaEntry(templates, "ItemEncyclopediaComics", "TapElementStoryComics");
+		Child(screen.ItemEncyclopediaComics, "Icon").AddComponent<UISprite>();
+		Child(screen.ItemEncyclopediaComics, "Label").AddComponent<UILabel>();
+		return panel;
+	}
+
+	/// <summary>
+	/// An encyclopedia entry's template: its data, its radio checkbox (unchecked: the screen checks
+	/// the first), drag contents, button message (aimed by the screen) and lock icon.
+	/// </summary>
+	private static GameObject EncyclopediaEntry(GameObject templates, string name, string functionName)
+	{
+		GameObject item = Child(templates, name);
+		ItemEncyclopediaData data = item.AddComponent<ItemEncyclopediaData>();
+		data.check = item.AddComponent<UICheckbox>();
+		data.check.startsChecked = false;
+		data.check.checkSprite = Child(item, "Check").AddComponent<UISprite>();
+		item.AddComponent<UIDragPanelContents>();
+		Message(item, null, functionName);
+		data.bm = item.GetComponent<UIButtonMessage>();
+		data.iconLock = Child(item, "Lock").AddComponent<UISprite>();
+		return item;
 	}
 }

@@ -11,90 +11,39 @@ using M = Game.Tests.MenuScreens2Tests;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The menu's encyclopedia: its enemy, card and story grids built from the data, each entry
-	/// locked or unlocked by its unlock_prerequisite, shown on the info card, and its comics.
+	/// The menu's encyclopedia that the start builds, opened from the play menu: its enemy, card and
+	/// story grids built from the data, each entry locked or unlocked by its unlock_prerequisite,
+	/// shown on the info card, and its comics.
 	/// </summary>
 	public class EncyclopediaTests : EngineFixture
 	{
 		static Profile Profile { get { return ProfileManager.Instance.Profile; } }
 
 		/// <summary>
-		/// An entry as its prefab gives it: its data, the radio checkbox with its check sprite, the
-		/// drag contents, the button message calling the screen, the lock icon and its art.
+		/// Opens the encyclopedia that the start builds from the play menu; its grids, built in its
+		/// Start, and its tab manager's first tab come a frame or two on.
 		/// </summary>
-		static GameObject Item(string name, string function)
+		static PanelEncyclopediaController Open()
 		{
-			GameObject item = M.Template(name);
-			var data = item.AddComponent<ItemEncyclopediaData>();
-			data.check = item.AddComponent<UICheckbox>();
-			data.check.checkSprite = M.Build<UISprite>("Check", item.transform, null);
-			item.AddComponent<UIDragPanelContents>();
-			data.bm = item.AddComponent<UIButtonMessage>();
-			data.bm.functionName = function;
-			data.iconLock = M.Build<UISprite>("Lock", item.transform, null);
-			return item;
+			M.Shown(M.MainMenu, "PlayMenuPanel");
+			M.Click("PlayMenuPanel/EncyclopediaButton");
+			return Shown();
+		}
+
+		static PanelEncyclopediaController Shown()
+		{
+			M.Shown(M.MainMenu, "EncyclopediaPanel");
+			Engine.Frames(2);
+			return M.Find("EncyclopediaPanel").GetComponent<PanelEncyclopediaController>();
 		}
 
 		/// <summary>
-		/// The encyclopedia panel of the main menu beside the play menu: the tabs (Enemy, Card,
-		/// Story panels with their checkboxes), a grid in each under its draggable panel (the story
-		/// grid holding the hero grid and the comics grid, whose first child is its header), the
-		/// comics info with its play button, the info card's anchor, and the entry templates.
+		/// Back to the play menu and the encyclopedia again.
 		/// </summary>
-		static PanelEncyclopediaController Screen(out UIPanelManager menu)
+		static void Reopen()
 		{
-			GameObject entry = Item("ItemEncyclopedia", "TapElement");
-			IconTextFieldController field = M.Build<IconTextFieldController>("IconTextField", entry.transform, null);
-			entry.GetComponent<ItemEncyclopediaData>().iconCharacter = M.Build<UISprite>("IconCharacter", field.transform, null);
-			GameObject hero = Item("ItemEncyclopediaHero", "TapElementStoryHero");
-			hero.GetComponent<ItemEncyclopediaData>().iconCharacter = M.Build<UISprite>("HeroIcon", hero.transform, null);
-			GameObject comics = Item("ItemEncyclopediaComics", "TapElementStoryComics");
-			M.Build<UISprite>("Icon", comics.transform, null);
-			M.Build<UILabel>("Label", comics.transform, null);
-			PanelEncyclopediaController screen = null;
-			menu = M.Menu(M.Panel("PlayMenuPanel"), M.Panel("EncyclopediaPanel", go =>
-			{
-				var tabPanels = new GameObject("TabPanels");
-				tabPanels.SetActive(false);
-				tabPanels.transform.parent = go.transform;
-				UIPanelController[] panels = new[] { "Enemy", "Card", "Story" }.Select(n => M.Panel(n)).ToArray();
-				foreach (UIPanelController panel in panels)
-				{
-					panel.transform.parent = tabPanels.transform;
-				}
-				var tabs = tabPanels.AddComponent<UIPanelManager>();
-				tabs.panels = panels;
-				tabPanels.SetActive(true);
-				UITabControl tabControl = M.Build<UITabControl>("Tabs", go.transform, t =>
-				{
-					t.panelManager = tabs;
-					t.tabs = panels.Select(p => new UITabControl.TabLink { panelName = p.name, checkbox = M.Build<UIImageCheckbox>(p.name + "Tab", t.transform, c => c.radioButtonRoot = t.transform) }).ToArray();
-				});
-				System.Func<int, UIGrid> grid = i => M.Build<UIGrid>("Grid", M.Build<UIDraggablePanel>("Drag", panels[i].transform, null).transform, null);
-				UIGrid storyGrid = grid(2);
-				M.Build<UIGrid>("Heroes", storyGrid.transform, null);
-				M.Build<UILabel>("Header", M.Build<UIGrid>("Comics", storyGrid.transform, null).transform, null);
-				var info = new GameObject("ComicsInfo");
-				info.transform.parent = go.transform;
-				info.AddComponent<UITweenContainer>();
-				M.Build<UISprite>("ComicsIcon", info.transform, null);
-				M.Build<UILabel>("StoryLabel", info.transform, null);
-				M.Build<UIButtonMessage>("PlayButton", info.transform, b => { b.target = go; b.functionName = "StartComics"; });
-				var anchor = new GameObject("InfoCardPos");
-				anchor.transform.parent = go.transform;
-				screen = go.AddComponent<PanelEncyclopediaController>();
-				screen.enemyGrid = grid(0);
-				screen.cardGrid = grid(1);
-				screen.storyGrid = storyGrid;
-				screen.infoCardPrefab = ForgeScreenTests.InfoCardTemplate();
-				screen.infoCardPos = anchor.transform;
-				screen.ItemEncyclopedia = entry;
-				screen.ItemEncyclopediaHero = hero;
-				screen.ItemEncyclopediaComics = comics;
-				screen.tabControl = tabControl;
-				screen.comicsInfo = info;
-			}));
-			return screen;
+			M.Click("EncyclopediaPanel/BackButton");
+			Open();
 		}
 
 		/// <summary>
@@ -116,11 +65,6 @@ namespace Game.Tests
 			return entry.bm.enabled;
 		}
 
-		static UIImageCheckbox Tab(PanelEncyclopediaController screen, string name)
-		{
-			return screen.tabControl.tabs.Single(t => t.panelName == name).checkbox;
-		}
-
 		static InfoCardController InfoCard(PanelEncyclopediaController screen)
 		{
 			return screen.infoCardPos.GetComponentsInChildren<InfoCardController>(true).Single();
@@ -130,9 +74,7 @@ namespace Game.Tests
 		public void TheScreenListsTheDatasEntriesLockedAsTheirPrerequisitesSayAndTheConsoleOpensThemAll()
 		{
 			M.Boot();
-			UIPanelManager menu;
-			PanelEncyclopediaController screen = Screen(out menu);
-			M.Go(menu, "EncyclopediaPanel");
+			PanelEncyclopediaController screen = Open();
 
 			Assert.Equal(new[] { "n_small_creep", "n_base_creep" }, Entries(screen.enemyGrid).Select(e => e.gameEntitySL.name));
 			// Towers, then enchants, then magic, as the card table lists them, named by card index.
@@ -151,19 +93,18 @@ namespace Game.Tests
 			Assert.True(comics.FindChild("Encyclop_comiks_s_01").gameObject.active);
 			Assert.False(comics.FindChild("Encyclop_comiks_s_02").gameObject.active);
 			// The first creep is shown and checked.
+			Assert.True(InfoCard(screen).gameObject.activeInHierarchy);
 			Assert.Equal(Cards.n_small_creep, InfoCard(screen).CurrentCard.Key);
 			Assert.True(Entry(screen.enemyGrid, "n_small_creep").check.isChecked);
 
 			ConsoleManager console = HostConsole.Create();
 			HostConsole.Type(console, "openallitemencyclopedia");
-			M.Go(menu, "PlayMenuPanel");
-			M.Go(menu, "EncyclopediaPanel");
+			Reopen();
 			Assert.True(Entries(screen.enemyGrid).Concat(Entries(screen.cardGrid)).All(Unlocked));
 			Assert.True(comics.FindChild("Encyclop_comiks_s_02").gameObject.active);
 			// Typed again, it locks them back on the next opening.
 			HostConsole.Type(console, "openallitemencyclopedia");
-			M.Go(menu, "PlayMenuPanel");
-			M.Go(menu, "EncyclopediaPanel");
+			Reopen();
 			Assert.False(Unlocked(Entry(screen.enemyGrid, "n_base_creep")));
 			Assert.False(comics.FindChild("Encyclop_comiks_s_02").gameObject.active);
 			Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
@@ -171,7 +112,7 @@ namespace Game.Tests
 
 		static void Switch(PanelEncyclopediaController screen, string tab)
 		{
-			M.Click(Tab(screen, tab));
+			M.Click("EncyclopediaPanel/Tabs/" + tab + "Tab");
 			UIPanelManager tabs = screen.tabControl.panelManager;
 			Assert.True(Engine.RunUntil(() => !tabs.Changing && tabs.CurrentPanel.name == tab, 100));
 		}
@@ -180,9 +121,7 @@ namespace Game.Tests
 		public void ClickingAnUnlockedCardShowsItOnTheInfoCardAndACardTheProfileOpenedIsUnlockedOnTheNextStart()
 		{
 			M.Boot();
-			UIPanelManager menu;
-			PanelEncyclopediaController screen = Screen(out menu);
-			M.Go(menu, "EncyclopediaPanel");
+			PanelEncyclopediaController screen = Open();
 			Switch(screen, "Card");
 			InfoCardController info = InfoCard(screen);
 			// The tab opens on the first tower.
@@ -208,8 +147,7 @@ namespace Game.Tests
 			Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
 			Engine.Reset();
 			M.Boot();
-			screen = Screen(out menu);
-			M.Go(menu, "EncyclopediaPanel");
+			screen = Open();
 			Assert.False(ResourceManager.Instance.CardResources[Cards.Mine_magic].EntitySL.unlock_prerequisite.Confirm(Profile));
 			Assert.True(Unlocked(Entry(screen.cardGrid, "Mine_magic")));
 			Assert.False(Unlocked(Entry(screen.cardGrid, "Cone_tower")));
@@ -219,9 +157,7 @@ namespace Game.Tests
 		public void AStorysComicShowsItsInfoStartsItsComicsSceneAndTheReturnReopensTheStoryTab()
 		{
 			M.Boot();
-			UIPanelManager menu;
-			PanelEncyclopediaController screen = Screen(out menu);
-			M.Go(menu, "EncyclopediaPanel");
+			PanelEncyclopediaController screen = Open();
 			Switch(screen, "Story");
 			InfoCardController info = InfoCard(screen);
 			// The tab opens on the first hero.
@@ -244,7 +180,7 @@ namespace Game.Tests
 			M.Click(book.GetComponentsInChildren<UIButtonMessage>(true).Single(b => b.name == "NextButton"));
 			Assert.True(Engine.RunUntil(() => menuLoaded, 500), "the menu did not load");
 
-			screen = Screen(out menu);
+			screen = Shown();
 			Assert.Equal("Story", screen.tabControl.panelManager.CurrentPanel.name);
 			Assert.Equal("None", LevelManager.Instance.SavePanelState);
 			Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
