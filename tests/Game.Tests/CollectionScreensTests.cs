@@ -10,17 +10,12 @@ using M = Game.Tests.MenuScreens2Tests;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The collection (deck editing) screen of the menu that the start built, and the leaderboard
-	/// and achievements screens, each built as its prefab would give it, after the real start.
+	/// The collection (deck editing), leaderboard and achievements screens of the menu that the
+	/// start built, reached by clicks.
 	/// </summary>
 	public class CollectionScreensTests : EngineFixture
 	{
 		static Profile Profile { get { return ProfileManager.Instance.Profile; } }
-
-		static ShareSocialController Share(Transform parent)
-		{
-			return M.Build<ShareSocialController>("Share", parent, null);
-		}
 
 		static string[] Ids(UIListHelper list)
 		{
@@ -87,29 +82,12 @@ namespace Game.Tests
 		public void TheLeaderboardOpensWithThePlayersOwnRowInBothTabs()
 		{
 			M.Boot();
-			GameObject row = M.Template("Row");
-			var rowController = row.AddComponent<ScoreFriendsRowController>();
-			foreach (string label in new[] { "PlaceLabel", "NameLabel", "ScoreLabel" })
-			{
-				M.Build<UILabel>(label, row.transform, null);
-			}
-			foreach (string bg in new[] { "Bg1", "Bg2", "Bg3" })
-			{
-				M.Build<UISlicedSprite>(bg, row.transform, null);
-			}
-			M.Build<UISprite>("CrownSprite", row.transform, null);
-			rowController.shareSocialButtonController = Share(row.transform);
-			M.Fill(rowController);
-			ScoreController score = null;
-			UIPanelManager menu = M.Menu(M.Panel("PlayMenuPanel"), M.Panel("ScorePanel", go =>
-			{
-				score = go.AddComponent<ScoreController>();
-				score.uiPanelController = go.GetComponent<UIPanelController>();
-				score.FriendsRowPrefab = row;
-				M.Fill(score);
-			}));
-
-			M.Go(menu, "ScorePanel");
+			M.Shown(M.MainMenu, "PlayMenuPanel");
+			// Offline with no sync, the play menu's button opens the leaderboard all the same.
+			Assert.True(TransactionManager.Instance.IsOffline && !SyncManager.Instance.CanSync);
+			M.Click("PlayMenuPanel/ScoreButton");
+			M.Shown(M.MainMenu, "ScorePanel");
+			ScoreController score = M.Find("ScorePanel").GetComponent<ScoreController>();
 			Engine.Frame();
 			foreach (UIGrid grid in new[] { score.FriendsGridPanel, score.WorldGridPanel })
 			{
@@ -125,43 +103,12 @@ namespace Game.Tests
 		public void TheAchievementsScreenListsEveryAchievementOfTheProfile()
 		{
 			M.Boot();
-			GameObject achieve = M.Template("Achieve");
-			var achieveItem = achieve.AddComponent<AchieveItemController>();
-			achieveItem.shareSocialButtonController = Share(achieve.transform);
-			M.Fill(achieveItem);
-			GameObject dot = M.Template("Dot");
-			M.Fill(dot.AddComponent<AchieveCirclePageController>());
-			AchievesPanelController screen = null;
-			UIPanelManager menu = M.Menu(M.Panel("PlayMenuPanel"), M.Panel("AchievesPanel", go =>
-			{
-				// The arrows play their tweens from the screen's Awake, so they wake first.
-				Func<string, UIButtonController> arrow = name => M.Build<UIButtonController>(name, go.transform, b => b.gameObject.AddComponent<UITweenContainer>());
-				UIButtonController left = arrow("LeftButton"), right = arrow("RightButton");
-				screen = M.Build<AchievesPanelController>("Achieves", go.transform, a =>
-				{
-					M.Build<SliderPercentageController>("Slider", a.transform, null);
-					var lists = new GameObject("Lists");
-					lists.transform.parent = a.transform;
-					a.allGridPanel = M.Build<UIGrid>("All", lists.transform, g => g.gameObject.AddComponent<TweenPosition>());
-					a.levelsGridPanel = M.Build<UIGrid>("Levels", lists.transform, g =>
-					{
-						g.gameObject.AddComponent<TweenPosition>();
-						g.gameObject.AddComponent<UITweenContainer>().vector3Tweens = new[] { new UITweenContainer.TargetTweenVector3 { target = g.gameObject } };
-					});
-					a.uiPanelController = go.GetComponent<UIPanelController>();
-					a.AchieveItemPrefab = achieve;
-					a.AchieveCirclePagePrefab = dot;
-					a.leftBtn = left;
-					a.rightBtn = right;
-					M.Fill(a);
-					foreach (UIImageCheckbox box in new[] { a.switchAll, a.switchLevels })
-					{
-						box.gameObject.AddComponent<UIImageCheckboxSettings>().target = M.Build<UISprite>("Icon", box.transform, null);
-					}
-				});
-			}));
-
-			M.Go(menu, "AchievesPanel");
+			M.Shown(M.MainMenu, "PlayMenuPanel");
+			M.Click("PlayMenuPanel/AchievesButton");
+			M.Shown(M.MainMenu, "AchievesPanel");
+			// A frame on, as the player sees it (the empty cells' parts are gone).
+			Engine.Frame();
+			AchievesPanelController screen = M.Find("AchievesPanel/Achieves").GetComponent<AchievesPanelController>();
 			Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
 			int listed = screen.allGridPanel.GetComponentsInChildren<AchieveItemController>(true).Length
 				+ screen.levelsGridPanel.GetComponentsInChildren<AchieveItemController>(true).Count(i => i.title != null);
