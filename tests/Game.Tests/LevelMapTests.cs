@@ -65,6 +65,12 @@ namespace Game.Tests
 			Settle(settled);
 		}
 
+		/// <summary>The music clips playing.</summary>
+		static string[] Music()
+		{
+			return UnityEngine.Object.FindObjectsOfType<BaseSoundMediator>().Where(m => m.AudioTypeValue == AudioType.MUSIC && m.Source.isPlaying).Select(m => m.Source.clip.name).ToArray();
+		}
+
 		static LevelStatistic Story(string key)
 		{
 			return Profile.GetLevelStatistic(key, GameModes.Normal);
@@ -220,9 +226,12 @@ namespace Game.Tests
 			Shown(MainMenu, "LevelSelectPanel");
 			Assert.True(Engine.RunUntil(() => UILoadScreen.Instance.IsHiden, 200));
 			Engine.Frames(5);
+			// The map plays the menu's map theme (LevelManager leaves the main theme to the play menu).
+			Assert.Contains("LevelSelect_menu_music", Music());
 
 			Click("LevelSelectPanel/BackButton");
 			Shown(MainMenu, "PlayMenuPanel");
+			Assert.Contains("Main_menu_music", Music());
 			Assert.Equal("Main menu", Find("01_MainMenu/Title/Label").GetComponent<UILabel>().text);
 			Click("PlayMenuPanel/PlayButton");
 			Shown(MainMenu, "LevelSelectPanel");
