@@ -215,54 +215,6 @@ namespace Game.Tests
 			Assert.Empty(ProfileManager.Instance.Profile.PersonalShop);
 		}
 
-		/// <summary>
-		/// The level info panel as its prefab holds it: the level info (its enemies, the reward rows
-		/// that move aside for the drop icon, the first featured achievement that moves when a second
-		/// one is shown), the deck of its slots and its info card; `levelInfo` and `panel` add a
-		/// caller's parts to the level info and to the panel.
-		/// </summary>
-		internal static UIPanelController LevelInfoPanel(out LevelInfoController info, out DeckPanelViewController deck, Action<LevelInfoController> levelInfo = null, Action<GameObject> panel = null)
-		{
-			GameObject slot = Template("DeckSlot");
-			slot.AddComponent<UISprite>().atlas = slot.AddComponent<UIAtlas>();
-			ViewDeckItem item = slot.AddComponent<ViewDeckItem>();
-			item.mainSprite = slot.AddComponent<AtlasArraySprite>();
-			item.mainSprite._atlasArray = new UIAtlas[0];
-			item.price = Build<IconTextFieldController>("Price", slot.transform, null);
-			Fill(item);
-			DeckPanelViewController deckPanel = Build<DeckPanelViewController>("Deck", null, d =>
-			{
-				d.gameObject.AddComponent<EqualizationStruct>();
-				d.ViewCardItemPref = slot;
-			});
-			GameObject wave = Template("WaveIcon");
-			Fill(wave.AddComponent<WaveIconController>());
-			LevelInfoController infoController = Build<LevelInfoController>("LevelInfo", null, i =>
-			{
-				i.enemies = Build<IconEnemiesController>("Enemies", i.transform, e => e.waveIconPrefab = wave);
-				i.expLabel = Build<UILabel>("ExpLabel", Build<PositionMover>("ExpRow", i.transform, null).transform, null);
-				i.moneyLabel = Build<UILabel>("MoneyLabel", Build<PositionMover>("MoneyRow", i.transform, null).transform, null);
-				levelInfo?.Invoke(i);
-				var achieve = new GameObject("achieve1");
-				achieve.transform.parent = i.transform;
-				achieve.AddComponent<PositionMover>();
-				i.achieve1 = achieve.AddComponent<UIButtonWithImageController>();
-				Fill(i.achieve1);
-			});
-			InfoCardController card = Build<InfoCardController>("InfoCard", null, null);
-			info = infoController;
-			deck = deckPanel;
-			return Panel("LevelInfoPanel", go =>
-			{
-				LevelInfoPanelController controller = go.AddComponent<LevelInfoPanelController>();
-				controller.panel = go.GetComponent<UIPanelController>();
-				controller.levelInfo = infoController;
-				controller.deckPanel = deckPanel;
-				controller.infoCardController = card;
-				panel?.Invoke(go);
-			});
-		}
-
 		[Fact]
 		public void TheLevelInfosPlayLoadsTheShownLevelWithATowerInTheDeck()
 		{
