@@ -1,4 +1,4 @@
-// The example that does Unity's part and no more: creates the start object, runs frames, and hands typed lines to the game's console ("click <object>" to the mouse).
+// The example that does Unity's part and no more: creates the start object, runs frames, and hands typed lines to the game's console ("click <object>" to the mouse, "wait <seconds>" lets game time pass).
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
@@ -26,6 +26,12 @@ static class Program
 				continue;
 			}
 			if (line.Trim() == "quit") break;
+			if (line.StartsWith("wait ") && float.TryParse(line.Substring(5), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float seconds))
+			{
+				// Lets the game's time pass, as a player waits before the next click.
+				for (float end = Time.time + seconds; Time.time < end; ) Engine.Frame();
+				continue;
+			}
 			if (line.StartsWith("click "))
 			{
 				string path = line.Substring(6).Trim();
