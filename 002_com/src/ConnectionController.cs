@@ -1134,6 +1134,8 @@ public partial class ConnectionController : UnityEngine.MonoBehaviour
 
 	/// <summary>
 	/// The settings, level info, speed and pause check boxes; the pause button blinks by a tween.
+	/// The settings button holds the InputController (its key input) that the controls turn off
+	/// while the settings box is open.
 	/// </summary>
 	private static void ControlsPanel(GameObject panel)
 	{
@@ -1144,6 +1146,7 @@ public partial class ConnectionController : UnityEngine.MonoBehaviour
 			Child(button, "Background").AddComponent<UISprite>();
 			button.AddComponent<UIImageCheckbox>().isChecked = false;
 		}
+		panel.transform.FindChild("SettingsButton").gameObject.AddComponent<InputController>();
 		Child(panel.transform.FindChild("PauseButton").gameObject, "Blink").AddComponent<TweenAlpha>().enabled = false;
 		panel.AddComponent<SessionControlsPanelController>();
 	}

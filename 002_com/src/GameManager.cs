@@ -20,7 +20,7 @@ public class GameManager : GameEntity
 
 	private GameStates _currentGameState = GameStates.None;
 	private GamePlayStates _currentPlayState = GamePlayStates.None;
-	private float _timeScaleBeforePause = 1.0f;
+	private GameStates _stateBeforePause = GameStates.None;
 
 	private ReusableObjectPool<Affect> _affectsPool;
 	private ReusableObjectPool<Ability> _abilityPool;
@@ -127,8 +127,9 @@ public class GameManager : GameEntity
 	/// <summary>
 	/// Raises onStateChanged with the boxed state and e. Initializing sets up the session from
 	/// the current level and goes on through Initialized, Loading and Loaded to Ready; Start goes
-	/// on to Play; Pause stops the time, Resume gives it back; Win and Lose close the session's
-	/// statistics; Reset starts the level again.
+	/// on to Play; Pause stops the session (its creeps, towers and waves run in Play only, and
+	/// the time goes on for the HUD), Resume goes on to Play when the pause came from Play; Win
+	/// and Lose close the session's statistics; Reset starts the level again.
 	/// </summary>
 	public void SetState(GameStates newState, EventArgs e)
 	{
@@ -139,16 +140,11 @@ public class GameManager : GameEntity
 				break;
 			case GameStates.Pause:
 				if (_currentGameState != GameStates.Pause)
-				{
-					_timeScaleBeforePause = Time.timeScale;
-					Time.timeScale = 0.0f;
-				}
+					_stateBeforePause = _currentGameState;
 				if (null != SessionState)
 					SessionState.Pause(Gold, Lives, 0);
 				break;
 			case GameStates.Resume:
-				if (_currentGameState == GameStates.Pause)
-					Time.timeScale = _timeScaleBeforePause > 0 ? _timeScaleBeforePause : 1.0f;
 				if (null != SessionState)
 					SessionState.Resume();
 				break;
@@ -178,6 +174,10 @@ public class GameManager : GameEntity
 				if (null != AudioManager.Instance && null != LevelManager.Instance && null != LevelManager.Instance.CurrentLevel)
 					AudioManager.Instance.StartMusic(MusicList.GAME_MUSIC, LevelManager.Instance.CurrentLevel.LevelSL.key);
 				SetState(GameStates.Play, EventArgs.Empty);
+				break;
+			case GameStates.Resume:
+				if (_stateBeforePause == GameStates.Play)
+					SetState(GameStates.Play, EventArgs.Empty);
 				break;
 			case GameStates.Reset:
 				Time.timeScale = 1.0f;

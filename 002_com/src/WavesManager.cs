@@ -265,7 +265,8 @@ public class WavesManager : BaseMediator
 	public override void Update()
 	{
 		base.Update();
-		if (!_isActive)
+		// The waves' clock stands while the session is not in Play (a pause).
+		if (!_isActive || GameManager.Instance.currentGameState != GameStates.Play)
 			return;
 
 		float dt = Time.deltaTime;

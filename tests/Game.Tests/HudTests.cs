@@ -1,6 +1,8 @@
 using System.Linq;
 using com.fenbenix.td.affecting.modifiers;
 using com.fenbenix.td.core;
+using com.fenbenix.td.entities.enemies;
+using com.fenbenix.td.map;
 using com.fenbenix.td.model;
 using UnityEngine;
 using Xunit;
@@ -105,15 +107,100 @@ namespace Game.Tests
 			Assert.Equal((Field(ModifierFieldTypes.Gold) - gold).ToString(), Widget("CallWaveBonus").GetComponent<IconTextFieldController>().label.text);
 		}
 
+		/// <summary>
+		/// The first wave called by its button, run until its first creep walks.
+		/// </summary>
+		static BaseEnemyEntity WalkingCreep()
+		{
+			var button = Widget("CallWaveButton").GetComponent<UIButtonWithImageController>();
+			Assert.True(Engine.RunUntil(() => button.isEnabled, 200), "the call-wave button was not enabled");
+			Click("CallWaveButton");
+			Assert.True(Engine.RunUntil(() => WavesManager.Instance.EnemyPool.BusyObjects.Any(c => c.isActive && c.isAlive), 100), "no creep came");
+			return WavesManager.Instance.EnemyPool.BusyObjects.First(c => c.isActive && c.isAlive);
+		}
+
+		/// <summary>
+		/// Whether the creep walks on over a few frames.
+		/// </summary>
+		static bool Walks(BaseEnemyEntity creep)
+		{
+			Vector3 at = creep.transform.position;
+			Engine.Frames(5);
+			return creep.transform.position != at;
+		}
+
 		[Fact]
-		public void ThePauseButtonPausesTheSessionAndTheSpeedButtonDoublesTheTime()
+		public void ThePauseButtonPausesTheSessionAndUnpausesItAndTheSpeedButtonDoublesTheTime()
 		{
 			Start();
+			BaseEnemyEntity creep = WalkingCreep();
 			Click("SpeedButton");
 			Assert.Equal(2f, Time.timeScale);
 			Click("PauseButton");
 			Assert.Equal(GameStates.Pause, GameManager.Instance.currentGameState);
-			Assert.Equal(0f, Time.timeScale);
+			Assert.False(Walks(creep));
+
+			// The button takes clicks again after its half-second delay.
+			var pause = Widget("PauseButton").GetComponent<UIImageCheckbox>();
+			Assert.True(Engine.RunUntil(() => pause.isEnabled, 40), "the pause button stayed off");
+			Assert.False(Walks(creep));
+			Click("PauseButton");
+			Assert.Equal(GameStates.Play, GameManager.Instance.currentGameState);
+			Assert.Equal(2f, Time.timeScale);
+			Assert.True(Walks(creep));
+			Assert.Empty(Errors);
+		}
+
+		static SettingsMessageBoxController SettingsBox
+		{
+			get { return MessageBoxManager.Instance.GetComponentInChildren<SettingsMessageBoxController>(); }
+		}
+
+		static void ClickInBox(Component box, string button)
+		{
+			UICamera.Click(box.transform.Find(button).gameObject);
+		}
+
+		[Fact]
+		public void TheSettingsButtonOpensTheSettingsThatPauseThePlayAndTheirContinueClosesThemAndPlayGoesOn()
+		{
+			Start();
+			BaseEnemyEntity creep = WalkingCreep();
+			Click("SettingsButton");
+			Assert.NotNull(SettingsBox);
+			Assert.Equal(GameStates.Pause, GameManager.Instance.currentGameState);
+			Assert.False(Walks(creep));
+			Assert.False(Widget("SettingsButton").GetComponent<InputController>().enabled); // its key opens no second box
+
+			ClickInBox(SettingsBox, "ContinueButton");
+			Engine.Frame();
+			Assert.Null(SettingsBox);
+			Assert.Equal(GameStates.Play, GameManager.Instance.currentGameState);
+			Assert.True(Walks(creep));
+			Assert.False(Widget("SettingsButton").GetComponent<UIImageCheckbox>().isChecked);
+			Assert.True(Widget("SettingsButton").GetComponent<InputController>().enabled);
+
+			// It opens again, and its close button closes it too.
+			Click("SettingsButton");
+			Assert.NotNull(SettingsBox);
+			ClickInBox(SettingsBox, "CloseBtn");
+			Engine.Frame();
+			Assert.Null(SettingsBox);
+			Assert.Equal(GameStates.Play, GameManager.Instance.currentGameState);
+			Assert.Empty(Errors);
+		}
+
+		[Fact]
+		public void TheSettingsExitAsksAndToMenuGoesBackToTheMenu()
+		{
+			Start();
+			Click("SettingsButton");
+			ClickInBox(SettingsBox, "ExitButton");
+			MessageBoxController ask = MenuScreens2Tests.OpenBox();
+			Assert.Equal(Localization.instance.Get("#EXIT_MENU_BTN"), ask.buttonRight.label.text);
+			UICamera.Click(ask.buttonRight.gameObject);
+			Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MenuScene", 200), "the menu did not load");
+			Assert.Empty(Errors);
 		}
 	}
 }
