@@ -116,6 +116,8 @@ public class SessionHUDController : Mediator {
 		} // if
 		if (GameStates.Reset == (GameStates)state) {
 			AudioManager.Instance.EndAudio(true, true, false, false);
+			// The level starts again from its start panel.
+			_panelManager.StartSetCurrentPanel(_panelManager.initPanelIndex);
 		} // if
 		if (GameStates.SessionSuccess == (GameStates)state) {
 			// Unlike Win and Exit, these two states assume SessionState is set and throw if it is
@@ -198,7 +200,8 @@ public class SessionHUDController : Mediator {
 		else if (GamePlayStates.MiniGame == (GamePlayStates)state) {
 			ShowHUD(false);
 		}
-		else if (GamePlayStates.None == (GamePlayStates)state) {
+		else if (GamePlayStates.None == (GamePlayStates)state && GameStates.Ready != GameManager.Instance.currentGameState) {
+			// Before the level starts the start panel stays.
 			ShowHUD(true);
 		}
 	} // GamePlayStateHasChanged

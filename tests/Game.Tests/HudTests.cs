@@ -74,7 +74,9 @@ namespace Game.Tests
 			Click("ReplayButton");
 			Assert.Equal(GameStates.Ready, GameManager.Instance.currentGameState);
 			Assert.Equal(level.LevelSL.health, Field(ModifierFieldTypes.Lives));
-			Hud.SendMessage("StartGameButtonHandler");
+			Settle();
+			Assert.Equal("PANEL_Start", Panels.CurrentPanel.name);
+			Click("StartButton");
 			Settle();
 			Assert.Equal("PANEL_InPlay", Panels.CurrentPanel.name);
 
@@ -200,6 +202,62 @@ namespace Game.Tests
 			Assert.Equal(Localization.instance.Get("#EXIT_MENU_BTN"), ask.buttonRight.label.text);
 			UICamera.Click(ask.buttonRight.gameObject);
 			Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MenuScene", 200), "the menu did not load");
+			Assert.Empty(Errors);
+		}
+
+		[Fact]
+		public void TheSettingsRestartAsksAndTheLevelStartsAgainFromItsStartPanel()
+		{
+			LevelStatistic level = Start();
+			WalkingCreep();
+			Click("SettingsButton");
+			ClickInBox(SettingsBox, "RestartButton");
+			UICamera.Click(MenuScreens2Tests.OpenBox().buttonRight.gameObject);
+			Assert.Equal(GameStates.Ready, GameManager.Instance.currentGameState);
+			Assert.Empty(WavesManager.Instance.EnemyPool.BusyObjects.Where(c => c.isActive));
+			Settle();
+			Assert.Equal("PANEL_Start", Panels.CurrentPanel.name);
+			Click("StartButton");
+			Settle();
+			Assert.Equal("PANEL_InPlay", Panels.CurrentPanel.name);
+			Assert.Empty(Errors);
+		}
+
+		[Fact]
+		public void TheConsolesRestartInPlayShowsTheStartPanelAndALaterLossItsDefeatPanel()
+		{
+			Start();
+			ConsoleManager console = HostConsole.Create();
+			HostConsole.Type(console, "restart");
+			Assert.Equal(GameStates.Ready, GameManager.Instance.currentGameState);
+			Settle();
+			Assert.Equal("PANEL_Start", Panels.CurrentPanel.name);
+			Click("StartButton");
+			Settle();
+			Assert.Equal("PANEL_InPlay", Panels.CurrentPanel.name);
+			LoseAllLives();
+			Settle();
+			Assert.Equal("PANEL_Defeat", Panels.CurrentPanel.name);
+		}
+
+		[Fact]
+		public void AChosenEnchantStaysChosenThroughAClickOnAFreeTileAndThenEnchantsTheTowerClicked()
+		{
+			Start();
+			SessionDeckCardUIButton tower = DeckBarTests.Bar(CardCategories.Tower).DeckCards.First(c => c.cardItem.Key == Cards.Shoot_tower);
+			SessionDeckCardUIButton enchant = DeckBarTests.Bar(CardCategories.Magic).DeckCards.First(c => c.cardItem.Key == Cards.Damage_enchant);
+			Assert.True(Engine.RunUntil(() => DeckBarTests.Bar(CardCategories.Magic).Interactive, 40), "the bar took no input");
+			UICamera.Click(tower.gameObject);
+			UICamera.Click(GameObject.Find("t_2_0"));
+			BaseTowerEntity built = (BaseTowerEntity)GameObject.Find("t_2_0").GetComponent<MapWaypointEntity>().occupiedBy;
+
+			UICamera.Click(enchant.gameObject);
+			UICamera.Click(GameObject.Find("t_3_0"));
+			Assert.Equal(GamePlayStates.ApplyingEnchant, GameManager.Instance.currentPlayState);
+			Assert.Equal(StateEnum.Selected, enchant.currentState);
+			UICamera.Click(GameObject.Find("t_2_0"));
+			Assert.NotNull(built.shooter.appliedEnchant);
+			Assert.Null(Widget("TowerUpgradePanel").GetComponent<SessionTowerMenuUIPanelController>().alteringTower);
 			Assert.Empty(Errors);
 		}
 	}

@@ -60,7 +60,7 @@ namespace Game.Tests
 				Card card = info.CurrentCard;
 				take(card);
 				Assert.False(Profile.BufferCollection.ContainsKey(card.Id));
-				Assert.True(Engine.RunUntil(() => left == 1 ? Panels.CurrentPanel == null : info.CurrentCard != card, 60), "the next card was not shown");
+				Assert.True(Engine.RunUntil(() => left == 1 ? Panels.CurrentPanel == null || Panels.CurrentPanel.name != "PANEL_Reward" : info.CurrentCard != card, 60), "the next card was not shown");
 			}
 		}
 
@@ -94,6 +94,9 @@ namespace Game.Tests
 			Assert.True(Engine.RunUntil(() => GameManager.Instance.currentGameState == GameStates.Ready, 200), "the level did not restart");
 			Assert.Equal("Level_01", Application.loadedLevelName);
 			Assert.Empty(MapManager.Instance.placedTowers);
+			Assert.True(Engine.RunUntil(() => !Panels.Changing && Panels.CurrentPanel.name == "PANEL_Start", 60), "no start panel");
+			Engine.Frames(40); // the won session's last cutscene ends meanwhile
+			Assert.Equal("PANEL_Start", Panels.CurrentPanel.name);
 			NoErrorsButMissingSounds();
 		}
 

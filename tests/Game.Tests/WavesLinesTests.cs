@@ -210,7 +210,8 @@ namespace Game.Tests
 			Settle();
 			Widget("ReplayButton").gameObject.SendMessage("OnClick");
 			Assert.True(Widget("HintLabel").GetComponent<UILabel>().enabled);
-			Hud.SendMessage("StartGameButtonHandler");
+			Settle();
+			Widget("StartButton").gameObject.SendMessage("OnClick");
 			Settle();
 			CallWave();
 			Assert.Equal(new[] { -41.5f, -111.5f, -189.5f }, Icons(TimeLine).Select(i => i.transform.localPosition.x), new FloatTolerance());
