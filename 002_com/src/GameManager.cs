@@ -240,8 +240,8 @@ public class GameManager : GameEntity
 	}
 
 	/// <summary>
-	/// Gold and Lives from the current level (plus a generated level's modifier), and a new
-	/// SessionState over the decks.
+	/// Gold and Lives from the current level (plus a generated level's modifier and the
+	/// start-gold talent), and a new SessionState over the decks.
 	/// </summary>
 	private void InitSession()
 	{
@@ -253,14 +253,18 @@ public class GameManager : GameEntity
 		if (null == levelSL)
 			return;
 
+		Profile profile = null != ProfileManager.Instance ? ProfileManager.Instance.Profile : null;
 		Modifier start = new Modifier();
 		start.AddField(CreateField(ModifierFieldTypes.Gold, levelSL.gold));
 		start.AddField(CreateField(ModifierFieldTypes.Lives, levelSL.health));
 		if (null != levelSL.grindMap && null != levelSL.grindMap.modifier)
 			start = start + levelSL.grindMap.modifier.GetModifier();
+		// The bought start-gold talent (IncreaseLevelStartMoney) adds its gold to the level's.
+		ModifierSL talent = null != profile ? BaseTalent.Instance.GetTalentModifierSL(TalentsNameTypes.IncreaseLevelStartMoney) : null;
+		if (null != talent)
+			start = start + talent.GetModifier();
 		_modifierComponent.ApplyModifier(start, true);
 
-		Profile profile = null != ProfileManager.Instance ? ProfileManager.Instance.Profile : null;
 		if (null != profile)
 		{
 			SessionState = new SessionState(level, Gold, Lives,

@@ -86,6 +86,8 @@ namespace Game.Tests
 		public void AKillGivesThePrimeBonusOfTheTalentOnlyWhenTheCreepsGoldHasANotification()
 		{
 			BaseEnemyEntity creep = FirstCreep("n_large_creep", "n_large_creep_mod1");
+			// The second wave's creep without its gold's notification (in memory only).
+			ResourceManager.Instance.Creeps.gameEntities.First(c => c.name == "n_large_creep_mod1").setting.modifier.fields.First(f => f.modType == ModifierFieldTypes.Gold).notification = null;
 			ProfileManager.Instance.Profile.Talents["4"].Level = 1; // IncreaseKillBonusMoney: 50 % of the kill's gold
 			float gold = Gold;
 			Hit(creep, -100);

@@ -25,13 +25,13 @@ namespace Game.Tests
 			Assert.True(Engine.RunUntil(() => GameManager.Instance.currentGameState == GameStates.Win, 3000), "the level was not won");
 			Assert.True(Engine.RunUntil(() => !Panels.Changing && Panels.CurrentPanel.name == "PANEL_Victory", 60), "no victory panel");
 
-			// 10 lives left light two stars (1, 10, 20) as the count runs up; the medal is the reward's stars.
+			// All 20 lives left light the three stars (1, 10, 20) as the count runs up; the medal is the reward's stars.
 			var end = (EndGamePanelController)Panels.CurrentPanel;
-			Engine.RunUntil(() => end.healthLabel.text == "10", 600);
+			Engine.RunUntil(() => end.healthLabel.text == "20", 600);
 			Engine.Frames(60);
-			Assert.Equal("10", end.healthLabel.text);
-			Assert.Equal(new[] { "star", "star", "star_deactiv" }, new[] { end.star1, end.star2, end.star3 }.Select(s => s.spriteName));
-			Assert.Equal(2, LevelManager.Instance.CurrentLevelMedal);
+			Assert.Equal("20", end.healthLabel.text);
+			Assert.Equal(new[] { "star", "star", "star" }, new[] { end.star1, end.star2, end.star3 }.Select(s => s.spriteName));
+			Assert.Equal(3, LevelManager.Instance.CurrentLevelMedal);
 			Assert.Equal("PANEL_Victory", Panels.CurrentPanel.name);
 		}
 

@@ -31,11 +31,12 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// L1 loaded from the menu and started through the HUD's start panel.
+		/// L1 loaded from the menu (after what the player did before, if anything) and started
+		/// through the HUD's start panel.
 		/// </summary>
-		static LevelStatistic Start()
+		static LevelStatistic Start(System.Action before = null)
 		{
-			LevelStatistic level = LevelSessionTests.LoadL1();
+			LevelStatistic level = LevelSessionTests.LoadL1(before);
 			Settle();
 			Assert.Equal("PANEL_Start", Panels.CurrentPanel.name);
 			Click("StartButton");
@@ -258,6 +259,37 @@ namespace Game.Tests
 			UICamera.Click(GameObject.Find("t_2_0"));
 			Assert.NotNull(built.shooter.appliedEnchant);
 			Assert.Null(Widget("TowerUpgradePanel").GetComponent<SessionTowerMenuUIPanelController>().alteringTower);
+			Assert.Empty(Errors);
+		}
+
+		/// <summary>
+		/// The talent bought through the profile's BuyTalent, as the talents screen buys it.
+		/// </summary>
+		static void Buy(string talent)
+		{
+			com.fenbenix.td.transaction.ITransaction transaction = ProfileManager.Instance.BuyTalent(ProfileManager.Instance.Profile.Talents[talent]);
+			Assert.True(Engine.RunUntil(() => transaction.IsDone, 10), "the purchase did not end");
+			Assert.Null(transaction.Error);
+		}
+
+		[Fact]
+		public void ABoughtStartGoldTalentRaisesTheLevelsStartGold()
+		{
+			LevelStatistic level = Start(() => Buy("1")); // IncreaseLevelStartMoney: 20 gold
+			Assert.Equal(level.LevelSL.gold + 20, Field(ModifierFieldTypes.Gold));
+			Engine.Frames(60);
+			Assert.Equal((level.LevelSL.gold + 20).ToString(), Widget("PrimesLabel").GetComponent<UILabel>().text);
+		}
+
+		[Fact]
+		public void ABoughtKillGoldTalentRaisesTheGoldOfEachKill()
+		{
+			Start(() => Buy("4")); // IncreaseKillBonusMoney: 50 % of the kill's gold
+			BaseEnemyEntity creep = WalkingCreep();
+			float gold = Field(ModifierFieldTypes.Gold);
+			CreepAbilitiesTests.Hit(creep, -100);
+			Assert.False(creep.isAlive);
+			Assert.Equal(gold + 2 + 1, Field(ModifierFieldTypes.Gold)); // a small creep's 2, and half of it
 			Assert.Empty(Errors);
 		}
 	}

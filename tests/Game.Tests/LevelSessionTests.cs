@@ -14,12 +14,13 @@ namespace Game.Tests
 	public class LevelSessionTests : EngineFixture
 	{
 		/// <summary>
-		/// From the menu after the start, loads the story level L1 and runs frames until its
-		/// session is ready.
+		/// From the menu after the start (and what the player did before, if anything), loads the
+		/// story level L1 and runs frames until its session is ready.
 		/// </summary>
-		internal static LevelStatistic LoadL1()
+		internal static LevelStatistic LoadL1(Action before = null)
 		{
 			StartTests.Boot();
+			before?.Invoke();
 			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("L1", GameModes.Normal);
 			LevelManager.Instance.goToSession = true;
 			LevelManager.Instance.LoadLevel(level);
@@ -35,7 +36,8 @@ namespace Game.Tests
 		[Fact]
 		public void ALevelLoadedFromTheMenuPlaysOutToALossAsItsCreepsReachTheFinish()
 		{
-			LevelStatistic level = LoadL1();
+			// L1 with 10 lives (in memory only), fewer than its 16 creeps.
+			LevelStatistic level = LoadL1(() => ProfileManager.Instance.Profile.GetLevelStatistic("L1", GameModes.Normal).LevelSL.health = 10);
 			Assert.Equal(level.LevelSL.sceneName, Application.loadedLevelName);
 			Assert.Equal(level.LevelSL.health, Lives);
 			Assert.Equal(18, MapManager.Instance.map.waypoints.Count);
@@ -95,6 +97,27 @@ namespace Game.Tests
 			Assert.Same(creep, WavesManager.Instance.EnemyPool.GetFreeObject(e => e.creepType == "n_small_creep", "n_small_creep"));
 			Assert.NotSame(creep, WavesManager.Instance.EnemyPool.GetFreeObject(e => e.creepType == "n_base_creep", "n_base_creep"));
 			Assert.Equal(size + 1, WavesManager.Instance.EnemyPool.Size);
+		}
+
+		[Fact]
+		public void L2sCreepsWalkItsRouteTileByTileToTheFinish()
+		{
+			StartTests.Boot();
+			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("L2", GameModes.Normal);
+			LevelManager.Instance.goToSession = true;
+			LevelManager.Instance.LoadLevel(level);
+			Assert.True(Engine.RunUntil(() => GameManager.Exists && GameManager.Instance.currentGameState == GameStates.Ready, 200), "the level did not load");
+			var paths = MapManager.Instance.PathManager;
+			Assert.Equal("t_1_1 t_2_1 t_3_1 t_4_1 t_5_1", string.Join(" ", paths.ShortestPath(paths.GetPathNodeByKey("t_0_1"), paths.GetPathNodeByKey("t_5_1")).Select(n => n.stringKey)));
+
+			GameManager.Instance.SetState(GameStates.Start);
+			WavesManager.Instance.CallNextWave();
+			Assert.True(Engine.RunUntil(() => WavesManager.Instance.EnemyPool.BusyCount > 0, 100), "no creep spawned");
+			BaseEnemyEntity creep = WavesManager.Instance.EnemyPool.BusyObjects[0];
+			// Past the route's middle (175 of its 350) with every life left, then at the finish.
+			Assert.True(Engine.RunUntil(() => creep.transform.position.x > 175, 200), "the creep did not walk the route");
+			Assert.Equal(level.LevelSL.health, Lives);
+			Assert.True(Engine.RunUntil(() => Lives < level.LevelSL.health, 200), "the creep did not reach the finish");
 		}
 
 		/// <summary>

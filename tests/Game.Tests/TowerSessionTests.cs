@@ -98,8 +98,8 @@ namespace Game.Tests
 			Assert.Equal(16, action.Creeps.Sum(k => k.Kills));
 			Assert.Equal(3, action.Towers.First(t => t.CardKey == Cards.Shoot_tower).Builds);
 			SessionReward reward = ((SessionActionResult)over.GetResult()).Return;
-			Assert.Equal(2, reward.Stars); // 10 lives left; 20 give 3
-			Assert.Equal(2, level.Stars);
+			Assert.Equal(3, reward.Stars); // all 20 lives left; 10 give 2
+			Assert.Equal(3, level.Stars);
 			Assert.True(reward.TotalSilver > 0);
 			Assert.True(ProfileManager.Instance.Profile.Silver >= silver + reward.TotalSilver); // the level's silver, and what achievements give
 			silver = ProfileManager.Instance.Profile.Silver;
