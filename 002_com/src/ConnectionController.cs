@@ -679,7 +679,8 @@ public partial class ConnectionController : UnityEngine.MonoBehaviour
 	}
 
 	/// <summary>
-	/// The session's managers that the HUD scene holds.
+	/// The session's managers that the HUD scene holds, with its own tutorial (the menu's leaves
+	/// with the menu), which shows the first play's session hints.
 	/// </summary>
 	private static void CreateHUDScene()
 	{
@@ -688,6 +689,24 @@ public partial class ConnectionController : UnityEngine.MonoBehaviour
 		CreateHUD();
 		CreateMouseCursor(GameObject.Find("HUD/GUICamera").GetComponent<Camera>());
 		CreateMessageBoxes(false);
+		CreateTutorialPrefab();
+		SceneObject<TutorialManager>("TutorialManager", t => t.SessionHintsPanelPrefab = SessionHintsPrefab(t.gameObject));
+	}
+
+	/// <summary>
+	/// The first play's session hints, which the tutorial adds under the HUD's "GUICamera": the
+	/// template under an inactive holder, with the hints' left and right halves that it spreads by
+	/// the deck's size (placeholders: the hints' art is absent).
+	/// </summary>
+	private static GameObject SessionHintsPrefab(GameObject tutorial)
+	{
+		GameObject holder = Child(tutorial, "Prefabs");
+		holder.SetActive(false);
+		GameObject hints = Child(holder, "SessionHints");
+		SessionHintPanelController panel = hints.AddComponent<SessionHintPanelController>();
+		panel.leftContainer = Child(hints, "LeftContainer");
+		panel.rightContainer = Child(hints, "RightContainer");
+		return hints;
 	}
 
 	/// <summary>

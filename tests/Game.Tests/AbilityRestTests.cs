@@ -24,6 +24,7 @@ namespace Game.Tests
 		static void Wave(string enemyType, string included = null)
 		{
 			StartTests.Boot();
+			LevelSessionTests.HintsSeen();
 			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("L1", GameModes.Normal);
 			Wave wave = level.LevelSL.waves.OrderedWaves[0];
 			wave.enemyType = enemyType;

@@ -29,6 +29,7 @@ namespace Game.Tests
 		static BaseEnemyEntity FirstCreep(string enemyType, int count = 5, Action data = null)
 		{
 			StartTests.Boot();
+			LevelSessionTests.HintsSeen();
 			data?.Invoke();
 			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("L1", GameModes.Normal);
 			level.LevelSL.waves.OrderedWaves[0].enemyType = enemyType;

@@ -21,6 +21,7 @@ namespace Game.Tests
 		static BaseEnemyEntity FirstCreep(params string[] enemyTypes)
 		{
 			StartTests.Boot();
+			LevelSessionTests.HintsSeen();
 			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("L1", GameModes.Normal);
 			for (int i = 0; i < enemyTypes.Length; i++)
 				level.LevelSL.waves.OrderedWaves[i].enemyType = enemyTypes[i];

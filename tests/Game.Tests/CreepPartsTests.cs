@@ -163,6 +163,7 @@ namespace Game.Tests
 		static BaseEnemyEntity PortalBesideATower(out BaseTowerEntity tower)
 		{
 			StartTests.Boot();
+			LevelSessionTests.HintsSeen();
 			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("L1", GameModes.Normal);
 			level.LevelSL.waves.OrderedWaves[0].enemyType = "n_demon_portal";
 			level.LevelSL.waves.OrderedWaves[0].count = 1;

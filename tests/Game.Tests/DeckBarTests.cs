@@ -46,6 +46,7 @@ namespace Game.Tests
 		internal static void LoadL1WithSpell(Cards spell)
 		{
 			StartTests.Boot();
+			LevelSessionTests.HintsSeen();
 			Profile profile = ProfileManager.Instance.Profile;
 			Card card = ProfileHelper.CreateCard(spell);
 			profile.CurrentCollection.Add(card.Id, card);

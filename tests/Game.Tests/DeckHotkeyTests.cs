@@ -83,6 +83,7 @@ namespace Game.Tests
 		{
 			// The console is in the scene before the level, as the cards look for it as they start.
 			StartTests.Boot();
+			LevelSessionTests.HintsSeen();
 			ConsoleManager console = HostConsole.Create();
 			LevelManager.Instance.goToSession = true;
 			LevelManager.Instance.LoadLevel(ProfileManager.Instance.Profile.GetLevelStatistic("L1", GameModes.Normal));

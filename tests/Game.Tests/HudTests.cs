@@ -292,5 +292,33 @@ namespace Game.Tests
 			Assert.Equal(gold + 2 + 1, Field(ModifierFieldTypes.Gold)); // a small creep's 2, and half of it
 			Assert.Empty(Errors);
 		}
+
+		[Fact]
+		public void TheFirstPlayShowsTheSessionHintsWhichPauseUntilAKeyAndShowOnlyOnce()
+		{
+			// A new player: the hints not seen yet.
+			Start(() => ProfileManager.Instance.Profile.SetComleteTutorial("IsSessionHintShowed", false));
+			Engine.Frame();
+			Assert.Equal(GameStates.Pause, GameManager.Instance.currentGameState);
+			Assert.NotNull(GameObject.Find("GUICamera").GetComponentInChildren<SessionHintPanelController>());
+			Assert.True(ProfileManager.Instance.Profile.IsComletedTutorial("IsSessionHintShowed"));
+
+			Input.Simulate(KeyCode.Space, true);
+			Engine.Frame();
+			Input.Simulate(KeyCode.Space, false);
+			Engine.Frame();
+			Assert.Null(GameObject.Find("GUICamera").GetComponentInChildren<SessionHintPanelController>());
+			Assert.Equal(GameStates.Play, GameManager.Instance.currentGameState);
+
+			LoseAllLives();
+			Settle();
+			Click("ReplayButton");
+			Settle();
+			Click("StartButton");
+			Engine.Frame();
+			Assert.Equal(GameStates.Play, GameManager.Instance.currentGameState);
+			Assert.Null(GameObject.Find("GUICamera").GetComponentInChildren<SessionHintPanelController>());
+			Assert.Empty(Errors);
+		}
 	}
 }

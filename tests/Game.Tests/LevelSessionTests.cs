@@ -20,12 +20,22 @@ namespace Game.Tests
 		internal static LevelStatistic LoadL1(Action before = null)
 		{
 			StartTests.Boot();
+			HintsSeen();
 			before?.Invoke();
 			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("L1", GameModes.Normal);
 			LevelManager.Instance.goToSession = true;
 			LevelManager.Instance.LoadLevel(level);
 			Assert.True(Engine.RunUntil(() => GameManager.Exists && GameManager.Instance.currentGameState == GameStates.Ready, 200), "the level did not load");
 			return level;
+		}
+
+		/// <summary>
+		/// The player has seen the first play's session hints, which a level shows once to a new
+		/// player and holds the session paused until a key or click.
+		/// </summary>
+		internal static void HintsSeen()
+		{
+			ProfileManager.Instance.Profile.SetComleteTutorial("IsSessionHintShowed", true);
 		}
 
 		static float Lives
@@ -103,6 +113,7 @@ namespace Game.Tests
 		public void L2sCreepsWalkItsRouteTileByTileToTheFinish()
 		{
 			StartTests.Boot();
+			HintsSeen();
 			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("L2", GameModes.Normal);
 			LevelManager.Instance.goToSession = true;
 			LevelManager.Instance.LoadLevel(level);

@@ -29,6 +29,7 @@ namespace Game.Tests
 		static LootMiniGameManager WinGrind(int cards = 1)
 		{
 			StartTests.Boot();
+			LevelSessionTests.HintsSeen();
 			LevelStatistic first = Profile.GetLevelStatistic("L1", GameModes.Normal);
 			SessionState session = new SessionState(first, first.LevelSL.gold, first.LevelSL.health,
 				Profile.GetCardsInDeck(CardCategories.Tower), Profile.GetCardsInDeck(CardCategories.Magic));
