@@ -21,6 +21,7 @@ namespace Game.Tests
 		static BaseEnemyEntity FirstCreep(params string[] enemyTypes)
 		{
 			StartTests.Boot();
+			LevelSessionTests.HintsSeen();
 			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("L1", GameModes.Normal);
 			for (int i = 0; i < enemyTypes.Length; i++)
 				level.LevelSL.waves.OrderedWaves[i].enemyType = enemyTypes[i];
@@ -86,6 +87,8 @@ namespace Game.Tests
 		public void AKillGivesThePrimeBonusOfTheTalentOnlyWhenTheCreepsGoldHasANotification()
 		{
 			BaseEnemyEntity creep = FirstCreep("n_large_creep", "n_large_creep_mod1");
+			// The second wave's creep without its gold's notification (in memory only).
+			ResourceManager.Instance.Creeps.gameEntities.First(c => c.name == "n_large_creep_mod1").setting.modifier.fields.First(f => f.modType == ModifierFieldTypes.Gold).notification = null;
 			ProfileManager.Instance.Profile.Talents["4"].Level = 1; // IncreaseKillBonusMoney: 50 % of the kill's gold
 			float gold = Gold;
 			Hit(creep, -100);
