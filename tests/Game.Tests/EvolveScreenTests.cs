@@ -188,10 +188,14 @@ namespace Game.Tests
 			Assert.True(Engine.RunUntil(() => !popup.gameObject.activeSelf, 100));
 			Card evolved = Profile.CurrentCollection.Values.Single(c => c.Key == Cards.Shoot_tower && c.EvolLevel == 2);
 			Assert.False(Profile.CardInDeck(evolved));
-			// Put in the deck's first tower slot, as the collection does.
-			DeckSlot slot = Profile.GetDeckSlot(CardCategories.Tower, 0);
-			slot.CardId = evolved.Id;
-			Assert.True(ProfileManager.Instance.ChangedDeck(CardCategories.Tower, slot).Error == null);
+			// The forge closed, the collection puts it in the deck's first tower slot.
+			Click("ForgePanel/CloseButton");
+			Click("LevelSelectPanel/Buttons/CollectionButton");
+			Shown(SecondaryMenu, "CollectionPanel");
+			PanelCollectionController collection = Find("SecondaryMenu/CollectionPanel").GetComponent<PanelCollectionController>();
+			UICamera.Click(collection.listTower.Items.Single(i => i.GetComponent<MediumCardController>().Card.Id == evolved.Id));
+			Click("TowerDeck/Grid/DeckTower_0");
+			Assert.Equal(evolved.Id, Profile.TowerDeck[0].CardId);
 			Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
 
 			// The next start reads the deck back; its tower, dragged from the deck bar onto a tile.
