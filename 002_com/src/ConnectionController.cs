@@ -245,15 +245,24 @@ public partial class ConnectionController : UnityEngine.MonoBehaviour
 	/// </summary>
 	private static GameObject MenuCamera()
 	{
-		Camera camera = new GameObject("GUICamera").AddComponent<Camera>();
+		return GUICamera(new GameObject("GUICamera"), 2f).gameObject;
+	}
+
+	/// <summary>
+	/// A UI camera on the object as an NGUI scene has it: orthographic, a unit a pixel, seeing far
+	/// before and behind it, drawing only the GUI layer over the scene at the given depth.
+	/// </summary>
+	private static Camera GUICamera(GameObject go, float depth)
+	{
+		Camera camera = go.AddComponent<Camera>();
 		camera.orthographic = true;
 		camera.orthographicSize = Screen.height / 2f;
 		camera.nearClipPlane = -1000f;
 		camera.farClipPlane = 1000f;
-		camera.depth = 2f;
+		camera.depth = depth;
 		camera.clearFlags = CameraClearFlags.Depth;
 		camera.cullingMask = 1 << GUI_LAYER;
-		return camera.gameObject;
+		return camera;
 	}
 
 	/// <summary>
@@ -840,14 +849,7 @@ public partial class ConnectionController : UnityEngine.MonoBehaviour
 	/// </summary>
 	private static void HUDCamera(GameObject hud)
 	{
-		Camera camera = hud.transform.FindChild("GUICamera").gameObject.AddComponent<Camera>();
-		camera.orthographic = true;
-		camera.orthographicSize = Screen.height / 2f;
-		camera.nearClipPlane = -1000f;
-		camera.farClipPlane = 1000f;
-		camera.depth = 1f;
-		camera.clearFlags = CameraClearFlags.Depth;
-		camera.cullingMask = 1 << GUI_LAYER;
+		Camera camera = GUICamera(hud.transform.FindChild("GUICamera").gameObject, 1f);
 		camera.gameObject.AddComponent<UICamera>().eventReceiverMask = 1 << GUI_LAYER;
 		NGUITools.SetLayer(hud, GUI_LAYER);
 	}
