@@ -268,22 +268,14 @@ public partial class ConnectionController
 
 	/// <summary>
 	/// The deck of the level info "Deck": the tower and magic grids of its slots, each slot from
-	/// the template (the card's art, its price field, its collider, and its other widgets as
-	/// placeholders).
+	/// the deck slot template (as the collection's).
 	/// </summary>
 	private static DeckPanelViewController DeckView(GameObject panel, GameObject holder)
 	{
-		GameObject slot = Child(holder, "DeckSlot");
-		ViewDeckItem item = slot.AddComponent<ViewDeckItem>();
-		item.mainSprite = AtlasSprite(slot, "Card");
-		item.bCollider = slot.AddComponent<BoxCollider>();
-		item.price = Child(slot, "Price").AddComponent<IconTextFieldController>();
-		Placeholders(item.price);
-		Placeholders(item);
 		GameObject go = Child(panel, "Deck");
 		go.AddComponent<EqualizationStruct>();
 		DeckPanelViewController deck = go.AddComponent<DeckPanelViewController>();
-		deck.ViewCardItemPref = slot;
+		deck.ViewCardItemPref = DeckSlot(holder);
 		deck.towerDeckPanel = Child(go, "TowerDeck").AddComponent<UIGrid>();
 		deck.magicDeckPanel = Child(go, "MagicDeck").AddComponent<UIGrid>();
 		return deck;
