@@ -1,106 +1,90 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using com.fenbenix.td.core;
 using com.fenbenix.td.transaction;
+using com.fenbenix.td.utils.xml;
 using UnityEngine;
 using Xunit;
+using M = Game.Tests.MenuScreens2Tests;
 
 namespace Game.Tests
 {
-	public class MenuTests : EngineFixture
+	public class MenuTests : EngineFixture, IDisposable
 	{
-		static UIPanelController Panel(UIPanelManager manager, string name)
-		{
-			var go = new GameObject(name);
-			go.transform.parent = manager.transform;
-			go.SetActive(false);
-			var tweens = go.AddComponent<UITweenContainer>();
-			tweens.vector3Tweens = new[] { new UITweenContainer.TargetTweenVector3 { target = go, duration = 0.1f, type = UITweenContainer.TweenVector3Types.Position, to = Vector3.one } };
-			var panel = go.AddComponent<UIPanelController>();
-			panel.tweenContainer = tweens;
-			go.SetActive(true);
-			return panel;
-		}
-
-		static UIPanelManager Menu(params string[] names)
-		{
-			var go = new GameObject("01_MainMenu");
-			go.SetActive(false);
-			var manager = go.AddComponent<UIPanelManager>();
-			manager.panels = names.Select(n => Panel(manager, n)).ToArray();
-			go.SetActive(true);
-			Assert.True(Engine.RunUntil(() => manager.CurrentPanel != null && !manager.Changing, 50));
-			return manager;
-		}
-
-		static void Go(UIPanelManager manager, System.Action request)
-		{
-			request();
-			Assert.True(Engine.RunUntil(() => !manager.Changing, 50));
-		}
-
-		static UIImageCheckbox Tab(string name)
-		{
-			var go = new GameObject(name + "Tab");
-			go.AddComponent<UISprite>();
-			return go.AddComponent<UIImageCheckbox>();
-		}
-
 		static void Click(Component control)
 		{
 			control.gameObject.SendMessage("OnClick");
 		}
 
+		/// <summary>
+		/// The main menu that the start built: Play opened the map, with the play menu to go back
+		/// to; the level info's score button opens the leaderboard, with the map to go back to.
+		/// Back follows them through their Back buttons; the play menu has none to go back to.
+		/// </summary>
 		[Fact]
 		public void BackFollowsTheBackPanelsAndTheDefaultPanelReturnsToTheFirst()
 		{
-			StartTests.Boot();
-			UIPanelManager menu = Menu("PlayMenuPanel", "ShopPanel", "ForgePanel");
+			M.OpenMap();
+			UIPanelManager menu = M.MainMenu;
+			M.Click("Map/L1/L1");
+			M.Shown(M.SecondaryMenu, "LevelInfoPanel");
+			M.Click("LevelInfoPanel/ScoreButton");
+			M.Shown(menu, "ScorePanel");
 
-			Go(menu, () => menu.StartSetCurrentPanel("ShopPanel", "PlayMenuPanel"));
-			Go(menu, () => menu.StartSetCurrentPanel("ForgePanel", "ShopPanel"));
-			Go(menu, menu.Back);
-			Assert.Equal("ShopPanel", menu.CurrentPanel.name);
-			Go(menu, menu.Back);
-			Assert.Equal("PlayMenuPanel", menu.CurrentPanel.name);
+			M.Click("ScorePanel/BackButton");
+			M.Shown(menu, "LevelSelectPanel");
+			M.Click("LevelSelectPanel/BackButton");
+			M.Shown(menu, "PlayMenuPanel");
 			// A panel with no back panel goes to none; Back with none does nothing.
-			Go(menu, menu.Back);
+			menu.Back();
+			Assert.True(Engine.RunUntil(() => !menu.Changing, 50));
 			Assert.Null(menu.CurrentPanel);
 			menu.Back();
 			Assert.False(menu.Changing);
 
-			Go(menu, () => menu.StartSetCurrentPanel(2));
-			Go(menu, menu.SetDefaultPanel);
-			Assert.Equal("PlayMenuPanel", menu.CurrentPanel.name);
+			// No button of the start asks for a panel by index or for the default panel: asked of the menu itself.
+			menu.StartSetCurrentPanel(menu.GetPanelIndexByName("AchievesPanel"));
+			M.Shown(menu, "AchievesPanel");
+			Assert.NotEqual(0, menu.CurrentPanelIndex);
+			menu.SetDefaultPanel();
+			M.Shown(menu, "PlayMenuPanel");
 			Assert.Equal(0, menu.CurrentPanelIndex);
+			Assert.Empty(Errors);
 		}
 
+		/// <summary>
+		/// The shop's tab strip that the start built, over its Boosters and Money tabs (whose panels
+		/// have no tweens: a switch runs inside the click).
+		/// </summary>
 		[Fact]
 		public void ATabSwitchesToItsPanelAndTheTabsFollowTheCurrentPanel()
 		{
-			StartTests.Boot();
-			UIPanelManager menu = Menu("Tower", "Enchant");
-			var go = new GameObject("Tabs");
-			go.SetActive(false);
-			var tabs = go.AddComponent<UITabControl>();
-			tabs.panelManager = menu;
-			tabs.tabs = menu.panels.Select(p => new UITabControl.TabLink { panelName = p.name, checkbox = Tab(p.name) }).ToArray();
-			go.SetActive(true);
-			UIImageCheckbox tower = tabs.tabs[0].checkbox, enchant = tabs.tabs[1].checkbox;
-			tower.SetState(true);
-			enchant.SetState(false);
+			M.OpenOverMap("ShopButton", "ShopPanel");
+			ShopPanelController shop = M.Find("ShopPanel").GetComponent<ShopPanelController>();
+			UIPanelManager menu = shop.shopTabControl.panelManager;
+			UIImageCheckbox boosters = M.Find("ShopPanel/TabStrip/BoostersTab").GetComponent<UIImageCheckbox>();
+			UIImageCheckbox money = M.Find("ShopPanel/TabStrip/MoneyTab").GetComponent<UIImageCheckbox>();
+			M.Shown(menu, "Boosters");
+			Assert.True(boosters.isChecked && !money.isChecked);
+			// What the tabs are as each switch starts.
+			var lockedWhileChanging = new List<bool>();
+			menu.StartChanging += (s, e) => lockedWhileChanging.Add(menu.Changing && !boosters.isEnabled && !money.isEnabled);
 
-			Click(enchant);
-			Assert.True(menu.Changing);
-			Assert.False(tower.isEnabled || enchant.isEnabled);
-			Assert.True(Engine.RunUntil(() => !menu.Changing, 50));
-			Assert.Equal("Enchant", menu.CurrentPanel.name);
-			Assert.True(enchant.isChecked && !tower.isChecked);
-			Assert.True(tower.isEnabled && enchant.isEnabled);
+			// A switch made elsewhere checks its tab: the trade dialog's Shop button, for a card the
+			// silver does not cover, opens the Money tab.
+			ProfileManager.Instance.Profile.Silver = 0;
+			UICamera.Click(shop.boosters.Items.Select(i => i.GetComponent<MediumCardController>()).First(c => c.Card.Key == com.fenbenix.td.core.Cards.Stone_tower).gameObject);
+			UICamera.Click(MessageBoxManager.Instance.GetComponentsInChildren<TradeDialogController>().Single(b => b.gameObject.activeInHierarchy).buttonRight.gameObject);
+			M.Shown(menu, "Money");
+			Assert.True(money.isChecked && !boosters.isChecked);
 
-			// A switch made elsewhere checks its tab.
-			Go(menu, () => menu.StartSetCurrentPanel("Tower"));
-			Assert.True(tower.isChecked && !enchant.isChecked);
+			M.Click("ShopPanel/TabStrip/BoostersTab");
+			M.Shown(menu, "Boosters");
+			Assert.True(boosters.isChecked && !money.isChecked);
+			Assert.True(boosters.isEnabled && money.isEnabled);
+			Assert.Equal(new[] { true, true }, lockedWhileChanging);
+			Assert.Empty(Errors);
 		}
 
 		[Fact]
@@ -136,36 +120,89 @@ namespace Game.Tests
 			Assert.Equal(Color.white, sprite.color);
 		}
 
+		void IDisposable.Dispose()
+		{
+			ConnectionController.Settings = ConnectionController.OFFLINE_SETTINGS;
+			ConnectionController.ServerWorker = new WorkerSettings { name = "Server", type = WorkerTypes.Mock, address = "serverAddress", requestFormat = FormatTypes.Json };
+			Dispose();
+		}
+
+		/// <summary>
+		/// The start's online settings, its server worker reaching the stand-in server at a free
+		/// loopback port, which answers each action through the game's own MockServer dispatch
+		/// (as OnlineTests' server does).
+		/// </summary>
+		static LocalGameServer ServeOnline()
+		{
+			var go = new GameObject("GameServer");
+			UnityEngine.Object.DontDestroyOnLoad(go);
+			LocalGameServer server = go.AddComponent<LocalGameServer>();
+			server.answer = r =>
+			{
+				var type = (ServerActionTypes)Enum.Parse(typeof(ServerActionTypes), r.Action);
+				object result = null;
+				Exception error = null;
+				MockServer.DoneHandler done = (id, answer, e) => { result = answer; error = e; };
+				MockServer.Instance.Done += done;
+				MockServer.Instance.StartProcessing("online", type, r.Data);
+				MockServer.Instance.Done -= done;
+				Assert.Null(error);
+				return result as string ?? SerializeUtility.Obj2JsonStr(result);
+			};
+			server.Listen();
+			ConnectionController.Settings = ConnectionController.ONLINE_SETTINGS;
+			ConnectionController.ServerWorker = new WorkerSettings { name = "Server", type = WorkerTypes.HTTP, address = server.Address, requestFormat = FormatTypes.Json };
+			return server;
+		}
+
+		/// <summary>
+		/// The menu's wait manager that the start built: offline it removes itself; online it stays
+		/// and locks the UI for a watched request, showing the wait message once the request has
+		/// been pending past its delay (the server answering late).
+		/// </summary>
 		[Fact]
 		public void TheWaitMessageLocksTheUIWhileAWatchedRequestIsPendingAndIsDroppedOffline()
 		{
 			StartTests.Boot();
 			Engine.Frames(2);
-			// Offline the menu's wait manager removes itself.
 			Assert.Null(WaitMessageManager.Instance);
 
-			TransactionManager.Instance.settings.name = "Online";
-			// Heard before the manager hears it: what a request's end finds shown.
-			var shownAtEnd = new List<bool>();
-			ProfileManager.Instance.TransactionCreated += t => t.Done += d => shownAtEnd.Add(MessageBoxManager.Instance.WaitShowing && GUIUtils.IsLocked);
-			WaitMessageManager wait = SceneObject<WaitMessageManager>("WaitMessageManager", w => w.delay = 0f);
-			Engine.Frame();
+			Engine.Reset();
+			LocalGameServer server = ServeOnline();
+			StartTests.Boot();
+			Engine.Frames(2);
+			Assert.NotNull(WaitMessageManager.Instance);
 			var lockedWhenSent = new List<bool>();
 			ProfileManager.Instance.TransactionCreated += t => lockedWhenSent.Add(GUIUtils.IsLocked);
+			bool shown = false;
+			Func<ITransaction, Func<bool>> done = t => () => { shown |= MessageBoxManager.Instance.WaitShowing; return t.IsDone; };
 
-			Assert.Null(ProfileManager.Instance.SetPlayerName("Waiting").Error);
-			ProfileManager.Instance.DoPing();
+			// A quick request: the name locks the UI as it is sent, the ping (not watched) does not,
+			// and neither shows the message.
+			ITransaction named = ProfileManager.Instance.SetPlayerName("Waiting");
+			Assert.True(Engine.RunUntil(done(named), 200), "the name was not answered");
+			Assert.Null(named.Error);
+			Assert.False(GUIUtils.IsLocked);
+			ITransaction ping = ProfileManager.Instance.DoPing();
+			Assert.True(Engine.RunUntil(done(ping), 200), "the ping was not answered");
 			Assert.Equal(new[] { true, false }, lockedWhenSent);
+			Assert.False(shown);
 			Assert.False(GUIUtils.IsLocked);
 
-			// A request that stays pending past the delay shows the wait message until it ends.
-			TransactionManager.Instance.Lock(false);
+			// A request the server answers late shows the wait message past the delay, until it ends.
+			server.enabled = false;
 			ITransaction pending = ProfileManager.Instance.SetPlayerName("Pending");
-			Assert.True(Engine.RunUntil(() => pending.IsDone, 20));
-			Assert.Equal(new[] { false, false, true }, shownAtEnd);
+			Assert.True(Engine.RunUntil(() => MessageBoxManager.Instance.WaitShowing, 100), "no wait message");
+			Engine.Frames(5);
+			Assert.False(pending.IsDone);
+			Assert.True(MessageBoxManager.Instance.WaitShowing && GUIUtils.IsLocked);
+			server.enabled = true;
+			Assert.True(Engine.RunUntil(() => pending.IsDone, 200), "the late name was not answered");
+			Assert.Null(pending.Error);
 			Assert.False(MessageBoxManager.Instance.WaitShowing);
 			Assert.False(GUIUtils.IsLocked);
-			Assert.NotNull(wait);
+			Assert.Equal("Pending", ProfileManager.Instance.Profile.Name);
+			Assert.Empty(Errors);
 		}
 
 		[Fact]
