@@ -262,21 +262,18 @@ namespace Game.Tests
 			Engine.Frames(3);
 		}
 
+		/// <summary>
+		/// The name dialog that the start's dialogs manager shows: its prefab asks the server about
+		/// the name once the typing has paused for its delay.
+		/// </summary>
 		[Fact]
 		public void TheNameDialogKeepsTheNameWithinThePreferencesLengthAndCharactersAndSavesIt()
 		{
 			StartTests.Boot();
-			LoginDialogController dialog = SceneObject<LoginDialogController>("LoginDialog", d =>
-			{
-				d.acceptButton = new GameObject("Accept").AddComponent<UIButtonController>();
-				d.lightbulbSprite = d.gameObject.AddComponent<UISprite>();
-				d.hintLabel = new GameObject("Hint").AddComponent<UILabel>();
-				d.inputLabel = new GameObject("Input").AddComponent<UILabel>();
-				d.requestDelay = 0f;
-			});
 			bool confirmed = false;
-			dialog.Confirm += (sender, e) => confirmed = true;
+			MessageBoxManager.Instance.ShowLoginDialog((sender, e) => confirmed = true);
 			Engine.Frames(1);
+			LoginDialogController dialog = MessageBoxManager.Instance.GetComponentsInChildren<LoginDialogController>().Single(d => d.gameObject.activeInHierarchy);
 
 			Type("  A!b");
 			Assert.Equal("Ab|", dialog.inputLabel.text);
@@ -285,10 +282,10 @@ namespace Game.Tests
 
 			Type("__жc-Ёжик 2345678901234");
 			Assert.Equal("Ab_c- 2345678901|", dialog.inputLabel.text);
+			Assert.True(Engine.RunUntil(() => dialog.acceptButton.IsVisible, 100), "the name was not accepted");
 			Assert.Equal("Accepted", dialog.hintLabel.text);
-			Assert.True(dialog.acceptButton.IsVisible);
 
-			dialog.acceptButton.gameObject.SendMessage("OnClick");
+			UICamera.Click(dialog.acceptButton.gameObject);
 			Engine.Frames(1);
 			Assert.True(confirmed);
 			Assert.Equal("Ab_c- 2345678901", Profile.Name);
