@@ -103,39 +103,39 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// An enchant as the deck's drop would make it (no code of the first commit builds one):
-		/// its modifier and ability components, the "EnchantIconSprite" child and the entity.
+		/// The deck bar's enchant card, clicked, then the tower's tile: the map's enchant (from the
+		/// start's placeholder prefab) goes on the tower's shooter.
 		/// </summary>
-		static BaseEnchantEntity Enchant(Cards key)
-		{
-			var go = new GameObject("Enchant");
-			go.SetActive(false);
-			go.AddComponent<ModifierComponent>();
-			go.AddComponent<AbilityComponent>();
-			new GameObject("EnchantIconSprite").AddComponent<UISprite>().transform.parent = go.transform;
-			BaseEnchantEntity enchant = go.AddComponent<BaseEnchantEntity>();
-			go.SetActive(true);
-			enchant.enchantType = key;
-			enchant.WarmUp();
-			return enchant;
-		}
-
 		[Fact]
 		public void ADamageEnchantRaisesTheShootersDamageUntilItsCooldownEnds()
 		{
 			LevelSessionTests.LoadL1();
+			DeckBarTests.Play();
 			BaseTowerEntity tower = Place(Cards.Shoot_tower, "t_2_0");
-			GameManager.Instance.SetState(GameStates.Start);
-			BaseEnchantEntity enchant = Enchant(Cards.Damage_enchant);
-			Assert.True(enchant.ApplyEnchant(tower.shooter));
-			Assert.Same(enchant, tower.shooter.appliedEnchant);
+			GameObject tile = GameObject.Find("t_2_0");
+			SessionDeckCardUIButton card = DeckBarTests.Bar(CardCategories.Magic).DeckCards.First(c => c.cardItem.Key == Cards.Damage_enchant);
+			UICamera.Click(card.gameObject);
+			UICamera.Click(tile);
+			BaseEnchantEntity enchant = tower.shooter.appliedEnchant;
+			Assert.NotNull(enchant);
+			Assert.Equal(Cards.Damage_enchant, enchant.enchantType);
 			Assert.Equal(-4 * 1.2f, Health(tower.shooter), 3);
-			Assert.False(Enchant(Cards.Damage_enchant).ApplyEnchant(tower.shooter)); // the same enchant again
+
+			// The same enchant again (its card cools down meanwhile, so chosen as the card's click chooses it)
+			// is refused by the shooter, and costs nothing.
+			float gold = Gold;
+			GameManager.Instance.SetPlayState(GamePlayStates.ApplyingEnchant, new EntitySelectedEventArgs(card.cardItem));
+			Assert.Equal(GamePlayStates.ApplyingEnchant, GameManager.Instance.currentPlayState);
+			UICamera.Click(tile);
+			Assert.Same(enchant, tower.shooter.appliedEnchant);
+			Assert.Equal(gold, Gold);
+			Assert.Equal(-4 * 1.2f, Health(tower.shooter), 3);
 
 			Engine.RunUntil(() => false, 150); // 7.5 s of its 10
 			Assert.Same(enchant, tower.shooter.appliedEnchant);
 			Assert.True(Engine.RunUntil(() => tower.shooter.appliedEnchant == null, 100), "the enchant did not end");
 			Assert.Equal(-4, Health(tower.shooter), 3);
+			Assert.Empty(Errors);
 		}
 
 		[Fact]
