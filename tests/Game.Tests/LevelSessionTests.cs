@@ -98,7 +98,9 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// A field of tiles 70 apart: rows of the given types, row r at z = 70 r.
+		/// A field of tiles 70 apart: rows of the given types, row r at z = 70 r. The game's maps
+		/// (L1, L2) have fixed paths with no pathable build tiles, so no map the start lays out takes
+		/// a route around a tower or locks a tile: the route rules are checked on tiles of their own.
 		/// </summary>
 		static GraphPathFinder2<MapWaypointEntity> Field(params TileTypes[][] rows)
 		{

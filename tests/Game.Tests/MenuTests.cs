@@ -87,6 +87,11 @@ namespace Game.Tests
 			Assert.Empty(Errors);
 		}
 
+		/// <summary>
+		/// No tween container the start builds has a delayed tween or locks the UI (the comics'
+		/// frames fade by colour, the panels slide by alpha): the container's rules are checked on
+		/// one of its own.
+		/// </summary>
 		[Fact]
 		public void ATweenContainerPlaysItsTweensOverFramesLocksTheUIAndPlaysBack()
 		{
