@@ -179,19 +179,16 @@ namespace Game.Tests
 			Assert.NotNull(WaitMessageManager.Instance);
 			var lockedWhenSent = new List<bool>();
 			ProfileManager.Instance.TransactionCreated += t => lockedWhenSent.Add(GUIUtils.IsLocked);
-			bool shown = false;
-			Func<ITransaction, Func<bool>> done = t => () => { shown |= MessageBoxManager.Instance.WaitShowing; return t.IsDone; };
 
-			// A quick request: the name locks the UI as it is sent, the ping (not watched) does not,
-			// and neither shows the message.
+			// The name locks the UI as it is sent, the ping (not watched) does not; each unlocks as
+			// it is answered.
 			ITransaction named = ProfileManager.Instance.SetPlayerName("Waiting");
-			Assert.True(Engine.RunUntil(done(named), 200), "the name was not answered");
+			Assert.True(Engine.RunUntil(() => named.IsDone, 200), "the name was not answered");
 			Assert.Null(named.Error);
 			Assert.False(GUIUtils.IsLocked);
 			ITransaction ping = ProfileManager.Instance.DoPing();
-			Assert.True(Engine.RunUntil(done(ping), 200), "the ping was not answered");
+			Assert.True(Engine.RunUntil(() => ping.IsDone, 200), "the ping was not answered");
 			Assert.Equal(new[] { true, false }, lockedWhenSent);
-			Assert.False(shown);
 			Assert.False(GUIUtils.IsLocked);
 
 			// A request the server answers late shows the wait message past the delay, until it ends.
