@@ -12,11 +12,6 @@ namespace Game.Tests
 {
 	public class AbilityKindsTests : EngineFixture
 	{
-		static float Field(GameEntity entity, ModifierFieldTypes type)
-		{
-			return entity.modifierComponent.currentModifier.GetFieldByType(type).modValue;
-		}
-
 		/// <summary>The tower placed in L1 and the first creep it aims at.</summary>
 		static BaseEnemyEntity FirstTarget(Cards key)
 		{

@@ -15,11 +15,6 @@ namespace Game.Tests
 	/// <summary>The last creep and spell abilities: RangeBuff (with its Buff), RangeAccelerator, Deminishing (creeps.xml's group "abilities") and the Mine spell.</summary>
 	public class AbilityRestTests : EngineFixture
 	{
-		static float Field(GameEntity entity, ModifierFieldTypes type)
-		{
-			return entity.modifierComponent.currentModifier.GetFieldByType(type).modValue;
-		}
-
 		/// <summary>L1 with its first wave (in memory only) one creep of the given kind and, spawned with it, one of the included kind; the wave called.</summary>
 		static void Wave(string enemyType, string included = null)
 		{

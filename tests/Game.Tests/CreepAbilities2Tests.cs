@@ -15,11 +15,6 @@ namespace Game.Tests
 	/// <summary>The creep abilities of creeps.xml's group "abilities" (n_base_creep_mod2..), each creep in L1's first wave.</summary>
 	public class CreepAbilities2Tests : EngineFixture
 	{
-		static float Field(GameEntity entity, ModifierFieldTypes type)
-		{
-			return entity.modifierComponent.currentModifier.GetFieldByType(type).modValue;
-		}
-
 		internal static BaseEnemyEntity[] Creeps(string type)
 		{
 			return WavesManager.Instance.EnemyPool.BusyObjects.Where(c => c.isActive && c.isAlive && c.entitySL.name == type).ToArray();

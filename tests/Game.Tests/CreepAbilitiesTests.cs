@@ -12,11 +12,6 @@ namespace Game.Tests
 {
 	public class CreepAbilitiesTests : EngineFixture
 	{
-		static float Field(GameEntity entity, ModifierFieldTypes type)
-		{
-			return entity.modifierComponent.currentModifier.GetFieldByType(type).modValue;
-		}
-
 		/// <summary>L1 with its first wave made of the given creep (in memory only) and the first creep that comes.</summary>
 		static BaseEnemyEntity FirstCreep(params string[] enemyTypes)
 		{

@@ -14,11 +14,6 @@ namespace Game.Tests
 	/// <summary>The creep's health bar, the portal creep and the zone spell, in L1.</summary>
 	public class CreepPartsTests : EngineFixture
 	{
-		static float Field(GameEntity entity, ModifierFieldTypes type)
-		{
-			return entity.modifierComponent.currentModifier.GetFieldByType(type).modValue;
-		}
-
 		static Transform Bar(BaseEnemyEntity creep, string name)
 		{
 			return creep.healthBarComponent.componentGameObject.transform.FindChild(name);

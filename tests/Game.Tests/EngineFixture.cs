@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using com.fenbenix.td.core;
 using UnityEngine;
 using Xunit;
 
@@ -45,6 +46,14 @@ namespace Game.Tests
 			fields?.Invoke(component);
 			go.SetActive(true);
 			return component;
+		}
+
+		/// <summary>
+		/// The entity's current value of a modifier field.
+		/// </summary>
+		protected static float Field(GameEntity entity, ModifierFieldTypes type)
+		{
+			return entity.modifierComponent.currentModifier.GetFieldByType(type).modValue;
 		}
 
 		public void Dispose()

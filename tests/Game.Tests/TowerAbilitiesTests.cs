@@ -27,11 +27,6 @@ namespace Game.Tests
 			return MapManager.Instance.PlaceTower(DeckCard(key), GameObject.Find(tile).GetComponent<FieldTileEntity>());
 		}
 
-		static float Field(GameEntity entity, ModifierFieldTypes type)
-		{
-			return entity.modifierComponent.currentModifier.GetFieldByType(type).modValue;
-		}
-
 		[Fact]
 		public void AnUpgradeNeedsTheCardsEvolutionChargesItsPriceAndGivesTheShooterItsStats()
 		{

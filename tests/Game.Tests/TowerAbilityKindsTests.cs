@@ -13,11 +13,6 @@ namespace Game.Tests
 {
 	public class TowerAbilityKindsTests : EngineFixture
 	{
-		static float Field(GameEntity entity, ModifierFieldTypes type)
-		{
-			return entity.modifierComponent.currentModifier.GetFieldByType(type).modValue;
-		}
-
 		static float Health(GameEntity entity)
 		{
 			return Field(entity, ModifierFieldTypes.Health);
