@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using com.fenbenix.td.core;
+using com.fenbenix.td.logic;
 using com.fenbenix.td.model;
 using UnityEngine;
 using Xunit;
@@ -94,6 +95,28 @@ namespace Game.Tests
 			StartTests.Boot();
 			Assert.Equal(fused.FuseLevel, Profile.BufferCollection[fused.Id].FuseLevel);
 			Assert.False(Profile.CurrentCollection.ContainsKey(main.Id));
+		}
+
+		[Fact]
+		public void ACardBeyondTheFirstFiveFusesWithItsStatsForecastAndShowsThemInThePopup()
+		{
+			OpenMap();
+			Card main = ProfileHelper.CreateCard(Cards.Cone_tower);
+			Profile.CurrentCollection.Add(main.Id, main);
+			Click("LevelSelectPanel/Buttons/ForgeButton");
+			Shown(SecondaryMenu, "ForgePanel");
+			Click("FusePanel/ChangeButton1");
+			Choose(main);
+			Click("FusePanel/ChangeButton2");
+			Choose(Listed().Where(c => c != null && c.Params.FusePower > 0).Take(2).ToArray());
+			// The forecast's line of the stats the fuse raises.
+			Assert.Contains("\n(", ForgeTabs.CurrentPanel.GetComponent<FuseController>().forecastLabel.text);
+			Click("FusePanel/FuseSplitButton");
+			Click(OpenBox().buttonRight);
+
+			Assert.True(Engine.RunUntil(() => Popup.gameObject.activeSelf && Popup.CurrentCard?.Key == Cards.Cone_tower, 2000), "the fused card was not shown");
+			Assert.All(new[] { Popup.param1ValueLabel, Popup.param2ValueLabel, Popup.param3ValueLabel }, l => Assert.NotEqual("0", l.text));
+			Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors));
 		}
 	}
 }
