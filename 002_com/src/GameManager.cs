@@ -129,7 +129,8 @@ public class GameManager : GameEntity
 	/// the current level and goes on through Initialized, Loading and Loaded to Ready; Start goes
 	/// on to Play; Pause stops the session (its creeps, towers and waves run in Play only, and
 	/// the time goes on for the HUD), Resume goes on to Play when the pause came from Play; Win
-	/// and Lose close the session's statistics; Reset starts the level again.
+	/// and Lose close the session's statistics; Win, Lose and Exit are the level manager's last
+	/// session result, which the map reads after the level; Reset starts the level again.
 	/// </summary>
 	public void SetState(GameStates newState, EventArgs e)
 	{
@@ -152,6 +153,10 @@ public class GameManager : GameEntity
 			case GameStates.Lose:
 				if (null != SessionState)
 					SessionState.Over(newState, Gold, Lives, 0);
+				LevelManager.Instance.LastSessionResult = newState;
+				break;
+			case GameStates.Exit:
+				LevelManager.Instance.LastSessionResult = newState;
 				break;
 		}
 

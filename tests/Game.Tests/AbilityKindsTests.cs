@@ -12,7 +12,7 @@ namespace Game.Tests
 {
 	public class AbilityKindsTests : EngineFixture
 	{
-		/// <summary>The tower placed in L1 and the first creep it aims at.</summary>
+		/// <summary>The tower placed in Level01 and the first creep it aims at.</summary>
 		static BaseEnemyEntity FirstTarget(Cards key)
 		{
 			LevelSessionTests.LoadL1();

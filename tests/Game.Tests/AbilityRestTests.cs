@@ -15,12 +15,12 @@ namespace Game.Tests
 	/// <summary>The last creep and spell abilities: RangeBuff (with its Buff), RangeAccelerator, Deminishing (creeps.xml's group "abilities") and the Mine spell.</summary>
 	public class AbilityRestTests : EngineFixture
 	{
-		/// <summary>L1 with its first wave (in memory only) one creep of the given kind and, spawned with it, one of the included kind; the wave called.</summary>
+		/// <summary>Level01 with its first wave (in memory only) one creep of the given kind and, spawned with it, one of the included kind; the wave called.</summary>
 		static void Wave(string enemyType, string included = null)
 		{
 			StartTests.Boot();
 			LevelSessionTests.HintsSeen();
-			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("L1", GameModes.Normal);
+			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("Level01", GameModes.Normal);
 			Wave wave = level.LevelSL.waves.OrderedWaves[0];
 			wave.enemyType = enemyType;
 			wave.count = 1;

@@ -26,13 +26,13 @@ namespace Game.Tests
 			Assert.Equal("Main_menu_ambient", Playing(AudioType.AMBIENT).clip.name);
 
 			LevelManager.Instance.goToSession = true;
-			LevelManager.Instance.LoadLevel(ProfileManager.Instance.Profile.GetLevelStatistic("L1", GameModes.Normal));
+			LevelManager.Instance.LoadLevel(ProfileManager.Instance.Profile.GetLevelStatistic("Level01", GameModes.Normal));
 			Assert.True(Engine.RunUntil(() => GameManager.Exists && GameManager.Instance.currentGameState == GameStates.Ready, 200), "the level did not load");
 			GameManager.Instance.SetState(GameStates.Start);
 			AudioSource music = Playing(AudioType.MUSIC);
-			Assert.Equal("L1_music", music.clip.name);
+			Assert.Equal("Level01_music", music.clip.name);
 			Assert.Equal(AudioManager.Instance.CurrentMusicVolume, music.volume);
-			Assert.Equal("L1_ambient", Playing(AudioType.AMBIENT).clip.name);
+			Assert.Equal("Level01_ambient", Playing(AudioType.AMBIENT).clip.name);
 
 			LevelManager.Instance.BackToMenu();
 			Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MenuScene", 200), "the menu did not load");

@@ -26,7 +26,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// L1 with three Shoot towers by the road (they kill the waves), started, its timed talk closed.
+		/// Level01 with three Shoot towers by the road (they kill the waves), started, its timed talk closed.
 		/// </summary>
 		static void Play()
 		{

@@ -40,7 +40,7 @@ namespace Game.Tests
 		public void ALevelsIntroComicsPlaysItsPagesToTheEndAndItsNextButtonLoadsTheLevel()
 		{
 			StartTests.Boot();
-			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("L2", GameModes.Normal);
+			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("Boss01", GameModes.Normal);
 			bool loaded = false;
 			LevelManager.Instance.LevelLoaded += (s, e) => loaded = true;
 
@@ -61,7 +61,7 @@ namespace Game.Tests
 		public void ALevelTriedBeforeLoadsWithoutItsIntroComics()
 		{
 			StartTests.Boot();
-			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("L2", GameModes.Normal);
+			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("Boss01", GameModes.Normal);
 			level.Loses = 1;
 			bool loaded = false;
 			LevelManager.Instance.LevelLoaded += (s, e) => loaded = true;

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The creep abilities of creeps.xml's group "abilities" (n_base_creep_mod2..), each creep in L1's first wave.</summary>
+	/// <summary>The creep abilities of creeps.xml's group "abilities" (n_base_creep_mod2..), each creep in Level01's first wave.</summary>
 	public class CreepAbilities2Tests : EngineFixture
 	{
 		internal static BaseEnemyEntity[] Creeps(string type)
@@ -20,13 +20,13 @@ namespace Game.Tests
 			return WavesManager.Instance.EnemyPool.BusyObjects.Where(c => c.isActive && c.isAlive && c.entitySL.name == type).ToArray();
 		}
 
-		/// <summary>L1 with its first wave made of the given creep (in memory only) and the first creep that comes.</summary>
+		/// <summary>Level01 with its first wave made of the given creep (in memory only) and the first creep that comes.</summary>
 		static BaseEnemyEntity FirstCreep(string enemyType, int count = 5, Action data = null)
 		{
 			StartTests.Boot();
 			LevelSessionTests.HintsSeen();
 			data?.Invoke();
-			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("L1", GameModes.Normal);
+			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("Level01", GameModes.Normal);
 			level.LevelSL.waves.OrderedWaves[0].enemyType = enemyType;
 			level.LevelSL.waves.OrderedWaves[0].count = count;
 			LevelManager.Instance.goToSession = true;

@@ -12,12 +12,12 @@ namespace Game.Tests
 {
 	public class CreepAbilitiesTests : EngineFixture
 	{
-		/// <summary>L1 with its first wave made of the given creep (in memory only) and the first creep that comes.</summary>
+		/// <summary>Level01 with its first wave made of the given creep (in memory only) and the first creep that comes.</summary>
 		static BaseEnemyEntity FirstCreep(params string[] enemyTypes)
 		{
 			StartTests.Boot();
 			LevelSessionTests.HintsSeen();
-			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("L1", GameModes.Normal);
+			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("Level01", GameModes.Normal);
 			for (int i = 0; i < enemyTypes.Length; i++)
 				level.LevelSL.waves.OrderedWaves[i].enemyType = enemyTypes[i];
 			LevelManager.Instance.goToSession = true;

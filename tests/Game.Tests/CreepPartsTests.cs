@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The creep's health bar, the portal creep and the zone spell, in L1.</summary>
+	/// <summary>The creep's health bar, the portal creep and the zone spell, in Level01.</summary>
 	public class CreepPartsTests : EngineFixture
 	{
 		static Transform Bar(BaseEnemyEntity creep, string name)
@@ -24,7 +24,7 @@ namespace Game.Tests
 			return Bar(creep, "GreenBar").renderer.enabled && Bar(creep, "BlackBar").renderer.enabled;
 		}
 
-		/// <summary>L1 from the start, its first wave called, and its first creep.</summary>
+		/// <summary>Level01 from the start, its first wave called, and its first creep.</summary>
 		static BaseEnemyEntity FirstSmallCreep()
 		{
 			LevelSessionTests.LoadL1();
@@ -81,7 +81,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// L1 from the start with the frost zone spell in the profile's spell deck (as DeckBarTests
+		/// Level01 from the start with the frost zone spell in the profile's spell deck (as DeckBarTests
 		/// does), played once the bar takes input; its spells' bar.
 		/// </summary>
 		static SessionDeckUIPanelController FrostZoneInDeck()
@@ -151,7 +151,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// L1 from the start with its first wave a demon portal and its second a demon totem (in
+		/// Level01 from the start with its first wave a demon portal and its second a demon totem (in
 		/// memory only), an arrow tower at t_0_0 next to the start where both stand, and the first
 		/// wave called: the portal.
 		/// </summary>
@@ -159,7 +159,7 @@ namespace Game.Tests
 		{
 			StartTests.Boot();
 			LevelSessionTests.HintsSeen();
-			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("L1", GameModes.Normal);
+			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("Level01", GameModes.Normal);
 			level.LevelSL.waves.OrderedWaves[0].enemyType = "n_demon_portal";
 			level.LevelSL.waves.OrderedWaves[0].count = 1;
 			level.LevelSL.waves.OrderedWaves[1].enemyType = "n_demon_totem";

@@ -41,7 +41,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// L1 loaded as LoadL1 does, the spell's card added to the profile's spell deck first.
+		/// Level01 loaded as LoadL1 does, the spell's card added to the profile's spell deck first.
 		/// </summary>
 		internal static void LoadL1WithSpell(Cards spell)
 		{
@@ -52,12 +52,12 @@ namespace Game.Tests
 			profile.CurrentCollection.Add(card.Id, card);
 			profile.MagicDeck.Add(2, new DeckSlot(profile.CurrentCollection) { Index = 2, CardId = card.Id });
 			LevelManager.Instance.goToSession = true;
-			LevelManager.Instance.LoadLevel(profile.GetLevelStatistic("L1", GameModes.Normal));
+			LevelManager.Instance.LoadLevel(profile.GetLevelStatistic("Level01", GameModes.Normal));
 			Assert.True(Engine.RunUntil(() => GameManager.Exists && GameManager.Instance.currentGameState == GameStates.Ready, 200), "the level did not load");
 		}
 
 		/// <summary>
-		/// L1 started, once the bar takes input (after its activation delay).
+		/// Level01 started, once the bar takes input (after its activation delay).
 		/// </summary>
 		internal static void Play()
 		{

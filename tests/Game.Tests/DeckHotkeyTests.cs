@@ -22,7 +22,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// L1 started, once the bar takes input (after its activation delay).
+		/// Level01 started, once the bar takes input (after its activation delay).
 		/// </summary>
 		static void Play()
 		{
@@ -86,7 +86,7 @@ namespace Game.Tests
 			LevelSessionTests.HintsSeen();
 			ConsoleManager console = HostConsole.Create();
 			LevelManager.Instance.goToSession = true;
-			LevelManager.Instance.LoadLevel(ProfileManager.Instance.Profile.GetLevelStatistic("L1", GameModes.Normal));
+			LevelManager.Instance.LoadLevel(ProfileManager.Instance.Profile.GetLevelStatistic("Level01", GameModes.Normal));
 			Assert.True(Engine.RunUntil(() => GameManager.Exists && GameManager.Instance.currentGameState == GameStates.Ready, 200), "the level did not load");
 			Play();
 

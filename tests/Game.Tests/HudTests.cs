@@ -31,7 +31,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// L1 loaded from the menu (after what the player did before, if anything) and started
+		/// Level01 loaded from the menu (after what the player did before, if anything) and started
 		/// through the HUD's start panel.
 		/// </summary>
 		static LevelStatistic Start(System.Action before = null)

@@ -77,12 +77,12 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// Wins L1 through the session's own action (which opens L2 and its three grinds); its won
+		/// Wins Level01 through the session's own action (which opens Boss01 and its three grinds); its won
 		/// cards are taken, as its reward panel does.
 		/// </summary>
 		static void WinFirstLevel()
 		{
-			LevelStatistic first = Story("L1");
+			LevelStatistic first = Story("Level01");
 			SessionState session = new SessionState(first, first.LevelSL.gold, first.LevelSL.health,
 				Profile.GetCardsInDeck(CardCategories.Tower), Profile.GetCardsInDeck(CardCategories.Magic));
 			session.Over(GameStates.Win, 50, 10, 0);
@@ -118,7 +118,7 @@ namespace Game.Tests
 			Profile.Set("NewCollection", false);
 
 			Enter();
-			LevelPointControl first = Point("L1"), locked = Point("L2");
+			LevelPointControl first = Point("Level01"), locked = Point("Boss01");
 			Assert.True(first.button.isVisible);
 			Assert.Equal("icon_crystal", first.button.background.spriteName);
 			Assert.False(first.star1.enabled || first.star2.enabled || first.star3.enabled);
@@ -131,13 +131,13 @@ namespace Game.Tests
 			});
 			Assert.True(Controller.newShopIcon.enabled);
 			Assert.False(Controller.newTalentIcon.enabled || Controller.newCollectionIcon.enabled);
-			Assert.Equal(LevelStatistic.Statuses.Seen, Story("L1").Status);
+			Assert.Equal(LevelStatistic.Statuses.Seen, Story("Level01").Status);
 			Assert.Empty(Errors);
 
 			Engine.Reset();
 			StartTests.Boot();
-			Assert.Equal(LevelStatistic.Statuses.Seen, Story("L1").Status);
-			Assert.Equal(LevelStatistic.Statuses.Locked, Story("L2").Status);
+			Assert.Equal(LevelStatistic.Statuses.Seen, Story("Level01").Status);
+			Assert.Equal(LevelStatistic.Statuses.Locked, Story("Boss01").Status);
 		}
 
 		[Fact]
@@ -145,13 +145,13 @@ namespace Game.Tests
 		{
 			OpenMap();
 
-			Click("Map/L2/L2");
+			Click("Map/Boss01/Boss01");
 			Engine.Frames(5);
 			Assert.Null(SecondaryMenu.CurrentPanel);
 			Assert.False(SecondaryMenu.Changing);
 
-			Click("Map/L1/L1");
-			AssertInfoOn(Story("L1"));
+			Click("Map/Level01/Level01");
+			AssertInfoOn(Story("Level01"));
 			Assert.Empty(Errors);
 		}
 
@@ -161,22 +161,22 @@ namespace Game.Tests
 			Boot();
 			WinFirstLevel();
 
-			EnterAfterWin(() => Assert.False(Point("L2").button.isVisible));
-			LevelPointControl won = Point("L1"), next = Point("L2");
+			EnterAfterWin(() => Assert.False(Point("Boss01").button.isVisible));
+			LevelPointControl won = Point("Level01"), next = Point("Boss01");
 			Assert.Equal("icon_sword", won.button.background.spriteName);
-			// L1 was won with 2 stars.
+			// Level01 was won with 2 stars.
 			Assert.True(won.star1.enabled && won.star2.enabled);
 			Assert.False(won.star3.enabled);
 			Assert.True(next.button.isVisible);
-			Assert.Equal("icon_crystal", next.button.background.spriteName);
-			Assert.Equal(LevelStatistic.Statuses.Cleared, Story("L1").Status);
-			Assert.Equal(LevelStatistic.Statuses.Seen, Story("L2").Status);
+			Assert.Equal("icon_boss", next.button.background.spriteName);
+			Assert.Equal(LevelStatistic.Statuses.Cleared, Story("Level01").Status);
+			Assert.Equal(LevelStatistic.Statuses.Seen, Story("Boss01").Status);
 			// Level 1 of the talent table: the level-up set the talents badge.
 			Assert.True(Controller.newTalentIcon.enabled);
 			// The map moved the last level to the revealed one; the won point's click takes it back.
-			Assert.Equal("L2", Profile.LastLevel);
-			Click("Map/L1/L1");
-			AssertInfoOn(Story("L1"));
+			Assert.Equal("Boss01", Profile.LastLevel);
+			Click("Map/Level01/Level01");
+			AssertInfoOn(Story("Level01"));
 			Assert.Empty(Errors);
 		}
 
@@ -194,7 +194,7 @@ namespace Game.Tests
 				// Each in the slot of its grind's index.
 				Assert.Equal(r.LevelStat.LevelSL.index.ToString("00"), r.transform.parent.name);
 				Assert.Equal("RandomContainer", r.transform.parent.parent.name);
-				Assert.Equal("L2", NGUITools.FindInParents<LevelPointPlace>(r.gameObject).levelKey);
+				Assert.Equal("Boss01", NGUITools.FindInParents<LevelPointPlace>(r.gameObject).levelKey);
 				Assert.Equal(LevelStatistic.Statuses.Seen, r.LevelStat.Status);
 			});
 			Assert.Equal(3, grinds.Select(r => r.transform.parent).Distinct().Count());
@@ -209,21 +209,7 @@ namespace Game.Tests
 		public void BackOnTheMapTheMenuReopensOnAfterALevelGoesToThePlayMenuWhosePlayOpensTheMapAgain()
 		{
 			OpenMap();
-			Click("Map/L1/L1");
-			Shown(SecondaryMenu, "LevelInfoPanel");
-			Click("LevelInfoPanel/LevelInfo/play");
-			Assert.True(Engine.RunUntil(() => GameManager.Exists && GameManager.Instance.currentGameState == GameStates.Ready, 500), "the level did not load");
-			UIPanelManager hud = GameObject.Find("HUD").GetComponent<UIPanelManager>();
-			Shown(hud, "PANEL_Start");
-			Click("PANEL_Start/StartButton");
-			Shown(hud, "PANEL_InPlay");
-			HostConsole.Type(HostConsole.Create(), "loselevel");
-			Shown(hud, "PANEL_Defeat");
-			bool menu = false;
-			LevelManager.Instance.MenuLoaded += (s, e) => menu = true;
-			Click("PANEL_Defeat/ContinueButton");
-			Assert.True(Engine.RunUntil(() => menu, 500), "the menu did not load");
-			Shown(MainMenu, "LevelSelectPanel");
+			LoseLevel("Level01");
 			Assert.True(Engine.RunUntil(() => UILoadScreen.Instance.IsHiden, 200));
 			Engine.Frames(5);
 			// The map plays the menu's map theme (LevelManager leaves the main theme to the play menu).
@@ -236,6 +222,53 @@ namespace Game.Tests
 			Click("PlayMenuPanel/PlayButton");
 			Shown(MainMenu, "LevelSelectPanel");
 			Assert.Empty(Errors);
+		}
+
+		[Fact]
+		public void ALossAtTheBossBringsTheForgeHelpOverTheMapOnceWhichTheForgeButtonEnds()
+		{
+			Boot();
+			WinFirstLevel();
+			EnterAfterWin();
+			LoseLevel("Boss01");
+			// Shown once its mask has moved to the forge button and unlocked the UI.
+			Assert.True(Engine.RunUntil(() => TutorialManager.Instance.isShown && !GUIUtils.IsLocked, 600), "the forge help did not show");
+			Assert.True(Profile.IsComletedTutorial("ForgeHelp"));
+			Assert.Equal(GameStates.None, LevelManager.Instance.LastSessionResult);
+
+			Click("Buttons/ForgeButton");
+			Shown(SecondaryMenu, "ForgePanel");
+			Assert.True(Engine.RunUntil(() => !TutorialManager.Instance.isShown, 200), "the forge help stayed");
+			Assert.Empty(Errors);
+		}
+
+		/// <summary>
+		/// From the map, the level's point and its info's Play load it (after its intro comics); started, lost by the console's
+		/// loselevel, the defeat panel's Continue goes back to the menu, which opens on the map.
+		/// </summary>
+		static void LoseLevel(string key)
+		{
+			Click("Map/" + key + "/" + key);
+			Shown(SecondaryMenu, "LevelInfoPanel");
+			Click("LevelInfoPanel/LevelInfo/play");
+			if (Story(key).LevelSL.introComicsName != null)
+			{
+				// A first try's intro comics, whose Next at its end loads the level.
+				Assert.True(Engine.RunUntil(() => Find("ComicsBook/EndPanel/NextButton") != null, 600), "the comics did not end");
+				Click("ComicsBook/EndPanel/NextButton");
+			}
+			Assert.True(Engine.RunUntil(() => GameManager.Exists && GameManager.Instance.currentGameState == GameStates.Ready, 500), "the level did not load");
+			UIPanelManager hud = GameObject.Find("HUD").GetComponent<UIPanelManager>();
+			Shown(hud, "PANEL_Start");
+			Click("PANEL_Start/StartButton");
+			Shown(hud, "PANEL_InPlay");
+			HostConsole.Type(HostConsole.Create(), "loselevel");
+			Shown(hud, "PANEL_Defeat");
+			bool menu = false;
+			LevelManager.Instance.MenuLoaded += (s, e) => menu = true;
+			Click("PANEL_Defeat/ContinueButton");
+			Assert.True(Engine.RunUntil(() => menu, 500), "the menu did not load");
+			Shown(MainMenu, "LevelSelectPanel");
 		}
 	}
 }

@@ -15,14 +15,14 @@ namespace Game.Tests
 	{
 		/// <summary>
 		/// From the menu after the start (and what the player did before, if anything), loads the
-		/// story level L1 and runs frames until its session is ready.
+		/// story level Level01 and runs frames until its session is ready.
 		/// </summary>
 		internal static LevelStatistic LoadL1(Action before = null)
 		{
 			StartTests.Boot();
 			HintsSeen();
 			before?.Invoke();
-			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("L1", GameModes.Normal);
+			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("Level01", GameModes.Normal);
 			LevelManager.Instance.goToSession = true;
 			LevelManager.Instance.LoadLevel(level);
 			Assert.True(Engine.RunUntil(() => GameManager.Exists && GameManager.Instance.currentGameState == GameStates.Ready, 200), "the level did not load");
@@ -46,8 +46,8 @@ namespace Game.Tests
 		[Fact]
 		public void ALevelLoadedFromTheMenuPlaysOutToALossAsItsCreepsReachTheFinish()
 		{
-			// L1 with 10 lives (in memory only), fewer than its 16 creeps.
-			LevelStatistic level = LoadL1(() => ProfileManager.Instance.Profile.GetLevelStatistic("L1", GameModes.Normal).LevelSL.health = 10);
+			// Level01 with 10 lives (in memory only), fewer than its 16 creeps.
+			LevelStatistic level = LoadL1(() => ProfileManager.Instance.Profile.GetLevelStatistic("Level01", GameModes.Normal).LevelSL.health = 10);
 			Assert.Equal(level.LevelSL.sceneName, Application.loadedLevelName);
 			Assert.Equal(level.LevelSL.health, Lives);
 			Assert.Equal(18, MapManager.Instance.map.waypoints.Count);
@@ -114,7 +114,7 @@ namespace Game.Tests
 		{
 			StartTests.Boot();
 			HintsSeen();
-			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("L2", GameModes.Normal);
+			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("Boss01", GameModes.Normal);
 			LevelManager.Instance.goToSession = true;
 			LevelManager.Instance.LoadLevel(level);
 			Assert.True(Engine.RunUntil(() => GameManager.Exists && GameManager.Instance.currentGameState == GameStates.Ready, 200), "the level did not load");
@@ -133,7 +133,7 @@ namespace Game.Tests
 
 		/// <summary>
 		/// A field of tiles 70 apart: rows of the given types, row r at z = 70 r. The game's maps
-		/// (L1, L2) have fixed paths with no pathable build tiles, so no map the start lays out takes
+		/// (Level01, Boss01) have fixed paths with no pathable build tiles, so no map the start lays out takes
 		/// a route around a tower or locks a tile: the route rules are checked on tiles of their own.
 		/// </summary>
 		static GraphPathFinder2<MapWaypointEntity> Field(params TileTypes[][] rows)

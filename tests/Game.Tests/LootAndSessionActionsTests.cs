@@ -45,7 +45,7 @@ namespace Game.Tests
 			StartTests.Boot();
 			int silver = Profile.Silver, buffer = Profile.BufferCollection.Count;
 
-			SessionActionResult won = Answer<SessionActionResult>(ProfileManager.Instance.SessionOver(Session(Story("L1"), GameStates.Win, 10)));
+			SessionActionResult won = Answer<SessionActionResult>(ProfileManager.Instance.SessionOver(Session(Story("Level01"), GameStates.Win, 10)));
 
 			Assert.Equal(2, won.Return.Stars);
 			Assert.True(won.Return.TotalSilver > 0 && won.Return.TotalExp > 0);
@@ -53,8 +53,8 @@ namespace Game.Tests
 			// first_win's reward: 50 silver.
 			Assert.Equal(silver + won.Return.TotalSilver + 50, Profile.Silver);
 			Assert.Contains(Profile.BufferCollection.Values, c => c.Key == Cards.Shoot_tower);
-			Assert.Equal(LevelStatuses.Passed, Story("L1").Status);
-			Assert.Equal(LevelStatuses.ForPass, Story("L2").Status);
+			Assert.Equal(LevelStatuses.Passed, Story("Level01").Status);
+			Assert.Equal(LevelStatuses.ForPass, Story("Boss01").Status);
 			Assert.Equal(3, Profile.Grinds.Count);
 			Assert.All(Profile.Grinds.Values, g => Assert.NotEmpty(g.LevelSL.waves.OrderedWaves));
 
@@ -63,18 +63,18 @@ namespace Game.Tests
 			Assert.Equal(silver + won.Return.TotalSilver + 50, Profile.Silver);
 			Assert.True(Profile.Achieves["first_win"].Completed);
 			Assert.True(Profile.BufferCollection.Count > buffer);
-			Assert.Equal(1, Story("L1").Wins);
-			Assert.Equal(2, Story("L1").Stars);
-			Assert.Equal(LevelStatuses.ForPass, Story("L2").Status);
-			Assert.Equal("L1", Profile.ProgressLevel);
+			Assert.Equal(1, Story("Level01").Wins);
+			Assert.Equal(2, Story("Level01").Stars);
+			Assert.Equal(LevelStatuses.ForPass, Story("Boss01").Status);
+			Assert.Equal("Level01", Profile.ProgressLevel);
 			Assert.Equal(3, Profile.Grinds.Count);
-			Assert.All(Profile.Grinds.Values, g => Assert.Equal("L2", g.LevelSL.key));
+			Assert.All(Profile.Grinds.Values, g => Assert.Equal("Boss01", g.LevelSL.key));
 		}
 
-		/// <summary>Wins L1, which opens L2 and the three grinds that L2 brings.</summary>
+		/// <summary>Wins Level01, which opens Boss01 and the three grinds that Boss01 brings.</summary>
 		static void WinFirstLevel()
 		{
-			Answer<SessionActionResult>(ProfileManager.Instance.SessionOver(Session(Story("L1"), GameStates.Win, 10)));
+			Answer<SessionActionResult>(ProfileManager.Instance.SessionOver(Session(Story("Level01"), GameStates.Win, 10)));
 		}
 
 		[Fact]
@@ -125,7 +125,7 @@ namespace Game.Tests
 			Assert.Equal(GameModes.RandomEasy, read.LevelSL.mode);
 		}
 
-		/// <summary>Wins L1 and then its easy grind, which rolls the game loot (random group 1).</summary>
+		/// <summary>Wins Level01 and then its easy grind, which rolls the game loot (random group 1).</summary>
 		static Loot WinGrindLoot()
 		{
 			WinFirstLevel();
@@ -262,23 +262,23 @@ namespace Game.Tests
 			StartTests.Boot();
 			int silver = Profile.Silver, buffer = Profile.BufferCollection.Count;
 
-			SessionActionResult lost = Answer<SessionActionResult>(ProfileManager.Instance.SessionOver(Session(Story("L1"), GameStates.Lose, 0)));
+			SessionActionResult lost = Answer<SessionActionResult>(ProfileManager.Instance.SessionOver(Session(Story("Level01"), GameStates.Lose, 0)));
 			Assert.Null(lost.Return);
 			Assert.Equal(silver, Profile.Silver);
-			Assert.Equal(LevelStatuses.Closed, Story("L2").Status);
+			Assert.Equal(LevelStatuses.Closed, Story("Boss01").Status);
 
 			WinFirstLevel();
 			int afterFirst = Profile.BufferCollection.Count;
-			Story("L2").Status = LevelStatuses.Passed;
-			SessionActionResult replay = Answer<SessionActionResult>(ProfileManager.Instance.SessionOver(Session(Story("L1"), GameStates.Win, 10)));
+			Story("Boss01").Status = LevelStatuses.Passed;
+			SessionActionResult replay = Answer<SessionActionResult>(ProfileManager.Instance.SessionOver(Session(Story("Level01"), GameStates.Win, 10)));
 			Assert.Equal(afterFirst, Profile.BufferCollection.Count);
-			Assert.Equal(LevelStatuses.Passed, Story("L2").Status);
-			// levels.xml: L1's first-clear bonus of 20 silver is not paid again.
+			Assert.Equal(LevelStatuses.Passed, Story("Boss01").Status);
+			// levels.xml: Level01's first-clear bonus of 20 silver is not paid again.
 			Assert.True(replay.Return.BaseSilver < 120);
 
 			Engine.Reset();
 			StartTests.Boot();
-			Assert.Equal(new[] { 3, 2, 1 }, new[] { Story("L1").GamesCount, Story("L1").Wins, Story("L1").Loses });
+			Assert.Equal(new[] { 3, 2, 1 }, new[] { Story("Level01").GamesCount, Story("Level01").Wins, Story("Level01").Loses });
 			Assert.True(Profile.BufferCollection.Count > buffer);
 		}
 
@@ -288,15 +288,15 @@ namespace Game.Tests
 			StartTests.Boot();
 			Achieve achieve = Profile.Achieves["three_stars_no_towers"];
 
-			// achieves.xml: L1 won with 3 stars and no tower built.
-			Answer<SessionActionResult>(ProfileManager.Instance.SessionOver(Session(Story("L1"), GameStates.Win, 20, builds: 1)));
+			// achieves.xml: Level01 won with 3 stars and no tower built.
+			Answer<SessionActionResult>(ProfileManager.Instance.SessionOver(Session(Story("Level01"), GameStates.Win, 20, builds: 1)));
 			Assert.False(achieve.Completed);
-			Answer<SessionActionResult>(ProfileManager.Instance.SessionOver(Session(Story("L2"), GameStates.Win, 20, builds: 0)));
+			Answer<SessionActionResult>(ProfileManager.Instance.SessionOver(Session(Story("Boss01"), GameStates.Win, 20, builds: 0)));
 			Assert.False(achieve.Completed);
-			Answer<SessionActionResult>(ProfileManager.Instance.SessionOver(Session(Story("L1"), GameStates.Win, 10, builds: 0)));
+			Answer<SessionActionResult>(ProfileManager.Instance.SessionOver(Session(Story("Level01"), GameStates.Win, 10, builds: 0)));
 			Assert.False(achieve.Completed);
 
-			Answer<SessionActionResult>(ProfileManager.Instance.SessionOver(Session(Story("L1"), GameStates.Win, 20, builds: 0)));
+			Answer<SessionActionResult>(ProfileManager.Instance.SessionOver(Session(Story("Level01"), GameStates.Win, 20, builds: 0)));
 
 			Assert.True(achieve.Completed);
 			Engine.Reset();
@@ -310,12 +310,12 @@ namespace Game.Tests
 			StartTests.Boot();
 
 			ForecastAchieveActionResult forecast = Answer<ForecastAchieveActionResult>(
-				ProfileManager.Instance.ForecastAchieves(Session(Story("L1"), GameStates.Play, 10, kills: 3)));
+				ProfileManager.Instance.ForecastAchieves(Session(Story("Level01"), GameStates.Play, 10, kills: 3)));
 
-			// achieves.xml: session_hunter, featured on L1, counts the creeps killed in one session.
+			// achieves.xml: session_hunter, featured on Level01, counts the creeps killed in one session.
 			Assert.Equal(3, forecast.Return.Single(a => a.Key == "session_hunter").Progress);
 			Assert.Equal(0, Profile.Achieves["session_hunter"].Progress);
-			Assert.Empty(Answer<ForecastAchieveActionResult>(ProfileManager.Instance.ForecastAchieves(Session(Story("L2"), GameStates.Play, 10, kills: 3))).Return);
+			Assert.Empty(Answer<ForecastAchieveActionResult>(ProfileManager.Instance.ForecastAchieves(Session(Story("Boss01"), GameStates.Play, 10, kills: 3))).Return);
 		}
 	}
 }

@@ -20,9 +20,9 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// Boots, wins L1 through the session's own action (which opens L2's three grinds), loads
+		/// Boots, wins Level01 through the session's own action (which opens Boss01's three grinds), loads
 		/// the easy grind from the profile as the level map's grind button does, starts it and wins
-		/// it as the host types `winlevel`; the loot panel comes (L1's won cards already taken). A
+		/// it as the host types `winlevel`; the loot panel comes (Level01's won cards already taken). A
 		/// loot of fewer than `cards` cards (the grind rolls one or two) gets Stone_tower cards
 		/// added before the panel reads it.
 		/// </summary>
@@ -30,12 +30,12 @@ namespace Game.Tests
 		{
 			StartTests.Boot();
 			LevelSessionTests.HintsSeen();
-			LevelStatistic first = Profile.GetLevelStatistic("L1", GameModes.Normal);
+			LevelStatistic first = Profile.GetLevelStatistic("Level01", GameModes.Normal);
 			SessionState session = new SessionState(first, first.LevelSL.gold, first.LevelSL.health,
 				Profile.GetCardsInDeck(CardCategories.Tower), Profile.GetCardsInDeck(CardCategories.Magic));
 			session.Over(GameStates.Win, 50, 10, 0);
 			Assert.Null(ProfileManager.Instance.SessionOver(session.CreateSessionAction()).Error);
-			Profile.BufferCollection.Clear(); // L1's won cards, taken from its reward panel
+			Profile.BufferCollection.Clear(); // Level01's won cards, taken from its reward panel
 
 			LevelStatistic grind = Profile.Grinds[GameModes.RandomEasy];
 			Profile.SetLastLevel(grind);

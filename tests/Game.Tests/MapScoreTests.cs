@@ -76,13 +76,13 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// The profile answer with friends that have a score on L1: the bundled default profile
+		/// The profile answer with friends that have a score on Level01: the bundled default profile
 		/// with a Friends node, given to the MockServer as its default profile and loaded.
 		/// </summary>
 		static void LoadFriends(params (string id, string name, int score)[] friends)
 		{
 			string players = string.Join(",", friends.Select(f => "{\"name\":\"Player\",\"children\":[{\"name\":\"Id\",\"data\":\"" + f.id + "\"},{\"name\":\"Name\",\"data\":\"" + f.name
-				+ "\"},{\"name\":\"AvatarURL\",\"data\":\"local\"},{\"name\":\"StoryLevels\",\"children\":[{\"name\":\"LevelStatistic\",\"children\":[{\"name\":\"LevelKey\",\"data\":\"L1\"},{\"name\":\"Mode\",\"data\":\"Normal\"},{\"name\":\"Score\",\"data\":\"" + f.score + "\"}]}]}]}"));
+				+ "\"},{\"name\":\"AvatarURL\",\"data\":\"local\"},{\"name\":\"StoryLevels\",\"children\":[{\"name\":\"LevelStatistic\",\"children\":[{\"name\":\"LevelKey\",\"data\":\"Level01\"},{\"name\":\"Mode\",\"data\":\"Normal\"},{\"name\":\"Score\",\"data\":\"" + f.score + "\"}]}]}]}"));
 			string text = ((TextAsset)Resources.Load("TextResources/Profiles/default_profile")).text.TrimEnd();
 			text = text.Substring(0, text.Length - 2) + ",{\"name\":\"Friends\",\"action\":\"Update\",\"children\":[" + players + "]}]}";
 			MockServer.Instance.defaultProfile = new TextAsset(text);
@@ -94,12 +94,12 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// From the map, the level info on L1, whose score button opens the leaderboard on its map
+		/// From the map, the level info on Level01, whose score button opens the leaderboard on its map
 		/// tab; waits for the board.
 		/// </summary>
 		static Screens OpenFromLevelInfo()
 		{
-			Click("Map/L1/L1");
+			Click("Map/Level01/Level01");
 			Shown(SecondaryMenu, "LevelInfoPanel");
 			Click("LevelInfoPanel/ScoreButton");
 			Shown(MainMenu, "ScorePanel");
@@ -121,8 +121,8 @@ namespace Game.Tests
 		public void TheLevelInfosScoreButtonOpensTheMapTabOnThatLevelWithThePlayersWinAndItsArrowsPage()
 		{
 			OpenMap();
-			Win("L1", 10);
-			int best = Profile.GetLevelStatistic("L1", GameModes.Normal).Score;
+			Win("Level01", 10);
+			int best = Profile.GetLevelStatistic("Level01", GameModes.Normal).Score;
 			Assert.True(best > 0);
 
 			Screens s = OpenFromLevelInfo();
@@ -138,7 +138,7 @@ namespace Game.Tests
 			Assert.Equal(Vector3.zero, s.score.prevMap.transform.localScale);
 			Assert.Equal(Vector3.one, s.score.nextMap.transform.localScale);
 
-			// The next arrow shows L2, not won yet: an empty board; the arrows swap.
+			// The next arrow shows Boss01, not won yet: an empty board; the arrows swap.
 			Click("MapPage/NextMap");
 			Engine.Frames(5);
 			Assert.Equal("Level_02", s.map.LevelSprite.spriteName);
@@ -170,8 +170,8 @@ namespace Game.Tests
 
 			// Won: the player ranks fifth, shown in the fourth row with its own place.
 			Back();
-			Win("L1", 10);
-			int best = Profile.GetLevelStatistic("L1", GameModes.Normal).Score;
+			Win("Level01", 10);
+			int best = Profile.GetLevelStatistic("Level01", GameModes.Normal).Score;
 			Assert.InRange(best, 1, 599999);
 			s = OpenFromLevelInfo();
 			Assert.Equal(new[] { ("1", "Anna"), ("2", "Boris"), ("3", "Clara"), ("5", Profile.Name) }, s.Rows.Select(r => (r.place, r.name)));
@@ -183,7 +183,7 @@ namespace Game.Tests
 		public void TheTabsCheckOnlyTheClickedTabAndTheMapPageBuildsItsBoardWhenShown()
 		{
 			Boot();
-			Win("L1", 10);
+			Win("Level01", 10);
 			Screens s = OpenScore();
 			// The background fills the screen's height but the strip's margin.
 			Assert.Equal(new Vector3(854, Screen.height - 144, 1), s.tabs.bg.transform.localScale);
@@ -198,7 +198,7 @@ namespace Game.Tests
 			Assert.Equal(new[] { false, false, true }, new[] { s.tabs.friendsTab.isChecked, s.tabs.worldTab.isChecked, s.tabs.mapTab.isChecked });
 			Assert.False(s.worldPage.activeSelf);
 			// Opened from the play menu: the board starts on the first level by index.
-			Assert.Equal(new[] { "L1", "L2" }, s.map.mapKeys);
+			Assert.Equal(new[] { "Level01", "Boss01" }, s.map.mapKeys);
 			Assert.Equal("Level_01", s.map.LevelSprite.spriteName);
 			Assert.Equal(Profile.Name, Assert.Single(s.Rows).name);
 

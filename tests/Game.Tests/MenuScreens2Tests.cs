@@ -162,7 +162,7 @@ namespace Game.Tests
 			// The map then shows its points, with nothing more over it.
 			Engine.Frames(100);
 			Assert.Null(SecondaryMenu.CurrentPanel);
-			Assert.True(Find("Map/L1/L1").GetComponent<UIButtonController>().isVisible);
+			Assert.True(Find("Map/Level01/Level01").GetComponent<UIButtonController>().isVisible);
 			Assert.Empty(Errors);
 		}
 

@@ -222,7 +222,7 @@ namespace Game.Tests
 			bool loaded = false;
 			LevelManager.Instance.LevelLoaded += (s, e) => loaded = true;
 
-			Click("Map/L1/L1");
+			Click("Map/Level01/Level01");
 			Shown(SecondaryMenu, "LevelInfoPanel");
 			LevelInfoController info = LevelMapTests.Info;
 			Assert.Equal(ProfileManager.Instance.Profile.GetLastLevel(), info.LevelStatistic);
@@ -241,14 +241,14 @@ namespace Game.Tests
 		public void TheLevelInfosBackClosesItOverTheMapWhosePointsOpenItAgain()
 		{
 			OpenMap();
-			Click("Map/L1/L1");
+			Click("Map/Level01/Level01");
 			Shown(SecondaryMenu, "LevelInfoPanel");
 
 			Click("LevelInfoPanel/BackButton");
 			Assert.True(Engine.RunUntil(() => !SecondaryMenu.Changing && SecondaryMenu.CurrentPanel == null, 100), "the level info did not close");
 			Assert.Equal("LevelSelectPanel", MainMenu.CurrentPanel.name);
-			Assert.True(MenuScreens2Tests.Find("Map/L1/L1").GetComponent<UIButtonController>().isEnabled);
-			Click("Map/L1/L1");
+			Assert.True(MenuScreens2Tests.Find("Map/Level01/Level01").GetComponent<UIButtonController>().isEnabled);
+			Click("Map/Level01/Level01");
 			Shown(SecondaryMenu, "LevelInfoPanel");
 			Assert.Empty(Errors);
 		}

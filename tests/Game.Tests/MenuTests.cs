@@ -27,7 +27,7 @@ namespace Game.Tests
 		{
 			M.OpenMap();
 			UIPanelManager menu = M.MainMenu;
-			M.Click("Map/L1/L1");
+			M.Click("Map/Level01/Level01");
 			M.Shown(M.SecondaryMenu, "LevelInfoPanel");
 			M.Click("LevelInfoPanel/ScoreButton");
 			M.Shown(menu, "ScorePanel");

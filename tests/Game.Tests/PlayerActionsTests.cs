@@ -201,7 +201,7 @@ namespace Game.Tests
 			Talent[] talents = Profile.Talents.Values.ToArray();
 			Assert.Contains(talents, t => t.Status == Talent.States.New);
 			Assert.Contains(talents, t => t.Status == Talent.States.NotAvailable);
-			LevelStatistic level = Profile.StoryLevels["L1Normal"];
+			LevelStatistic level = Profile.StoryLevels["Level01Normal"];
 			Assert.Equal(LevelStatistic.Statuses.New, level.Status);
 
 			Answer<ReturnActionResult>(ProfileManager.Instance.PanelEnter("NoSuchPanel"));
@@ -226,7 +226,7 @@ namespace Game.Tests
 			Restart();
 			Assert.False(Profile.Get("NewCollection", true) || Profile.Get("LevelUp", true) || Profile.Get("NewTalents", true) || Profile.Get("FirstPlay", true));
 			Assert.All(Profile.Talents.Values, t => Assert.NotEqual(Talent.States.New, t.Status));
-			Assert.Equal(LevelStatistic.Statuses.Cleared, Profile.StoryLevels["L1Normal"].Status);
+			Assert.Equal(LevelStatistic.Statuses.Cleared, Profile.StoryLevels["Level01Normal"].Status);
 		}
 
 		[Fact]
@@ -237,7 +237,7 @@ namespace Game.Tests
 			ProfileManager.Instance.SetPlayerName("Kept");
 			int cards = Profile.CurrentCollection.Count;
 			Assert.DoesNotContain("Kept", PlayerPrefs.GetString(ProfileManager.SNID + ProfileParts.Main));
-			Assert.Equal(LevelStatistic.Statuses.New, Profile.StoryLevels["L1Normal"].Status);
+			Assert.Equal(LevelStatistic.Statuses.New, Profile.StoryLevels["Level01Normal"].Status);
 
 			PlayerPrefs.DeleteKey(ProfileManager.SNID + ProfileParts.StoryLevels);
 			PlayerPrefs.DeleteKey(ProfileManager.SNID + ProfileParts.GrindStatistics);

@@ -19,7 +19,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// L1 won with three towers: the victory panel shows with the won cards in the buffer.
+		/// Level01 won with three towers: the victory panel shows with the won cards in the buffer.
 		/// </summary>
 		static EndGamePanelController WinL1()
 		{

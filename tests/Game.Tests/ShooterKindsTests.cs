@@ -28,7 +28,7 @@ namespace Game.Tests
 			return MapManager.Instance.PlaceTower(card, GameObject.Find("t_2_0").GetComponent<FieldTileEntity>());
 		}
 
-		/// <summary>The tower of the kind, placed in L1; the first wave runs until a creep is hit.</summary>
+		/// <summary>The tower of the kind, placed in Level01; the first wave runs until a creep is hit.</summary>
 		static BaseEnemyEntity[] RunUntilHit(Cards key, Type shooterKind)
 		{
 			LevelSessionTests.LoadL1();

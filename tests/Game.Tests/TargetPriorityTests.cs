@@ -78,7 +78,7 @@ namespace Game.Tests
 		{
 			StartTests.Boot();
 			LevelSessionTests.HintsSeen();
-			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("L1", GameModes.Normal);
+			LevelStatistic level = ProfileManager.Instance.Profile.GetLevelStatistic("Level01", GameModes.Normal);
 			level.LevelSL.waves.OrderedWaves[0].spawnTimer = 0.5f; // 45 apart: two creeps between the same nodes
 			level.LevelSL.waves.OrderedWaves[1].enemyType = "n_base_creep_mod1"; // AttackPriority 1
 			LevelManager.Instance.goToSession = true;

@@ -31,7 +31,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// L1 from the start with a Shoot_tower (its card evolved enough for its one upgrade) on each
+		/// Level01 from the start with a Shoot_tower (its card evolved enough for its one upgrade) on each
 		/// named tile.
 		/// </summary>
 		static BaseTowerEntity[] PlaceTowers(params string[] tiles)

@@ -108,7 +108,7 @@ namespace Game.Tests
 
 			Engine.Reset();
 			StartTests.Boot();
-			Assert.Equal(1, ProfileManager.Instance.Profile.GetLevelStatistic("L1", GameModes.Normal).Wins);
+			Assert.Equal(1, ProfileManager.Instance.Profile.GetLevelStatistic("Level01", GameModes.Normal).Wins);
 			Assert.Equal(silver, ProfileManager.Instance.Profile.Silver);
 		}
 	}

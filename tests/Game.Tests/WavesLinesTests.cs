@@ -60,7 +60,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// L1 started from the HUD's start panel, its build stage ended by the call-wave button.
+		/// Level01 started from the HUD's start panel, its build stage ended by the call-wave button.
 		/// </summary>
 		static void StartBattle()
 		{
@@ -84,7 +84,7 @@ namespace Game.Tests
 		{
 			StartBattle();
 			AddLives(100);
-			// L1's battle: 5 small creeps a second 2 s in, 8 small ones every 0.8 s 10 s after the
+			// Level01's battle: 5 small creeps a second 2 s in, 8 small ones every 0.8 s 10 s after the
 			// last of those (16 s), 3 base creeps 10 s after theirs (31.6 s).
 			Assert.Equal(new[] { "creep_small", "creep_small", "creep_base" }, Icons(TimeLine).Select(i => i.sprite.spriteName));
 			Assert.Equal(new[] { -(2f * 5 + Icon / 2), -(16f * 5 + Icon / 2), -(31.6f * 5 + Icon / 2) }, Icons(TimeLine).Select(i => i.transform.localPosition.x), new FloatTolerance());
@@ -135,7 +135,7 @@ namespace Game.Tests
 			LevelSessionTests.LoadL1();
 			Settle();
 			Widget("StartButton").gameObject.SendMessage("OnClick");
-			// L1's first wave with 4 base creeps every 2 s as well, with no icon of their own.
+			// Level01's first wave with 4 base creeps every 2 s as well, with no icon of their own.
 			LevelManager.Instance.CurrentLevel.LevelSL.waves.OrderedWaves[0].includedWaves = new[] { new Wave { enemyType = "n_base_creep", count = 4, spawnTimer = 2 } };
 			CallWave();
 
