@@ -1459,6 +1459,7 @@ public partial class ConnectionController : UnityEngine.MonoBehaviour
 			}
 		}
 		Resources.Placeholders["Prefabs/Entities/Others/upgradeEntity"] = UpgradePrefab;
+		Resources.Placeholders["Prefabs/Entities/Others/towerIcon"] = TowerIconPrefab;
 		Resources.Placeholders["Prefabs/FX/placeholder_fx"] = () => new GameObject("placeholder_fx");
 		foreach (string fx in new[] { "upgrade_apply_fx", "enchant_apply_fx", "chain_fx" })
 		{
@@ -1507,8 +1508,9 @@ public partial class ConnectionController : UnityEngine.MonoBehaviour
 	/// <summary>
 	/// A blank tower: the trigger capsule that FireRange sizes (the shooter finds it up its parents
 	/// and takes its triggers through a ProxyBehaivour), the tower entity with its modifier and
-	/// ability components, and its "Shooter" child, the tower's shooter kind (a bullet shooter
-	/// unless TowerShooterKinds names another).
+	/// ability components, its "Model" (a blank renderer whose material its upgrades swap and give
+	/// back), its "icons_point" child where its icon shows, and its "Shooter" child, the tower's
+	/// shooter kind (a bullet shooter unless TowerShooterKinds names another).
 	/// </summary>
 	private static UnityEngine.Object TowerPrefab(string name)
 	{
@@ -1517,6 +1519,8 @@ public partial class ConnectionController : UnityEngine.MonoBehaviour
 		go.AddComponent<CapsuleCollider>().isTrigger = true;
 		go.AddComponent<ModifierComponent>();
 		go.AddComponent<AbilityComponent>();
+		Child(go, "Model").AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Mobile/VertexLit Colored"));
+		Child(go, "icons_point");
 		go.AddComponent<BaseTowerEntity>();
 		GameObject shooter = Child(go, "Shooter");
 		shooter.AddComponent<ModifierComponent>();
@@ -1559,6 +1563,20 @@ public partial class ConnectionController : UnityEngine.MonoBehaviour
 			entity.defaultBulletSpeed = 2f; // the whole flight in half a second
 			entity.defaultDistanceToHit = 10f;
 		}
+		return go;
+	}
+
+	/// <summary>
+	/// The blank icon over an enchanted or upgraded tower, on the GUI layer: its panel and the
+	/// "UpgradeSprite" that shows the tower's upgrade level.
+	/// </summary>
+	private static UnityEngine.Object TowerIconPrefab()
+	{
+		var go = new GameObject("towerIcon");
+		go.SetActive(false);
+		go.AddComponent<UIPanel>();
+		Child(go, "UpgradeSprite").AddComponent<UISprite>();
+		NGUITools.SetLayer(go, GUI_LAYER);
 		return go;
 	}
 

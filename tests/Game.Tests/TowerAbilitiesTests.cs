@@ -133,6 +133,29 @@ namespace Game.Tests
 			Assert.Empty(Errors);
 		}
 
+		/// <summary>
+		/// The enchanted tower's icon (the start's "towerIcon" at its "icons_point") shows; the sold
+		/// tower takes its shooter's enchant off and hides the icon.
+		/// </summary>
+		[Fact]
+		public void AnEnchantedTowerShowsItsIconAndSoldTakesItsEnchantOff()
+		{
+			LevelSessionTests.LoadL1();
+			DeckBarTests.Play();
+			BaseTowerEntity tower = Place(Cards.Shoot_tower, "t_2_0");
+			UICamera.Click(DeckBarTests.Bar(CardCategories.Magic).DeckCards.First(c => c.cardItem.Key == Cards.Damage_enchant).gameObject);
+			UICamera.Click(GameObject.Find("t_2_0"));
+			bool unapplied = false;
+			tower.shooter.appliedEnchant.onDeactivated += (s, e) => unapplied = true;
+			UIPanel icon = Assert.Single(GameObject.Find("TowerIconsContainer").GetComponentsInChildren<UIPanel>(), p => p.enabled);
+
+			GameManager.Instance.SetPlayState(GamePlayStates.SellTower, new EntitySelectedEventArgs(tower));
+			Assert.True(unapplied);
+			Assert.Equal(-4, Health(tower.shooter), 3);
+			Assert.False(icon.enabled);
+			Assert.Empty(Errors);
+		}
+
 		[Fact]
 		public void ATalentBoughtInTheProfileLowersTheTowerPriceInTheNextSession()
 		{
