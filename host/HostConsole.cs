@@ -27,14 +27,18 @@ public static class HostConsole
 
 	/// <summary>
 	/// The mouse's click, as NGUI delivers it, on the first active object whose path in the scene
-	/// ends with the given one ("PlayMenuPanel/PlayButton"), once no menu is switching its panels:
-	/// a click typed ahead waits for it, up to 20 simulated seconds; false if it never comes.
+	/// ends with the given one ("PlayMenuPanel/PlayButton"), or on the n-th of them in the scene's
+	/// order where a number follows ("TowerDeck/Cards/DeckCard(Clone) 2"), once no menu is switching
+	/// its panels: a click typed ahead waits for it, up to 20 simulated seconds; false if it never comes.
 	/// </summary>
 	public static bool Click(string path)
 	{
+		int space = path.LastIndexOf(' '), n;
+		if (space < 0 || !int.TryParse(path.Substring(space + 1), out n)) n = 1;
+		else path = path.Substring(0, space);
 		for (int frame = 0; frame < 400; frame++, Engine.Frame())
 		{
-			GameObject go = Find(path);
+			GameObject go = Find(path).Skip(n - 1).FirstOrDefault();
 			if (go != null && !Object.FindObjectsOfType<UIPanelManager>().Any(m => m.Changing))
 			{
 				UICamera.Click(go);
@@ -44,15 +48,22 @@ public static class HostConsole
 		return false;
 	}
 
-	static GameObject Find(string path)
+	/// <summary>
+	/// The active objects whose path ends with the given one, in the scene's order (each root's
+	/// objects depth first, children in their order).
+	/// </summary>
+	static System.Collections.Generic.IEnumerable<GameObject> Find(string path)
 	{
-		foreach (Transform t in Object.FindObjectsOfType<Transform>())
+		var order = new System.Collections.Generic.List<Transform>();
+		System.Action<Transform> walk = null;
+		walk = t => { order.Add(t); foreach (Transform c in t) walk(c); };
+		foreach (Transform root in Object.FindObjectsOfType<Transform>().Where(t => t.parent == null)) walk(root);
+		foreach (Transform t in order)
 		{
 			string full = t.name;
 			for (Transform p = t.parent; p != null; p = p.parent) full = p.name + "/" + full;
-			if (t.gameObject.activeInHierarchy && (full == path || full.EndsWith("/" + path))) return t.gameObject;
+			if (t.gameObject.activeInHierarchy && (full == path || full.EndsWith("/" + path))) yield return t.gameObject;
 		}
-		return null;
 	}
 
 	static GameObject Child(GameObject parent, string name)
