@@ -177,10 +177,11 @@ public class UICamera : MonoBehaviour
 		Press(go, false);
 	}
 
-	/// Stand-in only: a press (true) or release of the mouse on the object; a release on the object that was pressed sends OnClick, as NGUI does.
+	/// Stand-in only: a press (true) or release of the mouse on the object, also the left mouse button's for Input; a release on the object that was pressed sends OnClick, as NGUI does.
 	public static void Press(GameObject go, bool pressed)
 	{
 		MouseOrTouch touch = Aim(go);
+		Input.Simulate(KeyCode.Mouse0, pressed);
 		if (pressed)
 		{
 			touch.pressed = go;
@@ -241,6 +242,7 @@ public class UICamera : MonoBehaviour
 		if (target != null) Press(target, false);
 		else
 		{
+			Input.Simulate(KeyCode.Mouse0, false);
 			Notify(dragged, "OnPress", false);
 			touch.pressed = null;
 			touch.dragged = null;

@@ -320,5 +320,20 @@ namespace Game.Tests
 			Assert.Null(GameObject.Find("GUICamera").GetComponentInChildren<SessionHintPanelController>());
 			Assert.Empty(Errors);
 		}
+
+		[Fact]
+		public void AClickOnTheFirstPlaysSessionHintsClosesThemAndResumesPlay()
+		{
+			Start(() => ProfileManager.Instance.Profile.SetComleteTutorial("IsSessionHintShowed", false));
+			Engine.Frame();
+			GameObject hints = GameObject.Find("GUICamera").GetComponentInChildren<SessionHintPanelController>().gameObject;
+			Assert.Equal(GameStates.Pause, GameManager.Instance.currentGameState);
+
+			UICamera.Click(hints);
+			Engine.Frame();
+			Assert.False(hints);
+			Assert.Equal(GameStates.Play, GameManager.Instance.currentGameState);
+			Assert.Empty(Errors);
+		}
 	}
 }
