@@ -473,8 +473,9 @@ public partial class ConnectionController : UnityEngine.MonoBehaviour
 
 	/// <summary>
 	/// The rest of the settings dialog: its panel, the profile button, a collider on each button
-	/// and slider thumb (the dialog turns them off while a question is asked over it), the
-	/// full-screen checkbox with its label, and the resolution list with the checkbox opening it.
+	/// and slider thumb (the dialog turns them off while a question is asked over it), each slider's
+	/// 200 long foreground and the collider along it that a press or drag reads, the full-screen
+	/// checkbox with its label, and the resolution list with the checkbox opening it.
 	/// </summary>
 	private static void SettingsControls(GameObject dialog)
 	{
@@ -493,6 +494,10 @@ public partial class ConnectionController : UnityEngine.MonoBehaviour
 		{
 			slider.thumb = Child(slider.gameObject, "Thumb").transform;
 			slider.thumb.gameObject.AddComponent<BoxCollider>();
+			slider.foreground = Child(slider.gameObject, "Foreground").transform;
+			slider.foreground.localPosition = new Vector3(-100f, 0f, 0f);
+			slider.foreground.localScale = new Vector3(200f, 20f, 1f);
+			slider.gameObject.AddComponent<BoxCollider>().size = new Vector3(200f, 20f, 0f);
 		}
 		GameObject fullscreen = SettingsCheckbox(dialog, "FullscreenButton", "ToggleFullscreen");
 		Child(fullscreen, "FullscreenButtonLabel").AddComponent<UILabel>();
@@ -738,7 +743,8 @@ public partial class ConnectionController : UnityEngine.MonoBehaviour
 	/// <summary>
 	/// A scene's MessageBoxManager with its prefabs: the message box, the trade dialog, the settings
 	/// and, in the menu, the login dialog. The HUD scene holds its own (the menu's leave with the
-	/// menu) for the session's settings and the reward card's trade dialog.
+	/// menu) for the session's settings and the reward card's trade dialog. They are on the GUI
+	/// layer, so the HUD's UI camera sees the dialogs.
 	/// </summary>
 	private static void CreateMessageBoxes(bool login)
 	{
@@ -752,6 +758,7 @@ public partial class ConnectionController : UnityEngine.MonoBehaviour
 			m.settingsPrefab = SettingsPrefab(prefabs);
 			if (login)
 				m.loginDialogPrefab = LoginDialogPrefab(prefabs);
+			NGUITools.SetLayer(m.gameObject, GUI_LAYER);
 		});
 	}
 

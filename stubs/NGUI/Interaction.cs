@@ -610,7 +610,36 @@ public class UISlider : IgnoreTimeScale
 	}
 
 	void Awake() { Init(); }
-	void Start() { Set(rawValue, true); }
+
+	/// As NGUI: the thumb's press and drag move the slider as its own do.
+	void Start()
+	{
+		if (thumb != null && thumb.collider != null)
+		{
+			UIEventListener listener = UIEventListener.Get(thumb.gameObject);
+			listener.onPress += (go, pressed) => { if (pressed) UpdateDrag(); };
+			listener.onDrag += (go, delta) => UpdateDrag();
+		}
+		Set(rawValue, true);
+	}
+
+	void OnPress(bool pressed) { if (pressed) UpdateDrag(); }
+	void OnDrag(Vector2 delta) { UpdateDrag(); }
+
+	/// As NGUI: the touch's ray meets the slider's plane; where it does along the slider's box collider is the value.
+	void UpdateDrag()
+	{
+		BoxCollider box = collider as BoxCollider;
+		if (box == null || UICamera.currentCamera == null || UICamera.currentTouch == null) return;
+		UICamera.currentTouch.clickNotification = UICamera.ClickNotification.None;
+		Ray ray = UICamera.currentCamera.ScreenPointToRay(UICamera.currentTouch.pos);
+		Vector3 normal = transform.rotation * Vector3.back;
+		float along = Vector3.Dot(ray.direction, normal);
+		float dist = along == 0f ? -1f : Vector3.Dot(transform.position - ray.origin, normal) / along;
+		if (dist < 0f) return;
+		Vector3 dir = transform.InverseTransformPoint(ray.GetPoint(dist)) - box.center + box.size * 0.5f;
+		Set(direction == Direction.Horizontal ? dir.x / box.size.x : dir.y / box.size.y, false);
+	}
 
 	void Set(float input, bool force)
 	{

@@ -335,5 +335,20 @@ namespace Game.Tests
 			Assert.Equal(GameStates.Play, GameManager.Instance.currentGameState);
 			Assert.Empty(Errors);
 		}
+
+		[Fact]
+		public void DraggingTheSettingsMusicSlidersThumbSetsAndKeepsTheMusicVolume()
+		{
+			Start();
+			Click("SettingsButton");
+			Engine.Frame();
+			UISlider music = SettingsBox.transform.Find("SliderMusic").GetComponent<UISlider>();
+			Assert.Equal(0.7f, music.sliderValue);
+
+			UICamera.Drag(music.thumb.gameObject, new Vector2(-60f, 0f), null); // along the 200 long slider
+			Assert.Equal(0.4f, AudioManager.Instance.MusicVolume, 3);
+			Assert.Equal(0.4f, PlayerPrefs.GetFloat("musicVolume"), 3);
+			Assert.Empty(Errors);
+		}
 	}
 }
