@@ -320,5 +320,35 @@ namespace Game.Tests
 			Assert.Null(GameObject.Find("GUICamera").GetComponentInChildren<SessionHintPanelController>());
 			Assert.Empty(Errors);
 		}
+
+		[Fact]
+		public void AClickOnTheFirstPlaysSessionHintsClosesThemAndResumesPlay()
+		{
+			Start(() => ProfileManager.Instance.Profile.SetComleteTutorial("IsSessionHintShowed", false));
+			Engine.Frame();
+			GameObject hints = GameObject.Find("GUICamera").GetComponentInChildren<SessionHintPanelController>().gameObject;
+			Assert.Equal(GameStates.Pause, GameManager.Instance.currentGameState);
+
+			UICamera.Click(hints);
+			Engine.Frame();
+			Assert.False(hints);
+			Assert.Equal(GameStates.Play, GameManager.Instance.currentGameState);
+			Assert.Empty(Errors);
+		}
+
+		[Fact]
+		public void DraggingTheSettingsMusicSlidersThumbSetsAndKeepsTheMusicVolume()
+		{
+			Start();
+			Click("SettingsButton");
+			Engine.Frame();
+			UISlider music = SettingsBox.transform.Find("SliderMusic").GetComponent<UISlider>();
+			Assert.Equal(0.7f, music.sliderValue);
+
+			UICamera.Drag(music.thumb.gameObject, new Vector2(-60f, 0f), null); // along the 200 long slider
+			Assert.Equal(0.4f, AudioManager.Instance.MusicVolume, 3);
+			Assert.Equal(0.4f, PlayerPrefs.GetFloat("musicVolume"), 3);
+			Assert.Empty(Errors);
+		}
 	}
 }
