@@ -241,11 +241,15 @@ public partial class ConnectionController : UnityEngine.MonoBehaviour
 
 	/// <summary>
 	/// The menu's UI camera "GUICamera": an orthographic camera on the GUI layer, a unit a pixel,
-	/// that draws the menus and the drawn mouse cursor.
+	/// that draws the menus, the dialogs of the menu's MessageBoxManager and the drawn mouse cursor,
+	/// and its UICamera, through which a slider reads where it is pressed.
 	/// </summary>
 	private static GameObject MenuCamera()
 	{
-		return GUICamera(new GameObject("GUICamera"), 2f).gameObject;
+		Camera camera = GUICamera(new GameObject("GUICamera"), 2f);
+		camera.gameObject.AddComponent<UICamera>().eventReceiverMask = 1 << GUI_LAYER;
+		MessageBoxManager.Instance.transform.parent = camera.transform;
+		return camera.gameObject;
 	}
 
 	/// <summary>

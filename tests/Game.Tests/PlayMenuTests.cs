@@ -77,5 +77,23 @@ namespace Game.Tests
 			Assert.True(Application.quitRequested);
 			Assert.Empty(Errors);
 		}
+
+		[Fact]
+		public void DraggingTheOptionsMusicSliderSetsTheMusicVolumeWhichTheNextStartReads()
+		{
+			Boot();
+			Shown(MainMenu, "PlayMenuPanel");
+			Click("PlayMenuPanel/OptionsButton");
+			Engine.Frame();
+			UISlider music = Open<SettingsMessageBoxController>().transform.FindChild("SliderMusic").GetComponent<UISlider>();
+			Assert.Equal(0.7f, music.sliderValue);
+
+			UICamera.Drag(music.thumb.gameObject, new Vector2(-60f, 0f), null); // along the 200 long slider
+			Assert.Equal(0.4f, AudioManager.Instance.MusicVolume, 3);
+			Engine.Reset();
+			Boot();
+			Assert.Equal(0.4f, AudioManager.Instance.MusicVolume, 3);
+			Assert.Empty(Errors);
+		}
 	}
 }
