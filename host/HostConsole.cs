@@ -41,7 +41,11 @@ public static class HostConsole
 			GameObject go = Find(path).Skip(n - 1).FirstOrDefault();
 			if (go != null && !Object.FindObjectsOfType<UIPanelManager>().Any(m => m.Changing))
 			{
-				UICamera.Click(go);
+				// Pressed in one frame and let go in the next, as a hand clicks: the mouse button is
+				// down for the frame before the click reaches the object.
+				UICamera.Press(go, true);
+				Engine.Frame();
+				UICamera.Press(go, false);
 				return true;
 			}
 		}

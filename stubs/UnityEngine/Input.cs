@@ -29,7 +29,7 @@ namespace UnityEngine
 	public static class Input
 	{
 		static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
-		static int stateFrame = -1;
+		static int downFrame = -1, upFrame = -1;
 		public static Vector3 mousePosition { get; set; }
 		public static bool multiTouchEnabled { get; set; }
 		public static Touch[] touches { get { return new Touch[0]; } }
@@ -39,19 +39,23 @@ namespace UnityEngine
 		public static bool anyKey { get { return held.Count > 0; } }
 		public static bool anyKeyDown { get { Expire(); return down.Count > 0; } }
 
-		/// Presses or releases a key (or Mouse0..Mouse6) for the frames that follow.
+		/// Presses or releases a key (or Mouse0..Mouse6) for the frames that follow: a press is
+		/// down in the frame it happens and the next, a release up likewise.
 		public static void Simulate(KeyCode key, bool pressed)
 		{
 			Expire();
-			stateFrame = Time.frameCount;
-			if (pressed && held.Add(key)) down.Add(key);
-			if (!pressed && held.Remove(key)) up.Add(key);
+			if (pressed && held.Add(key)) { down.Add(key); downFrame = Time.frameCount; }
+			if (!pressed && held.Remove(key)) { up.Add(key); upFrame = Time.frameCount; }
 		}
 
 		/// No key held or pressed, the mouse at the origin (a fresh engine).
-		internal static void ResetState() { held.Clear(); down.Clear(); up.Clear(); stateFrame = -1; mousePosition = Vector3.zero; inputString = ""; }
+		internal static void ResetState() { held.Clear(); down.Clear(); up.Clear(); downFrame = upFrame = -1; mousePosition = Vector3.zero; inputString = ""; }
 
-		static void Expire() { if (stateFrame != Time.frameCount && stateFrame != Time.frameCount - 1) { down.Clear(); up.Clear(); } }
+		static void Expire()
+		{
+			if (downFrame != Time.frameCount && downFrame != Time.frameCount - 1) down.Clear();
+			if (upFrame != Time.frameCount && upFrame != Time.frameCount - 1) up.Clear();
+		}
 
 		public static Touch GetTouch(int index) { return touches[index]; }
 		public static bool GetKey(KeyCode key) { return held.Contains(key); }

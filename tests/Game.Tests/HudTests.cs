@@ -348,6 +348,7 @@ namespace Game.Tests
 			UICamera.Drag(music.thumb.gameObject, new Vector2(-60f, 0f), null); // along the 200 long slider
 			Assert.Equal(0.4f, AudioManager.Instance.MusicVolume, 3);
 			Assert.Equal(0.4f, PlayerPrefs.GetFloat("musicVolume"), 3);
+			ClickInBox(SettingsBox, "ContinueButton");
 			Assert.Empty(Errors);
 		}
 	}

@@ -85,11 +85,13 @@ namespace Game.Tests
 			Shown(MainMenu, "PlayMenuPanel");
 			Click("PlayMenuPanel/OptionsButton");
 			Engine.Frame();
-			UISlider music = Open<SettingsMessageBoxController>().transform.FindChild("SliderMusic").GetComponent<UISlider>();
+			SettingsMessageBoxController settings = Open<SettingsMessageBoxController>();
+			UISlider music = settings.transform.FindChild("SliderMusic").GetComponent<UISlider>();
 			Assert.Equal(0.7f, music.sliderValue);
 
 			UICamera.Drag(music.thumb.gameObject, new Vector2(-60f, 0f), null); // along the 200 long slider
 			Assert.Equal(0.4f, AudioManager.Instance.MusicVolume, 3);
+			UICamera.Click(settings.transform.FindChild("CloseBtn").gameObject);
 			Engine.Reset();
 			Boot();
 			Assert.Equal(0.4f, AudioManager.Instance.MusicVolume, 3);
