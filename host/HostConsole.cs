@@ -33,23 +33,39 @@ public static class HostConsole
 	/// </summary>
 	public static bool Click(string path)
 	{
+		GameObject go = WaitFor(path);
+		if (go == null) return false;
+		// Pressed in one frame and let go in the next, as a hand clicks: the mouse button is
+		// down for the frame before the click reaches the object.
+		UICamera.Press(go, true);
+		Engine.Frame();
+		UICamera.Press(go, false);
+		return true;
+	}
+
+	/// <summary>
+	/// The mouse pressed on the object (found as Click finds it), moved by the given screen pixels
+	/// and let go, as NGUI delivers a drag (a slider's thumb along the slider).
+	/// </summary>
+	public static bool Drag(string path, Vector2 delta)
+	{
+		GameObject go = WaitFor(path);
+		if (go == null) return false;
+		UICamera.Drag(go, delta, null);
+		return true;
+	}
+
+	static GameObject WaitFor(string path)
+	{
 		int space = path.LastIndexOf(' '), n;
 		if (space < 0 || !int.TryParse(path.Substring(space + 1), out n)) n = 1;
 		else path = path.Substring(0, space);
 		for (int frame = 0; frame < 400; frame++, Engine.Frame())
 		{
 			GameObject go = Find(path).Skip(n - 1).FirstOrDefault();
-			if (go != null && !Object.FindObjectsOfType<UIPanelManager>().Any(m => m.Changing))
-			{
-				// Pressed in one frame and let go in the next, as a hand clicks: the mouse button is
-				// down for the frame before the click reaches the object.
-				UICamera.Press(go, true);
-				Engine.Frame();
-				UICamera.Press(go, false);
-				return true;
-			}
+			if (go != null && !Object.FindObjectsOfType<UIPanelManager>().Any(m => m.Changing)) return go;
 		}
-		return false;
+		return null;
 	}
 
 	/// <summary>

@@ -1,4 +1,4 @@
-// The example that does Unity's part and no more: creates the start object, runs frames, and hands typed lines to the game's console ("click <object>" to the mouse, "wait <seconds>" lets game time pass).
+// The example that does Unity's part and no more: creates the start object, runs frames, and hands typed lines to the game's console ("click <object>" and "drag <object> <dx> <dy>" to the mouse, "wait <seconds>" lets game time pass).
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
@@ -36,6 +36,13 @@ static class Program
 			{
 				string path = line.Substring(6).Trim();
 				Debug.Log(HostConsole.Click(path) ? "clicked " + path : "nothing to click at " + path);
+				continue;
+			}
+			string[] words = line.Trim().Split(' ');
+			if (words[0] == "drag" && words.Length > 3 && float.TryParse(words[words.Length - 2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float dx) && float.TryParse(words[words.Length - 1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float dy))
+			{
+				string path = string.Join(" ", words, 1, words.Length - 3);
+				Debug.Log(HostConsole.Drag(path, new Vector2(dx, dy)) ? "dragged " + path : "nothing to drag at " + path);
 				continue;
 			}
 			HostConsole.Type(console, line.Trim());
