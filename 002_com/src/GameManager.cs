@@ -129,8 +129,8 @@ public class GameManager : GameEntity
 	/// the current level and goes on through Initialized, Loading and Loaded to Ready; Start goes
 	/// on to Play; Pause stops the session (its creeps, towers and waves run in Play only, and
 	/// the time goes on for the HUD), Resume goes on to Play when the pause came from Play; Win
-	/// and Lose close the session's statistics; Win, Lose and Exit are the level manager's last
-	/// session result, which the map reads after the level; Reset starts the level again.
+	/// and Lose close the session's statistics; Win, Lose and Exit (before either) are the level
+	/// manager's last session result, which the map reads after the level; Reset starts the level again.
 	/// </summary>
 	public void SetState(GameStates newState, EventArgs e)
 	{
@@ -156,7 +156,9 @@ public class GameManager : GameEntity
 				LevelManager.Instance.LastSessionResult = newState;
 				break;
 			case GameStates.Exit:
-				LevelManager.Instance.LastSessionResult = newState;
+				// A session left before its end; one won or lost keeps its result.
+				if (LevelManager.Instance.LastSessionResult == GameStates.None)
+					LevelManager.Instance.LastSessionResult = newState;
 				break;
 		}
 

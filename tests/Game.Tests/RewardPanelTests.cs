@@ -81,6 +81,8 @@ namespace Game.Tests
 			});
 			Assert.Empty(Profile.BufferCollection);
 			Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MenuScene", 200), "the menu did not load");
+			// Left after its win, the session keeps that result for the map (no forge help).
+			Assert.Equal(GameStates.Win, LevelManager.Instance.LastSessionResult);
 			NoErrorsButMissingSounds();
 		}
 
