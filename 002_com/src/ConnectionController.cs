@@ -748,7 +748,7 @@ public partial class ConnectionController : UnityEngine.MonoBehaviour
 	/// A scene's MessageBoxManager with its prefabs: the message box, the trade dialog, the settings
 	/// and, in the menu, the login dialog. The HUD scene holds its own (the menu's leave with the
 	/// menu) for the session's settings and the reward card's trade dialog. They are on the GUI
-	/// layer, so the HUD's UI camera sees the dialogs.
+	/// layer, so the scene's UI camera sees the dialogs (the menu's camera holds them).
 	/// </summary>
 	private static void CreateMessageBoxes(bool login)
 	{
