@@ -29,12 +29,13 @@ public static class HostConsole
 	/// The mouse's click, as NGUI delivers it, on the first active object whose path in the scene
 	/// ends with the given one ("PlayMenuPanel/PlayButton"), or on the n-th of them in the scene's
 	/// order where a number follows ("TowerDeck/Cards/DeckCard(Clone) 2"), once no menu is switching
-	/// its panels: a click typed ahead waits for it, up to 20 simulated seconds; false if it never comes.
+	/// its panels: a click typed ahead waits for it, up to 20 simulated seconds; false if it never comes,
+	/// or at once if the object's collider is off (NGUI's ray passes it by).
 	/// </summary>
 	public static bool Click(string path)
 	{
 		GameObject go = WaitFor(path);
-		if (go == null) return false;
+		if (go == null || !UICamera.Reaches(go)) return false;
 		// Pressed in one frame and let go in the next, as a hand clicks: the mouse button is
 		// down for the frame before the click reaches the object.
 		UICamera.Press(go, true);
@@ -50,7 +51,7 @@ public static class HostConsole
 	public static bool Drag(string path, Vector2 delta)
 	{
 		GameObject go = WaitFor(path);
-		if (go == null) return false;
+		if (go == null || !UICamera.Reaches(go)) return false;
 		UICamera.Drag(go, delta, null);
 		return true;
 	}

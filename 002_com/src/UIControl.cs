@@ -68,8 +68,13 @@ public class UIControl : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Draws the flag's current value (subclasses draw first, then call this); the drawn value
+    /// becomes the last applied one, also when a subclass draws it outside Update.
+    /// </summary>
     protected virtual void OnIsVisibleChanged(bool raiseEvent)
     {
+        _prevIsVisible = isVisible;
         if (raiseEvent && IsVisibleChanged != null) {
             IsVisibleChanged(this, EventArgs.Empty);
         }
@@ -77,6 +82,7 @@ public class UIControl : MonoBehaviour
 
     protected virtual void OnIsEnabledChanged(bool raiseEvent)
     {
+        _prevIsEnabled = isEnabled;
         if (raiseEvent && IsEnabledChanged != null) {
             IsEnabledChanged(this, EventArgs.Empty);
         }

@@ -177,11 +177,23 @@ public class UICamera : MonoBehaviour
 		Press(go, false);
 	}
 
-	/// Stand-in only: a press (true) or release of the mouse on the object, also the left mouse button's for Input; a release on the object that was pressed sends OnClick, as NGUI does.
+	/// Stand-in only: false when the object's collider is off: NGUI's ray passes it by, so no press, click or drag reaches it.
+	public static bool Reaches(GameObject go)
+	{
+		Collider c = go != null ? go.GetComponent<Collider>() : null;
+		return go != null && (c == null || c.enabled);
+	}
+
+	/// Stand-in only: a press (true) or release of the mouse on the object, also the left mouse button's for Input; a release on the object that was pressed sends OnClick, as NGUI does. A press on an object whose collider is off reaches nothing.
 	public static void Press(GameObject go, bool pressed)
 	{
-		MouseOrTouch touch = Aim(go);
 		Input.Simulate(KeyCode.Mouse0, pressed);
+		if (pressed && !Reaches(go))
+		{
+			if (currentTouch != null) currentTouch.pressed = null;
+			return;
+		}
+		MouseOrTouch touch = Aim(go);
 		if (pressed)
 		{
 			touch.pressed = go;
@@ -228,9 +240,10 @@ public class UICamera : MonoBehaviour
 		Notify(go, "OnHover", isOver);
 	}
 
-	/// Stand-in only: presses `dragged`, drags it by `delta` (OnDrag), releases it over `target` (OnPress(false) to the dragged, OnDrop(dragged) to the target).
+	/// Stand-in only: presses `dragged`, drags it by `delta` (OnDrag), releases it over `target` (OnPress(false) to the dragged, OnDrop(dragged) to the target); nothing when the dragged object's collider is off.
 	public static void Drag(GameObject dragged, Vector2 delta, GameObject target)
 	{
+		if (!Reaches(dragged)) return;
 		Press(dragged, true);
 		MouseOrTouch touch = currentTouch;
 		touch.dragStarted = true;

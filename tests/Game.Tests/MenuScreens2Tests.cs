@@ -49,10 +49,12 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// The mouse's click on the object at the path, as NGUI delivers it.
+		/// The mouse's click on the object at the path, as NGUI delivers it, a frame after the last
+		/// one (the controls draw their flags' changes in their Update).
 		/// </summary>
 		internal static void Click(string path)
 		{
+			Engine.Frame();
 			GameObject go = Find(path);
 			Assert.True(go != null, "nothing to click at " + path);
 			UICamera.Click(go);

@@ -92,15 +92,18 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void AnUpgradeDearerThanTheGoldIsDisabledAndDimmedAndComesBackAsGoldCoversIt()
+		public void AnUpgradeDearerThanTheGoldIsDisabledDimmedAndTakesNoClickAndComesBackAsGoldCoversIt()
 		{
-			PlaceTowers("t_1_0", "t_2_0", "t_3_0");
+			BaseTowerEntity tower = PlaceTowers("t_1_0", "t_2_0", "t_3_0")[1];
 			Assert.Equal(10, Gold);
 			UICamera.Click(Tile("t_2_0").gameObject);
 			UILabel price = MenuWidget<UILabel>("UpgradeLabel");
 			Assert.Equal("20", price.text);
 			Assert.False(MenuWidget<BoxCollider>("UpgradeButton").enabled);
 			Assert.Equal(new Color(0.5f, 0.5f, 1f, 1f), price.color);
+			UICamera.Click(MenuWidget<Transform>("UpgradeButton").gameObject);
+			Assert.Equal(-1, tower.UpgradeLevel);
+			Assert.Equal(10, Gold);
 
 			var bonus = new ModifierField { modType = ModifierFieldTypes.Gold, modValue = 10, isApplyToDefault = false };
 			bonus.valueType.type = ModifierValueTypes.isRealValue;
