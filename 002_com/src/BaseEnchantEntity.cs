@@ -87,14 +87,14 @@ public class BaseEnchantEntity : GameEntity, IReusable {
 
   
   /// <summary>
-  /// Compares player gold with this enchant's gold cost; with no modifier the enchant counts as
-  /// free.
+  /// Compares player gold with this enchant's gold cost (its Gold, a negative value); with no
+  /// modifier the enchant counts as free.
   /// </summary>
   public bool EnoughMoney() {
     if (null != _modifierComponent &&
         null != _modifierComponent.currentModifier) {
       float gold = GameManager.Instance.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Gold).modValue;
-     return gold >= _modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Gold).modValue;
+     return gold >= Mathf.Abs(_modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Gold).modValue);
       
     }
     return true;

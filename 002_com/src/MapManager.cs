@@ -215,8 +215,13 @@ public class MapManager : BaseMediator
 		if (state == GamePlayStates.ApplyingMagic)
 		{
 			BaseMagicEntity magic = _magicPool.GetFreeObject(m => m.magicType == card.Key, card.Key);
-			if (null == magic || !TakePrice(magic))
+			if (null == magic)
 				return null;
+			if (!TakePrice(magic))
+			{
+				_magicPool.ReleaseObject(magic);
+				return null;
+			}
 			magic.CardItem = card;
 			magic.ApplyAtGameEntity(target);
 			GameManager.Instance.SetPlayState(GamePlayStates.ApplyMagic, new EntitySelectedEventArgs(card.Key, magic));
@@ -227,8 +232,13 @@ public class MapManager : BaseMediator
 		if (state == GamePlayStates.ApplyingEnchant && null != tower)
 		{
 			BaseEnchantEntity enchant = _enchantPool.GetFreeObject(en => en.enchantType == card.Key, card.Key);
-			if (null == enchant || !enchant.ApplyEnchant(tower.shooter))
+			if (null == enchant)
 				return null;
+			if (!enchant.ApplyEnchant(tower.shooter))
+			{
+				_enchantPool.ReleaseObject(enchant);
+				return null;
+			}
 			TakePrice(enchant);
 			tower.PlaceEnchant(enchant);
 			GameManager.Instance.SetPlayState(GamePlayStates.ApplyEnchant, new EntitySelectedEventArgs(card.Key, tower));
@@ -243,7 +253,11 @@ public class MapManager : BaseMediator
 	/// </summary>
 	private static bool TakePrice(GameEntity entity)
 	{
-		return GameManager.Instance.modifierComponent.ApplyModifier(entity.modifierComponent.currentModifier.DeepCopyExcludeAllExceptOne(ModifierFieldTypes.Gold), false);
+		Modifier price = entity.modifierComponent.currentModifier.DeepCopyExcludeAllExceptOne(ModifierFieldTypes.Gold);
+		// The + operator counts a result clamped at 0 gold as applied, so the gold is compared first.
+		if (price.HasModifierField(ModifierFieldTypes.Gold) && GameManager.Instance.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Gold).modValue < Mathf.Abs(price.GetFieldByType(ModifierFieldTypes.Gold).modValue))
+			return false;
+		return GameManager.Instance.modifierComponent.ApplyModifier(price, false);
 	}
 
 	/// <summary>

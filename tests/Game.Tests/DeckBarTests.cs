@@ -163,6 +163,35 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AnEnchantOrSpellTheGoldDoesNotCoverIsRefusedWhereUsedAndTheSpellStaysChosenUntilTheGoldCoversIt()
+		{
+			LevelSessionTests.LoadL1();
+			Play();
+			BaseEnemyEntity[] creeps = Creeps();
+			MapWaypointEntity tile = Tile("t_2_0");
+			BaseTowerEntity tower = MapManager.Instance.PlaceTower(Card(Cards.Shoot_tower).cardItem, (FieldTileEntity)tile);
+			AddGold(10 - Gold);
+			float health = Health(creeps[0]);
+
+			UICamera.Click(Card(Cards.Damage_enchant).gameObject); // 15 gold
+			UICamera.Click(tile.gameObject);
+			Assert.Null(tower.shooter.appliedEnchant);
+			Assert.Equal(GamePlayStates.ApplyingEnchant, GameManager.Instance.currentPlayState);
+
+			UICamera.Click(Card(Cards.AOE_magic).gameObject); // 20 gold
+			UICamera.Click(creeps[0].gameObject);
+			Assert.Equal(10, Gold);
+			Assert.Equal(health, Health(creeps[0]));
+			Assert.Equal(GamePlayStates.ApplyingMagic, GameManager.Instance.currentPlayState);
+
+			AddGold(10);
+			UICamera.Click(creeps[0].gameObject);
+			Assert.Equal(GamePlayStates.ApplyMagic, GameManager.Instance.currentPlayState);
+			Assert.Equal(0, Gold);
+			Assert.Empty(Errors);
+		}
+
+		[Fact]
 		public void ACastSpellCoolsDownForItsOwnCooldownTheOtherSpellsForTheGlobalOneAndACoolingCardTakesNoClick()
 		{
 			LoadL1WithSpell(Cards.Small_AOE_magic);

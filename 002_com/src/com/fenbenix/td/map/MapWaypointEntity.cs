@@ -41,16 +41,16 @@ namespace com.fenbenix.td.map
 		}
 
 		/// <summary>
-		/// NGUI's click on the tile: the deck's chosen card is used here; with none used, a build
-		/// tile's click selects the tower standing on it, or on a free tile deselects, unless a
-		/// card is chosen (it waits for a tile or creep it can be used on).
+		/// NGUI's click on the tile: the deck's chosen card is used here; with none chosen, a build
+		/// tile's click selects the tower standing on it, or on a free tile deselects. A chosen card
+		/// not used (a taken tile, too little gold) waits for a tile or creep it can be used on.
 		/// </summary>
 		void OnClick()
 		{
 			if (null == MapManager.Instance || null != MapManager.Instance.UseSelectedCard(this) || !(this is FieldTileEntity))
 				return;
 			GamePlayStates state = GameManager.Instance.currentPlayState;
-			if (null == occupiedBy && (state == GamePlayStates.BuildingTower || state == GamePlayStates.ApplyingMagic || state == GamePlayStates.ApplyingEnchant))
+			if (state == GamePlayStates.BuildingTower || state == GamePlayStates.ApplyingMagic || state == GamePlayStates.ApplyingEnchant)
 				return;
 			MapManager.Instance.SelectTower(occupiedBy as BaseTowerEntity);
 		}
