@@ -226,10 +226,10 @@ public class AchievesPanelController : MonoBehaviour
         for (int i=0; i<count; i++)
         {
             // Runs once, when i reaches the last block. The half width shrinks to the real
-            // remainder. For example, count 13 at i 8 gives half (13-8)/2 = 2.
+            // remainder, rounded up. For example, count 13 at i 8 gives half (13-8+1)/2 = 3.
             if (i/itemsInRow == count/itemsInRow && toSetter == true)
             {
-                halfItemsInRow = (count - i)/2;
+                halfItemsInRow = (count - i + 1)/2;
                 toSetter = false;
             }
             int index = 0;
