@@ -280,7 +280,7 @@ public class AnimatorComponent : GameEntityComponent
 				// case restarts it from the beginning instead.
 				if (currentPlaying.playingAnimationName != animationName)
 				{
-					currentPlaying.CrossFade(animationName);
+					_animation.CrossFade(animationName);
 					_animationName = animationName;				
 					_waitAnimationDone = true;
 					_waitAnimation = _animation;
