@@ -49,7 +49,7 @@ public class AtlasArraySprite : MonoBehaviour
 			// First tries the exact name and then the lowercase name in the current atlas. After
 			// that it tries the other listed atlases in array order, and the first match wins. If
 			// no atlas has the name, the sprite stays unchanged.
-			UIAtlas.Sprite curSprite = _ownerSprite.atlas.GetSprite(value);
+			UIAtlas.Sprite curSprite = ownerSprite.atlas.GetSprite(value);
 			if(curSprite == null)
 				curSprite = _ownerSprite.atlas.GetSprite(value.ToLower());
 			
@@ -84,7 +84,7 @@ public class AtlasArraySprite : MonoBehaviour
 	/// </summary>
 	public bool isHaveSprite(string name)
 	{
-		UIAtlas.Sprite curSprite = _ownerSprite.atlas.GetSprite(name);
+		UIAtlas.Sprite curSprite = ownerSprite.atlas.GetSprite(name);
 		if(curSprite != null)
 			return true;
 		
