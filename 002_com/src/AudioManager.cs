@@ -1006,6 +1006,7 @@ public class AudioManager : Mediator
 
         // Voice clips are stored per language, so the name gets the current language code as a
         // suffix.
+        String baseSoundName = soundName;
         soundName += "_" + Localization.instance.currentLanguage;
 
         AudioClip audioClip = GetAudioVoiceByName(soundName);
@@ -1014,9 +1015,9 @@ public class AudioManager : Mediator
             if(delay > 0)
             {
                 // A delayed voice returns null, because the emitter only exists once the coroutine
-                // fires. The coroutine receives the already-suffixed name, and Play2DVoice then
-                // appends the language a second time.
-                StartCoroutine(PlayVoiceCoroutine(soundName, delay));
+                // fires. The coroutine receives the unsuffixed name, and Play2DVoice then
+                // appends the language once.
+                StartCoroutine(PlayVoiceCoroutine(baseSoundName, delay));
                 return null;
             }
             else
