@@ -114,7 +114,7 @@ public class AutoDestroyer : MonoBehaviour {
 	
 	public void OnOwnerDeactivated( object sender, System.EventArgs e )
 	{
-		((GameEntity)sender).onDeactivated -= GameStateHasChanged;
+		((GameEntity)sender).onDeactivated -= OnOwnerDeactivated;
 		
 		if (_reusableObject != null)
 		{
