@@ -13,9 +13,10 @@ public class AutoTweener : MonoBehaviour
 
     private int _size;
     private int _finishedCount;
+    private bool _reversed;
 
     /// <summary>
-    /// Maps tween types to switch cases in Play; a type missing here makes the lookup throw.
+    /// Maps tween types to switch cases in Play; a type missing here is only re-enabled.
     /// </summary>
     public static Dictionary<Type, int> TweensTypeDict = new Dictionary<Type, int>
     {
@@ -45,11 +46,13 @@ public class AutoTweener : MonoBehaviour
     public void Play(bool isForward)
     {
         _finishedCount = 0;
+        bool swap = isForward == _reversed;
+        _reversed = !isForward;
         for (int i = 0; i < _size; i++)
         {
             // TweenTransform maps to 4, which has no case, so it is only re-enabled without
             // swapping ends.
-            switch (TweensTypeDict[tweens[i].GetType()])
+            switch (TweensTypeDict.ContainsKey(tweens[i].GetType()) ? TweensTypeDict[tweens[i].GetType()] : -1)
             {
                 case 0:
                     TweenPosition tp = (TweenPosition)tweens[i];
@@ -57,10 +60,10 @@ public class AutoTweener : MonoBehaviour
 
                     Vector3 tempVector3 = tp.from;
                     Vector3 endPosition = tp.to;
-                    // Ends are swapped only when going backward, so from and to hold the reversed
-                    // pair afterwards and the next backward call swaps them back.
-                    tp.from = isForward ? tempVector3 : endPosition;
-                    tp.to = isForward ? endPosition : tempVector3;
+                    // Ends are swapped only when the direction changes, so from and to always hold
+                    // the pair for the direction last played.
+                    tp.from = !swap ? tempVector3 : endPosition;
+                    tp.to = !swap ? endPosition : tempVector3;
                     break;
                 case 1:
                     TweenScale ts = (TweenScale)tweens[i];
@@ -68,8 +71,8 @@ public class AutoTweener : MonoBehaviour
 
                     tempVector3 = ts.from;
                     endPosition = ts.to;
-                    ts.from = isForward ? tempVector3 : endPosition;
-                    ts.to = isForward ? endPosition : tempVector3;
+                    ts.from = !swap ? tempVector3 : endPosition;
+                    ts.to = !swap ? endPosition : tempVector3;
                     break;
                 case 2:
                     TweenRotation tr = (TweenRotation)tweens[i];
@@ -77,16 +80,16 @@ public class AutoTweener : MonoBehaviour
 
                     tempVector3 = tr.from;
                     endPosition = tr.to;
-                    tr.from = isForward ? tempVector3 : endPosition;
-                    tr.to = isForward ? endPosition : tempVector3;
+                    tr.from = !swap ? tempVector3 : endPosition;
+                    tr.to = !swap ? endPosition : tempVector3;
                     break;
                 case 3:
                     TweenColor tc = (TweenColor)tweens[i];
                     tc.Reset();
                     var _tempColor = tc.from;
                     var endColor = tc.to;
-                    tc.from = isForward ? _tempColor : endColor;
-                    tc.to = isForward ? endColor : _tempColor;
+                    tc.from = !swap ? _tempColor : endColor;
+                    tc.to = !swap ? endColor : _tempColor;
                     break;
             }
 
