@@ -483,7 +483,14 @@ public abstract class BaseBulletEntity : GameEntity, IMediatable, IShootable, IR
             _waitBulletHitEmitter = particlesController.GetEmitter("Bullet_hit");
         }
         
-		_waitBulletHitAnimation = true;
+		if (null == _waitBulletHitEmitter)
+		{
+		    Deactivate();
+		}
+		else
+		{
+		    _waitBulletHitAnimation = true;
+		}
 	}
 	
 	/// <summary>
