@@ -161,7 +161,7 @@ public class BaseMagicShooter : GameEntity
 
 	public override void Deactivate()
 	{
-		if (this._geEntitySL.sfx != null) {
+		if (this._geEntitySL != null && this._geEntitySL.sfx != null) {
 			// Only the first cuttable sound is stopped.
 			foreach (GameEntitySFXSL sfx in this._geEntitySL.sfx) {
 				if (sfx.ableToCut) {
@@ -191,17 +191,17 @@ public class BaseMagicShooter : GameEntity
 			if (this.modifierComponent.currentModifier.HasModifierField(ModifierFieldTypes.ShootCount))
 			{
 				// With a ShootCount of 3, shots 0, 1 and 2 fire and the check before a fourth
-				// deactivates the shooter. Execution still falls through to Shoot in that same
-				// frame.
+				// deactivates the shooter. No shot is fired in that same frame.
 				if (this._shootCount >= this.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.ShootCount).modValue)
 				{
 					Deactivate();
+					return;
 				}
 			}
 
 			if (Shoot(_currentTargetToShoot))
 			{
-				if (this._geEntitySL.sfx != null) {
+				if (this._geEntitySL != null && this._geEntitySL.sfx != null) {
 					foreach (GameEntitySFXSL sfx in this._geEntitySL.sfx) {
 						if (sfx.eventName.Equals ("attack")) {
 							sfx.relativeVolume = 0.6f;
