@@ -121,7 +121,7 @@ public abstract class BaseShooter : GameEntity, com.fenbenix.td.entities.enchant
 				{
 					_entityFXSL = _geEntitySL.fx;
 				}
-				else if (_geEntitySL.setting.fx != null)
+				else if (_geEntitySL.setting != null && _geEntitySL.setting.fx != null)
 				{
 					_entityFXSL = _geEntitySL.setting.fx;
 				}
