@@ -21,8 +21,8 @@ public class BaseTowerComparer : IEqualityComparer<BaseTowerEntity>
 
 	public int GetHashCode(BaseTowerEntity bt)
 	{
-		// All three fields must hold integer strings, or int.Parse throws.
-		int hCode = int.Parse(bt.towerType.ToString()) ^ int.Parse(bt.shooterType) ^ int.Parse(bt.entityType);
+		// Only towerType takes part, matching Equals.
+		int hCode = bt.towerType.GetHashCode();
 		return hCode.GetHashCode();
 	}
 	#endregion
