@@ -493,7 +493,7 @@ public class BaseTowerEntity : GameEntity, com.fenbenix.td.entities.enchants.IEn
 
 					_bone_rotX.Rotate(Vector3.right, angNew);
 
-					float facingForward = Vector3.Dot(_bone_rotX.forward, _bone_rotY.forward);
+					float facingForward = _bone_rotY != null ? Vector3.Dot(_bone_rotX.forward, _bone_rotY.forward) : 1f;
 					// A negative dot means the X bone has pitched past vertical and now points
 					// away from the Y bone's facing, so pitch snaps back to its rest rotation.
 					if (facingForward < 0f)
