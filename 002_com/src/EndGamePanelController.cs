@@ -372,7 +372,7 @@ public class EndGamePanelController : UIPanelController
 		
 		this.PositionPBar(0);
 		
-		// With no lives modifier the target keeps its previous value and the lives phase can be
+		// With no lives modifier the target is set to 0 and the lives phase is
 		// skipped; the zero scale is only restored if the phase finishes.
 		if(livesMod > 0)
 		{
@@ -383,6 +383,7 @@ public class EndGamePanelController : UIPanelController
 		else 
 		{
 			healthScaleOld = new Vector3(0, 0, 0);
+			healthValueTarget = 0;
 		}
 		if(moneyMod > 0)
 		{
@@ -392,6 +393,7 @@ public class EndGamePanelController : UIPanelController
 		else 
 		{
 			primeScaleOld = new Vector3(0, 0, 0);
+			primeValueTarget = 0;
 		}
 		
 		coinsLabel.text = baseMoney.ToString();
