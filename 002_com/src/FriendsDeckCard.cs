@@ -154,6 +154,7 @@ public class FriendsDeckCard : MonoBehaviour
 		else 
 		{
 			this.iconTexture.material = ResourceManager.Instance.GetDefaultAvatarMaterial();
+			return;
 		}
 		if ((null != _friendName) && (_friendName.gameObject.active))
 		{
