@@ -336,9 +336,9 @@ public class FuseController : MonoBehaviour
             List<Card> sourceCards = new List<Card>();
             for (int i = 0; i < _slotList.Length; i++)
             {
-                // Only slots that are filled and have a matching entry in _selectedCardsList are
-                // sent to the server.
-                if (_slotList[i].Card != null && i < _selectedCardsList.Count)
+                // Only slots that are filled, within numCards, and have a matching entry in
+                // _selectedCardsList are sent to the server.
+                if (_slotList[i].Card != null && i < _selectedCardsList.Count && i < numCards)
                 {
                     sourceCards.Add(_selectedCardsList[i]);
                 }
