@@ -344,11 +344,20 @@ public class GameEntity : Mediator, IAffectable, IGameEntity, IReusable
         }
 
 		if (null != spawnFX)
+		{
 			spawnFX.Release();
+			spawnFX = null;
+		}
 		if (null != deathFX)
+		{
 			deathFX.Release();
+			deathFX = null;
+		}
 		if (null != entityFX)
+		{
 			entityFX.Release();
+			entityFX = null;
+		}
 
 	    Release();
 
@@ -754,7 +763,10 @@ public class GameEntity : Mediator, IAffectable, IGameEntity, IReusable
 		// Any previous entity FX is released first, so at most one is attached at a time, even
 		// when the new name is empty.
 		if(null != entityFX)
+		{
 			entityFX.Release();
+			entityFX = null;
+		}
 		if (entityFXSL != null && !String.IsNullOrEmpty(entityFXSL.name))
 		{
 			// Library lookups use lower-case names, which matches the lower-cased ReusableName.
