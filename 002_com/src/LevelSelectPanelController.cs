@@ -13,6 +13,7 @@ public class LevelSelectPanelController : MonoBehaviour
     public UITweenContainer buttonsTweenContainer;
     private Camera _camera3d;
     private bool bInitialTween = false;
+    private bool bLevelInfoHidButtons = false;
 
     public UISprite newShopIcon;
     public UISprite newTalentIcon;
@@ -88,6 +89,7 @@ public class LevelSelectPanelController : MonoBehaviour
         if(secondaryMenu.PrevPanel != null && secondaryMenu.CurrentPanel != null && secondaryMenu.CurrentPanel.gameObject.name == "LevelInfoPanel")
         {
             buttonsTweenContainer.Play(false);
+            bLevelInfoHidButtons = true;
         }
     }
 
@@ -104,12 +106,13 @@ public class LevelSelectPanelController : MonoBehaviour
 			if(secondaryMenu.PrevPanel != null)
 			{
 				disableTweenContainer.Play(true);
-                // The level info panel never hides the buttons, so they are only replayed for
-                // other panels.
-                if (secondaryMenu.PrevPanel.gameObject.name != "LevelInfoPanel")
+                // The level info panel hides the buttons only when reached from another panel,
+                // so it replays them only in that case.
+                if (secondaryMenu.PrevPanel.gameObject.name != "LevelInfoPanel" || bLevelInfoHidButtons)
                 {
                     buttonsTweenContainer.Play(true);
                 }
+                bLevelInfoHidButtons = false;
 			}
 		}
 	}
