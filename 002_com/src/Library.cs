@@ -86,13 +86,15 @@ public class Library : BaseMediator
 
 	/// <summary>
 	/// Unlike instance, this searches only the plain name and does not try the "(Clone)" form. A
-	/// missing object makes GetComponent throw rather than return false.
+	/// missing object returns false.
 	/// </summary>
 	public static bool Exists()
 	{
 		if (s_Instance == null)
         {
-            s_Instance = GameObject.Find(Constants.LIBRARY_NAME).GetComponent<Library>();
+            GameObject library = GameObject.Find(Constants.LIBRARY_NAME);
+            if (library != null)
+                s_Instance = library.GetComponent<Library>();
         }
 
         return s_Instance != null;
@@ -283,13 +285,13 @@ public class Library : BaseMediator
     }
 
 	/// <summary>
-	/// Session effects are matched on their exact ReusableName, with no lowercasing. Activate runs
+	/// Session effects are matched on their ReusableName against the lowercased name. Activate runs
 	/// only when an object was obtained.
 	/// </summary>
 	public GameEntity GetSessionFXObjectByName(string name)
 	{
 		GameEntity fx = _sessionFXPool.GetFreeObject(
-			fxd => fxd.ReusableName == name
+			fxd => fxd.ReusableName == name.ToLower()
             , name
 		);
 
@@ -308,7 +310,7 @@ public class Library : BaseMediator
     public GameEntity GetSessionFXObjectByName(string name, float timer)
     {
         GameEntity fx = _sessionFXPool.GetFreeObject(
-			fxd => fxd.ReusableName == name
+			fxd => fxd.ReusableName == name.ToLower()
             , name
 		);
 
@@ -347,11 +349,11 @@ public class Library : BaseMediator
 
 	/// <summary>
 	/// Activate is called a second time after GetSessionFXObjectByName has already activated any
-	/// object found by its "(Clone)" name.
+	/// object found by its name.
 	/// </summary>
 	public GameEntity GetSessionFXObjectByPrefab(GameObject prefab)
 	{
-		GameEntity fx = this.GetSessionFXObjectByName(prefab.name + "(Clone)");
+		GameEntity fx = this.GetSessionFXObjectByName(prefab.name);
 
 		if(null == fx)
 		{
@@ -537,8 +539,10 @@ public class Library : BaseMediator
 	{
         GameObject go = null;
 
-		// tileEditorPrefab is returned for "EditorFieldTilePrefab" only when that name is already
-		// cached or the cache is null. On a cache miss, the Resources path is tried instead.
+		// tileEditorPrefab is returned for "EditorFieldTilePrefab" before the cache and the
+		// Resources path are tried.
+		if (name == "EditorFieldTilePrefab")
+			return tileEditorPrefab;
 		if (mapObjectsPrefabs != null && !mapObjectsPrefabs.TryGetValue(name, out go))
 		{
             go = ResourceManager.Instance.LoadUnityResource(
@@ -550,10 +554,6 @@ public class Library : BaseMediator
             if(go != null)
 			    mapObjectsPrefabs.Add(name, go);
 		}
-        else if (name == "EditorFieldTilePrefab")
-        {
-            return tileEditorPrefab;
-        }
 		
 		return go;
 	}
