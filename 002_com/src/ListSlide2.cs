@@ -111,7 +111,7 @@ public class ListSlide2 : MonoBehaviour
 		if (currentDelta.y <= -10)
 		{
 			// The vertical limits reuse startPosition, which is the x origin and is always 0 here.
-			if (target.localPosition.y - sizeList > (startPosition-allLine+1) )
+			if (Mathf.CeilToInt(target.localPosition.y - sizeList) >= Mathf.CeilToInt(startPosition))
 			{
 				iTween.MoveTo(target.gameObject, iTween.Hash("position", new Vector3( target.localPosition.x, target.localPosition.y-sizeList, target.localPosition.z), "time", 0.5f,"islocal",true));
 
@@ -127,7 +127,7 @@ public class ListSlide2 : MonoBehaviour
 		}
 		else if (currentDelta.y >= 10)
 		{
-			if (Mathf.CeilToInt(target.localPosition.y + sizeList) >  Mathf.CeilToInt(startPosition))
+			if (target.localPosition.y + sizeList < (startPosition+allLine-1))
 			{
 				iTween.MoveTo(target.gameObject, iTween.Hash("position", new Vector3( target.localPosition.x, target.localPosition.y + sizeList, target.localPosition.z), "time", 0.5f,"islocal",true));
 				float num = ( startPosition - (target.localPosition.y+sizeList) ) / sizeList;
