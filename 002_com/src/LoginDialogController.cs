@@ -281,6 +281,7 @@ public class LoginDialogController : MonoBehaviour {
 	
 	private void SetPlayerName_Done(ITransaction sender) {
 		GUIUtils.LockUICamera(false);
+		_setLoginNow = false;
 		if(sender.Error == null) {
 			string val = (sender.GetResult() as ReturnActionResult).Return;		
 			// A non-empty result is a localization key for the server's rejection message.
