@@ -261,6 +261,7 @@ public class LootMiniGameManager : MonoBehaviour {
 
             infoCardController.EventCollect -= CollectCard;
             infoCardController.EventTraidResult -= TraidResult;
+            pan.EventStartActivating -= HandlePanEventStartActivating;
             pan.EventStartActivating += HandlePanEventStartActivating;
         }
 
