@@ -161,7 +161,8 @@ public class ModifierComponent : GameEntityComponent, com.fenbenix.td.core.IGame
 
         foreach (var mField in replaceModifier.fields.Values)
         {
-            if (mField.notification != null && Library.instance != null && _currentModifier.HasModifierField(mField.modType))
+            if (mField.notification != null && Library.instance != null && _currentModifier.HasModifierField(mField.modType)
+                && null != replaceModifier.parentComponent)
             {
 				NotificationManager.Instance.NotifyWithSettingAndEntity(mField.notification, (GameEntity)replaceModifier.parentComponent.Owner,
                     mField.notification.showValue ? ((int)mField.modValue).ToString() : string.Empty);
