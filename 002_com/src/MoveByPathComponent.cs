@@ -213,10 +213,10 @@ public class MoveByPathComponent : MoveComponent
                                 GameManager.Instance.modifierComponent.currentModifier.fields[ModifierFieldTypes.Lives]
                                     .modValue)
                             {
-                                // This assigns the positive current lives value, unlike the
+                                // This assigns the negated current lives value, like the
                                 // negated counts used elsewhere.
                                 lifeModifier.modValue =
-                                    GameManager.Instance.modifierComponent.currentModifier.fields[ModifierFieldTypes.Lives
+                                    -GameManager.Instance.modifierComponent.currentModifier.fields[ModifierFieldTypes.Lives
                                         ].modValue;
                             }
                             else
