@@ -42,6 +42,7 @@ public class MultiHitBulletEntity : BaseBulletEntity
 		base.OnShooted();
 	
         _isHitted = false;
+        _hits = 0;
         // A large starting value, so the first distance comparison never reads as "moving away".
         lastMagnitudeToTarget = int.MaxValue;
 
