@@ -348,23 +348,18 @@ public class NotificationManager : GameEntity
             {
                 if (_playTime >= _nextDialogTime)
                 {
-                    // List.Remove takes out only the first equal value, so two timer dialogs with
-                    // the same time need two passes. The second pass happens on the next frame,
-                    // because _nextDialogTime still holds that value. DialogTimeDidHappen,
-                    // however, already fires every dialog with that time on the first pass, so
-                    // both dialogs fire again.
-                    _timerNotificationsQueue.Remove(_nextDialogTime);
+                    // Every entry with this time is removed at once, since DialogTimeDidHappen
+                    // fires every dialog with that time in a single pass.
+                    _timerNotificationsQueue.RemoveAll(t => t == _nextDialogTime);
                     DialogTimeDidHappen(_nextDialogTime);
-                    // The next time is taken as the first entry in insertion order, not the
-                    // smallest one. With timers added as 30, 10, 20, the list after 10 fires is
-                    // 30, 20, so 30 comes next and 20 fires late on the same frame as 30.
-                    _nextDialogTime = _timerNotificationsQueue.Count > 0 ? _timerNotificationsQueue.First() : -1;
+                    // The next time is the smallest remaining entry, whatever the insertion order.
+                    _nextDialogTime = _timerNotificationsQueue.Count > 0 ? _timerNotificationsQueue.Min() : -1;
                 }
             }
         }
 
         //если играется анимация на экране, проверяем время окончания...
-        if (null != _currentCutsceneObject && _currentCutsceneSL != null)
+        if (_currentCutsceneSL != null)
         {
             _currentCutsceneTimer += Time.deltaTime;
             // The cutscene does not end while a talk is active, so the dialog stays on screen past
@@ -385,7 +380,7 @@ public class NotificationManager : GameEntity
                 }
 
                 //если это настоящий мувик, то не трогаем
-                if (!_currentCutsceneSL.dontDestroy)
+                if (!_currentCutsceneSL.dontDestroy && null != _currentCutsceneObject)
                 {   //уничтожаем мувик, чтобы освободить ресурсы
                     Destroy(_currentCutsceneObject);
                 }
@@ -961,7 +956,7 @@ public class NotificationManager : GameEntity
         }
 
         // The timer and setting are reset even when the dialog has no prefab. In that case Update
-        // never ends this cutscene, because it needs a cutscene object.
+        // ends this cutscene by its duration alone.
         _currentCutsceneTimer = 0f;
         _currentCutsceneSL = parentDialog.cutscene;
         if (!string.IsNullOrEmpty(_currentCutsceneSL.prefab))
