@@ -43,7 +43,7 @@ public class PanelCollectionController : MonoBehaviour
 			panelController.EventActivated += EventActivated;
 		}
 
-		if (infoCardController)
+		if (!infoCardController)
 		{	GameObject guiCameraObject = GameObject.Find ("GUICamera");				
 			Transform itemTransform = guiCameraObject.transform.FindChild("InfoCardPrefab");
 
