@@ -547,11 +547,12 @@ public class PanelEncyclopediaController : MonoBehaviour {
                         // With the first hero locked, the story tab falls back to showing this
                         // comic instead.
                         TapElementStoryComics("Encyclop_comiks_s_01");
+                        return;
                     }
                     
                     break;
             }
-            // Reset after every switch, so the next comics tap always replays the opening tween.
+            // Reset after every switch except the comics fallback, so the next comics tap always replays the opening tween.
             activeComicsInfo = false;
         }
     }
