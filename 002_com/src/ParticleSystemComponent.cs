@@ -226,13 +226,13 @@ public class ParticleSystemComponent : GameEntityComponent
         
         if (_emitters.Count > 0)
         {
-            foreach (ParticleSystem emitter in _emitters.Values)
+            foreach (KeyValuePair<string, ParticleSystem> emitter in _emitters)
             {
-                // The comparison uses the ParticleSystem object name, not the dictionary key.
-                // These differ when AddEmitter was given a custom name.
-                if (emitter.name != name)
+                // The comparison uses the dictionary key, which may differ from the
+                // ParticleSystem object name when AddEmitter was given a custom name.
+                if (emitter.Key != name)
                 {
-                    emitter.Stop();
+                    emitter.Value.Stop();
                 }
             }
         }
@@ -310,7 +310,7 @@ public class ParticleSystemComponent : GameEntityComponent
         {
             foreach (KeyValuePair<string, ParticleSystem> emitter in _emitters)
             {
-                if (emitter.Value.name != name)
+                if (emitter.Key != name)
                 {
                     emitter.Value.Clear();
                 }
