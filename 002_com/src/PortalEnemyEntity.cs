@@ -81,12 +81,13 @@ public class PortalEnemyEntity : BaseEnemyEntity
 	{
 		if(sender is BaseEnemyEntity)
 		{
-			if(_lineRenderers.ContainsKey((BaseEnemyEntity)sender))
+			LineRenderer lRenderer;
+			if(_lineRenderers.TryGetValue((BaseEnemyEntity)sender, out lRenderer))
 			{
 				_lineRenderers.Remove((BaseEnemyEntity)sender);
+				// Releases only the effect that carries this totem's beam.
+				lRenderer.GetComponent<GameEntity>().Release();
 			}
-			// Runs for any enemy sender, even one that has no beam entry.
-			_fx.Release();
 		}
 	}
 
