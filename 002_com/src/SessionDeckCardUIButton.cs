@@ -312,9 +312,8 @@ public class SessionDeckCardUIButton : Mediator
     public void InitWithCardItem(Card cardItem)
     {
         _startDragPosition = info.transform.localPosition;
-        // cardItem is dereferenced here before the null check below, so the Blank branch can only
-        // run if this line survives a null card.
-        _cardCategory = cardItem.Params.Category;
+        // A null card keeps the current category, so the Blank branch below can run.
+        _cardCategory = cardItem != null ? cardItem.Params.Category : _cardCategory;
         _cardItem = cardItem;
 
         // Categories with no entry in Atlases keep the sprite's current atlas.
@@ -338,7 +337,7 @@ public class SessionDeckCardUIButton : Mediator
             _priceTextField.icon.spriteName = "hourglass";
         }
 
-        if (null != _border && cardItem.Params.RaritySetting != null)
+        if (null != _border && cardItem != null && cardItem.Params.RaritySetting != null)
         {
             switch (cardItem.Params.Rarity)
             {
@@ -356,7 +355,7 @@ public class SessionDeckCardUIButton : Mediator
                     break;
             }
         }
-		if(null != _evolBlob)
+		if(null != _evolBlob && cardItem != null)
 		{
 			string evolColor = "Transparent";
 			switch(cardItem.EvolLevel)
@@ -545,6 +544,12 @@ public class SessionDeckCardUIButton : Mediator
         if (isPressed)
         {
             _outOfScreen = false;
+            _pressed = true;
+            _pressTimer = 0;
+        }
+        else
+        {
+            _pressed = false;
         }
     }
 
