@@ -321,11 +321,11 @@ public class SessionDeckUIPanelController : Mediator {
 	
 	private void GameStateHasChanged(object state, EventArgs e) {
 		if (GameStates.Loading == (GameStates)state) {
-			// Declared outside the loop, so a card that is neither Tower nor Magic reuses the
-			// entity of the card before it.
+			// Reset for each card, so a card that is neither Tower nor Magic gets no entity.
 			GameEntity gameEntity	= null;
 			if (null != _deckCards) {
 				foreach (var cardItemButton in _deckCards) {
+					gameEntity	= null;
 					if (cardItemButton.currentState != StateEnum.Locked && cardItemButton.currentState != StateEnum.Blank) {
 						if (CardCategories.Tower == cardItemButton.cardCategory)  {
 							// Takes a pooled entity only to read its gold cost and cooldown, then

@@ -68,7 +68,7 @@ namespace Game.Tests
 		/// <summary>
 		/// The first wave called and run until its creeps walk.
 		/// </summary>
-		static BaseEnemyEntity[] Creeps()
+		internal static BaseEnemyEntity[] Creeps()
 		{
 			WavesManager.Instance.DifficultyCoef = 3; // the spell's 5 does not kill
 			WavesManager.Instance.CallNextWave();
@@ -156,7 +156,7 @@ namespace Game.Tests
 			Assert.Equal(Cards.Damage_enchant, enchant.enchantType);
 			Assert.Equal(-4 * 1.2f, tower.shooter.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Health).modValue, 3);
 			Assert.Equal(gold - 15, Gold);
-			Assert.Equal(StateEnum.Cooldown, Card(Cards.Damage_enchant).currentState);
+			Assert.Equal(StateEnum.Deselected, Card(Cards.Damage_enchant).currentState);
 			Assert.True(Engine.RunUntil(() => tower.shooter.appliedEnchant == null, 10 * 20 + 5), "the enchant did not end");
 			Assert.Equal(-4, tower.shooter.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Health).modValue, 3);
 			Assert.Empty(Errors);

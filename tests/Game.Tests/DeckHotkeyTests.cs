@@ -107,17 +107,15 @@ namespace Game.Tests
 			}
 			Assert.Equal(GamePlayStates.None, PlayState);
 
-			// The enchant (W) put on a built tower cools down and takes no key until it has.
-			MapWaypointEntity tile = GameObject.Find("t_2_0").GetComponent<MapWaypointEntity>();
-			Press(KeyCode.Alpha1);
-			UICamera.Click(tile.gameObject);
-			Press(KeyCode.W);
-			Assert.Equal(GamePlayStates.ApplyingEnchant, PlayState);
-			UICamera.Click(tile.gameObject);
-			Assert.Equal(StateEnum.Cooldown, Card(Cards.Damage_enchant).currentState);
-			Press(KeyCode.W);
-			Assert.NotEqual(GamePlayStates.ApplyingEnchant, PlayState);
-			Assert.Equal(StateEnum.Cooldown, Card(Cards.Damage_enchant).currentState);
+			// The spell (Q) cast at a creep cools down and takes no key until it has.
+			BaseEnemyEntity creep = DeckBarTests.Creeps()[0];
+			Press(KeyCode.Q);
+			Assert.Equal(GamePlayStates.ApplyingMagic, PlayState);
+			UICamera.Click(creep.gameObject);
+			Assert.Equal(StateEnum.Cooldown, Card(Cards.AOE_magic).currentState);
+			Press(KeyCode.Q);
+			Assert.NotEqual(GamePlayStates.ApplyingMagic, PlayState);
+			Assert.Equal(StateEnum.Cooldown, Card(Cards.AOE_magic).currentState);
 
 			// 42 gold: the stone tower (45) is disabled, its key 2 does nothing; the 1 still works.
 			DeckBarTests.AddGold(42 - GameManager.Instance.modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.Gold).modValue);
