@@ -75,12 +75,12 @@ public class SmallInfoCardController : MonoBehaviour {
   }
 
   /// <summary>
-  /// Captures the prefab's design-time positions and scales, with width and height as the reference
+  /// Captures the prefab's design-time positions and scales, with the border's scale as the reference
   /// size.
   /// </summary>
   private void UpdateHash() {
-    _widthHash = width;
-    _heightHash = height;
+    _widthHash = border.transform.localScale.x;
+    _heightHash = border.transform.localScale.y;
 
     _titleItemPositionHash = titleItem.transform.localPosition;
     _topPanelPositionHash = topPanel.transform.localPosition;
