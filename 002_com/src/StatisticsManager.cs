@@ -117,6 +117,7 @@ public class StatisticsManager
 		var logEntry = new ValueLogEntry
 		{
 			playerProgress = GetPlayerProgress(),
+			entryType = StatLogEntryTypes.DownloadGame,
 			strValue = percent.ToString(),
 		};
 		RecordLogEntry( logEntry );
@@ -285,7 +286,7 @@ public class StatisticsManager
 		_currentEntry.result = state;
 		// Adds time since the last start or resume, truncated. For example, a timer at 12.0 and an
 		// end at 47.8 add 35 seconds.
-		_currentEntry.duration += (int) ( UnityEngine.Time.realtimeSinceStartup - _timer );
+		if( !_paused ) _currentEntry.duration += (int) ( UnityEngine.Time.realtimeSinceStartup - _timer );
 		// Random modes keep resultParam at 0.
 		if( !_currentEntry.mode.IsRandom() ) {
 			if( state == GameStates.Lose || state == GameStates.Win ) {
@@ -304,13 +305,15 @@ public class StatisticsManager
 	{
 		// Restarting the timer leaves paused time out of duration.
 		_timer = UnityEngine.Time.realtimeSinceStartup;
+		_paused = false;
 	}
 
 	void PauseCurrentSession()
 	{
-		if( _currentEntry == null ) return;
+		if( _currentEntry == null || _paused ) return;
 		// Banks the time played so far. The timer is reset on resume.
 		_currentEntry.duration += (int) ( UnityEngine.Time.realtimeSinceStartup - _timer );
+		_paused = true;
 	}
 
 	void InitSessionEntry()
@@ -352,6 +355,7 @@ public class StatisticsManager
 								 select u as TowerUsage ).ToArray();
 		// The timer starts last, so setup time isn't counted.
 		_timer = UnityEngine.Time.realtimeSinceStartup;
+		_paused = false;
 	}
 
 	void RecordLogEntry( StatLogEntry logEntry )
@@ -558,6 +562,7 @@ public class StatisticsManager
 
 	SessionLogEntry _currentEntry = null;
 	float _timer = 0f;
+	bool _paused = false;
 
 	static StatisticsManager _instance = null;
 }
