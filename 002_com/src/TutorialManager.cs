@@ -390,6 +390,12 @@ public class TutorialManager : Mediator
     // delay is in whole seconds.
     if (_block.actions[curActionIndex].delay > 0)
       yield return new WaitForSeconds((float)_block.actions[curActionIndex].delay);
+
+    if (_block == null)
+    {
+      GUIUtils.LockUICamera(false);
+      yield break;
+    }
     
     isShown                = true;
     animationInProgress    = true;
@@ -540,7 +546,7 @@ public class TutorialManager : Mediator
   /// </summary>
   public void PrepareCurrentActionCoords(bool isPush)
   {
-    if (_block.actions.Length < curActionIndex || isPush)
+    if (curActionIndex < _block.actions.Length || isPush)
     {
       if (_block.actions[curActionIndex].trigger == TutorialTrigger.SelectCard)
         _block.actions[curActionIndex].PrepareCardCoords(_prefab);
