@@ -58,7 +58,7 @@ public class UIButtonWithImageController : UIButtonController
 
     protected override void OnIsEnabledChanged(bool raiseEvent)
     {
-        if (imageDisabledSettings != null) {
+        if (imageDisabledSettings != null && (!isEnabled || _imageEnabledSettings != null)) {
             // Only fields flagged in imageDisabledSettings are swapped; the snapshot taken in
             // Start restores them on enable.
             BtnImageSettings data = isEnabled ? _imageEnabledSettings : imageDisabledSettings;
