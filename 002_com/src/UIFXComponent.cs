@@ -81,6 +81,7 @@ public class UIFXComponent : Mediator
                     fxList[i].Release();
                 }
             }
+            _fxDictionary.Clear();
         }
     }
     #endregion
@@ -151,8 +152,8 @@ public class UIFXComponent : Mediator
                         // that are already attached.
                         _fxContainer.localPosition = new Vector3(_fxContainer.localPosition.x, _fxContainer.localPosition.y, -5.0f);
                     }
-                    // The list for this event is replaced with each spawned effect. Only the last
-                    // effect spawned stays tracked for release on disable.
+                    // Each spawned effect is added to the list for this event, so every effect
+                    // stays tracked for release on disable.
                     List<GameObjectReusable> fxPFXList = new List<GameObjectReusable>();
                     if (null != fxPFX)
                         fxPFXList.Add(fxPFX);
@@ -162,7 +163,7 @@ public class UIFXComponent : Mediator
                     }
                     else
                     {
-                        _fxDictionary[eventName] = fxPFXList;
+                        _fxDictionary[eventName].Add(fxPFX);
                     }
 
                     fxPFX.cachedGameObject.SetActiveRecursively(true);
@@ -181,11 +182,9 @@ public class UIFXComponent : Mediator
     {
         yield return new WaitForSeconds(delay);
         List<GameObjectReusable> listFxPrefab = new List<GameObjectReusable>();
-        if (_fxDictionary.TryGetValue(fxEvent, out listFxPrefab))
-        {
-            listFxPrefab.Remove(fxPrefab);
-        }
-        fxPrefab.Release();
+        // An effect already released on disable is no longer listed and is not released again.
+        if (_fxDictionary.TryGetValue(fxEvent, out listFxPrefab) && listFxPrefab.Remove(fxPrefab))
+            fxPrefab.Release();
     }
 
     /// <summary>
