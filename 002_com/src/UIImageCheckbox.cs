@@ -115,7 +115,9 @@ public class UIImageCheckbox : UIControl
         else if (disabledSettings != null) {
             // The disabled sprite is applied whenever disabledSettings is set; colours only when
             // their flags are set.
-            target.spriteName = isChecked ? disabledTrueSprite : disabledFalseSprite;
+            if (target != null) {
+                target.spriteName = isChecked ? disabledTrueSprite : disabledFalseSprite;
+            }
             if (disabledSettings.useColor && target != null) {
                 if (!isEnabled) {
                     TweenColor tween = target.GetComponent<TweenColor>();
