@@ -28,7 +28,7 @@ public class UIScrollBarExt : UIScrollBar
 			if (mDir == Direction.Horizontal)
 			{
 				if (dontScaleForeground)
-				mSize = 1f;
+				mSize = mFG.cachedTransform.localScale.x / mBG.cachedTransform.localScale.x;
 				
 				Vector2 fgSize = new Vector2 (ps.x * mSize, ps.y);
 				mFG.pivot = foregroundPivot;
@@ -49,9 +49,10 @@ public class UIScrollBarExt : UIScrollBar
 			}
 			else
 			{
-				// Vertical size is read back from the current scales instead of the set value,
+				// An unscaled foreground has its size read back from the current scales,
 				// e.g. handle y 50 over track y 200 gives 0.25.
-				mSize = mFG.cachedTransform.localScale.y / mBG.cachedTransform.localScale.y;
+				if (dontScaleForeground)
+					mSize = mFG.cachedTransform.localScale.y / mBG.cachedTransform.localScale.y;
 				
 				Vector2 fgSize = new Vector2 (ps.x, ps.y * mSize);
 				mFG.pivot = foregroundPivot;
