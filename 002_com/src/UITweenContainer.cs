@@ -491,7 +491,7 @@ public class UITweenContainer : IgnoreTimeScale
 		
 		// A group that was already running is stopped first, which also raises AllTweensFinished
 		// for that run.
-		if(_tweenTimer >= 0)
+		if(_playing)
 			StopTweens();
 	
 		if(lockUI)
@@ -501,15 +501,15 @@ public class UITweenContainer : IgnoreTimeScale
 		_tweenTimer = -1.0f;
 		_playing = true;
 		
-		// One Update runs at once so tweens with no delay start on this frame and not the next.
-		if(enabled && gameObject.active)
-			Update();
-
 		if (null != autoTweener)
 		{
 			// The linked autoTweener is played in the opposite direction to this group.
 			autoTweener.Play(!forward);
 		}
+
+		// One Update runs at once so tweens with no delay start on this frame and not the next.
+		if(enabled && gameObject.active)
+			Update();
 	}
 	
 	/// <summary>
