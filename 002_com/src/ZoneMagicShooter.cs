@@ -15,7 +15,6 @@ using com.fenbenix.td.utils;
 /// </summary>
 public class ZoneMagicShooter : BaseMagicShooter
 {
-	private List<IAbility> _abilitiesClone;
 	protected List<BaseEnemyEntity>					_enemiesToShoot;
 	public List<BaseEnemyEntity> enemiesToShoot { get { return _enemiesToShoot;}}
 
@@ -51,6 +50,7 @@ public class ZoneMagicShooter : BaseMagicShooter
 
 		if (_enemiesToShoot == null) { _enemiesToShoot = new List<BaseEnemyEntity>(); }
 		else { _enemiesToShoot.Clear(); }
+		_liveTimer = 0.0f;
 	}
 	#region MODIFIER_METHODS
 	protected override void onModifierApplied(Modifier modifierToApply)
@@ -64,7 +64,7 @@ public class ZoneMagicShooter : BaseMagicShooter
 			_lifeTime = modifierComponent.currentModifier.GetFieldByType(ModifierFieldTypes.FireRate).modValue;
 		}
 
-		if (modifierComponent.currentModifier.HasModifierField(ModifierFieldTypes.FireRate))
+		if (modifierComponent.currentModifier.HasModifierField(ModifierFieldTypes.FireRange))
 		{
 			// The capsule is built only when no collider is assigned. Its radius is FireRange and
 			// its tall height of 1000 catches enemies at any altitude.
@@ -106,7 +106,7 @@ public class ZoneMagicShooter : BaseMagicShooter
 
 	public override bool Shoot(GameEntity target)
 	{
-		if (this._geEntitySL.sfx != null) {
+		if (this._geEntitySL != null && this._geEntitySL.sfx != null) {
 			foreach (GameEntitySFXSL sfx in this._geEntitySL.sfx) {
 				if (sfx.eventName.Equals ("attack")) {
 					sfx.relativeVolume = 0.6f;
@@ -136,9 +136,7 @@ public class ZoneMagicShooter : BaseMagicShooter
 			_shooterAffect = GameManager.Instance.affectsPool.GetFreeObject();
 			if (null != _shooterAffect)
 			{
-				// The ability clone is kept so UnapplyFromTarget knows which ability type to
-				// release. The strike affect itself carries modifiers only.
-				_abilitiesClone = this.abilityComponent.Clone();
+				// The strike affect itself carries modifiers only.
 				_shooterAffect.InitializeAffect(modifierComponent.Clone(), null, 1);
 				_shooterAffect.Activate();
 				_shooterAffect.ApplyToEntityBy(target, this);
@@ -207,10 +205,10 @@ public class ZoneMagicShooter : BaseMagicShooter
 	{
 		if (target == null) { return; }
 
-		Affect affect = target.GetAffectWithAbilityType(_abilitiesClone[0].AbilityType);
+		Affect affect = target.GetAffectWithAbilityType(abilityComponent.abilities[0].AbilityType);
 		if (null != affect && affect.Source == this)
 		{
-			var ab = affect.abilityComponent.GetAbilityWithType(_abilitiesClone[0].AbilityType);
+			var ab = affect.abilityComponent.GetAbilityWithType(abilityComponent.abilities[0].AbilityType);
 			// Only abilities with negative duration, which last until removed, are pinged down
 			// when leaving. Timed ones expire on their own.
 			if (ab.settings.durationSeconds < 0)
