@@ -36,7 +36,7 @@ public class ZoneShooter : BaseShooter
 
     /// <summary>
     /// Each call re-applies the ability to every enemy in range that lacks this turret's affect;
-    /// the first enemy already holding it ends the pass early.
+    /// enemies already holding it are skipped.
     /// </summary>
     public override bool Shoot(BaseEnemyEntity target)
     {
@@ -50,7 +50,7 @@ public class ZoneShooter : BaseShooter
                 var afct = e.GetAffectWithAbilityType(abilityComponent.abilities[0].AbilityType);
                 if((null != afct) && (afct.Source == this))
                 {
-                    return base.Shoot(target);
+                    continue;
                 }
                 else
                 {
