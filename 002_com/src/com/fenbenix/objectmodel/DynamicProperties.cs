@@ -38,7 +38,7 @@ namespace com.fenbenix.objectmodel
 		/// <typeparam name="TResult">Result type.</typeparam>
 		public TResult Get<TResult>(string propertyName, TResult defaultResult)
 		{
-			return (TResult)Get(propertyName, defaultResult);
+			return (TResult)Get(propertyName, (object)defaultResult);
 		}
 
 		/// <summary>
