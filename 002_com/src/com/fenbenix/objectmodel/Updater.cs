@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 using com.fenbenix.td.level;
 using com.fenbenix.td.utils;
@@ -37,6 +38,7 @@ namespace com.fenbenix.objectmodel
 		private Updater(Type targetType)
 		{
 			_targetType = targetType;
+			_cache.Add(targetType, this);
 
 			// The scheme is fixed per type when the updater is built, so every later update of
 			// that type uses it.
@@ -138,11 +140,17 @@ namespace com.fenbenix.objectmodel
 			Updater u;
 			if (!_cache.TryGetValue(forType, out u))
 			{
-				// The constructor calls GetUpdater for member types, so nested types are added to
-				// the cache first.
-				u = new Updater(forType);
-				// A type reaching itself through its members recurses here before it is cached.
-				_cache.Add(forType, u);
+				// The constructor caches itself before calling GetUpdater for member types, so a
+				// type reaching itself through its members gets the cached instance.
+				try
+				{
+					u = new Updater(forType);
+				}
+				catch
+				{
+					_cache.Remove(forType);
+					throw;
+				}
 			}
 			
 			return u;
@@ -245,7 +253,7 @@ namespace com.fenbenix.objectmodel
 			object ret = oldValue;
 			try
 			{
-				ret = Convert.ChangeType(node.Data, _targetType);
+				ret = Convert.ChangeType(node.Data, _targetType, CultureInfo.InvariantCulture);
 			}
 			catch (Exception e)
 			{
@@ -257,11 +265,11 @@ namespace com.fenbenix.objectmodel
         private object UpdateSecureInt(DifferenceTreeNode node, object oldValue)
         {
             // A malformed number here throws and becomes an UpdaterException.
-            return new SecureInt32(Int32.Parse(node.Data));
+            return new SecureInt32(Int32.Parse(node.Data, CultureInfo.InvariantCulture));
         }
         private object UpdateSecureFloat(DifferenceTreeNode node, object oldValue)
         {
-            return new SecureFloat(Single.Parse(node.Data));
+            return new SecureFloat(Single.Parse(node.Data, CultureInfo.InvariantCulture));
         }
         
 		private object UpdateByInterface(DifferenceTreeNode node, object oldValue)
