@@ -65,7 +65,7 @@ namespace com.fenbenix.td.achieve
 		{ 
 			get 
 			{ 
-				// Stays null when prereqs is null, so AddPrereq and Qualify need prereqs to be
+				// Stays null when prereqs is null, so AddPrereq needs prereqs to be
 				// set.
 				if (_prereqList == null && prereqs != null) _prereqList = prereqs.ToList();
 				return _prereqList; 
@@ -84,6 +84,7 @@ namespace com.fenbenix.td.achieve
 		public bool Qualify(AchieveCategories checkCategory, AchievePrereqCheck[] checkPrereqs)
 		{
 			if (category != checkCategory) return false;
+			if (PrereqList == null) return true;
 
 			for (int i = 0; i < PrereqList.Count; i++)
 			{
@@ -108,6 +109,7 @@ namespace com.fenbenix.td.achieve
 		{
 			// Reads the raw array, so prereqs added through AddPrereq are not searched; returns
 			// the first match.
+			if (prereqs == null) return null;
 			foreach (AchievePrereqSL p in prereqs)
 			{
 				if (p.category == prereqCategory) return p;
