@@ -164,8 +164,8 @@ namespace com.fenbenix.td.affecting.abilities
 				{
 					if (modifier.HasModifierField(ModifierFieldTypes.Speed))
 					{
-						// Unapply overwrites the field with the bonus instead of subtracting it.
-						modifier.fields[ModifierFieldTypes.Speed].modValue = _abilitySpeed;
+						// Unapply adds the bonus to the Speed already collected for removal.
+						modifier.fields[ModifierFieldTypes.Speed].modValue += _abilitySpeed;
 					}
 					else
 					{
