@@ -666,10 +666,12 @@ namespace com.fenbenix.td.affecting.abilities
 				}
 				_abilityFXs.Clear();
 				_abilityFXs.TrimExcess();
+				_abilityFX = null;
 			}
 			else if(null != _abilityFX)
 			{
 				_abilityFX.Release();
+				_abilityFX = null;
 			}
 		}
 
