@@ -87,7 +87,7 @@ namespace com.fenbenix.td.affecting.abilities
 
             if( IsWorking && null != parentComponent && null != parentComponent.parentAffect)
             {
-                if (null != _lineRenderer)
+                if (null != _lineRenderer && null != parentComponent.parentAffect.Destination)
                 {
                     _lineRenderer.SetPosition(0, parentComponent.parentAffect.Destination.info.transform.position);
                     _lineRenderer.SetPosition(1, parentComponent.parentAffect.Source.info.transform.position);
@@ -187,6 +187,7 @@ namespace com.fenbenix.td.affecting.abilities
         {
             base.Reset();
             _beamTickCounter = 0;
+            _defaultDamage = 0f;
             _losedFocus = false;
         }
 
