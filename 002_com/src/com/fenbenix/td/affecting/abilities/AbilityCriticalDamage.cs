@@ -29,9 +29,9 @@ namespace com.fenbenix.td.affecting.abilities
         
         public override float GetAbilityMultiplierDPS(Modifier modifier)
         {
-            // The expected DPS gain is the extra multiplier weighted by the chance. For example, 2
+            // The expected DPS gain is the extra multiplier weighted by the chance. For example, 200
             // and 0.25 give 0.25.
-            return (settings.healthPercent - 1f) * settings.chance;
+            return (settings.healthPercent * 0.01f - 1f) * settings.chance;
         }
         
         public override bool ApplyToModifier(ref Modifier modifier, Modifier damageModifier)
