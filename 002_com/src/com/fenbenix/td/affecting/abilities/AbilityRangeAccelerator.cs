@@ -116,6 +116,10 @@ namespace com.fenbenix.td.affecting.abilities
 
             if (null != enemy && _enemiesToAffect.Contains(enemy))
             {
+                // While another Accelerator is still running, keep waiting for it to end.
+                Affect running = enemy.GetStartedAffectWithAbilityType(AbilityTypes.Accelerator);
+                if (null != running && running != aff)
+                    return;
                 // Unsubscribed before reapplying, so each subscription reapplies at most once.
                 enemy.onAffectDeactivated -= OnAffectDeactivated;
                 ApplyOnTarget(enemy);
