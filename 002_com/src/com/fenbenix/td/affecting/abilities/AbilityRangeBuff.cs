@@ -118,7 +118,7 @@ namespace com.fenbenix.td.affecting.abilities
                 {
                     parentComponent.parentAffect.StartCoroutine(AffectOthersCoroutine());
                 }
-                else if (ge.isAlive && ge.isActive && !ge.isTotem)
+                else if (_enemiesToAffect.Contains(ge) && ge.isAlive && ge.isActive && null == ge.GetAffectWithAbilityType(AbilityTypes.Buff))
                 {
                     Affect newAffect = GameManager.Instance.affectsPool.GetFreeObject();
                     if (null != newAffect)
