@@ -143,6 +143,7 @@ public class AbilityTeleporter : Ability
 				}
 				
 				AddAbilityFX();
+				_teleportNode = null;
 			}
 		}
 	}
