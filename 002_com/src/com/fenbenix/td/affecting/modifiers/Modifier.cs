@@ -226,7 +226,6 @@ namespace com.fenbenix.td.affecting.modifiers
                 {
                     if (f2.valueType.type == ModifierValueTypes.isBitFlag)
                     {
-                        appliable = true;
                         continue;
                     }
 
@@ -275,6 +274,7 @@ namespace com.fenbenix.td.affecting.modifiers
                 newItem.maxValue         = item.maxValue;
                 newItem.notification     = item.notification;
                 newItem.damageBitFlag    = item.damageBitFlag;
+                newItem.isStackable      = item.isStackable;
                 
                 if (item.damageTypes != null)
                     newItem.damageTypes = item.damageTypes.Clone() as DamageTypeSL[];
@@ -304,6 +304,7 @@ namespace com.fenbenix.td.affecting.modifiers
                 newItem.maxValue = item.maxValue;
                 newItem.notification = item.notification;
                 newItem.damageBitFlag = item.damageBitFlag;
+                newItem.isStackable = item.isStackable;
 
                 if (item.damageTypes != null)
                     newItem.damageTypes = item.damageTypes.Clone() as DamageTypeSL[];
@@ -334,6 +335,7 @@ namespace com.fenbenix.td.affecting.modifiers
                     newItem.maxValue = item.maxValue;
                     newItem.notification = item.notification;
                     newItem.damageBitFlag = item.damageBitFlag;
+                    newItem.isStackable = item.isStackable;
 
                     if (item.damageTypes != null)
                         newItem.damageTypes = item.damageTypes.Clone() as DamageTypeSL[];
@@ -365,6 +367,7 @@ namespace com.fenbenix.td.affecting.modifiers
                     newItem.maxValue = item.maxValue;
                     newItem.notification = item.notification;
                     newItem.damageBitFlag = item.damageBitFlag;
+                    newItem.isStackable = item.isStackable;
 
                     if (item.damageTypes != null)
                         newItem.damageTypes = item.damageTypes.Clone() as DamageTypeSL[];
@@ -656,6 +659,12 @@ namespace com.fenbenix.td.affecting.modifiers
 
                                 operand1.fieldsStack[field.modType].Add(container);
                                 operand1.fieldsStack[field.modType].Sort();
+                                if (!ReferenceEquals(operand1.fieldsStack[field.modType][0], container))
+                                {
+                                    // A weaker entry is only held on the stack; the top one is already applied.
+                                    dict.Add(field.modType, f);
+                                    continue;
+                                }
                                 container = operand1.fieldsStack[field.modType][0];
                             }
 
@@ -674,7 +683,7 @@ namespace com.fenbenix.td.affecting.modifiers
                             else if (container.applyType == ModifierApplyTypes.Multiplicative)
                             {
                                 if (container.valueType.type == ModifierValueTypes.isPercent)
-                                    value = ((container.isApplyToDefault) ? field.defaultValue : field.modValue) * ((container.isApplyToDefault) ? field.defaultValue : field.modValue) * container.modValue * 0.01f;
+                                    value = ((container.isApplyToDefault) ? field.defaultValue : field.modValue) * container.modValue * 0.01f;
                                 else if (container.valueType.type == ModifierValueTypes.isRealValue)
                                     value = ((container.isApplyToDefault) ? field.defaultValue : field.modValue) * container.modValue;
                             }
@@ -759,11 +768,8 @@ namespace com.fenbenix.td.affecting.modifiers
                                 {
                                     operand1.fieldsStack[field.modType].RemoveAt(0);
 
-                                    // After removal the next stack top becomes the container, so
-                                    // the formula below uses it. If the stack is now empty, the
-                                    // removed entry itself is used.
-                                    if (operand1.fieldsStack[field.modType].Count > 0)
-                                        container = operand1.fieldsStack[field.modType][0];
+                                    // The removed entry is undone by the formula below, and the
+                                    // next stack top, if any, is then applied to the restored value.
 
                                     if (container.applyType == ModifierApplyTypes.Additive)
                                     {
@@ -776,7 +782,7 @@ namespace com.fenbenix.td.affecting.modifiers
                                     else if (container.applyType == ModifierApplyTypes.Multiplicative)
                                     {
                                         if (container.valueType.type == ModifierValueTypes.isPercent)
-                                            value = field.modValue / (((container.isApplyToDefault) ? field.defaultValue : field.modValue) * container.modValue) / 100.0f;
+                                            value = field.modValue / (container.modValue * 0.01f);
 
                                         if (container.valueType.type == ModifierValueTypes.isRealValue)
                                             value = field.modValue / container.modValue;
@@ -786,6 +792,30 @@ namespace com.fenbenix.td.affecting.modifiers
                                         value = container.modValue;
                                     }
 
+                                    if (operand1.fieldsStack[field.modType].Count > 0)
+                                    {
+                                        container = operand1.fieldsStack[field.modType][0];
+                                        float baseValue = (container.isApplyToDefault) ? field.defaultValue : value;
+
+                                        if (container.applyType == ModifierApplyTypes.Additive)
+                                        {
+                                            if (container.valueType.type == ModifierValueTypes.isPercent)
+                                                value = baseValue + ((container.valueType.fromDefault) ? field.defaultValue : value) * container.modValue * 0.01f;
+                                            else if (container.valueType.type == ModifierValueTypes.isRealValue)
+                                                value = baseValue + container.modValue;
+                                        }
+                                        else if (container.applyType == ModifierApplyTypes.Multiplicative)
+                                        {
+                                            if (container.valueType.type == ModifierValueTypes.isPercent)
+                                                value = baseValue * container.modValue * 0.01f;
+                                            else if (container.valueType.type == ModifierValueTypes.isRealValue)
+                                                value = baseValue * container.modValue;
+                                        }
+                                        else if (container.applyType == ModifierApplyTypes.Replacive)
+                                        {
+                                            value = container.modValue;
+                                        }
+                                    }
                                 }
                                 else
                                 {
@@ -799,6 +829,14 @@ namespace com.fenbenix.td.affecting.modifiers
 
                                 if (container.valueType.type == ModifierValueTypes.isRealValue)
                                     value = field.modValue - container.modValue;
+
+                                if (container.applyType == ModifierApplyTypes.Multiplicative)
+                                {
+                                    if (container.valueType.type == ModifierValueTypes.isPercent)
+                                        value = field.modValue / (container.modValue * 0.01f);
+                                    else if (container.valueType.type == ModifierValueTypes.isRealValue)
+                                        value = field.modValue / container.modValue;
+                                }
 
                                 if (container.applyType == ModifierApplyTypes.Replacive)
                                     value = container.modValue;
