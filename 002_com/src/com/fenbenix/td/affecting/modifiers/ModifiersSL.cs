@@ -94,6 +94,7 @@ namespace com.fenbenix.td.affecting.modifiers
                 newItem.maxValue = item.maxValue;
                 newItem.notification = item.notification;
                 newItem.damageBitFlag = item.damageBitFlag;
+                newItem.isStackable = item.isStackable;
 
                 if (item.damageTypes != null)
                     newItem.damageTypes = item.damageTypes.Clone() as DamageTypeSL[];
