@@ -460,7 +460,7 @@ public class BaseEnemyEntity : GameEntity, com.fenbenix.td.core.IMediatable, com
             abilityComponent.AddAbilities(onspawnAbilities, false);
         }
 
-		if (_geEntitySL.setting.abilities != null && _geEntitySL.setting.abilities.Length>0)
+		if (_geEntitySL != null && _geEntitySL.setting != null && _geEntitySL.setting.abilities != null && _geEntitySL.setting.abilities.Length>0)
 		{
 			Affect affect = GameManager.Instance.affectsPool.GetFreeObject();
 			if(null != affect)
