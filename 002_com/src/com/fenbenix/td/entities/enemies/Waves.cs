@@ -61,13 +61,14 @@ namespace com.fenbenix.td.entities.enemies
 
 
 	    /// <summary>
-	    /// repeatSettings is not copied, so the clone has none.
+	    /// repeatSettings is shared by reference between the original and the clone.
 	    /// </summary>
 	    public object Clone()
 	    {
 	        Waves llClone = new Waves();
 	        llClone.name = name;
             llClone.wavesCount = wavesCount;
+	        llClone.repeatSettings = repeatSettings;
 	        llClone.timers = CloneUtils.CloneArray(timers);
 	        llClone.ways = CloneUtils.CloneArray(ways);
 	        llClone.OrderedWaves = CloneUtils.CloneArray(OrderedWaves);
