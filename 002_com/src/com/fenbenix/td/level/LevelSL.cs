@@ -132,8 +132,8 @@ namespace com.fenbenix.td.level
         public object Clone()
         {
             // Achievements, wave icons, reward and waves are deep-copied; map, grindMap,
-            // prerequisites and autodeck stay shared with the original. blockBuild is not copied
-            // and comes back false.
+            // prerequisites and autodeck stay shared with the original. blockBuild is copied
+            // as is.
             return new LevelSL
             {
                 guid = this.guid,
@@ -162,6 +162,7 @@ namespace com.fenbenix.td.level
                 autodeck = this.autodeck,
                 satellites = this.satellites,
                 difficultyCoef = this.difficultyCoef,
+                blockBuild = this.blockBuild,
             };
         }
 
