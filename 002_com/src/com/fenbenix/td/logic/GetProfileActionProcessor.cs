@@ -79,7 +79,7 @@ namespace com.fenbenix.td.logic
                     // parsing.
                     if (!NetUtility.IsJson(textData))
                     {
-                        byte[] unziped = NetUtility.Zip(Encoding.UTF8.GetBytes(textAsset.text), CompressionMode.Decompress);
+                        byte[] unziped = NetUtility.Zip(textAsset.bytes, CompressionMode.Decompress);
                         textData = Encoding.UTF8.GetString(unziped);
                     }
                     returnActionResult.ModelDiff = SerializeUtility.JsonStr2Obj<DifferenceTreeNode>(textData);
