@@ -4,6 +4,7 @@ using com.fenbenix.td.model;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -71,15 +72,15 @@ namespace com.fenbenix.td.logic
 			}
 			else if (value is SecureInt32)
 			{
-				AppendProperty(key, ((SecureInt32)value).Value.ToString(), false, sb);
+				AppendProperty(key, ((SecureInt32)value).Value.ToString(CultureInfo.InvariantCulture), false, sb);
 			}
 			else if (value is SecureFloat)
 			{
-				AppendProperty(key, ((SecureFloat)value).Value.ToString(), false, sb);
+				AppendProperty(key, ((SecureFloat)value).Value.ToString(CultureInfo.InvariantCulture), false, sb);
 			}
             else if (value is int || value is Int64 || value is float || value is double)
             {
-                AppendProperty(key, value.ToString(), false, sb);
+                AppendProperty(key, Convert.ToString(value, CultureInfo.InvariantCulture), false, sb);
             }
             else if (value is bool)
 			{
@@ -109,7 +110,7 @@ namespace com.fenbenix.td.logic
 				sb.Append("\"");
 			}
 
-			sb.Append(value);
+			sb.Append(isString ? EscapeJsonString(value) : value);
 
 			if (isString)
 			{
@@ -162,6 +163,28 @@ namespace com.fenbenix.td.logic
 			}
 
 			sb.Append("]");
+		}
+
+		private static string EscapeJsonString(string s)
+		{
+			if (s == null) return s;
+			StringBuilder b = new StringBuilder(s.Length);
+			foreach (char c in s)
+			{
+				switch (c)
+				{
+					case '"': b.Append("\\\""); break;
+					case '\\': b.Append("\\\\"); break;
+					case '\n': b.Append("\\n"); break;
+					case '\r': b.Append("\\r"); break;
+					case '\t': b.Append("\\t"); break;
+					default:
+						if (c < ' ') b.Append("\\u").Append(((int)c).ToString("x4"));
+						else b.Append(c);
+						break;
+				}
+			}
+			return b.ToString();
 		}
 
 	}
