@@ -125,12 +125,14 @@ namespace Game.Tests
 		{
 			StartTests.Boot();
 			Profile.Silver = 1234;
+			Profile.Name = "Jo \"Ace\" C:\\x";
 			ProfileStorage.Instance.SaveCurrentProfile(ProfileParts.Main);
 			ProfileManager.Instance.SetupEmptyProfile();
 
 			Answer<ReturnActionResult>(ProfileManager.Instance.LoadProfile());
 
 			Assert.Equal(1234, Profile.Silver);
+			Assert.Equal("Jo \"Ace\" C:\\x", Profile.Name);
 			Assert.NotEmpty(Profile.CurrentCollection);
 		}
 

@@ -517,7 +517,7 @@ namespace com.fenbenix.td.logic
                 }
                 sb.Append("{\"name\":\"Slot\",\"children\":[");
                 AppendProperty("Index", slot.Index.ToString(), sb, true);
-                AppendProperty("CardId", slot.CardId, sb, true);
+                AppendProperty("CardId", slot.CardId, sb, false);
                 sb.Append("]}");
                 firstRecord = false;
             }
@@ -617,20 +617,33 @@ namespace com.fenbenix.td.logic
         }
 
         /// <summary>
-        /// The data is inserted without JSON escaping, so a value containing a quote or backslash
-        /// would produce invalid JSON.
+        /// The data is JSON-escaped before it is inserted, so quotes, backslashes and control
+        /// characters in a value keep the JSON valid.
         /// </summary>
         private void AppendProperty(string name, string data, StringBuilder sb, bool coma )
         {
             sb.Append("{\"name\":\"");
             sb.Append(name);
             sb.Append("\",\"data\":\"");
-            sb.Append(data);
+            sb.Append(EscapeJson(data));
             sb.Append("\"}");
             if (coma)
             {
                 sb.Append(",");
             }
+        }
+
+        private static string EscapeJson(string data)
+        {
+            if (string.IsNullOrEmpty(data)) return data;
+            var sb = new StringBuilder(data.Length);
+            foreach (var c in data)
+            {
+                if (c == '"' || c == '\\') sb.Append('\\').Append(c);
+                else if (c < ' ') sb.Append("\\u").Append(((int)c).ToString("x4"));
+                else sb.Append(c);
+            }
+            return sb.ToString();
         }
 
         /// <summary>
