@@ -529,11 +529,11 @@ namespace com.fenbenix.td.model
 				{
 					_speedString = string.Empty;
 					if (CardResource.EntitySL.properties != null && !string.IsNullOrEmpty(CardResource.EntitySL.properties.speed))
-						return Localization.instance.Get(CardResource.EntitySL.properties.speed);
+						_speedString = Localization.instance.Get(CardResource.EntitySL.properties.speed);
 					else if (CardResource.CurrentEntityModifier != null && 
 							 CardResource.CurrentEntityModifier.HasModifierField(ModifierFieldTypes.Speed))
 					{
-						return Mathf.Abs(CardResource.CurrentEntityModifier.GetFieldByType(ModifierFieldTypes.Speed).modValue).ToString();
+						_speedString = Mathf.Abs(CardResource.CurrentEntityModifier.GetFieldByType(ModifierFieldTypes.Speed).modValue).ToString();
 					}
 				}
 				return _speedString;
@@ -894,7 +894,7 @@ namespace com.fenbenix.td.model
 							// parsed as a modifier type below.
 							MemberInfo member_info = ReflectionCache.GetMemberInfo (abilityToAffect.settings.GetType (), somefdp.mod);
 							if (member_info != null) {
-								float memberValue = (float)(((FieldInfo)member_info).GetValue(abilityToAffect.settings));
+								float memberValue = (float)(member_info.MemberType == MemberTypes.Field ? ((FieldInfo)member_info).GetValue(abilityToAffect.settings) : ((PropertyInfo)member_info).GetValue(abilityToAffect.settings, null));
 								if (member_info.MemberType == MemberTypes.Field) {
 									((FieldInfo)member_info).SetValue (abilityToAffect.settings, CalculateAffectedValue (memberValue, somefdp.percent));
 								} else {
