@@ -335,12 +335,30 @@ namespace com.fenbenix.td.prerequisits
         }
 
         /// <summary>
-        /// ProfileProgressPrepequisite and CardPrerequisite have no branch here, so they are
-        /// written as nothing and are lost on a round trip.
+        /// Writes one condition as the element that ParsePrerequisite reads back.
         /// </summary>
         void WritePrerequisite(XmlWriter writer, BasePrerequisite pr)
         {
-            if (pr is PropertyPrerequisite)
+            if (pr is ProfileProgressPrepequisite)
+            {
+                ProfileProgressPrepequisite p = pr as ProfileProgressPrepequisite;
+                writer.WriteStartElement("progress");
+                if (!String.IsNullOrEmpty(p.LevelKey))
+                {
+                    writer.WriteAttributeString("levelkey", p.LevelKey);
+                }
+                writer.WriteAttributeString("type", p.CompareType.ToString());
+                writer.WriteEndElement();
+            }
+            else if (pr is CardPrerequisite)
+            {
+                CardPrerequisite p = pr as CardPrerequisite;
+                writer.WriteStartElement("card");
+                writer.WriteAttributeString("key", p.Key.ToString());
+                writer.WriteAttributeString("indeck", p.InDeck.ToString().ToLowerInvariant());
+                writer.WriteEndElement();
+            }
+            else if (pr is PropertyPrerequisite)
             {
                 PropertyPrerequisite p = pr as PropertyPrerequisite;
                 writer.WriteStartElement("if");
