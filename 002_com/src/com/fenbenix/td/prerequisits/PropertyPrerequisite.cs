@@ -53,14 +53,14 @@ namespace com.fenbenix.td.prerequisits
 
             Type type = null;
             Object val = null;
-            // With no property name, the argument's runtime type is used. With a name, the
-            // member's declared type is used.
+            // With no property name, the argument's runtime type is used, or String when the
+            // argument is null. With a name, the member's declared type is used.
             if (String.IsNullOrEmpty(PropertyName))
             {
-                type = args.GetType();
+                type = args != null ? args.GetType() : typeof(String);
                 val = args;
             }
-            else
+            else if (args != null)
             {
                 MemberInfo m = ReflectionCache.GetMemberInfo(args.GetType(), PropertyName);
                 // An unknown member leaves type null, so the check fails without logging.
