@@ -33,7 +33,7 @@ namespace com.fenbenix.td.prerequisits
 
         public override Boolean Confirm(Object args)
         {
-            if (String.IsNullOrEmpty(PropertyName))
+            if (String.IsNullOrEmpty(PropertyName) || args == null)
             {
                 return false;
             }
