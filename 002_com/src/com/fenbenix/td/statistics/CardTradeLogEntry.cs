@@ -22,7 +22,7 @@ namespace com.fenbenix.td.statistics
 			playerProgress = progress;
 		}
 
-		[XmlAttribute(AttributeName="target")]
+		[XmlElement(ElementName="target")]
 		public Card target = null;
 
 		public override object Clone()
@@ -31,6 +31,7 @@ namespace com.fenbenix.td.statistics
 			{
 				entryType = entryType,
 				playerProgress = playerProgress,
+				platform = platform,
 				kontagentLogParams = kontagentLogParams,
 				target = this.target,
 			};
