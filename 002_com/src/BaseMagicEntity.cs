@@ -254,6 +254,7 @@ public class BaseMagicEntity : GameEntity, IReusable
 	    if (null != spawnFX)
         {
             spawnFX.Release();
+            spawnFX = null;
         }
 
         if (null != shooter)
