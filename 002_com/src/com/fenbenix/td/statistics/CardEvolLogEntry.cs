@@ -23,6 +23,7 @@ namespace com.fenbenix.td.statistics
 			{
 				entryType = entryType,
 				playerProgress = playerProgress,
+				platform = platform,
 				kontagentLogParams = kontagentLogParams,
 				card1 = card1,
 				card2 = card2,

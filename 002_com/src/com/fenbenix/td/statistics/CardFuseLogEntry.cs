@@ -24,6 +24,7 @@ namespace com.fenbenix.td.statistics
 			{
 				entryType = entryType,
 				playerProgress = playerProgress,
+				platform = platform,
 				kontagentLogParams = kontagentLogParams,
 				targetCard = targetCard,
 				sourceCards = CloneUtils.CloneArray<Card>(sourceCards),

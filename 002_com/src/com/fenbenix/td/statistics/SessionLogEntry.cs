@@ -45,6 +45,7 @@ namespace com.fenbenix.td.statistics
 			{
 				entryType = entryType,
 				playerProgress = playerProgress,
+				platform = platform,
 				kontagentLogParams = kontagentLogParams,
 				levelKey = this.levelKey,
 				mode = this.mode,

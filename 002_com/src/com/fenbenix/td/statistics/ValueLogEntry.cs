@@ -16,6 +16,7 @@ namespace com.fenbenix.td.statistics
 			{
 				entryType = entryType,
 				playerProgress = playerProgress,
+				platform = platform,
 				kontagentLogParams = kontagentLogParams,
 				strValue = this.strValue
 			};
