@@ -119,8 +119,8 @@ public class AbilitySlowdown : Ability
 				if(modifier.HasModifierField(ModifierFieldTypes.Speed))
 				{
 
-					// On unapply the field is set to the stored delta rather than added to.
-					modifier.fields[ModifierFieldTypes.Speed].modValue=_abilitySpeed;
+					// On unapply the stored delta is added to the Speed already collected for removal.
+					modifier.fields[ModifierFieldTypes.Speed].modValue+=_abilitySpeed;
 
 				}else
 				{
