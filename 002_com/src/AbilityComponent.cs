@@ -348,8 +348,8 @@ public class AbilityComponent : GameEntityComponent, IGameEntityComponent
 		    else
             {
                 // Deactivated abilities are dropped here, so a Deactivate call elsewhere takes
-                // effect on the next update.
-                RemoveAbility(_abilities[i]);
+                // effect on the next update; the index steps back so the next one still updates.
+                RemoveAbility(_abilities[i--]);
             }
 		}
 	}

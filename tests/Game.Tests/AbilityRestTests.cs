@@ -33,6 +33,31 @@ namespace Game.Tests
 			WavesManager.Instance.CallNextWave();
 		}
 
+		/// <summary>A started ability of 0.01 s in the component's list.</summary>
+		static IAbility Started(AbilityComponent component)
+		{
+			Ability ability = Ability.CreateAbility(new AbilitySettingsSL { abilityType = AbilityTypes.Buff, trigger = AbilityTriggers.None, durationSeconds = 0.01f });
+			component.AddAbility(ability);
+			ability.WarmUp();
+			ability.Start();
+			return ability;
+		}
+
+		[Fact]
+		public void TheAbilityAfterOneDroppedFromTheListStillUpdatesInThatFrame()
+		{
+			LevelSessionTests.LoadL1();
+			GameManager.Instance.SetState(GameStates.Start);
+			Assert.True(Engine.RunUntil(() => GameManager.Instance.currentGameState == GameStates.Play, 100), "no play");
+			AbilityComponent component = new GameObject("Abilities").AddComponent<AbilityComponent>();
+			IAbility dropped = Started(component), next = Started(component);
+
+			dropped.Deactivate();
+			Engine.Frame();
+			Assert.Equal(new[] { next }, component.abilities);
+			Assert.True(next.WaitForPingDown, "the next ability's time did not run in that frame");
+		}
+
 		[Fact]
 		public void ARangeBuffCreepHalvesTheHitsOnTheCreepsNearItNotOnItselfAndNoMoreOnceItDies()
 		{
