@@ -96,7 +96,7 @@ public class LevelPointControl : MonoBehaviour {
         button.IsVisible = false;
         // Splits the duration evenly across the dots. Example: duration 2 with 4 dots gives 0.5 s
         // per dot. With no dots the delay is 0.
-        StartCoroutine(Showing(_dots.Length > 0 ? duration / _dots.Length : 0f));
+        StartCoroutine(Showing(_dots != null && _dots.Length > 0 ? duration / _dots.Length : 0f));
     }
 
     private IEnumerator Showing(float delta) {
@@ -281,12 +281,11 @@ public class LevelPointControl : MonoBehaviour {
                 button.background.MakePixelPerfect();
             }
             else {
-                // This branch sets 3 stars without a statistic, but the line after it then reads
-                // _levelStat.Wins.
+                // Without a statistic the 3 stars are laid out but not shown.
                 starCount = 3;
             }
 
-            ShowStars(starCount, _levelStat.Wins > 0 && _levelStat.Status > com.fenbenix.td.model.LevelStatus.Victory);
+            ShowStars(starCount, _levelStat != null && _levelStat.Wins > 0 && _levelStat.Status > com.fenbenix.td.model.LevelStatus.Victory);
         }
     }
 
