@@ -122,8 +122,7 @@ public class RandomLevelController : MonoBehaviour {
 				
 			}
         }
-		// Runs every frame while the condition holds, so the coroutine can start more than once
-		// until Showing sets the status to BROWSED.
+		// StartShow sets the status to BROWSED, so the reveal starts once.
 		if(_levelStat != null && _levelStat.Status == (byte)LevelStatistic.CompletedStatus.NEW && _map.canShowNewPoints && _levelPointControl != null && _levelPointControl.button.isVisible) {
 			_map.AddAnimObject(this);
 			StartShow(0.5f);
@@ -176,6 +175,7 @@ public class RandomLevelController : MonoBehaviour {
 	}
 	
 	private void StartShow(float duration) {
+		_levelStat.Status = (byte)LevelStatistic.CompletedStatus.BROWSED;
 		button.IsVisible = false;
 		// The total duration is spread over the dots; 0.5 s with 10 dots gives 0.05 s per dot.
 		// With no dots this divides by zero, and Showing only waits once.
@@ -191,7 +191,7 @@ public class RandomLevelController : MonoBehaviour {
 		} else {
 			yield return new WaitForSeconds(delta);
 		}
-		// Marking the level BROWSED stops Update from starting the reveal again.
+		// Marked again in case the statistic was set anew during the reveal.
 		if(_levelStat != null) {
 			_levelStat.Status = (byte)LevelStatistic.CompletedStatus.BROWSED;
 		}
