@@ -3,8 +3,8 @@ namespace com.fenbenix.td.core
 	using System.Collections.Generic;
 
 	/// <summary>
-	/// Keeps listeners ordered by ascending priority; listeners with equal priority keep the order
-	/// they were added in.
+	/// Keeps listeners ordered by descending priority, so a higher priority hears an event first;
+	/// listeners with equal priority keep the order they were added in.
 	/// </summary>
 	public class Observer 
     {
@@ -30,9 +30,9 @@ namespace com.fenbenix.td.core
 				LinkedListNode<IListener> it = _listeners.First;			
 				while ( it != null )
 				{		
-					// Inserting before the first strictly greater priority puts a new listener
+					// Inserting before the first strictly lower priority puts a new listener
 					// after existing equal ones.
-					if( it.Value.priority > listener.priority) break;
+					if( it.Value.priority < listener.priority) break;
 					it = it.Next;
 				}
 				if( it != null )

@@ -35,7 +35,7 @@ namespace com.fenbenix.td.model {
 		
 		/// <summary>
 		/// Looks the card up again whenever CardId no longer matches the cached card's Id. Returns
-		/// null for an empty CardId or an id missing from the collection.
+		/// null for an empty CardId, an id missing from the collection, or no collection.
 		/// </summary>
 		public Card Card {
 			get {
@@ -43,7 +43,7 @@ namespace com.fenbenix.td.model {
 				if (String.IsNullOrEmpty(cardId))
 					_card = null;
 				else if (_card == null || cardId != _card.Id)
-					if (!_cardDict.TryGetValue(cardId, out _card))
+					if (_cardDict == null || !_cardDict.TryGetValue(cardId, out _card))
 						_card = null;
 				return _card;
 			}
