@@ -365,6 +365,11 @@ namespace Game.Tests
 
 			Assert.Equal(2f, P.BufferCollection[answers[0].Return].FuseLevel);
 			Assert.Equal(2, P.BufferCollection[answers[1].Return].EvolLevel);
+
+			// A source id given alone, not in an array, is a source too.
+			Card target = Give(P.CurrentCollection, Cards.Frost_tower);
+			MockServer.Instance.StartProcessing("3", ServerActionTypes.FuseCard, SerializeUtility.Obj2JsonStr(new FuseAction(target.Id, Give(P.CurrentCollection, Cards.Frost_tower).Id)));
+			Assert.Equal(2f, P.BufferCollection[answers[2].Return].FuseLevel);
 		}
 	}
 }

@@ -15,15 +15,18 @@ namespace com.fenbenix.td.transaction
         }
 
         /// <summary>
-        /// params allows any number of sources, including none, which gives an empty array.
+        /// The sources come as an array, so a target and source ids alone go to the constructor below.
         /// </summary>
-        public FuseAction( string sessionKey, string targetId, params string[] sourceIds ) :
+        public FuseAction( string sessionKey, string targetId, string[] sourceIds ) :
             base( ServerActionTypes.FuseCard, sessionKey )
         {
             TargetId = targetId;
             SourceIds = sourceIds;
         }
 
+        /// <summary>
+        /// params allows any number of sources, including none, which gives an empty array.
+        /// </summary>
         public FuseAction( string targetId, params string[] sourceIds ) :
             this( string.Empty, targetId, sourceIds )
         {
