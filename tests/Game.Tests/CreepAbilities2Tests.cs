@@ -65,6 +65,24 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AnAcceleratorWithACooldownLetsAHitWithinItPassAndSpeedsUpAgainOnTheFirstHitAfterIt()
+		{
+			BaseEnemyEntity creep = FirstCreep("n_base_creep_mod7", 5, () =>
+				ResourceManager.Instance.Creeps.GetEntityWithName("n_base_creep_mod7").setting.abilities[0].settings.cooldown = 2);
+			Engine.RunUntil(() => WavesManager.Instance.GlobalPlayTime > 2.1f, 100);
+			CreepAbilitiesTests.Hit(creep, -1);
+			Assert.Equal(75 * 1.5f, Field(creep, ModifierFieldTypes.Speed));
+			float first = WavesManager.Instance.GlobalPlayTime;
+			Assert.True(Engine.RunUntil(() => Field(creep, ModifierFieldTypes.Speed) == 75, 25), "the speed-up did not end after 1 s");
+			CreepAbilitiesTests.Hit(creep, -1);
+			Assert.Equal(75, Field(creep, ModifierFieldTypes.Speed)); // within the cooldown
+			Engine.RunUntil(() => WavesManager.Instance.GlobalPlayTime > first + 2.1f, 40);
+			CreepAbilitiesTests.Hit(creep, -1);
+			Assert.Equal(75 * 1.5f, Field(creep, ModifierFieldTypes.Speed));
+			Assert.Empty(Errors);
+		}
+
+		[Fact]
 		public void ASpawnerLetsOutACreepWhenItComesAndOnEachOfItsTicks()
 		{
 			FirstCreep("n_base_creep_mod4", 1);

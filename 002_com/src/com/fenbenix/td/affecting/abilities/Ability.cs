@@ -507,8 +507,8 @@ namespace com.fenbenix.td.affecting.abilities
 
 		/// <summary>
 		/// The cooldown is measured on parentComponent.PlayTime. With cooldown 2, applies at 0, 1
-		/// and 2.5 succeed at 0 and 2.5; the apply at 1 fails. A failed cooldown leaves
-		/// CouldBeApplied false for later calls too.
+		/// and 2.5 succeed at 0 and 2.5; the apply at 1 fails. A failed cooldown refuses that apply
+		/// alone and leaves CouldBeApplied as it is.
 		/// </summary>
 		public virtual bool ApplyToModifier(ref Modifier modifier, Modifier damageModifier)
 		{
@@ -517,7 +517,7 @@ namespace com.fenbenix.td.affecting.abilities
 				if (parentComponent.PlayTime - _cooldownTimer > settings.cooldown)
 					_cooldownTimer = parentComponent.PlayTime;
 				else
-					CouldBeApplied = false;
+					return false;
 			}
 
 			if (CouldBeApplied && !Deactivated)
