@@ -48,5 +48,32 @@ namespace Game.Tests
 			Assert.True(Engine.RunUntil(() => Math.Abs(Speed(creep) - speed * 0.6f) < 0.01f, 30), "the frost's hit did not slow the creep once out of the zone");
 			Assert.Empty(Errors);
 		}
+
+		static Modifier SpeedBy(float value, bool stackable)
+		{
+			ModifierField field = new ModifierField();
+			field.modType = ModifierFieldTypes.Speed;
+			field.modValue = value;
+			field.valueType.type = ModifierValueTypes.isRealValue;
+			field.applyType = ModifierApplyTypes.Additive;
+			field.isStackable = stackable;
+			return new Modifier(new[] { field });
+		}
+
+		/// <summary>A modifier summed and assigned back, as a component's current one is, keeps its stack: the weaker of two stackable fields waits under the stronger and takes over when it goes.</summary>
+		[Fact]
+		public void AStackableFieldAddedToASumAssignedBackWaitsUnderTheStrongerOne()
+		{
+			Modifier speed = SpeedBy(100, false);
+			Modifier thirty = SpeedBy(-30, true), ten = SpeedBy(-10, true);
+
+			speed = speed + thirty;
+			speed = speed + ten;
+			Assert.Equal(70, speed.GetFieldByType(ModifierFieldTypes.Speed).modValue);
+			speed = speed - thirty;
+			Assert.Equal(90, speed.GetFieldByType(ModifierFieldTypes.Speed).modValue);
+			speed = speed - ten;
+			Assert.Equal(100, speed.GetFieldByType(ModifierFieldTypes.Speed).modValue);
+		}
 	}
 }

@@ -105,8 +105,8 @@ namespace com.fenbenix.td.affecting.modifiers
         }
 
         /// <summary>
-        /// The fieldsStack argument is not kept: the new instance starts with an empty stack, and
-        /// only the flag passed as applied is taken.
+        /// The fieldsStack argument is kept as this instance's stack, so a sum assigned back goes on
+        /// stacking and removing on the same history; applied sets the flag.
         /// </summary>
         public Modifier(Dictionary<ModifierFieldTypes, ModifierField> modFields, Dictionary<ModifierFieldTypes, List<ModifierField>> fieldsStack, bool applied)
         {
@@ -116,7 +116,7 @@ namespace com.fenbenix.td.affecting.modifiers
                 _fields.Clear();
 
             if (_fieldsStack == null)
-                _fieldsStack = new Dictionary<ModifierFieldTypes, List<ModifierField>>();
+                _fieldsStack = fieldsStack ?? new Dictionary<ModifierFieldTypes, List<ModifierField>>();
             else
                 _fieldsStack.Clear();
 
@@ -156,7 +156,7 @@ namespace com.fenbenix.td.affecting.modifiers
                 _fields.Clear();
 
             if (_fieldsStack == null)
-                _fieldsStack = new Dictionary<ModifierFieldTypes, List<ModifierField>>();
+                _fieldsStack = fieldsStack ?? new Dictionary<ModifierFieldTypes, List<ModifierField>>();
             else
                 _fieldsStack.Clear();
 
