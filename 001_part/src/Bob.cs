@@ -218,7 +218,7 @@ public class Bob : MonoBehaviour {
 		{
 			foreach(GameObject go in gameObjects)
 			{
-				Destroy(go);
+				DestroyImmediate(go);
 			}
 		}
 		
